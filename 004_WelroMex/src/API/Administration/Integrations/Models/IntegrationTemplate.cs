@@ -1,0 +1,9 @@
+namespace WelroMex.API.Administration.Integrations.Models
+{
+    /// <summary>
+    /// Declares no members.
+    /// </summary>
+    public class IntegrationTemplate
+    {
+    }
+}

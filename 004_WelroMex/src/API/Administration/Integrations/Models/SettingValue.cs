@@ -1,0 +1,12 @@
+namespace WelroMex.API.Administration.Integrations.Models
+{
+    /// <summary>
+    /// Id and value pair for a single setting.
+    /// </summary>
+    public class SettingValue
+    {
+        public string Id { get; set; }
+        
+        public string Value { get; set; }
+    }
+}

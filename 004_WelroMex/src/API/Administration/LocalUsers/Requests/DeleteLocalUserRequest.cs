@@ -1,0 +1,17 @@
+using MediatR;
+
+namespace WelroMex.API.Administration.LocalUsers.Requests
+{
+    /// <summary>
+    /// Names the local user to remove by user name.
+    /// </summary>
+    public class DeleteLocalUserRequest : IRequest<string>
+    {
+        public DeleteLocalUserRequest(string originalUserName)
+        {
+            Username = originalUserName;
+        }
+
+        public string Username { get; }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using PriraTor.WebApps.API.Contracts.Shared.Metadata;
+
+namespace WelroMex.API.Administration.Payments.Models
+{
+    /// <summary>
+    /// Full view of one payment transaction. Instance is null when no instance summary is attached;
+    /// Credit distinguishes credits from debits.
+    /// </summary>
+    public class TransactionDetail
+    {
+        public Guid Id { get; set; }
+
+        public DateTimeOffset Timestamp { get; set; }
+
+        public InstanceSummaryModel? Instance { get; set; }
+
+        public decimal Amount { get; set; }
+
+        public string? Currency { get; set; }
+
+        public bool Credit { get; set; }
+
+        public string? Reference { get; set; }
+
+        public string? PageId { get; set; }
+
+        public TransactionStatus Status { get; set; }
+
+        public MetadataItemModel[] Metadata { get; set; }
+
+        public string? Message { get; set; }
+
+        public int? ResponseCode { get; set; }
+    }
+}

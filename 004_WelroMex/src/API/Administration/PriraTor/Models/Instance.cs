@@ -1,0 +1,18 @@
+using System;
+
+namespace WelroMex.API.Administration.PriraTor.Models
+{
+    /// <summary>
+    /// A server instance as shown to administrators.
+    /// </summary>
+    public class Instance
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string Endpoint { get; set; }
+
+        public bool Disabled { get; set; }
+    }
+}

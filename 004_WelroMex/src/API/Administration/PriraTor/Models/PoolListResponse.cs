@@ -1,0 +1,14 @@
+using System.Web;
+
+namespace WelroMex.API.Administration.PriraTor.Models
+{
+    /// <summary>
+    /// Holds the same two lists as GetPoolsResponse.
+    /// </summary>
+    internal class PoolListResponse
+    {
+        public Pool[] Pools { get; set; }
+
+        public Instance[] Instances { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace WelroMex.API.Administration.PriraTor.Models
+{
+    /// <summary>
+    /// A named route together with the instances that carry it.
+    /// </summary>
+    public class PoolRoute
+    {
+        public string Name { get; set; }
+
+        public InstanceRoute[] Members { get; set; }
+
+        public bool Universal { get; set; }
+    }
+}

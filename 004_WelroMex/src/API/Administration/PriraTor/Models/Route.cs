@@ -1,0 +1,14 @@
+using System.Web;
+
+namespace WelroMex.API.Administration.PriraTor.Models
+{
+    /// <summary>
+    /// Id is the hyphenated string form of the server's route Guid.
+    /// </summary>
+    public class Route
+    {
+        public string Id { get; set; }
+
+        public string Name { get; set; }
+    }
+}

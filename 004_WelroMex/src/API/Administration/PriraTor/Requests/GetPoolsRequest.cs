@@ -1,0 +1,13 @@
+using WelroMex.API.Administration.PriraTor.Models;
+using MediatR;
+
+namespace WelroMex.API.Administration.PriraTor.Requests
+{
+    /// <summary>
+    /// Carries no data; it selects the handler that lists all pools.
+    /// </summary>
+    public class GetPoolsRequest : IRequest<GetPoolsResponse>
+    {
+
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Web.Http;
+using PriraTor.WebApps.Administration.Infrastructure.Models;
+using WelroMex.Administration;
+using MediatR;
+
+namespace WelroMex.API.Administration.PriraTor.Requests.Handlers
+{
+    public class DeletePoolRequestHandler : IRequestHandler<DeletePoolRequest>
+    {
+        private readonly SettingsManager _settingsManager;
+
+        public DeletePoolRequestHandler(SettingsManager settingsManager)
+        {
+            _settingsManager = settingsManager;
+        }
+
+        public async Task<Unit> Handle(DeletePoolRequest request, CancellationToken cancellationToken)
+        {
+            // Pools are looked up in the cached settings by id; an unknown id gives 404 before
+            // anything changes.
+            var exists = _settingsManager.Cached.PriraTorServerPool.Find(serverPool => serverPool.Id == request.Id);
+            if (exists == null)
+            {
+                throw new HttpResponseException(HttpStatusCode.NotFound);
+            }
+
+            // Removal changes only the in-memory settings; without the Save below the pool would
+            // return after a reload.
+            if (!_settingsManager.Cached.PriraTorServerPool.Remove(exists))
+            {
+                throw new InvalidOperationException("Unable to remove pool");
+            }
+
+            // Runs only after a successful removal, so a failed removal never writes settings.
+            await _settingsManager.Save();
+            
+            return Unit.Value;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using FluentValidation;
+
+namespace WelroMex.API.Administration.PriraTor.Requests.Validators
+{
+    public class UpdateInstanceRequestValidator: AbstractValidator<UpdateInstanceRequest>
+    {
+        public UpdateInstanceRequestValidator()
+        {
+            // A missing or unparseable body binds to null and is rejected here.
+            RuleFor(request => request.Instance).NotNull();
+        }
+    }
+}

@@ -1,0 +1,105 @@
+using WelroMex.API.Pages.Forms.Dispatcher.Models;
+
+using PriraTor.WebApps.API.Contracts.Shared.Metadata;
+using PriraTor.WebApps.Forms.Commands;
+using PriraTor.WebApps.Forms.Forms;
+using PriraTor.WebApps.Forms.Notifier;
+
+using MediatR;
+
+using Serilog;
+
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace WelroMex.API.Pages.Forms.Dispatcher.Requests.Handlers
+{
+    public class DispatchFormRequestHandler : IRequestHandler<DispatchFormRequest, DispatchFormResponse>
+    {
+        private readonly IMediator _mediator;
+        private readonly IFormStorageRepository _formStorage;
+        private readonly IFormsNotifier _notifier;
+        private readonly ILogger _logger = Log.ForContext<DispatchFormRequestHandler>();
+
+        public DispatchFormRequestHandler(IMediator mediator, IFormsNotifier notifier, IFormStorageRepository formStorage)
+        {
+            _mediator = mediator;
+            _notifier = notifier;
+            _formStorage = formStorage;
+        }
+
+        /// <summary>
+        /// All forms are created and stored before any notification is sent, so stored forms are
+        /// not rolled back if a notification fails.
+        /// </summary>
+        public async Task<DispatchFormResponse> Handle(DispatchFormRequest request, CancellationToken cancellationToken)
+        {
+            _logger.Debug("Creating forms requested for addresses");
+            var formIds = await createForm(request.Payload.Addresses, request.FormId, request.Payload.CampaignId, request.Payload.LinkId);
+            _logger.Debug("Dispatching notifications for created forms");
+            // Sent one at a time; the first failure stops the rest, and earlier e-mails stay sent.
+            foreach (var formId in formIds)
+            {
+                await sendNotification(formId, cancellationToken);
+            }
+            return new DispatchFormResponse();
+        }
+
+        private async Task sendNotification(Guid formId, CancellationToken cancellationToken)
+        {
+            try
+            {
+                _logger.Debug("Dispatching notification for form {formId}", formId);
+                await _notifier.Dispatch(formId, cancellationToken);
+            }
+            catch (Exception e)
+            {
+                _logger.Error(e, "Failed to dispatch notification for {formId}", formId);
+                // Wrapped so the caller sees a notification failure, with the original error kept
+                // as the inner exception.
+                throw new Exception("Failed to dispatch notification", e);
+            }
+        }
+
+        /// <summary>
+        /// Creates one form per address; duplicate addresses get separate forms, and an empty list
+        /// creates nothing but still commits.
+        /// </summary>
+        private async Task<IEnumerable<Guid>> createForm(string[] addressees, string pageId, Guid? campaignId = null, Guid? linkId = null)
+        {
+            var createdFormIds = new List<Guid>();
+            foreach (var email in addressees)
+            {
+                var formId = await _mediator.Send(new CreateFormCommand(pageId, campaignId)
+                {
+                    Email = email
+                });
+                _logger.Debug("Created form {formId} for email {address}", formId, email);
+                if (campaignId.HasValue)
+                {
+                    // Runs only when a campaign was given, after the form exists.
+                    await _mediator.Send(new AssignFormToCampaignCommand((Guid)formId, campaignId.Value));
+                    _logger.Debug("Assigned form {formId} to campaign {campaginId}", formId, campaignId);
+                }
+
+                var form = await _formStorage.CreateForm((Guid)formId);
+                _logger.Debug("Applied metadata to form {formId}", formId);
+                // Sets an empty metadata collection; the Metadata sent in the request is not
+                // applied here.
+                form.Metadata = new PriraTor.WebApps.Metadata.Values.MetadataCollection(null);
+                await _formStorage.UpdateForm(form);
+
+                createdFormIds.Add((Guid)formId);
+                _logger.Debug("Finished initiating form {formId}", formId);
+            }
+
+            // A single commit covers every form in the batch, so storage changes are saved only
+            // after the loop ends.
+            await _formStorage.Commit();
+
+            return createdFormIds;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace WelroMex.API.Pages.Forms.Management.Models
+{
+    public enum CampaignStatus
+    {
+        Open,
+        Closed
+    }
+}

@@ -1,0 +1,8 @@
+using MediatR;
+
+namespace WelroMex.API.Pages.Forms.Requests.Handlers
+{
+    public abstract class DeleteSavedFormRequestHandler : AsyncRequestHandler<DeleteSavedFormRequest>
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using PriraTor.WebApps.API.Contracts.Indexing;
+
+namespace WelroMex.API.Pages.Indexing.Models
+{
+    /// <summary>
+    /// Request to create a queue of the given type with a name.
+    /// </summary>
+    public class CreateQueueRequestModel
+    {
+        public Guid TypeId { get; set; }
+
+        public string Name { get; set; }
+    }
+}

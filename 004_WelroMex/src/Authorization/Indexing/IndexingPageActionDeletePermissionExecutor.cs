@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Claims;
+using System.Security.Principal;
+using System.Text.RegularExpressions;
+using PriraTor.WebApps.Authentication;
+using PriraTor.WebApps.Authorization;
+using PriraTor.WebApps.Authorization.Agents;
+using WelroMex.Authorization.Executors;
+using WelroMex.Authorization.Testing;
+
+
+
+namespace WelroMex.Authorization.Indexing
+{
+	/// <summary>
+	/// Decides the delete action on indexing pages, and lists the users who are granted it.
+	/// </summary>
+	internal class IndexingPageActionDeletePermissionExecutor : AbstractPermissionExecutor<IndexingPageActionDeletePermissionExecutor.Instance>
+	{
+		private const string PageActionDeleteOperation = "http://webapps.prirator.com/authorization/operations/indexing/page/action#delete";
+
+		private readonly Func<Instance> _instanceFactory;
+
+		public IndexingPageActionDeletePermissionExecutor(Func<Instance> instanceFactory)
+		{
+			_instanceFactory = instanceFactory;
+		}
+
+		public override bool Handles(string resource, string operation)
+		{
+			// Only delete requests on resources that carry an indexing page id are routed here.
+			return isResource(resource) && operation == PageActionDeleteOperation;
+		}
+
+
+		private static bool isResource(string resource)
+		{
+			return Instance.GetPageId(resource) != null;
+		}
+
+
+		protected override Instance createInstance()
+		{
+			return _instanceFactory.Invoke();
+		}
+
+
+
+		public class Instance : ExecutorInstanceBase
+		{
+			private readonly IPermissionsRepository _permissionsRepository;
+			private readonly IAuthenticationService _authService;
+
+			public Instance(IPermissionsRepository permissionsRepository, IAuthenticationService authService)
+			{
+				_permissionsRepository = permissionsRepository;
+				_authService = authService;
+			}
+
+
+			public override bool Authorize(
+				IPrincipal principal,
+				string resource,
+				string operation)
+			{
+				// For the delete operation this guard always passes, so the resource pattern is
+				// checked only in Handles.
+				if (!guard(resource, operation))
+				{
+					return false;
+				}
+
+				// Permissions are tested against claims, so a principal that is not a
+				// ClaimsPrincipal is refused.
+				var claimsPrincipal = principal as ClaimsPrincipal;
+				if (claimsPrincipal == null)
+				{
+					return false;
+				}
+
+				var toTest = pagePermissions(resource, operation);
+
+
+				bool @return;
+				// Unlike the quick-link executor, the test here is run in optimistic mode. When
+				// the tester reaches no decision, the result is still false.
+				if (PermissionTester.Test(claimsPrincipal, toTest, out @return, TestOptimism.Optimistic))
+				{
+					return @return;
+				}
+
+
+				return false;
+			}
+
+			public override IEnumerable<UserSummary> Authorized(string resource, string operation)
+			{
+				return GetAuthorized(pagePermissions(resource, operation));
+			}
+
+
+			/// <summary>
+			/// Only grants are expanded into users. Denials are not subtracted from the list.
+			/// </summary>
+			private IEnumerable<UserSummary> GetAuthorized(IEnumerable<IPermission> permissions)
+			{
+				var positive = permissions.Where(permission => permission.Grant);
+
+				return 
+					positive
+					.SelectMany(permission => 
+					{
+						switch (permission.Agent)
+						{
+							// Global and authenticated agents both expand to every user, found
+							// with an empty filter.
+							case AuthenticatedAgent _:
+							case GlobalAgent _:
+								return _authService.GetUsers(new UserSearchFilter());
+
+							case RoleAgent roleAgent:
+								return _authService.GetUsers(new UserSearchFilter() { Role = roleAgent.RoleId });
+
+							case UserAgent userAgent:
+								return _authService.GetUsers(new UserSearchFilter() { Id = userAgent.UserId});
+
+							default:
+								return Enumerable.Empty<UserSummary>();
+						}
+					})
+					.Distinct(new UserEqualityComparer())
+					.ToList();
+			}
+
+
+
+			private IEnumerable<IPermission> pagePermissions(string resource, string operation)
+			{
+				// Only stored entries for this exact resource and operation take part.
+				return _permissionsRepository.ForResource(resource).Where(p => p.Operation == operation);
+			}
+
+
+			private bool guard(string resource, string operation)
+			{
+				if (operation == PageActionDeleteOperation)
+				{
+					return true;
+				}
+
+				return GetPageId(resource) != null;
+			}
+
+
+			protected internal static string GetPageId(string resource)
+			{
+				// The page id is everything after the "#" to the end of the resource string.
+				var match = Regex.Match(resource, @"http:\/\/webapps\.prirator\.com\/resource\/indexing\/page#(.+)$");
+				if (match.Groups.Count == 2)
+				{
+					return match.Groups[1].Value;
+				}
+
+				return null;
+			}
+		}
+	}
+}

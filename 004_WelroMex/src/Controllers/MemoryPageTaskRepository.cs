@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PriraTor.IntegrationServices.Client;
+
+namespace WelroMex.Controllers
+{
+	/// <summary>
+	/// Tasks live in a process-local list and are lost on restart.
+	/// </summary>
+	class MemoryPageTaskRepository : IPageTaskRepository
+	{
+		private readonly List<PageTask> _tasks = new List<PageTask>();
+
+		public void AddWatchTask(string uploadId, string pageId, string userId, Action onSuccess, Action<PageTask> onFailure, string documentName)
+		{
+
+			_tasks.Add(new PageTask(uploadId, pageId, userId, documentName)
+			{
+				OnSuccess = onSuccess,
+				OnFailure = onFailure
+			});
+		}
+
+		public IEnumerable<PageTask> GetActiveTasks()
+		{
+			// Active means checked in, check-out failed, or received from client.
+			return _tasks.Where(t =>
+				t.Status == UploadTaskStatusCode.CheckedIn
+				|| t.Status == UploadTaskStatusCode.CheckOutFailed
+				|| t.Status == UploadTaskStatusCode.ReceivedFromClient
+				);
+		}
+
+		public PageTask GetTask(string id)
+		{
+			// When an upload id was added twice, the first entry wins.
+			return _tasks.FirstOrDefault(t => t.UploadId == id);
+		}
+
+		public void CleanOlderThan(TimeSpan fromDays)
+		{
+			// Only tasks strictly older than the span are removed. One exactly at the limit stays.
+			_tasks.RemoveAll(t => DateTime.UtcNow - t.LastUpdated > fromDays);
+		}
+
+		public IQueryable<PageTask> GetTasks()
+		{
+			return _tasks.AsQueryable();
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using Autofac;
+using WelroMex.Injection.Aggregated;
+
+namespace WelroMex.Injection
+{
+    public class AggregatedModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            // One set of injected members per web request, shared by every controller that uses
+            // them in that request.
+            builder.RegisterType<AppPageControllerBaseInjectedMembers>().InstancePerRequest();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using Autofac;
+using WelroMex.New_Core.Interfaces.Types;
+using WelroMex.New_Core.Types;
+
+namespace WelroMex.Injection.Legacy
+{
+    /// <summary>
+    ///     Supplies legacy helpers as Autofac dependencies
+    /// </summary>
+    public class LegacyHelpersModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            // One LegacyEncryptionHelper instance serves every IEnumerable resolve of
+            // IEncryptionHelper in the container.
+            builder.RegisterType<LegacyEncryptionHelper>().As<IEncryptionHelper>().SingleInstance();
+        }
+    }
+}

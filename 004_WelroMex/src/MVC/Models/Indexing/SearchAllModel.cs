@@ -1,0 +1,7 @@
+namespace WelroMex.MVC.Models.Indexing
+{
+    public class SearchAllModel
+    {
+        public string Term { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System.IO.Abstractions;
+
+namespace WelroMex.MVC.Pages.Forms.Models
+{
+	public class GetAttachmentResponse
+	{
+		public string Name { get; }
+		public FileInfoBase File { get; }
+
+		public GetAttachmentResponse(string name, FileInfoBase file)
+		{
+			Name = name;
+			File = file;
+		}
+	}
+}

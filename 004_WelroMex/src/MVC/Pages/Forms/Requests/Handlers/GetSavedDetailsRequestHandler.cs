@@ -1,0 +1,82 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Web.Mvc;
+using PriraTor.WebApps.Administration.Pages;
+using PriraTor.WebApps.Administration.Pages.Forms;
+using PriraTor.WebApps.Forms.Sessions.Queries;
+using WelroMex.API.Pages.Forms.CustomFormMessages.Models;
+using WelroMex.MVC.Controllers;
+using WelroMex.MVC.Models.Shared.Page;
+using WelroMex.MVC.Pages.Forms.Models;
+using MediatR;
+
+namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
+{
+    public class GetSavedDetailsRequestHandler : IRequestHandler<GetSavedDetailsRequest, SavedModel>
+    {
+        private readonly IPageLocator<IFormsPage> _pageLocator;
+        private readonly IMediator _mediator;
+        private readonly UrlHelper _urlHelper;
+
+        public GetSavedDetailsRequestHandler(IPageLocator<IFormsPage> pageLocator, IMediator mediator, UrlHelper urlHelper)
+        {
+            _pageLocator = pageLocator;
+            _mediator = mediator;
+            _urlHelper = urlHelper;
+        }
+
+        public async Task<SavedModel> Handle(GetSavedDetailsRequest request, CancellationToken cancellationToken)
+        {
+            var page = getPage(request);
+            Guid savedId;
+            if (!Guid.TryParse(request.SavedId, out savedId))
+                return new SavedModel
+                {
+                    Page = createPageModel(page),
+                    IsEmbedded = page is ILinkedFormsPage,
+                };
+
+            var token = await getToken(page, savedId);
+
+            if (token == null) throw new InvalidOperationException($"Token for form could not be found");
+            
+            var saved = new SavedModel
+            {
+                Page = createPageModel(page),
+                Token = token,
+                IsEmbedded = page is ILinkedFormsPage,
+                CssUrl = _urlHelper.Action(nameof(DFAController.GenerateCss), "DFA", new {id = page.Id}),
+            };
+
+            var getSaveMessage = await _mediator.Send(new GetSaveMessageRequest(
+                page.GetBasePage().Id,
+                token:token,
+                savedId:savedId
+            ), cancellationToken);
+
+            if (getSaveMessage.HasMessage) saved.HasTemplate = getSaveMessage.HasMessage;
+            saved.TemplateContent = getSaveMessage.Content;
+            return saved;
+        }
+
+        private Task<string> getToken(IFormsPage page, Guid savedId)
+        {
+            return _mediator.Send(new TokenForFormQuery(savedId));
+        }
+
+        private PageModel createPageModel(IFormsPage page)
+        {
+            return new PageModel
+            {
+                Id = page.Id,
+                Name = page.Name,
+            };
+        }
+
+        private IFormsPage getPage(GetSavedDetailsRequest request)
+        {
+            return _pageLocator.GetPage(request.FormId);
+        }
+    }
+}

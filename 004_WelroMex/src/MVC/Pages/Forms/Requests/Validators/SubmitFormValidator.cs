@@ -1,0 +1,20 @@
+using FluentValidation;
+
+namespace WelroMex.MVC.Pages.Forms.Requests.Validators
+{
+    public class SubmitFormValidator : AbstractValidator<SubmitFormRequest>
+    {
+        public SubmitFormValidator()
+        {
+            RuleFor(c => c.PageId)
+                .NotEmpty()
+                .WithSeverity(Severity.Error)
+                .WithMessage("Provided PageId is null or empty");
+
+            RuleFor(c => c.SessionId)
+                .Must(s => s == null || !string.IsNullOrWhiteSpace(s))
+                .WithSeverity(Severity.Error)
+                .WithMessage("SessionId Must be null, or have a non-empty value");
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using System.IO;
+using System.IO.Abstractions;
+using System.Threading;
+using System.Threading.Tasks;
+using MediatR;
+
+namespace WelroMex.MVC.Partial.Requests
+{
+    public class GetCustomCssRequestHandler : IRequestHandler<GetCustomCssRequest, GetCustomCssResponse>
+    {
+        /// <summary>
+        /// This app-relative path is passed to the file system as it is.
+        /// </summary>
+        private const string CustomPath = "~/App_Data/Customisation/custom.css";
+        private readonly IFileSystem _filesystem;
+        
+        public GetCustomCssRequestHandler(IFileSystem filesystem)
+        {
+            _filesystem = filesystem;
+        }
+       
+        /// <summary>
+        /// Nothing is awaited, so the method finishes synchronously.
+        /// </summary>
+        public async Task<GetCustomCssResponse> Handle(GetCustomCssRequest request, CancellationToken cancellationToken)
+        {
+            if (_filesystem.File.Exists(CustomPath))
+            {
+                var result = new GetCustomCssResponse
+                {
+                    Data = _filesystem.FileStream.Create(CustomPath, FileMode.Open, FileAccess.Read),
+                    ContentType = "text/css"
+                };
+
+                return result;
+            }
+
+            // When the stylesheet is missing the response has no Data and Exists is false.
+            return new GetCustomCssResponse(false);
+        }
+    }
+}

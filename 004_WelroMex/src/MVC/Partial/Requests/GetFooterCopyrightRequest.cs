@@ -1,0 +1,8 @@
+using MediatR;
+
+namespace WelroMex.MVC.Partial.Requests
+{
+    public class GetFooterCopyrightRequest : IRequest<string>
+    {
+    }
+}

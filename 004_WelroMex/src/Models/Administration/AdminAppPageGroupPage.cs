@@ -1,0 +1,29 @@
+using WelroMex.Models.Settings.AppPages;
+
+namespace WelroMex.Models.Administration
+{
+    public class AdminAppPageGroupPage
+    {
+        public string Name { get; set; }
+
+        public string Identifier { get; set; }
+
+        public string Type { get; set; }
+
+        public AdminAppPageGroupPage(IAppPage appPage)
+        {
+            this.Name = appPage.Name;
+            this.Identifier = appPage.Id;
+            // Stores the PageType enum name; Enum.GetName returns null for a value that is not
+            // defined.
+            this.Type = System.Enum.GetName(typeof(New_Core.Types.PageType), appPage.PageType);
+        }
+
+        /// <summary>
+        /// Leaves every value null for callers that fill the page in later.
+        /// </summary>
+        public AdminAppPageGroupPage()
+        {
+        }
+    }
+}

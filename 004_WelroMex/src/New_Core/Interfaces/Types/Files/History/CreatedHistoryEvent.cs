@@ -1,0 +1,10 @@
+namespace WelroMex.New_Core.Interfaces.Types.Files.History
+{
+    internal class CreatedHistoryEvent
+    {
+        private CreatedHistoryEvent() { }
+        public string Id => "created";
+        public string Name => "Created";
+        public static CreatedHistoryEvent Instance { get; } = new CreatedHistoryEvent();
+    }
+}

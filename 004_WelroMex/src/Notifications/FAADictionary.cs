@@ -1,0 +1,14 @@
+using WelroMex.Models.Settings.AppPages;
+
+namespace WelroMex.Notifications
+{
+    internal class FAADictionary : NotificationTemplateDictionary
+    {
+        public FAADictionary(FAAPage approvalsPageBase)
+        {
+            // PageName is read each time the placeholder is resolved, not when the dictionary is
+            // built.
+            Add("pageName", () => approvalsPageBase.PageName);
+        }
+    }
+}

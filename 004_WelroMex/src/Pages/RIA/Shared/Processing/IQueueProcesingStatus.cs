@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace WelroMex.Pages.RIA.Shared.Processing
+{
+    internal interface IQueueProcesingStatus
+    {
+        IReadOnlyDictionary<string, IItemProcessingStatus> Items { get; }
+    }
+}

@@ -1,0 +1,16 @@
+using PriraTor.WebApps.Administration.Fields.Integration;
+
+namespace WelroMex.Shared.Fields.Results
+{
+	/// <summary>
+	/// Value becomes the item value and DisplayName its "display" attribute, even when null.
+	/// </summary>
+	public sealed class ConnectorSearchFieldResult : BaseFieldResult<ConnectorSearchField>
+	{
+		public ConnectorSearchFieldResult(ConnectorSearchField field) : base(field)
+		{ }
+
+		public string? Value { get; internal set; }
+		public string? DisplayName { get; internal set; }
+	}
+}

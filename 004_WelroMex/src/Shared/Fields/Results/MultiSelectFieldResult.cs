@@ -1,0 +1,18 @@
+using PriraTor.WebApps.Administration.Fields;
+
+namespace WelroMex.Shared.Fields.Results
+{
+	/// <summary>
+	/// Must be built from a MultipleSelect custom field; each selection becomes a "value" child.
+	/// </summary>
+	public sealed class MultiSelectFieldResult : CustomFieldResultBase
+	{
+		public MultiSelectFieldResult(CustomField field) : base(field)
+		{
+		}
+
+		public override FieldTypes? Type => FieldTypes.MultipleSelect;
+
+		public string[]? Values { get; internal set; }
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace WelroMex
+{
+    [AttributeUsage(System.AttributeTargets.Method)]
+    public class SkipLicenseAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using WelroMex.WebAPI.Models.Account;
+using MediatR;
+
+namespace WelroMex.WebAPI.Commands.Account {
+  public class GetCurrentUserQuery : IRequest<UserModel> { }
+}
