@@ -10,7 +10,7 @@ using WelroMex.WebAPI.Core;
 
 namespace WelroMex.Injection
 {
-    public class ApiModule : Module
+    public class ApiModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {

@@ -11,7 +11,7 @@ using System.Reflection;
 
 namespace WelroMex.Injection
 {
-    public class DfaPageModule : Module
+    public class DfaPageModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {

@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace WelroMex.Injection
 {
-    public class MediatorModule : Module
+    public class MediatorModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {

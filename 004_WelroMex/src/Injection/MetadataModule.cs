@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace WelroMex.Injection
 {
-    public class MetadataModule : Module
+    public class MetadataModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {

@@ -8,7 +8,7 @@ using WelroMex.WebAPI.Core;
 
 namespace WelroMex.Injection
 {
-    public class WebAPIModule : Module
+    public class WebAPIModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {

@@ -7,7 +7,7 @@ namespace WelroMex.Injection.Legacy
     /// <summary>
     ///     Supplies legacy helpers as Autofac dependencies
     /// </summary>
-    public class LegacyHelpersModule : Module
+    public class LegacyHelpersModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {

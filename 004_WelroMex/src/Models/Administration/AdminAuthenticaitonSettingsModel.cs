@@ -1,4 +1,4 @@
-using WelroMex.Helpers;
+using static WelroMex.Helpers;
 
 namespace WelroMex.Models.Administration
 {

@@ -1,4 +1,4 @@
-using WelroMex.Helpers;
+using static WelroMex.Helpers;
 using WelroMex.Models.Settings.AppPages;
 using WelroMex.Models.Settings.Fields;
 using WelroMex.Models.Shared;

@@ -1,5 +1,5 @@
 using System.Web;
-using WelroMex.Helpers;
+using static WelroMex.Helpers;
 using WelroMex.Models.Settings.AppPages;
 using WelroMex.Models.Settings.Fields;
 

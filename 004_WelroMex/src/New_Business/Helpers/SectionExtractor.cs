@@ -3,7 +3,7 @@ namespace WelroMex.New_Business.Helpers
     using global::System.Collections.Generic;
     using global::System.Linq;
 
-    using Models.Settings.AppPages.DFAPage;
+    using static Models.Settings.AppPages.DFAPage;
     using Models.Settings.Fields;
 
     /// <summary>

@@ -12,7 +12,6 @@ using MediatR;
 using Serilog;
 using Serilog.Core;
 using Swashbuckle.Swagger.Annotations;
-using Route = System.Web.Http.RouteAttribute;
 
 namespace WelroMex.API.Administration.AppPages
 {

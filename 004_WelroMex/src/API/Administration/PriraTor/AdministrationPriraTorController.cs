@@ -2,13 +2,13 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
-using WelroMex.API.Administration.PriraTor.Models;
-using WelroMex.API.Administration.PriraTor.Requests;
-using WelroMex.API.Administration.PriraTor.Requests.Handlers;
+using WelroMex.API.Administration.PriraTorServer.Models;
+using WelroMex.API.Administration.PriraTorServer.Requests;
+using WelroMex.API.Administration.PriraTorServer.Requests.Handlers;
 using MediatR;
 using Swashbuckle.Swagger.Annotations;
 
-namespace WelroMex.API.Administration.PriraTor
+namespace WelroMex.API.Administration.PriraTorServer
 {
     /// <summary>
     /// Administration Controller for PriraTor Server settings

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
 using WelroMex.API.Administration.Reporting.Models;
-using WelroMex.API.Administration.Reporting.Requests.GetReport;
+using static WelroMex.API.Administration.Reporting.Requests.GetReport;
 using MediatR;
 using Swashbuckle.Swagger.Annotations;
 

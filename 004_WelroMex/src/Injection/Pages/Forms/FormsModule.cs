@@ -43,7 +43,7 @@ namespace WelroMex.Injection.Pages.Forms;
 /// ResolvedParameter.ForNamed must match exactly, or resolution falls back to an unnamed
 /// registration or fails.
 /// </summary>
-public class FormsModule : Module
+public class FormsModule : Autofac.Module
 {
     /// <summary>
     /// Paths are app-relative and turned into physical paths through IPathResolverHelper when first

@@ -14,7 +14,7 @@ namespace WelroMex.MVC.Commands.Administration
 	{
 	}
 
-	public partial class MetricsQueryHandler : ICancellableAsyncRequestHandler<MetricsQuery,MetricsResponseModel>
+	public partial class MetricsQueryHandler : IRequestHandler<MetricsQuery,MetricsResponseModel>
 	{
 		private readonly MetricsReport _report;
 

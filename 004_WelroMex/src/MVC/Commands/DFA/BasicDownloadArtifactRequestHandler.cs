@@ -12,7 +12,7 @@ using PriraTor.WebApps.FileSource;
 
 namespace WelroMex.MVC.Commands.DFA
 {
-    public partial class BasicDownloadArtifactRequestHandler : ICancellableAsyncRequestHandler<DownloadArtifactRequest, IDownloadArtifactResponse>
+    public partial class BasicDownloadArtifactRequestHandler : IRequestHandler<DownloadArtifactRequest, IDownloadArtifactResponse>
     {
         private readonly IPageService _pageService;
         private readonly IFileSourceService _fileService;

@@ -15,7 +15,7 @@ namespace WelroMex.MVC.Commands.DFA
     {
     }
 
-    public class ListCommandHandler : ICancellableAsyncRequestHandler<ListCommand, ListModel>
+    public class ListCommandHandler : IRequestHandler<ListCommand, ListModel>
     {
         private readonly ILogger _logger;
         private readonly IMediator _mediator;

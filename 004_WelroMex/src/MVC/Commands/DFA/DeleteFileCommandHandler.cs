@@ -11,7 +11,7 @@ using MediatR;
 
 namespace WelroMex.MVC.Commands.DFA
 {
-    public class DeleteFileCommandHandler :ICancellableAsyncRequestHandler<DeleteFileCommand,bool>
+    public class DeleteFileCommandHandler :IRequestHandler<DeleteFileCommand,bool>
     {
         private readonly IPageService _pageService;
         private readonly EncodingHelper _encodingHelper;

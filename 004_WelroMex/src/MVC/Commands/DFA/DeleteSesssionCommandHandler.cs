@@ -2,7 +2,7 @@ using MediatR;
 
 namespace WelroMex.MVC.Commands.DFA
 {
-    public partial class DeleteSesssionCommandHandler : ICancellableAsyncRequestHandler<DeleteSessionCommand,bool>
+    public partial class DeleteSesssionCommandHandler : IRequestHandler<DeleteSessionCommand,bool>
     {
     }
 }

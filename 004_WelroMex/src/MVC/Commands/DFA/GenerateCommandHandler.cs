@@ -16,7 +16,7 @@ using WelroMex.Interfaces.Services;
 using WelroMex.Models.Settings.Fields;
 using WelroMex.WebAPI.Controllers;
 using AutoMapper;
-using WelroMex.Helpers;
+using static WelroMex.Helpers;
 using WelroMex.Models.Shared;
 using WelroMex.MVC.Models.Shared.Page;
 using WelroMex.Types.Helpers;
@@ -24,7 +24,7 @@ using PriraTor.IntegrationServices.Client;
 
 namespace WelroMex.MVC.Commands.DFA
 {
-    public class GenerateCommandHandler : ICancellableAsyncRequestHandler<GenerateCommand, GenerateModel>
+    public class GenerateCommandHandler : IRequestHandler<GenerateCommand, GenerateModel>
     {
         private readonly IMediator _mediator;
         private readonly IAppPageContext _context;

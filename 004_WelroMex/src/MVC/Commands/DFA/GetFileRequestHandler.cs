@@ -11,7 +11,7 @@ using WelroMex.Types.Helpers;
 
 namespace WelroMex.MVC.Commands.DFA
 {
-    public class GetFileRequestHandler : ICancellableAsyncRequestHandler<GetFileQuery, GetFileQueryResponse>
+    public class GetFileRequestHandler : IRequestHandler<GetFileQuery, GetFileQueryResponse>
     {
         private readonly IPageService _pageService;
         private EncodingHelper _encodingHelper;

@@ -34,7 +34,7 @@ namespace WelroMex.MVC.Commands.DFA
         }
     }
 
-    internal class ProcessCommandHandler : ICancellableAsyncRequestHandler<ProcessCommand, ProcessResult>
+    internal class ProcessCommandHandler : IRequestHandler<ProcessCommand, ProcessResult>
     {
         private readonly IMediator _mediator;
 

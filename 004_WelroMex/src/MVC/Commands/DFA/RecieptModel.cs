@@ -47,7 +47,7 @@ namespace WelroMex.MVC.Commands.DFA
     }
 
     
-    public class RecieptQueryHandler : ICancellableAsyncRequestHandler<RecieptQuery, RecieptModel>
+    public class RecieptQueryHandler : IRequestHandler<RecieptQuery, RecieptModel>
     {
         private IDFAPage _page;
 

@@ -31,7 +31,7 @@ namespace WelroMex.MVC.Commands.DFA
 		}
 	}
 
-	public class UploadFileCommandHandler : ICancellableAsyncRequestHandler<UploadFileCommand, UploadFileResponse>
+	public class UploadFileCommandHandler : IRequestHandler<UploadFileCommand, UploadFileResponse>
 	{
 		private readonly HttpRequestBase _request;
 		private readonly IMediator _mediator;

@@ -1,3 +1,4 @@
+using System.Threading;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -29,7 +30,7 @@ namespace WelroMex.MVC.Commands.RIA
     /// and sorting and paging are applied here in memory.
     /// </summary>
     [Metered]
-    public class ListMvcQueryHandler : IAsyncRequestHandler<ListMvcQuery, IndexingListModel>
+    public class ListMvcQueryHandler : IRequestHandler<ListMvcQuery, IndexingListModel>
     {
         private readonly IMediator _mediator;
         /// <summary>
@@ -54,7 +55,7 @@ namespace WelroMex.MVC.Commands.RIA
             _principal = principal;
         }
 
-        public async Task<IndexingListModel> Handle(ListMvcQuery message)
+        public async Task<IndexingListModel> Handle(ListMvcQuery message, CancellationToken cancellationToken)
         {
             _logger.Debug("Delegating to shared RIA command");
             // Only the page and queue go to the shared query. Order and page number are applied

@@ -25,7 +25,7 @@ namespace WelroMex.New_Business.Commands.Metadata
     /// values as a two-column table in a PDF. All work runs synchronously, and the cancellation
     /// token is never checked.
     /// </summary>
-    public class GeneratePdfCommandHandler : ICancellableAsyncRequestHandler<GeneratePdfCommand, IGeneratePdfResponse>
+    public class GeneratePdfCommandHandler : IRequestHandler<GeneratePdfCommand, IGeneratePdfResponse>
     {
         private ILogger _logger;
         private IAppPageContext _context;

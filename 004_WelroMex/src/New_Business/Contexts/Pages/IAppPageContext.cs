@@ -1,5 +1,5 @@
 using System.Net.Http;
-using WelroMex.Helpers;
+using static WelroMex.Helpers;
 using WelroMex.Models.Settings.AppPages;
 
 namespace WelroMex.New_Business.Contexts.Pages

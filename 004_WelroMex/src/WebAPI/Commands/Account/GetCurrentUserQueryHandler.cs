@@ -9,7 +9,7 @@ using MediatR;
 using Serilog;
 
 namespace WelroMex.WebAPI.Commands.Account {
-  public class GetCurrentUserQueryHandler : ICancellableAsyncRequestHandler<GetCurrentUserQuery, UserModel> {
+  public class GetCurrentUserQueryHandler : IRequestHandler<GetCurrentUserQuery, UserModel> {
     readonly IPrincipal _user;
     readonly ILogger _logger;
 

@@ -36,7 +36,7 @@ namespace WelroMex.WebAPI.Commands.Page
         }
     }
 
-    public class GetPagesQueryHandler : ICancellableAsyncRequestHandler<GetPagesQuery, GetPagesResponseModel>
+    public class GetPagesQueryHandler : IRequestHandler<GetPagesQuery, GetPagesResponseModel>
     {
         private readonly IPageService _pageService;
         private readonly IConfigurationProvider _configuration;

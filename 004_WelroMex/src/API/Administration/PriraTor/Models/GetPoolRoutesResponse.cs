@@ -1,4 +1,4 @@
-namespace WelroMex.API.Administration.PriraTor.Models
+namespace WelroMex.API.Administration.PriraTorServer.Models
 {
     /// <summary>
     /// A pool, its member instances, and the routes available across them.

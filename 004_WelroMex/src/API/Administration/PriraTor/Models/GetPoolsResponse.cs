@@ -1,4 +1,4 @@
-namespace WelroMex.API.Administration.PriraTor.Models
+namespace WelroMex.API.Administration.PriraTorServer.Models
 {
     /// <summary>
     /// Instances holds each referenced server once, even when several pools share it.

@@ -1,6 +1,6 @@
 using System;
 
-namespace WelroMex.API.Administration.PriraTor.Models
+namespace WelroMex.API.Administration.PriraTorServer.Models
 {
     /// <summary>
     /// A server instance as shown to administrators.

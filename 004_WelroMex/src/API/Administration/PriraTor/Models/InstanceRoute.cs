@@ -1,6 +1,6 @@
 using System;
 
-namespace WelroMex.API.Administration.PriraTor.Models
+namespace WelroMex.API.Administration.PriraTorServer.Models
 {
     /// <summary>
     /// Pairs a route id with the instance that exposes it.

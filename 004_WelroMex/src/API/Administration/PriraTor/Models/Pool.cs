@@ -1,6 +1,6 @@
 using System;
 
-namespace WelroMex.API.Administration.PriraTor.Models
+namespace WelroMex.API.Administration.PriraTorServer.Models
 {
     /// <summary>
     /// Members holds instance ids; each should match an Instance.Id.

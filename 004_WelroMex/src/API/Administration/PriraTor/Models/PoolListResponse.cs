@@ -1,6 +1,6 @@
 using System.Web;
 
-namespace WelroMex.API.Administration.PriraTor.Models
+namespace WelroMex.API.Administration.PriraTorServer.Models
 {
     /// <summary>
     /// Holds the same two lists as GetPoolsResponse.

@@ -1,4 +1,4 @@
-namespace WelroMex.API.Administration.PriraTor.Models
+namespace WelroMex.API.Administration.PriraTorServer.Models
 {
     /// <summary>
     /// A named route together with the instances that carry it.

@@ -1,6 +1,6 @@
 using System.Web;
 
-namespace WelroMex.API.Administration.PriraTor.Models
+namespace WelroMex.API.Administration.PriraTorServer.Models
 {
     /// <summary>
     /// An address and key supplied for a connection test.

@@ -1,6 +1,6 @@
 using System.Web;
 
-namespace WelroMex.API.Administration.PriraTor.Models
+namespace WelroMex.API.Administration.PriraTorServer.Models
 {
     /// <summary>
     /// Reason is set only when IsSuccess is false.

@@ -1,6 +1,6 @@
 using System.Web;
 
-namespace WelroMex.API.Administration.PriraTor.Models
+namespace WelroMex.API.Administration.PriraTorServer.Models
 {
     /// <summary>
     /// Id is the hyphenated string form of the server's route Guid.

@@ -1,6 +1,6 @@
 using System.Web;
 
-namespace WelroMex.API.Administration.PriraTor.Models
+namespace WelroMex.API.Administration.PriraTorServer.Models
 {
     /// <summary>
     /// Editable fields of an instance; the id comes separately with the request.

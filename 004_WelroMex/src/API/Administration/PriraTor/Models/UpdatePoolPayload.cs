@@ -1,6 +1,6 @@
 using System;
 
-namespace WelroMex.API.Administration.PriraTor.Models
+namespace WelroMex.API.Administration.PriraTorServer.Models
 {
     /// <summary>
     /// Editable pool fields; Members lists instance ids.

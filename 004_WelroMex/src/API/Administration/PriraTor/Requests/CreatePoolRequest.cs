@@ -1,7 +1,7 @@
-using WelroMex.API.Administration.PriraTor.Models;
+using WelroMex.API.Administration.PriraTorServer.Models;
 using MediatR;
 
-namespace WelroMex.API.Administration.PriraTor.Requests
+namespace WelroMex.API.Administration.PriraTorServer.Requests
 {
     /// <summary>
     /// Carries the pool payload to its handler; the new pool is returned as a Pool.

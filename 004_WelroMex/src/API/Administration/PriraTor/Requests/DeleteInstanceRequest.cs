@@ -1,7 +1,7 @@
 using System;
 using MediatR;
 
-namespace WelroMex.API.Administration.PriraTor.Requests
+namespace WelroMex.API.Administration.PriraTorServer.Requests
 {
     /// <summary>
     /// Returns MediatR's Unit explicitly, which in MediatR is equivalent to the plain IRequest used

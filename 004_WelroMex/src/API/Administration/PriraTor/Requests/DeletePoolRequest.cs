@@ -1,7 +1,7 @@
 using System;
 using MediatR;
 
-namespace WelroMex.API.Administration.PriraTor.Requests
+namespace WelroMex.API.Administration.PriraTorServer.Requests
 {
     /// <summary>
     /// Plain IRequest means the handler yields no value; callers only learn success or failure.

@@ -1,7 +1,7 @@
 using System;
 using MediatR;
 
-namespace WelroMex.API.Administration.PriraTor.Requests
+namespace WelroMex.API.Administration.PriraTorServer.Requests
 {
     /// <summary>
     /// Immutable: the id is fixed at construction, so a request cannot be retargeted after

@@ -1,7 +1,7 @@
 using System;
 using MediatR;
 
-namespace WelroMex.API.Administration.PriraTor.Requests
+namespace WelroMex.API.Administration.PriraTorServer.Requests
 {
     /// <summary>
     /// Id is not validated here; Guid.Empty passes through to the handler unchanged.

@@ -1,8 +1,8 @@
 using System;
-using WelroMex.API.Administration.PriraTor.Models;
+using WelroMex.API.Administration.PriraTorServer.Models;
 using MediatR;
 
-namespace WelroMex.API.Administration.PriraTor.Requests
+namespace WelroMex.API.Administration.PriraTorServer.Requests
 {
     /// <summary>
     /// The handler answers with an Instance model; the request carries only the id to look up.

@@ -1,7 +1,7 @@
-using WelroMex.API.Administration.PriraTor.Models;
+using WelroMex.API.Administration.PriraTorServer.Models;
 using MediatR;
 
-namespace WelroMex.API.Administration.PriraTor.Requests
+namespace WelroMex.API.Administration.PriraTorServer.Requests
 {
     /// <summary>
     /// Pairs the target id from the route with the new field values from the body.

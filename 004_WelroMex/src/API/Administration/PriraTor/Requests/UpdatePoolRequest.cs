@@ -1,7 +1,7 @@
-using WelroMex.API.Administration.PriraTor.Models;
+using WelroMex.API.Administration.PriraTorServer.Models;
 using MediatR;
 
-namespace WelroMex.API.Administration.PriraTor.Requests
+namespace WelroMex.API.Administration.PriraTorServer.Requests
 {
     /// <summary>
     /// Pairs the pool id from the route with the new pool settings from the body.

@@ -40,7 +40,7 @@ namespace WelroMex.New_Business.Commands.Account.Templates
     }
 
     // ReSharper disable once ClassNeverInstantiated.Global
-    internal class SaveTemplateCommandHandler:ICancellableAsyncRequestHandler<SaveTemplateCommand>
+    internal class SaveTemplateCommandHandler:AsyncRequestHandler<SaveTemplateCommand>
     {
         private readonly IPrincipal _user;
         private readonly IMediator _mediator;
@@ -55,7 +55,7 @@ namespace WelroMex.New_Business.Commands.Account.Templates
             _pageContext = pageContext;
         }
 
-        public async Task Handle(SaveTemplateCommand message, CancellationToken cancellationToken)
+        protected override async Task Handle(SaveTemplateCommand message, CancellationToken cancellationToken)
         {
             var template = GetTemplate(message.TemplateId);
 

@@ -28,7 +28,7 @@ namespace WelroMex.New_Business.Commands.Form.Templates {
     /// Writes the template as template.xml in a folder named by its Id under
     /// App_Data/DFA/Templates, then returns the same instance.
     /// </summary>
-    class SaveFormTemplateCommandHandler : ICancellableAsyncRequestHandler<SaveFormTemplateCommand, FormTemplate> {
+    class SaveFormTemplateCommandHandler : IRequestHandler<SaveFormTemplateCommand, FormTemplate> {
         public Task<FormTemplate> Handle(SaveFormTemplateCommand message, CancellationToken cancellationToken) {
 
             // A template without an Id gets a 32-character hex Guid with no hyphens, which also

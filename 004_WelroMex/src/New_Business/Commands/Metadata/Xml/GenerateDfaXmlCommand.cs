@@ -43,7 +43,7 @@ namespace WelroMex.New_Business.Commands.Metadata.Xml {
     /// Builds an EWA-File document whose children always appear in this order: FileInfo, then
     /// metadata, then History.
     /// </summary>
-    public class GenerateXmlCommandHandler : ICancellableAsyncRequestHandler<GenerateDfaXmlCommand, IGenerateDfaXmlResponse> {
+    public class GenerateXmlCommandHandler : IRequestHandler<GenerateDfaXmlCommand, IGenerateDfaXmlResponse> {
         private class GenerateDfaXmlResponse : IGenerateDfaXmlResponse {
             private readonly XDocument _document;
 

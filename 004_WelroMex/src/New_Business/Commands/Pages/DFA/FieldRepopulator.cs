@@ -2,7 +2,7 @@ using WelroMex.New_Business.Metadata.Values;
 using WelroMex.New_Business.Types.File.Directory;
 using WelroMex.Models.Shared;
 using WelroMex.Models.Settings.Fields;
-using WelroMex.Helpers;
+using static WelroMex.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,7 +9,7 @@ using WelroMex.New_Business.Metadata.Xml;
 
 namespace WelroMex.New_Business.Commands.Pages.DFA
 {
-    public class GenerateCommandHandler : MediatR.ICancellableAsyncRequestHandler<GenerateCommand, GenerateResponse>
+    public class GenerateCommandHandler : MediatR.IRequestHandler<GenerateCommand, GenerateResponse>
     {
         private readonly WelroMex.Interfaces.Services.IPageService _pageService;
         private readonly Serilog.ILogger _logger;

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using PriraTor.WebApps.Core.Metadata;
-using WelroMex.Helpers;
+using static WelroMex.Helpers;
 using WelroMex.Models.Settings.AppPages;
 using WelroMex.Models.Settings.Fields;
 using WelroMex.Models.Shared;

@@ -19,7 +19,7 @@ using Serilog;
 
 namespace WelroMex.New_Business.Commands.Pages.DFA
 {
-    public partial class ProcessCommandHandler : ICancellableAsyncRequestHandler<ProcessCommand,ProcessResult>
+    public partial class ProcessCommandHandler : IRequestHandler<ProcessCommand,ProcessResult>
     {
         private readonly IPageService _pageService;
         private readonly IProcessCommandContext _context;

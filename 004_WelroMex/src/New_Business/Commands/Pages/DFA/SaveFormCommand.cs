@@ -53,7 +53,7 @@ namespace WelroMex.New_Business.Commands.Pages.DFA
         }
     }
 
-    public class SaveFormCommandHandler : ICancellableAsyncRequestHandler<SaveFormCommand, SaveFormResponse>
+    public class SaveFormCommandHandler : IRequestHandler<SaveFormCommand, SaveFormResponse>
     {
         private readonly ILogger _logger;
         private readonly MetadataXmlSerializerProxy.Factory _metadataFactory;

@@ -1,3 +1,4 @@
+using System.Threading;
 using System;
 using System.Linq;
 using System.Security.Principal;
@@ -46,7 +47,7 @@ namespace WelroMex.New_Business.Commands.Pages.RIA
     }
 
     [Metered]
-    public class ListQueryHandler : IAsyncRequestHandler<ListQuery, ListResult>
+    public class ListQueryHandler : IRequestHandler<ListQuery, ListResult>
     {
         private const int PagedWidth = 50;
 
@@ -63,7 +64,7 @@ namespace WelroMex.New_Business.Commands.Pages.RIA
             _pageService = pageService;
         }
 
-        public async Task<ListResult> Handle(ListQuery message)
+        public async Task<ListResult> Handle(ListQuery message, CancellationToken cancellationToken)
         {
             var page = await GetPage(message) as RIAPage;
 

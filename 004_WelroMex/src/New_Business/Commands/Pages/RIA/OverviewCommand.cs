@@ -1,3 +1,4 @@
+using System.Threading;
 using System;
 using System.Linq;
 using System.Security.Principal;
@@ -46,7 +47,7 @@ namespace WelroMex.New_Business.Commands.Pages.RIA
     }
 
     [Metered]
-    public class OverviewQueryHandler : IAsyncRequestHandler<OverviewQuery, OverviewResult>
+    public class OverviewQueryHandler : IRequestHandler<OverviewQuery, OverviewResult>
     {
         private readonly ILogger _logger;
         private readonly IPageService _pageService;
@@ -61,7 +62,7 @@ namespace WelroMex.New_Business.Commands.Pages.RIA
             _indexPageService = indexPageService;
         }
 
-        public async Task<OverviewResult> Handle(OverviewQuery message)
+        public async Task<OverviewResult> Handle(OverviewQuery message, CancellationToken cancellationToken)
         {
             var page = await GetPage(message) as RIAPage;
 

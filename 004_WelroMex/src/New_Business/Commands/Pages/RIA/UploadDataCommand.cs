@@ -39,7 +39,7 @@ namespace WelroMex.New_Business.Commands.Pages.RIA
     }
         
     // ReSharper disable once UnusedMember.Global
-    public class PostUploadDataCommandHandler : ICancellableAsyncRequestHandler<PostUploadDataCommand, UploadDataResponse>
+    public class PostUploadDataCommandHandler : IRequestHandler<PostUploadDataCommand, UploadDataResponse>
     {
         private readonly IQueueUploadService _uploadQueueService;
         private readonly IPageService _pageService;

@@ -1,5 +1,5 @@
 using PriraTor.WebApps.Core.Metadata;
-using WelroMex.Helpers;
+using static WelroMex.Helpers;
 using WelroMex.Models.Settings.AppPages;
 using WelroMex.New_Business.Commands.Form;
 using WelroMex.New_Business.Forms.Fields.Results;

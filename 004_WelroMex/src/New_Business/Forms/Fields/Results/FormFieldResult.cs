@@ -1,7 +1,7 @@
 using System;
 using WelroMex.Models;
 using WelroMex.Models.Settings.Fields;
-using WelroMex.Helpers;
+using static WelroMex.Helpers;
 
 namespace WelroMex.New_Business.Forms.Fields.Results
 {

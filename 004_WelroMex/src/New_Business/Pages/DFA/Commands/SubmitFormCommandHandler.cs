@@ -27,7 +27,7 @@ namespace WelroMex.New_Business.Pages.DFA.Commands
     /// Holds per-submission state in fields, so one instance serves a single command. Dispose
     /// releases the bundle built during Handle.
     /// </summary>
-    public class SubmitFormCommandHandler : ICancellableAsyncRequestHandler<SubmitFormCommand, SubmitFormResponse>, IDisposable
+    public class SubmitFormCommandHandler : IRequestHandler<SubmitFormCommand, SubmitFormResponse>, IDisposable
     {
         private readonly ILogger                                _logger;
         private readonly IMediator                              _mediator;

@@ -16,7 +16,7 @@ using MediatR;
 using Serilog;
 
 namespace WelroMex.WebAPI.Commands.Account.Templates {
-  public class CreatePageTemplateRequestHandler : ICancellableAsyncRequestHandler<CreatePageTemplateRequestModel, CreatePageTemplateResponseModel> {
+  public class CreatePageTemplateRequestHandler : IRequestHandler<CreatePageTemplateRequestModel, CreatePageTemplateResponseModel> {
     readonly ILogger _logger;
     readonly IPrincipal _user;
     readonly IMediator _mediator;

@@ -9,14 +9,14 @@ using WelroMex.New_Business.Types.Form.Template;
 using MediatR;
 
 namespace WelroMex.WebAPI.Commands.Account.Templates {
-  public class DeleteTemplateCommandHandler : ICancellableAsyncRequestHandler<DeleteTemplateCommand> {
+  public class DeleteTemplateCommandHandler : AsyncRequestHandler<DeleteTemplateCommand> {
     readonly IPrincipal _user;
 
     public DeleteTemplateCommandHandler(IPrincipal user) {
       _user = user;
     }
 
-    public Task Handle(DeleteTemplateCommand message, CancellationToken cancellationToken) {
+    protected override Task Handle(DeleteTemplateCommand message, CancellationToken cancellationToken) {
       var templateDirectory = Path.GetFullPath(HostingEnvironment.MapPath("~/App_Data/DFA/Templates"))
         .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
       var templatePath = Path.GetFullPath(

@@ -17,7 +17,7 @@ namespace WelroMex.WebAPI.Commands.Account.Templates
     /// Lists the current user's saved form templates, grouped under every IDFAPage returned by the
     /// page service.
     /// </summary>
-    public class GetTemplatesQueryHandler : ICancellableAsyncRequestHandler<GetTemplatesQuery, PageTemplatesModel[]>
+    public class GetTemplatesQueryHandler : IRequestHandler<GetTemplatesQuery, PageTemplatesModel[]>
     {
         private readonly IPageService _pageService;
         private readonly IPrincipal _user;

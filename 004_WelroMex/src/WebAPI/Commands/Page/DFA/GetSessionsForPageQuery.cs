@@ -26,7 +26,7 @@ namespace WelroMex.WebAPI.Commands.Page.DFA
     /// <summary>
     /// Returns only the calling user's sessions for one DFA page.
     /// </summary>
-    public class GetSessionsForPageQueryHandler : ICancellableAsyncRequestHandler<GetSessionsForPageQuery, DFASessionModel[]>
+    public class GetSessionsForPageQueryHandler : IRequestHandler<GetSessionsForPageQuery, DFASessionModel[]>
     {
         private readonly IPageService _pageService;
         private readonly IDFAService _dfaService;

@@ -9,7 +9,7 @@ using MediatR;
 
 namespace WelroMex.WebAPI.Commands.Pages.DFA {
   public partial class CreateTemplateForPageCommandHandler
-    : ICancellableAsyncRequestHandler<CreateTemplateForPageCommand, PageTemplateModel> {
+    : IRequestHandler<CreateTemplateForPageCommand, PageTemplateModel> {
 
     IMediator _mediator;
 

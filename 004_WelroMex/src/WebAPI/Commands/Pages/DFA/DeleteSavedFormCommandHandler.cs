@@ -13,7 +13,7 @@ using WelroMex.New_Business.Services.Page;
 using MediatR;
 
 namespace WelroMex.WebAPI.Commands.Pages.DFA {
-  public class DeleteSavedFormCommandHandler : ICancellableAsyncRequestHandler<DeleteSavedFormCommand> {
+  public class DeleteSavedFormCommandHandler : AsyncRequestHandler<DeleteSavedFormCommand> {
     readonly IDFAService _dfaService;
     readonly Interfaces.Services.IPageService _pageService;
     readonly IPrincipal _user;
@@ -34,7 +34,7 @@ namespace WelroMex.WebAPI.Commands.Pages.DFA {
       _pathHelper = pathHelper;
     }
 
-    public Task Handle(DeleteSavedFormCommand message, CancellationToken cancellationToken) {
+    protected override Task Handle(DeleteSavedFormCommand message, CancellationToken cancellationToken) {
       var page = GetPage(message.PageId);
       var form = GetForm(message.SavedId, page);
       DeleteForm(page, form);

@@ -9,7 +9,7 @@ using MediatR;
 using Serilog;
 
 namespace WelroMex.WebAPI.Commands.Pages.DFA {
-  public class DeleteTemplateForDfaPageCommandHandler : ICancellableAsyncRequestHandler<DeleteTemplateForDfaPageCommand> {
+  public class DeleteTemplateForDfaPageCommandHandler : AsyncRequestHandler<DeleteTemplateForDfaPageCommand> {
     readonly IMediator _mediator;
     readonly ILogger _logger;
 
@@ -18,7 +18,7 @@ namespace WelroMex.WebAPI.Commands.Pages.DFA {
       _logger = logger;
     }
 
-    public async Task Handle(DeleteTemplateForDfaPageCommand message, CancellationToken cancellationToken) {
+    protected override async Task Handle(DeleteTemplateForDfaPageCommand message, CancellationToken cancellationToken) {
       _logger.Debug("Wrapping API request into domain request");
       var command = new DeleteTemplateCommand(message.PageId, message.TemplateId);
       await _mediator.Send(command, cancellationToken);

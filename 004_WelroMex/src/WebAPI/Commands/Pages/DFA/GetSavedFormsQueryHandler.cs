@@ -12,7 +12,7 @@ using WelroMex.New_Business.Services.Page;
 using MediatR;
 
 namespace WelroMex.WebAPI.Commands.Pages.DFA {
-  public class GetSavedFormsQueryHandler : ICancellableAsyncRequestHandler<GetSavedFormsQuery, SavedFormModel[]> {
+  public class GetSavedFormsQueryHandler : IRequestHandler<GetSavedFormsQuery, SavedFormModel[]> {
     readonly IDFAService _dfaService;
     readonly IPrincipal _user;
     readonly IMapper _mapper;

@@ -15,7 +15,7 @@ using Serilog;
 
 namespace WelroMex.WebAPI.Commands.Pages.DFA {
   public class GetTemplatesForDfaPageQueryHandler
-    : ICancellableAsyncRequestHandler<GetTemplatesForDfaPageQuery, ApiResponseBase<PageTemplateModel[]>> {
+    : IRequestHandler<GetTemplatesForDfaPageQuery, ApiResponseBase<PageTemplateModel[]>> {
     readonly Interfaces.Services.IPageService _pageService;
     readonly IPrincipal _user;
     readonly IMapper _mapper;

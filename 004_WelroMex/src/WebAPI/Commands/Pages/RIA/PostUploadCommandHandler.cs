@@ -11,7 +11,7 @@ using WelroMex.WebAPI.Models.Pages.RIA.Response;
 using Serilog;
 
 namespace WelroMex.WebAPI.Commands.Pages.RIA {
-  class PostUploadCommandHandler : ICancellableAsyncRequestHandler<PostCreateUploadCommand, PostCreateUploadResponseModel> {
+  class PostUploadCommandHandler : IRequestHandler<PostCreateUploadCommand, PostCreateUploadResponseModel> {
     readonly IQueueUploadService _uploadQueueService;
     readonly Interfaces.Services.IPageService _pageService;
     readonly IIndexingPageProxyFactory _indexProxyFactory;

@@ -1,16 +1,16 @@
 using AutoMapper;
 using PriraTor.WebApps.Administration.Infrastructure.Models;
-using WelroMex.API.Administration.PriraTor.Models;
+using WelroMex.API.Administration.PriraTorServer.Models;
 using MediatR;
 using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace WelroMex.API.Administration.PriraTor.Requests.Handlers
+namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
 {
 
-    public class CreatePoolRequestHandler : IRequestHandler<CreatePoolRequest, WelroMex.API.Administration.PriraTor.Models.Pool>
+    public class CreatePoolRequestHandler : IRequestHandler<CreatePoolRequest, WelroMex.API.Administration.PriraTorServer.Models.Pool>
     {
         private static readonly IMapper Mapper = createMapper();
 
@@ -29,7 +29,7 @@ namespace WelroMex.API.Administration.PriraTor.Requests.Handlers
             _settings = settings;
         }
 
-        public async Task<WelroMex.API.Administration.PriraTor.Models.Pool> Handle(
+        public async Task<WelroMex.API.Administration.PriraTorServer.Models.Pool> Handle(
             CreatePoolRequest request, CancellationToken cancellationToken)
         {
             // The id is set before mapping so the payload can fill every other field; a mapped Id
@@ -48,7 +48,7 @@ namespace WelroMex.API.Administration.PriraTor.Requests.Handlers
 
             // Looks the pool up again by id so the response reflects what the cached list holds
             // after saving.
-            return Mapper.Map<WelroMex.API.Administration.PriraTor.Models.Pool>(_settings.Cached.PriraTorServerPool.FirstOrDefault(p=> p.Id == newPool.Id));
+            return Mapper.Map<WelroMex.API.Administration.PriraTorServer.Models.Pool>(_settings.Cached.PriraTorServerPool.FirstOrDefault(p=> p.Id == newPool.Id));
         }
     }
 }

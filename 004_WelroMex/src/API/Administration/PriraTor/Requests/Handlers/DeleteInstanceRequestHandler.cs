@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using PriraTor.WebApps.Integrations.PriraTor;
 using MediatR;
 
-namespace WelroMex.API.Administration.PriraTor.Requests.Handlers
+namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
 {
     /// <summary>
     /// Removal is delegated entirely to the server service; this handler adds no existence check of

@@ -7,7 +7,7 @@ using PriraTor.WebApps.Administration.Infrastructure.Models;
 using WelroMex.Administration;
 using MediatR;
 
-namespace WelroMex.API.Administration.PriraTor.Requests.Handlers
+namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
 {
     public class DeletePoolRequestHandler : IRequestHandler<DeletePoolRequest>
     {

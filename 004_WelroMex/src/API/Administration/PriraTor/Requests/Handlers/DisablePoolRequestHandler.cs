@@ -6,7 +6,7 @@ using System.Web.Http;
 using WelroMex.Administration;
 using MediatR;
 
-namespace WelroMex.API.Administration.PriraTor.Requests.Handlers
+namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
 {
     /// <summary>
     /// Handles the request to disable a pool

@@ -1,12 +1,12 @@
 using AutoMapper;
 using PriraTor.WebApps.Integrations.PriraTor;
-using WelroMex.API.Administration.PriraTor.Models;
+using WelroMex.API.Administration.PriraTorServer.Models;
 using MediatR;
 using System.Threading;
 using System.Threading.Tasks;
-using Instance = WelroMex.API.Administration.PriraTor.Models.Instance;
+using Instance = WelroMex.API.Administration.PriraTorServer.Models.Instance;
 
-namespace WelroMex.API.Administration.PriraTor.Requests.Handlers
+namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
 {
     public class GetInstancesRequestHandler : IRequestHandler<GetInstancesRequest, Instance[]>
     {

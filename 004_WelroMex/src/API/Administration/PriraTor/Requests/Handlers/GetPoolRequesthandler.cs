@@ -4,11 +4,11 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using AutoMapper;
 using PriraTor.WebApps.Administration.Infrastructure.Models;
-using WelroMex.API.Administration.PriraTor.Models;
+using WelroMex.API.Administration.PriraTorServer.Models;
 using WelroMex.Administration;
 using MediatR;
 
-namespace WelroMex.API.Administration.PriraTor.Requests.Handlers
+namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
 {
     public class GetPoolRequestHandler : IRequestHandler<GetPoolRequest, Pool>
     {

@@ -1,5 +1,5 @@
 using PriraTor.WebApps.Integrations.PriraTor;
-using WelroMex.API.Administration.PriraTor.Models;
+using WelroMex.API.Administration.PriraTorServer.Models;
 using MediatR;
 using System;
 using System.Collections.Generic;
@@ -13,7 +13,7 @@ using Serilog;
 using ServerInstance = PriraTor.WebApps.Integrations.PriraTor.Instance;
 using ServerPool = WelroMex.PriraTorServer.Pool;
 
-namespace WelroMex.API.Administration.PriraTor.Requests.Handlers
+namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
 {
     public class GetPoolRoutesRequestHandler : IRequestHandler<GetPoolRoutesRequest, GetPoolRoutesResponse>
     {

@@ -1,6 +1,6 @@
 using AutoMapper;
 using PriraTor.WebApps.Administration.Infrastructure.Models;
-using WelroMex.API.Administration.PriraTor.Models;
+using WelroMex.API.Administration.PriraTorServer.Models;
 using WelroMex.Administration;
 using MediatR;
 using System;
@@ -9,7 +9,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace WelroMex.API.Administration.PriraTor.Requests.Handlers
+namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
 {
     /// <summary>
     /// Lists every configured server pool together with the distinct server instances those pools

@@ -4,10 +4,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using AutoMapper;
 using PriraTor.WebApps.Integrations.PriraTor;
-using WelroMex.API.Administration.PriraTor.Models;
+using WelroMex.API.Administration.PriraTorServer.Models;
 using MediatR;
 
-namespace WelroMex.API.Administration.PriraTor.Requests.Handlers
+namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
 {
     /// <summary>
     /// Fetches the routes one server instance reports and maps them to API routes.

@@ -1,12 +1,12 @@
 using PriraTor.WebApps.Integrations.PriraTor;
-using WelroMex.API.Administration.PriraTor.Models;
+using WelroMex.API.Administration.PriraTorServer.Models;
 using MediatR;
 using Serilog;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace WelroMex.API.Administration.PriraTor.Requests.Handlers
+namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
 {
     /// <summary>
     /// Carries the address and key an admin wants tested.

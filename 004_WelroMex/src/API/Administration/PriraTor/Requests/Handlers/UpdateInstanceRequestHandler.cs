@@ -3,12 +3,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using AutoMapper;
 using PriraTor.WebApps.Integrations.PriraTor;
-using WelroMex.API.Administration.PriraTor.Models;
+using WelroMex.API.Administration.PriraTorServer.Models;
 using MediatR;
-using Instance = WelroMex.API.Administration.PriraTor.Models.Instance;
+using Instance = WelroMex.API.Administration.PriraTorServer.Models.Instance;
 using ServerInstance = PriraTor.WebApps.Integrations.PriraTor.Instance;
 
-namespace WelroMex.API.Administration.PriraTor.Requests.Handlers
+namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
 {
     /// <summary>
     /// Applies an admin's edit to a server instance and returns the instance as stored afterwards.

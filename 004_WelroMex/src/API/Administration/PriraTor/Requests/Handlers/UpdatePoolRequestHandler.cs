@@ -6,9 +6,9 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
-using WelroMex.API.Administration.PriraTor.Models;
+using WelroMex.API.Administration.PriraTorServer.Models;
 
-namespace WelroMex.API.Administration.PriraTor.Requests.Handlers
+namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
 {
     public class UpdatePoolRequestHandler : IRequestHandler<UpdatePoolRequest, Models.Pool>
     {

@@ -1,6 +1,6 @@
 using FluentValidation;
 
-namespace WelroMex.API.Administration.PriraTor.Requests.Validators
+namespace WelroMex.API.Administration.PriraTorServer.Requests.Validators
 {
     public class DeleteInstanceRequestValidator: AbstractValidator<DeleteInstanceRequest>
     {

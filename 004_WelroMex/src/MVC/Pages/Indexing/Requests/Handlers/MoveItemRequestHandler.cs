@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Mvc;
-using WelroMex.Application.Pages.Indexing.Commands.MoveItem;
+using static WelroMex.Application.Pages.Indexing.Commands.MoveItem;
 using PriraTor.WebApps.Indexing.ReadModel;
 using PriraTor.WebApps.Administration.Pages;
 using PriraTor.WebApps.Administration.Pages.Indexing;

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="src/MvcApplication.cs" Inherits="WelroMex.MvcApplication" Language="C#" %>
