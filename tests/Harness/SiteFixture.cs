@@ -1,0 +1,145 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace WelroMex.Tests.Harness
+{
+    /// <summary>
+    /// Starts the built site the way the README does (tools/start-site: fastcgi-mono-server4 behind nginx on
+    /// 127.0.0.1), from a copy of the site folder whose Global.asax names <see cref="HarnessApplication"/>,
+    /// which runs the site's start steps without the Aspose licence step. App_Data starts from the shipped
+    /// defaults in a temporary folder, so runs leave the checkout untouched.
+    /// </summary>
+    public class SiteFixture : IDisposable
+    {
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "welromex-harness-" + Guid.NewGuid().ToString("N"));
+        private readonly string _repository = findRepository();
+        private readonly Process _process;
+
+        public SiteFixture()
+        {
+            SiteDirectory = Path.Combine(_root, "site");
+            copySite();
+
+            var port = freePort();
+            BaseAddress = new Uri($"http://127.0.0.1:{port}/");
+            var start = new ProcessStartInfo("bash", $"\"{Path.Combine(_repository, "tools", "start-site")}\"")
+            {
+                UseShellExecute = false
+            };
+            start.EnvironmentVariables["SITE_DIR"] = SiteDirectory;
+            start.EnvironmentVariables["RUN_DIR"] = Path.Combine(_root, "run");
+            start.EnvironmentVariables["PORT"] = port.ToString();
+            start.EnvironmentVariables["FCGI_PORT"] = freePort().ToString();
+            _process = Process.Start(start);
+
+            Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false }) { BaseAddress = BaseAddress, Timeout = TimeSpan.FromMinutes(5) };
+            waitForStart();
+        }
+
+        public string SiteDirectory { get; }
+
+        public Uri BaseAddress { get; }
+
+        public HttpClient Client { get; }
+
+        /// <summary>
+        /// Everything the site's Serilog log holds so far.
+        /// </summary>
+        public string Log()
+        {
+            var logs = Path.Combine(SiteDirectory, "App_Data", "Logs");
+            if (!Directory.Exists(logs))
+                return "";
+            return string.Join("\n", Directory.GetFiles(logs, "global*.log").Select(f =>
+            {
+                using (var stream = new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (var reader = new StreamReader(stream))
+                    return reader.ReadToEnd();
+            }));
+        }
+
+        private void copySite()
+        {
+            var site = Path.Combine(_repository, "004_WelroMex");
+            copy(Path.Combine(site, "bin"), Path.Combine(SiteDirectory, "bin"));
+            copy(Path.Combine(site, "Views"), Path.Combine(SiteDirectory, "Views"));
+            copy(Path.Combine(site, "App_Data"), Path.Combine(SiteDirectory, "App_Data"), "_internal", "Logs");
+            File.Copy(Path.Combine(site, "Web.config"), Path.Combine(SiteDirectory, "Web.config"));
+            File.Copy(typeof(SiteFixture).Assembly.Location, Path.Combine(SiteDirectory, "bin", Path.GetFileName(typeof(SiteFixture).Assembly.Location)), true);
+            File.WriteAllText(Path.Combine(SiteDirectory, "Global.asax"),
+                $"<%@ Application Inherits=\"{typeof(HarnessApplication).FullName}\" Language=\"C#\" %>\n");
+        }
+
+        private static void copy(string from, string to, params string[] skip)
+        {
+            Directory.CreateDirectory(to);
+            if (!Directory.Exists(from))
+                return;
+            foreach (var file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
+            foreach (var directory in Directory.GetDirectories(from).Where(d => !skip.Contains(Path.GetFileName(d))))
+                copy(directory, Path.Combine(to, Path.GetFileName(directory)));
+        }
+
+        private void waitForStart()
+        {
+            var until = DateTime.UtcNow.AddMinutes(3);
+            while (DateTime.UtcNow < until)
+            {
+                try
+                {
+                    // The first request runs Application_Start; any answer but nginx's 502 means it is up.
+                    using (var response = Client.GetAsync("").GetAwaiter().GetResult())
+                        if (response.StatusCode != HttpStatusCode.BadGateway)
+                            return;
+                }
+                catch (HttpRequestException)
+                {
+                }
+
+                Thread.Sleep(500);
+            }
+
+            throw new InvalidOperationException("The site did not start; log:\n" + Log());
+        }
+
+        private static int freePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static string findRepository()
+        {
+            var directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (directory != null && !File.Exists(Path.Combine(directory.FullName, "WelroMex.sln")))
+                directory = directory.Parent;
+            return directory?.FullName ?? throw new InvalidOperationException("Repository not found");
+        }
+
+        public void Dispose()
+        {
+            Client.Dispose();
+            var stop = new ProcessStartInfo("bash", $"\"{Path.Combine(_repository, "tools", "stop-site")}\"") { UseShellExecute = false };
+            stop.EnvironmentVariables["RUN_DIR"] = Path.Combine(_root, "run");
+            Process.Start(stop)?.WaitForExit();
+            _process.WaitForExit(10000);
+            try
+            {
+                Directory.Delete(_root, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
