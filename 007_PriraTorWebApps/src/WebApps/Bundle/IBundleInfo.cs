@@ -1,0 +1,7 @@
+namespace PriraTor.WebApps.Bundle
+{
+    public interface IBundleInfo
+    {
+        string Id { get; }
+    }
+}

@@ -1,0 +1,52 @@
+using Microsoft.EntityFrameworkCore;
+
+namespace PriraTor.WebApps.FileManagement.Infrastructure.EF
+{
+    /// <summary>
+    /// The SQLite index of the file storage; its schema comes from the migrations beside it.
+    /// </summary>
+    public class FileStorageContext : DbContext
+    {
+        private readonly string _connectionString;
+
+        public FileStorageContext(string connectionString)
+        {
+            _connectionString = connectionString;
+        }
+
+        public DbSet<FileRecord> Files { get; set; }
+
+        public DbSet<AttachmentRecord> Attachments { get; set; }
+
+        public DbSet<ArtefactRecord> Artefacts { get; set; }
+
+        protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
+        {
+            optionsBuilder.UseSqlite(_connectionString);
+        }
+
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<FileRecord>(file =>
+            {
+                file.ToTable("Files");
+                file.HasKey(f => f.Id);
+                file.HasIndex(f => f.SubjectName);
+                file.HasMany(f => f.Attachments).WithOne().HasForeignKey(a => a.FileId).OnDelete(DeleteBehavior.Cascade);
+                file.HasMany(f => f.Artefacts).WithOne().HasForeignKey(a => a.FileId).OnDelete(DeleteBehavior.Cascade);
+            });
+
+            modelBuilder.Entity<AttachmentRecord>(attachment =>
+            {
+                attachment.ToTable("Attachments");
+                attachment.HasKey(a => a.Id);
+            });
+
+            modelBuilder.Entity<ArtefactRecord>(artefact =>
+            {
+                artefact.ToTable("Artefacts");
+                artefact.HasKey(a => a.Id);
+            });
+        }
+    }
+}
