@@ -1,5 +1,5 @@
 using System.IO;
-using PriraTor.WebApps.Files;
+using PriraTor.WebApps.FileSource;
 using WelroMex.New_Core.Interfaces.Types;
 
 namespace WelroMex.Pages.RIA
