@@ -23,6 +23,11 @@ namespace PriraTor.WebApps.FileManagement
 
         public IEnumerable<IHistoryEvent> History => _history;
 
+        public void AddHistory(IEnumerable<IHistoryEvent> events)
+        {
+            _history.AddRange(events);
+        }
+
         partial void readIndex()
         {
             if (_inclusions.Metadata && _record.Metadata != null)

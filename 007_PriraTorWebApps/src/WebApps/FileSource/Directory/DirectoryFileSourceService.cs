@@ -26,12 +26,12 @@ namespace PriraTor.WebApps.FileSource.Directory
 
         public IEnumerable<IFileSourceEntity> GetContainerChildren(IContainer container, string[] excludedExtensions)
         {
-            var directory = asDirectory(container).Directory;
-            if (!directory.Exists)
+            if (!container.Exists)
             {
                 return Enumerable.Empty<IFileSourceEntity>();
             }
 
+            var directory = asDirectory(container).Directory;
             var excluded = new HashSet<string>((excludedExtensions ?? new string[0]).Select(e => "." + e.TrimStart('.')),
                 StringComparer.OrdinalIgnoreCase);
 

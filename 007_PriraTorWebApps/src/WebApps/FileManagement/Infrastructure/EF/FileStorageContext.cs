@@ -31,6 +31,7 @@ namespace PriraTor.WebApps.FileManagement.Infrastructure.EF
             {
                 file.ToTable("Files");
                 file.HasKey(f => f.Id);
+                file.Property(f => f.Id).ValueGeneratedNever();
                 file.HasIndex(f => f.SubjectName);
                 file.HasMany(f => f.Attachments).WithOne().HasForeignKey(a => a.FileId).OnDelete(DeleteBehavior.Cascade);
                 file.HasMany(f => f.Artefacts).WithOne().HasForeignKey(a => a.FileId).OnDelete(DeleteBehavior.Cascade);
@@ -40,12 +41,15 @@ namespace PriraTor.WebApps.FileManagement.Infrastructure.EF
             {
                 attachment.ToTable("Attachments");
                 attachment.HasKey(a => a.Id);
+                // Ids are made by the storage, so a new row reached through its file is inserted.
+                attachment.Property(a => a.Id).ValueGeneratedNever();
             });
 
             modelBuilder.Entity<ArtefactRecord>(artefact =>
             {
                 artefact.ToTable("Artefacts");
                 artefact.HasKey(a => a.Id);
+                artefact.Property(a => a.Id).ValueGeneratedNever();
             });
         }
     }
