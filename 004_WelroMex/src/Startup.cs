@@ -84,6 +84,7 @@ namespace WelroMex
             Directory.CreateDirectory(HostingEnvironment.MapPath("~/App_Data/_internal/payments") ?? throw new InvalidOperationException("Invalid internal path"));
             Directory.CreateDirectory(HostingEnvironment.MapPath("~/App_Data/_internal/smtp") ?? throw new InvalidOperationException("Invalid internal path"));
             Directory.CreateDirectory(HostingEnvironment.MapPath("~/App_Data/_internal/forms") ?? throw new InvalidOperationException("Invalid internal path"));
+            Infrastructure.FileDb.Bootstrap();
 
             await Resolver.Container.ResolveNamed<Migrator>("administration").Run("000000000000", CancellationToken.None);
             await Resolver.Container.Resolve<PriraTor.WebApps.Capture.Throughput.Bootstrap>().CreateOrUpgradeDb();

@@ -26,6 +26,10 @@ namespace WelroMex.Injection
                    .AsSelf()
                    .SingleInstance();
 
+            builder.RegisterType<FilesystemFacade>()
+                   .As<IFilesystemFacade>()
+                   .InstancePerDependency();
+
             // One queue for the whole application, filled by the listeners and drained by the job.
             builder.RegisterType<ThumbnailDispatcher>()
                    .AsSelf()
