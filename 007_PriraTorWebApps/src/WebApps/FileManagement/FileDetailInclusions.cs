@@ -1,24 +1,19 @@
 namespace PriraTor.WebApps.FileManagement
 {
     /// <summary>
-    /// The parts of a file to load besides its subject; a part left out reads as empty.
+    /// The parts of a file to load besides its subject; every part is loaded unless it is set to
+    /// false, and a part left out reads as empty.
     /// </summary>
     public class FileDetailInclusions
     {
-        public static FileDetailInclusions All => new FileDetailInclusions
-        {
-            Artefacts = true,
-            Attachments = true,
-            History = true,
-            Metadata = true
-        };
+        public static FileDetailInclusions All => new FileDetailInclusions();
 
-        public bool Artefacts { get; set; }
+        public bool Artefacts { get; set; } = true;
 
-        public bool Attachments { get; set; }
+        public bool Attachments { get; set; } = true;
 
-        public bool History { get; set; }
+        public bool History { get; set; } = true;
 
-        public bool Metadata { get; set; }
+        public bool Metadata { get; set; } = true;
     }
 }

@@ -15,6 +15,14 @@ namespace PriraTor.WebApps.FileManagement
     /// </summary>
     public class FileStorageRepository : IFileStorageRepository, IFileStorageService
     {
+        private static readonly FileDetailInclusions SubjectOnly = new FileDetailInclusions
+        {
+            Artefacts = false,
+            Attachments = false,
+            History = false,
+            Metadata = false
+        };
+
         private readonly FileStorageContext _context;
         private readonly FileStorageLocation _location;
         private readonly Dictionary<Guid, StoredFile> _tracked = new Dictionary<Guid, StoredFile>();
@@ -49,7 +57,7 @@ namespace PriraTor.WebApps.FileManagement
 
         public async Task<IEnumerable<IFile>> Get(Guid[] ids, FileDetailInclusions inclusions, CancellationToken cancellationToken = default)
         {
-            inclusions = inclusions ?? new FileDetailInclusions();
+            inclusions = inclusions ?? FileDetailInclusions.All;
 
             IQueryable<FileRecord> query = _context.Files.AsNoTracking();
             if (inclusions.Attachments)
@@ -82,7 +90,7 @@ namespace PriraTor.WebApps.FileManagement
                 .AsNoTracking()
                 .Where(f => EF.Functions.Like(f.SubjectName, pattern))
                 .ToList()
-                .Select(r => (IFile) new StoredFile(r, _location, new FileDetailInclusions()))
+                .Select(r => (IFile) new StoredFile(r, _location, SubjectOnly))
                 .ToList();
         }
 

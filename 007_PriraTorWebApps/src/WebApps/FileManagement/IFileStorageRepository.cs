@@ -18,7 +18,7 @@ namespace PriraTor.WebApps.FileManagement
         IFile Get(Guid id);
 
         /// <summary>
-        /// The files found among the ids, with the parts asked for (none besides the subject when
+        /// The files found among the ids, with the parts asked for (all when
         /// <paramref name="inclusions"/> is null); they are not tracked.
         /// </summary>
         Task<IEnumerable<IFile>> Get(Guid[] ids, FileDetailInclusions inclusions, CancellationToken cancellationToken = default);
