@@ -110,7 +110,7 @@ namespace WelroMex
         public static bool IsUserAdmin(IPrincipal user)
         {
             // return true if user is admin in the group
-            return user.IsInRole("http://ewa.example/security/roles/administrator");
+            return user.IsInRole("http://ewa.prirator.com.au/security/roles/administrator");
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace WelroMex.Types
         {
             // Members of the administrator role get Admin before any page grants are read, so page
             // grants can never lower an administrator's level.
-            if (user.IsInRole("http://webapps.example/security/roles/administrator"))
+            if (user.IsInRole("http://ewa.prirator.com.au/security/roles/administrator"))
             {
                 return PermissionLevel.Admin;
             }

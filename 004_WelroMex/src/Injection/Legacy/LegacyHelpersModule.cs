@@ -1,5 +1,5 @@
 using Autofac;
-using WelroMex.New_Core.Interfaces.Types;
+using PriraTor.WebApps.Encryption;
 using WelroMex.New_Core.Types;
 
 namespace WelroMex.Injection.Legacy
@@ -7,7 +7,7 @@ namespace WelroMex.Injection.Legacy
     /// <summary>
     ///     Supplies legacy helpers as Autofac dependencies
     /// </summary>
-    public class LegacyHelpersModule : Module
+    public class LegacyHelpersModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {

@@ -19,7 +19,7 @@ namespace WelroMex.API.Administration.AppPages
     /// <summary>
     /// Page administration is restricted to the administrator role.
     /// </summary>
-    [Authorize(Roles = "http://apps.example/security/roles/administrator")]
+    [Authorize(Roles = "http://ewa.prirator.com.au/security/roles/administrator")]
     [RoutePrefix("administration/apps")]
     public class AdministrationAppPagesController : ApiController
     {

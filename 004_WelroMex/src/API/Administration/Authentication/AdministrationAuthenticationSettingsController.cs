@@ -16,7 +16,7 @@ namespace WelroMex.API.Administration.Authentication
     /// Only callers in the administrator role claim reach these actions; the role name is matched
     /// as a full URI string, so it must stay identical to the claim value issued at sign-in.
     /// </summary>
-    [Authorize(Roles = "http://apps.example/security/roles/administrator")]
+    [Authorize(Roles = "http://ewa.prirator.com.au/security/roles/administrator")]
     [RoutePrefix("administration/authentication/settings")]
     public class AdministrationAuthenticationSettingsController : ApiController
     {

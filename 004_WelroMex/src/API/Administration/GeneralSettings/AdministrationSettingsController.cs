@@ -16,7 +16,7 @@ namespace WelroMex.API.Administration.GeneralSettings
     /// Every action here requires the administrator role claim named by this URI; callers without
     /// it never reach the mediator.
     /// </summary>
-    [Authorize(Roles = "http://ewa.example/security/roles/administrator")]
+    [Authorize(Roles = "http://ewa.prirator.com.au/security/roles/administrator")]
     [RoutePrefix("administration/settings")]
     public class AdministrationSettingsController : ApiController
     {

@@ -16,7 +16,7 @@ namespace WelroMex.API.Administration.IntegrationSettings
     /// <summary>
     /// Same administrator-role gate as the general settings controller.
     /// </summary>
-    [Authorize(Roles = "http://ewa.example/security/roles/administrator")]
+    [Authorize(Roles = "http://ewa.prirator.com.au/security/roles/administrator")]
     [RoutePrefix("administration/integrations/settings")]
     public class AdministrationIntegrationSettingsController : ApiController
     {

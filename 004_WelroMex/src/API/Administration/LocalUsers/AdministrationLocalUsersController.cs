@@ -15,7 +15,7 @@ namespace WelroMex.API.Administration.LocalUsers
     /// <summary>
     /// Local user management is restricted to the administrator role.
     /// </summary>
-    [Authorize(Roles = "http://apps.example/security/roles/administrator")]
+    [Authorize(Roles = "http://ewa.prirator.com.au/security/roles/administrator")]
     [RoutePrefix("administration/localusers")]
     public class AdministrationLocalUsersController : ApiController
     {

@@ -14,7 +14,7 @@ namespace WelroMex.API.Administration.Logs
     /// <summary>
     /// Local logs are restricted to administrators like the other administration controllers.
     /// </summary>
-    [Authorize(Roles = "http://apps.example/security/roles/administrator")]
+    [Authorize(Roles = "http://ewa.prirator.com.au/security/roles/administrator")]
     [RoutePrefix("administration/logs")]
     public class AdministrationLogsController : ApiController
     {   

@@ -17,7 +17,7 @@ namespace WelroMex.API.Administration.Payments
     /// handlers.
     /// </summary>
     [RoutePrefix("api/administration/payment")]
-    [Authorize(Roles = "http://auth.prirator.example/security/roles/administrator")]
+    [Authorize(Roles = "http://ewa.prirator.com.au/security/roles/administrator")]
     public class AdministrationPaymentsController : ApiController
     {
         private readonly IMediator _mediator;

@@ -72,10 +72,10 @@ namespace WelroMex.Models.Settings.AppPages
             if (Permissions == null || (!Permissions.AllowedUsers.Any() && !Permissions.AllowedGroups.Any()))
                 return true; //allow all
 
-            if (user.Identity.AuthenticationType == "http://ewa.prirator.example/security/authenticationTypes/none")
+            if (user.Identity.AuthenticationType == "http://ewa.prirator.com.au/security/authenticationTypes/none")
                 return true;
 
-            if (user.IsInRole("http://ewa.prirator.example/security/roles/administrator"))
+            if (user.IsInRole("http://ewa.prirator.com.au/security/roles/administrator"))
                 return true; //allow admins
 
             // Users match on user id, falling back to user name; groups match by role name.

@@ -38,7 +38,7 @@ namespace WelroMex.WebAPI.Actions.Page
             // RIA pages pass on the indexing view permission alone; any other page, or a RIA page
             // without it, falls through to the page's own access rule.
             if (Page is RIAPage
-                && _authz.Authorize(User, IndexingResource.ForPage(Page.Id), IndexingOperation.Page.View))
+                && _authz.Authorize(User, IndexingResource.ForPage(Page.Id), IndexingOperations.Page.View))
             {
                 return Continue();
             }

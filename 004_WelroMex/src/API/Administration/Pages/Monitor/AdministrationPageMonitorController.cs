@@ -12,7 +12,7 @@ namespace WelroMex.API.Administration.Pages.Monitor
     /// <summary>
     /// Every action requires the administrator role claim named here.
     /// </summary>
-    [RoutePrefix("api/administration/monitor"), Authorize(Roles = "http://ewa.example/security/roles/administrator")]
+    [RoutePrefix("api/administration/monitor"), Authorize(Roles = "http://ewa.prirator.com.au/security/roles/administrator")]
     public class AdministrationPageMonitorController : ApiController
     {
         private readonly IMediator _mediator;

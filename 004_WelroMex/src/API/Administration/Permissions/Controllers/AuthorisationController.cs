@@ -15,7 +15,7 @@ namespace WelroMex.API.Administration.Permissions.Controllers
     /// on the class applies to every action.
     /// </summary>
     [NotImplementedExceptionFilter]
-    [Authorize(Roles = "http://auth.prirator.example/security/roles/administrator")]
+    [Authorize(Roles = "http://ewa.prirator.com.au/security/roles/administrator")]
     [RoutePrefix("api/administration/permissions")]
     public class AuthorisationController : ApiController
     {

@@ -144,7 +144,7 @@ namespace WelroMex.Application.Pages.Indexing.Commands {
 
 
             private void guardTargetPageAuthorized(IPrincipal user, string pageId) {
-                if (_authz.Authorize(user, IndexingResource.ForPage(pageId), "http://webapps.example/authorization/operations/indexing/page#view")) {
+                if (_authz.Authorize(user, IndexingResource.ForPage(pageId), "http://webapps.prirator.com/authorization/operations/indexing/page#view")) {
                     return;
                 }
 

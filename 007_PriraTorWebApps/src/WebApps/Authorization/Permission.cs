@@ -1,0 +1,28 @@
+using PriraTor.WebApps.Authorization.Agents;
+
+namespace PriraTor.WebApps.Authorization
+{
+    public class Permission : IPermission
+    {
+        private Permission(IAgent agent, string resource, string operation, bool grant)
+        {
+            Agent = agent;
+            Resource = resource;
+            Operation = operation;
+            Grant = grant;
+        }
+
+        public IAgent Agent { get; }
+
+        public string Resource { get; }
+
+        public string Operation { get; }
+
+        public bool Grant { get; }
+
+        public static Permission Create(IAgent agent, string resource, string operation, bool grant)
+        {
+            return new Permission(agent, resource, operation, grant);
+        }
+    }
+}
