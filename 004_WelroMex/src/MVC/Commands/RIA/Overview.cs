@@ -9,7 +9,6 @@ using AutoMapper;
 using PriraTor.WebApps.Administration.Pages;
 using PriraTor.WebApps.Administration.Pages.Indexing;
 using PriraTor.WebApps.Authorization;
-using PriraTor.WebApps.Authorization.Contracts;
 using PriraTor.WebApps.Authorization.Contracts.Pages.Indexing;
 using PriraTor.WebApps.Indexing.ReadModel;
 using PriraTor.WebApps.Util.Encoding;

@@ -2,7 +2,6 @@ using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
-using PriraTor.WebApps.Authorization.Contracts.Permissions;
 using PriraTor.WebApps.Indexing.Domain.Commands.Item;
 using MediatR;
 

@@ -1,4 +1,3 @@
-using PriraTor.WebApps.Authorization.Contracts.Permissions;
 using PriraTor.WebApps.Indexing.Domain.Processor;
 using WelroMex.API.Pages.Indexing.Models;
 using MediatR;

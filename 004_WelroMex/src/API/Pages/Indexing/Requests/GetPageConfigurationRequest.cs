@@ -1,5 +1,4 @@
 using System.Security.Principal;
-using PriraTor.WebApps.Authorization.Contracts.Permissions;
 using MediatR;
 using WelroMex.API.Pages.Indexing.Models;
 

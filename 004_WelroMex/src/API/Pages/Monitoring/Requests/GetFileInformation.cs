@@ -1,7 +1,6 @@
 using PriraTor.WebApps.Administration.Pages;
 using PriraTor.WebApps.Administration.Pages.Monitoring;
 using PriraTor.WebApps.Authorization;
-using PriraTor.WebApps.Authorization.Contracts;
 using PriraTor.WebApps.Authorization.Contracts.Pages.Indexing;
 using PriraTor.WebApps.Monitoring.Query;
 using WelroMex.API.Pages.Monitoring.Models;

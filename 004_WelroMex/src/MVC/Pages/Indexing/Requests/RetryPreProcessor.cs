@@ -1,6 +1,5 @@
 using PriraTor.WebApps.Administration.Pages;
 using PriraTor.WebApps.Authorization;
-using PriraTor.WebApps.Authorization.Contracts;
 using PriraTor.WebApps.Authorization.Contracts.Pages.Indexing;
 using PriraTor.WebApps.Administration.Pages.Indexing;
 using PriraTor.WebApps.Indexing.Domain.Commands.PreProcessor;

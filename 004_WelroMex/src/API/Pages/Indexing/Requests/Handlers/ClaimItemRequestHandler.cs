@@ -1,6 +1,5 @@
 using PriraTor.WebApps.Authorization;
 using PriraTor.WebApps.Authorization.Contracts.Pages.Indexing;
-using PriraTor.WebApps.Authorization.Contracts.Permissions;
 using PriraTor.WebApps.Indexing.Domain.Commands.Item;
 using PriraTor.WebApps.Indexing.ReadModel;
 using PriraTor.WebApps.Indexing.Services;

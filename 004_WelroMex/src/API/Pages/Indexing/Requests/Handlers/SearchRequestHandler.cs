@@ -3,7 +3,6 @@ using PriraTor.WebApps.Administration.Pages;
 using PriraTor.WebApps.Administration.Pages.Indexing;
 using PriraTor.WebApps.Authorization;
 using PriraTor.WebApps.Authorization.Contracts.Pages.Indexing;
-using PriraTor.WebApps.Authorization.Contracts.Resources;
 using PriraTor.WebApps.Common.Infrastructure;
 using PriraTor.WebApps.FileManagement;
 using PriraTor.WebApps.Indexing;
