@@ -25,7 +25,7 @@ namespace WelroMex
             }
 
             var session = default(ISession);
-            if (_sessionService.TryGet(sessionId, out session, invalidate: true) && session.Valid)
+            if (_sessionService.TryGet(sessionId, out session, enforceUser: true) && session.Valid)
             {
                 return;
             }

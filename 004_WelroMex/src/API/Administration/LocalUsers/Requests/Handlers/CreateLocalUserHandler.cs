@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using PriraTor.WebApps.Administration.Infrastructure.Models;
 using WelroMex.Administration;
-using WelroMex.API.Administration.LocalUsers.Models;
 using WelroMex.New_Core.Types;
 using WelroMex.Interfaces.Services;
 using PriraTor.WebApps.Encryption;

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using PriraTor.WebApps.Administration.Infrastructure.Models;
 using WelroMex.Administration;
-using WelroMex.API.Administration.LocalUsers.Models;
 using WelroMex.Interfaces.Services;
 using MediatR;
 
