@@ -20,7 +20,10 @@ namespace PriraTor.WebApps.Authorization
 
         public bool Grant { get; }
 
-        public static Permission Create(IAgent agent, string resource, string operation, bool grant)
+        /// <summary>
+        /// A permission grants unless it is created with grant false.
+        /// </summary>
+        public static Permission Create(IAgent agent, string resource, string operation, bool grant = true)
         {
             return new Permission(agent, resource, operation, grant);
         }
