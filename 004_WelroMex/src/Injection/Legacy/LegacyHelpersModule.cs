@@ -1,5 +1,5 @@
 using Autofac;
-using WelroMex.New_Core.Interfaces.Types;
+using PriraTor.WebApps.Encryption;
 using WelroMex.New_Core.Types;
 
 namespace WelroMex.Injection.Legacy
