@@ -1,5 +1,3 @@
-using PriraTor.WebApps.Core.Exceptions;
-using PriraTor.WebApps.Util.ExceptionHandling;
 using System;
 
 namespace WelroMex.MVC.Shared.Models

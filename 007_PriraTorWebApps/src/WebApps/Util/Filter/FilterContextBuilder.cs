@@ -18,7 +18,7 @@ namespace PriraTor.WebApps.Util.Filter
 
         internal FilterContextBuilder(IEnumerable<IFilterMethod> methods = null)
         {
-            _methods = new FilterMethodCollection(methods ?? Enumerable.Empty<IFilterMethod>());
+            _methods = new FilterMethodCollection(methods ?? System.Linq.Enumerable.Empty<IFilterMethod>());
             _members = new FilterMemberCollection();
         }
 

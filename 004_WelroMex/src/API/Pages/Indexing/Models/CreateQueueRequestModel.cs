@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using PriraTor.WebApps.API.Contracts.Indexing;
 
 namespace WelroMex.API.Pages.Indexing.Models
 {

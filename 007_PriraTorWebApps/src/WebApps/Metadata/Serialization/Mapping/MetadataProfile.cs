@@ -3,13 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using AutoMapper;
 using PriraTor.WebApps.API.Contracts.Shared.Metadata;
+using PriraTor.WebApps.API.Shared.Files.Models;
 using PriraTor.WebApps.Metadata.Values;
 
 namespace PriraTor.WebApps.Metadata.Serialization.Mapping
 {
     /// <summary>
     /// Maps metadata items and collections to and from their API models. Older grid and multiple
-    /// value items are written as the collections they are upgraded to.
+    /// value items are written as the collections they are upgraded to. History events map to the
+    /// API HistoryEvent.
     /// </summary>
     public class MetadataProfile : Profile
     {
@@ -19,6 +21,14 @@ namespace PriraTor.WebApps.Metadata.Serialization.Mapping
             CreateMap<MetadataItemModel, IMetaDataItem>().ConvertUsing(model => FromModel(model));
             CreateMap<IEnumerable<MetadataItemModel>, IMetadataCollection>()
                 .ConvertUsing(models => models == null ? null : new MetadataCollection(models.Select(FromModel)));
+            CreateMap<IHistoryEvent, HistoryEvent>()
+                .ConvertUsing((e, _, context) => new HistoryEvent
+                {
+                    Type = e.Type,
+                    Timestamp = e.Timestamp.ToDateTimeOffset(),
+                    User = e.User,
+                    Metadata = (e.Metadata ?? Enumerable.Empty<IMetaDataItem>()).Select(ToModel).ToArray()
+                });
         }
 
         private static MetadataItemModel ToModel(IMetaDataItem item)

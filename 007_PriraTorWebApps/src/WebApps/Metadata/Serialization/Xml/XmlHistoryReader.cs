@@ -16,7 +16,7 @@ namespace PriraTor.WebApps.Metadata.Serialization.Xml
         public IHistory Read(Stream stream)
         {
             var root = XDocument.Load(stream).Root;
-            return new HistoryEventCollection(root.Elements("Event").Select(e => (IHistoryEvent) new HistoryEvent(
+            return new HistoryEventCollection(root.Elements("Event").Select(e => (IHistoryEvent) new HistoryEntry(
                 e.Attribute("type")?.Value,
                 e.Attribute("user")?.Value,
                 InstantPattern.ExtendedIso.Parse(e.Attribute("timestamp")?.Value ?? string.Empty).GetValueOrThrow(),

@@ -3,17 +3,17 @@ using PriraTor.WebApps.Metadata.Values;
 
 namespace PriraTor.WebApps.Metadata
 {
-    public class HistoryEvent : IHistoryEvent
+    public class HistoryEntry : IHistoryEvent
     {
         /// <summary>
         /// Stamped with the current time; a null metadata collection becomes an empty one.
         /// </summary>
-        public HistoryEvent(string type, string user, IMetadataCollection metadata = null)
+        public HistoryEntry(string type, string user, IMetadataCollection metadata = null)
             : this(type, user, SystemClock.Instance.GetCurrentInstant(), metadata)
         {
         }
 
-        public HistoryEvent(string type, string user, Instant timestamp, IMetadataCollection metadata = null)
+        public HistoryEntry(string type, string user, Instant timestamp, IMetadataCollection metadata = null)
         {
             Type = type;
             User = user;
