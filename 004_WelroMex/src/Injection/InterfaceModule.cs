@@ -1,4 +1,5 @@
 using Autofac;
+using PriraTor.WebApps.Util.Encoding;
 
 namespace WelroMex.Injection
 {
@@ -7,5 +8,10 @@ namespace WelroMex.Injection
     /// </summary>
     public class InterfaceModule : Module
     {
+        protected override void Load(ContainerBuilder builder)
+        {
+            // Route and page values are encoded with this helper by controllers and handlers.
+            builder.RegisterType<EncodingHelper>().AsSelf().SingleInstance();
+        }
     }
 }

@@ -11,23 +11,6 @@ using WelroMex.Shared.Fields.Results;
 namespace WelroMex.MVC.Shared.Fields
 {
     /// <summary>
-    /// Builds a metadata collection from posted form values by matching form keys to configured
-    /// fields.
-    /// </summary>
-    internal interface IFormMetadataFactory
-    {
-        /// <summary>
-        /// Create metadata along with associated validation rules
-        /// </summary>
-        /// <param name="form">Form collection to lookup</param>
-        /// <param name="fields">field collection to </param>
-        /// <param name="includeUnmatched">when true, include unmatched controls in results. </param>
-        /// <param name="cancellationToken"></param>
-        /// <returns></returns>
-        Task<IMetadataCollection> From(NameValueCollection form, IEnumerable<Field> fields, CancellationToken cancellationToken, bool includeUnmatched = false);
-    }
-
-    /// <summary>
     /// create validatable metadata from a form 
     /// </summary>
     internal class FormMetadataFactory : IFormMetadataFactory
