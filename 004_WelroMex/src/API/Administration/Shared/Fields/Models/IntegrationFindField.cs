@@ -1,4 +1,3 @@
-using PriraTor.WebApps.Common.Extensions;
 using PriraTor.WebApps.Licensing.Contracts.Exceptions;
 using WelroMex.API.Administration.Integrations.Models;
 using Newtonsoft.Json;
