@@ -9,9 +9,9 @@ namespace PriraTor.WebApps.Util
     /// </summary>
     public static class IdentityHelper
     {
-        public static string GetUserId(IPrincipal user) => findClaim(user, ClaimTypes.NameIdentifier);
+        public static string GetUserId(this IPrincipal user) => findClaim(user, ClaimTypes.NameIdentifier);
 
-        public static string GetEmail(IPrincipal user) => findClaim(user, ClaimTypes.Email);
+        public static string GetEmail(this IPrincipal user) => findClaim(user, ClaimTypes.Email);
 
         private static string findClaim(IPrincipal user, string claimType) =>
             (user as ClaimsPrincipal)?.FindFirst(claimType)?.Value
