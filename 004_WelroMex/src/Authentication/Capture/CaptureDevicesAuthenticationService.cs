@@ -25,7 +25,7 @@ namespace WelroMex.Authentication.Capture
                                 return _deviceService.Get(result);
                         }
 
-                        return null;
+                        return Task.FromResult<IDevice>(null);
                 }
 
                 public async Task<(Guid, IDevice)?> GetToken(string serial)
