@@ -236,7 +236,7 @@ namespace WelroMex.New_Business.Services
 
                 // The image file is only read for its size and resolution; disposing it releases
                 // the file lock before Aspose reads the same path.
-                using (var img = System.Drawing.Image.FromFile(page.Location.FullName))
+                using (var img = global::System.Drawing.Image.FromFile(page.Location.FullName))
                 {
                     p.PageInfo.Width = img.Width/img.HorizontalResolution * 72;
                     p.PageInfo.Height = img.Height/img.VerticalResolution * 72;

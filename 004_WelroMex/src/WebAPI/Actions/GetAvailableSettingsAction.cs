@@ -1,6 +1,7 @@
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using WelroMex.Injection;
 using WelroMex.New_Core.Interfaces.Services;
 using WelroMex.Session;
 using WelroMex.WebAPI.Actions.Scanner;
@@ -37,5 +38,8 @@ namespace WelroMex.WebAPI.Actions
 
             return null;
         }
+
+        [DelegateFactory]
+        public delegate GetAvailableSettingsAction Factory(string instanceId);
     }
 }

@@ -16,9 +16,10 @@ namespace WelroMex.WebAPI.Actions
         private readonly DeleteRemoveScannedPageAction.Factory _deleteRemoveScannedPageAction;
         private readonly PostFinishScanAction.Factory _postFinishScanAction;
         private readonly DeleteDisposeScannerSessionAction.Factory _deleteDisposeScannerSession;
+        private readonly GetAvailableSettingsAction.Factory _getAvailableSettingsAction;
 
         /// <summary>
-        /// All eight delegates are resolved by the container, so adding an action means adding both
+        /// All nine delegates are resolved by the container, so adding an action means adding both
         /// a constructor parameter and a field.
         /// </summary>
         public ScannerActionFactory(PostCreateScannerConnectionAction.Factory getScannerConnectionActionFactory,
@@ -28,7 +29,8 @@ namespace WelroMex.WebAPI.Actions
             PostStopScanAction.Factory postStopScanActionFactory,
             DeleteRemoveScannedPageAction.Factory deleteRemoveScannedPageAction,
             PostFinishScanAction.Factory postFinishScanAction,
-            DeleteDisposeScannerSessionAction.Factory deleteDisposeScannerSession)
+            DeleteDisposeScannerSessionAction.Factory deleteDisposeScannerSession,
+            GetAvailableSettingsAction.Factory getAvailableSettingsAction)
         {
             _getScannerConnectionActionFactory = getScannerConnectionActionFactory;
             _postStartScanActionFactory = postStartScanActionFactory;
@@ -38,6 +40,7 @@ namespace WelroMex.WebAPI.Actions
             _deleteRemoveScannedPageAction = deleteRemoveScannedPageAction;
             _postFinishScanAction = postFinishScanAction;
             _deleteDisposeScannerSession = deleteDisposeScannerSession;
+            _getAvailableSettingsAction = getAvailableSettingsAction;
         }
 
         /// <summary>
@@ -74,5 +77,8 @@ namespace WelroMex.WebAPI.Actions
         /// </summary>
         public DeleteDisposeScannerSessionAction DeleteScannerSession(string sessionId) =>
             _deleteDisposeScannerSession.Invoke(sessionId);
+
+        public GetAvailableSettingsAction GetAvailableSettings(string scannerId) =>
+            _getAvailableSettingsAction.Invoke(scannerId);
     }
 }

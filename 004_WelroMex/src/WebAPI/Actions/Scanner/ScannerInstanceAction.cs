@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner;
 using WelroMex.New_Core.Interfaces.Services;
 using WelroMex.New_Core.Types.Exceptions;
+using WelroMex.New_Core.Types.Internal;
 using WelroMex.WebAPI.Core;
 using WelroMex.Session;
 
