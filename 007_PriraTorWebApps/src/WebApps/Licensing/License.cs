@@ -34,7 +34,9 @@ namespace PriraTor.WebApps.Licensing
     }
 
     /// <summary>
-    /// A licensed application module; its instance count is offered as the "MaxPages" option.
+    /// A licensed application module. The licence library gives each module one count, offered as the option
+    /// that the module's callers read: the number of capture devices ("Devices") for the capture module MCD,
+    /// the number of pages ("MaxPages") for the apps.
     /// </summary>
     public class Module
     {
@@ -43,7 +45,7 @@ namespace PriraTor.WebApps.Licensing
             Name = module.Name;
             Enabled = module.Enabled;
             Instances = module.Instances;
-            Options = new List<ModuleOption> { new ModuleOption("MaxPages", module.Instances.ToString()) };
+            Options = new List<ModuleOption> { new ModuleOption(module.Name == "MCD" ? "Devices" : "MaxPages", module.Instances.ToString()) };
         }
 
         public string Name { get; }
