@@ -16,9 +16,9 @@ namespace WelroMex.Injection
     {
         protected override void Load(ContainerBuilder builder)
         {
-            // A null filter registers every handler in the assembly, and each receives the message
-            // database connection string.
-            builder.RegisterMediatrHandlers(typeof(ReceivedMessage).Assembly, null)
+            // Only the handlers of the SMTP namespaces (the assembly holds every platform area), and
+            // each receives the message database connection string.
+            builder.RegisterMediatrHandlers(typeof(ReceivedMessage).Assembly, type => type.Namespace?.StartsWith(typeof(ReceivedMessage).Namespace) ?? false)
                 .WithParameter(ResolvedParameter.ForNamed<string>("smtp.db"));
 
             builder.RegisterType<Server>()
@@ -43,7 +43,7 @@ namespace WelroMex.Injection
             
             // The messages directory is registered by name, so only components that ask for this
             // name get it.
-            builder.Register<DirectoryInfoBase>(context => context.Resolve<IFileSystem>().DirectoryInfo.FromDirectoryName(context.Resolve<IPathResolverHelper>().Resolve("~/App_Data/_internal/SMTP/messages")))
+            builder.Register<DirectoryInfoBase>(context => (DirectoryInfoBase)context.Resolve<IFileSystem>().DirectoryInfo.FromDirectoryName(context.Resolve<IPathResolverHelper>().Resolve("~/App_Data/_internal/SMTP/messages")))
                 .Named<DirectoryInfoBase>("smtp.storage");
             
             builder.Register<string>(context => $"Data Source={context.Resolve<IPathResolverHelper>().Resolve("~/App_Data/_internal/SMTP/messages.db3")}")

@@ -1,0 +1,7 @@
+namespace PriraTor.WebApps.SMTP.Rules.Conditions
+{
+    public interface IConditionFactory
+    {
+        ICondition Create(ConditionDefinition definition);
+    }
+}

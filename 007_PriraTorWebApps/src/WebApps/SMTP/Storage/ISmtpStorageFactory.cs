@@ -1,0 +1,10 @@
+namespace PriraTor.WebApps.SMTP.Storage
+{
+    /// <summary>
+    /// Gives the SMTP server a storage for each message it accepts.
+    /// </summary>
+    public interface ISmtpStorageFactory
+    {
+        SmtpStorage Create();
+    }
+}
