@@ -1,0 +1,6 @@
+namespace PriraTor.WebApps.Administration.Fields
+{
+    public class DateField : Field
+    {
+    }
+}

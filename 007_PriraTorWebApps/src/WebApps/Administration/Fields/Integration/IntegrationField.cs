@@ -1,0 +1,19 @@
+namespace PriraTor.WebApps.Administration.Fields.Integration
+{
+    /// <summary>
+    /// A field served by an integration (connector) source.
+    /// </summary>
+    public abstract class IntegrationField : Field
+    {
+        public virtual string ConnectorSource { get; set; }
+        public virtual SavedSetting[] Settings { get; set; } = new SavedSetting[0];
+        public string[] RestrictFields { get; set; }
+        public string[] DefaultShown { get; set; }
+    }
+
+    public class SavedSetting
+    {
+        public string Id { get; set; }
+        public string Value { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace PriraTor.WebApps.Administration.Infrastructure.Models
+{
+    /// <summary>
+    /// Connection to the integration service.
+    /// </summary>
+    public class IntegrationSettings
+    {
+        public string Endpoint { get; set; }
+        public string ApiKey { get; set; }
+        public bool Enabled { get; set; }
+    }
+}

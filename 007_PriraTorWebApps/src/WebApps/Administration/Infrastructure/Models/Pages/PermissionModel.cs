@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+
+namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages
+{
+    /// <summary>
+    /// Users and groups granted (or denied) a level on a page. Empty lists mean the page is open.
+    /// </summary>
+    public class PermissionModel
+    {
+        public List<AllowedUsers> AllowedUsers { get; set; } = new List<AllowedUsers>();
+
+        public List<AllowedGroups> AllowedGroups { get; set; } = new List<AllowedGroups>();
+    }
+
+    public class AllowedUsers
+    {
+        public string UserName { get; set; }
+
+        public PermissionLevel Permission { get; set; }
+    }
+
+    public class AllowedGroups
+    {
+        public string GroupName { get; set; }
+
+        public PermissionLevel Permission { get; set; }
+    }
+
+    /// <summary>
+    /// Ordered from least to most, so the highest of several grants is their maximum.
+    /// </summary>
+    public enum PermissionLevel
+    {
+        None,
+        Deny,
+        View,
+        Allow,
+        Initiate,
+        Create,
+        Edit,
+        Manage,
+        Admin
+    }
+}

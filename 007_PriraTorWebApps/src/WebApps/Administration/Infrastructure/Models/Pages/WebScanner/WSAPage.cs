@@ -1,0 +1,19 @@
+using PriraTor.WebApps.Administration.Infrastructure.Pages;
+
+namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner
+{
+    /// <summary>
+    /// Web scanner page as stored in the settings; scans go to the page named by TargetPageId.
+    /// </summary>
+    public class WSAPage : AppPage
+    {
+        public WSAPage()
+        {
+            PageType = PageType.WebScannerPage;
+        }
+
+        public string TempPath { get; set; }
+        public string TargetPageId { get; set; }
+        public bool OpenTarget { get; set; }
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PriraTor.WebApps.Administration.Infrastructure.Models;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.BarcodeCoversheet;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.CustomBarcode;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Forms;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Monitoring;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.QuickLinks;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Upload;
+using PriraTor.WebApps.Administration.Pages;
+
+namespace PriraTor.WebApps.Administration.Infrastructure.Pages
+{
+    /// <summary>
+    /// Serves the pages stored in the settings, each seen through the interface of its kind.
+    /// The settings are read on every call, so saved changes show at once.
+    /// </summary>
+    public class PageManagementService : IPageManagementService, IPageLocator, IPageLocator<IPage>
+    {
+        private readonly Func<SettingsModel> _settings;
+
+        public PageManagementService(Func<SettingsModel> settings)
+        {
+            _settings = settings;
+        }
+
+        public IEnumerable<IPage> GetPages()
+        {
+            return (_settings().AppPages ?? new List<AppPage>()).Select(toPage).ToList();
+        }
+
+        public TPage GetPage<TPage>(string id) where TPage : class, IPage
+        {
+            return GetPages().GetPage<TPage>(id);
+        }
+
+        public IPage GetPage(string pageId)
+        {
+            return GetPages().FirstOrDefault(p => p.Id == pageId);
+        }
+
+        private static IPage toPage(AppPage page)
+        {
+            switch (page)
+            {
+                case RIAPage ria:
+                    return new LegacyIndexingPage(ria);
+                case DFAPage forms:
+                    return new LegacyFormsPage(forms);
+                case FUAPage upload:
+                    return new LegacyUploadPage(upload);
+                case BCGPage coversheet:
+                    return new LegacyBarcodeCoversheetPage(coversheet);
+                case CBGPage barcode:
+                    return new LegacyCustomBarcodePage(barcode);
+                case MTFPage monitoring:
+                    return new LegacyMonitoringPage(monitoring);
+                case QLAPage quickLinks:
+                    return new LegacyQuickLinkPage(quickLinks);
+                default:
+                    return new UnknownPage(page);
+            }
+        }
+    }
+}

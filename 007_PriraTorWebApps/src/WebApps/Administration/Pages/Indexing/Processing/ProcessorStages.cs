@@ -1,0 +1,57 @@
+using System;
+using PriraTor.WebApps.Administration.Pages.Indexing.Collections;
+
+namespace PriraTor.WebApps.Administration.Pages.Indexing.Processing
+{
+    public abstract class ProcessorStageBase : IProcessorStage
+    {
+        public Guid Id { get; set; }
+
+        /// <summary>
+        /// Which metadata and queues go with the output.
+        /// </summary>
+        public SelectionConfiguration Selection { get; set; }
+    }
+
+    /// <summary>
+    /// Sends the item to a server instance's route.
+    /// </summary>
+    public class PriraTorServerStage : ProcessorStageBase
+    {
+        public Guid InstanceId { get; set; }
+        public Guid RouteId { get; set; }
+        public string RouteName { get; set; }
+    }
+
+    /// <summary>
+    /// Writes the item's files (and metadata) to a folder.
+    /// </summary>
+    public class ExportFileProcessorStage : ProcessorStageBase
+    {
+        public string Directory { get; set; }
+        public string Filename { get; set; }
+        public bool UniqueFilename { get; set; }
+        public bool IncludeMetadata { get; set; }
+        public DirectoryOutputFormat OutputFormat { get; set; }
+    }
+
+    /// <summary>
+    /// Uploads the item through an integration action.
+    /// </summary>
+    public class UploadProcessorStage : ProcessorStageBase
+    {
+        public string IntegrationId { get; set; }
+        public string ActionId { get; set; }
+    }
+
+    /// <summary>
+    /// Moves the item into a queue of an indexing page.
+    /// </summary>
+    public class IndexingProcessorStage : ProcessorStageBase
+    {
+        public string PageId { get; set; }
+        public string QueueTypeId { get; set; }
+        public string QueueId { get; set; }
+        public string QueueName { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace PriraTor.WebApps.Administration.Pages.Monitoring
+{
+    public interface IMonitoringPage : IPage
+    {
+    }
+}

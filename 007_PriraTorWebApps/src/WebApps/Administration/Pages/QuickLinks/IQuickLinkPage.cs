@@ -1,0 +1,6 @@
+namespace PriraTor.WebApps.Administration.Pages.QuickLinks
+{
+    public interface IQuickLinkPage : IPage
+    {
+    }
+}
