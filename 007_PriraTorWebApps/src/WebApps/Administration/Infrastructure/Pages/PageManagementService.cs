@@ -17,7 +17,7 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
     /// Serves the pages stored in the settings, each seen through the interface of its kind.
     /// The settings are read on every call, so saved changes show at once.
     /// </summary>
-    public class PageManagementService : IPageManagementService, IPageLocator, IPageLocator<IPage>
+    public class PageManagementService : IPageManagementService
     {
         private readonly Func<SettingsModel> _settings;
 
@@ -34,11 +34,6 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
         public TPage GetPage<TPage>(string id) where TPage : class, IPage
         {
             return GetPages().GetPage<TPage>(id);
-        }
-
-        public IPage GetPage(string pageId)
-        {
-            return GetPages().FirstOrDefault(p => p.Id == pageId);
         }
 
         private static IPage toPage(AppPage page)
