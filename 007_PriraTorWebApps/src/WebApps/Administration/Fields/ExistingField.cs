@@ -5,6 +5,6 @@ namespace PriraTor.WebApps.Administration.Fields
     /// </summary>
     public class ExistingField : Field
     {
-        public bool CanEdit { get; set; }
+        public bool ReadOnly { get; set; }
     }
 }

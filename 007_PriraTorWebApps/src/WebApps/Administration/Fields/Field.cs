@@ -19,6 +19,9 @@ namespace PriraTor.WebApps.Administration.Fields
     [XmlInclude(typeof(DateField))]
     [XmlInclude(typeof(ConnectorSearchField))]
     [XmlInclude(typeof(ConnectorLookupField))]
+    [XmlInclude(typeof(BrowseField))]
+    [XmlInclude(typeof(IntegrationFindField))]
+    [XmlInclude(typeof(PaymentField))]
     public abstract class Field
     {
         protected Field()

@@ -11,9 +11,12 @@ namespace PriraTor.WebApps.Administration.Fields.Integration
         public string[] DefaultShown { get; set; }
     }
 
+    /// <summary>
+    /// A stored setting of an integration action, by key.
+    /// </summary>
     public class SavedSetting
     {
-        public string Id { get; set; }
+        public string Key { get; set; }
         public string Value { get; set; }
     }
 }
