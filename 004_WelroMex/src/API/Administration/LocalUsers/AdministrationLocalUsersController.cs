@@ -12,6 +12,7 @@ using Serilog.Core;
 
 namespace WelroMex.API.Administration.LocalUsers
 {
+    using PriraTor = global::PriraTor;
     /// <summary>
     /// Local user management is restricted to the administrator role.
     /// </summary>

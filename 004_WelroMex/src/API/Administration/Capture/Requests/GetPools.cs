@@ -10,6 +10,7 @@ using NodaTime;
 
 namespace WelroMex.API.Administration.Capture.Requests
 {
+    using PriraTor = global::PriraTor;
     using Models = PriraTor.WebApps.Capture.Throughput;
 
     /// <summary>

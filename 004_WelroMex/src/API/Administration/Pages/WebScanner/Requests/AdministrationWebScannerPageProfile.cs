@@ -1,5 +1,6 @@
 namespace WelroMex.API.Administration.Pages.WebScanner.Requests
 {
+    using PriraTor = global::PriraTor;
     using System;
     using System.Linq;
     using AutoMapper;

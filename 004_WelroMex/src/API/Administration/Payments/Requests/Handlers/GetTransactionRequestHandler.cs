@@ -14,6 +14,7 @@ using MediatR;
 
 namespace WelroMex.API.Administration.Payments.Requests.Handlers
 {
+    using PriraTor = global::PriraTor;
     /// <summary>
     /// Returns full detail of one payment transaction, including its instance summary and response
     /// metadata.

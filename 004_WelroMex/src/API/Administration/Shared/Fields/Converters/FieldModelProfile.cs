@@ -8,6 +8,7 @@ using IntegrationLookupField =
 
 namespace WelroMex.API.Administration.Shared.Fields.Converters
 {
+    using PriraTor = global::PriraTor;
     using Fields = PriraTor.WebApps.Administration.Fields;
 
     /// <summary>
