@@ -10,8 +10,7 @@ using NodaTime;
 
 namespace WelroMex.API.Administration.Capture.Requests
 {
-    using PriraTor = global::PriraTor;
-    using Models = PriraTor.WebApps.Capture.Throughput;
+    using Models = global::PriraTor.WebApps.Capture.Throughput;
 
     /// <summary>
     /// Request and handler for listing capture usage pools, each flagged when its licence tie no

@@ -1,17 +1,16 @@
 namespace WelroMex.API.Administration.Pages.WebScanner.Requests
 {
-    using PriraTor = global::PriraTor;
     using System;
     using System.Linq;
     using AutoMapper;
     using Serilog;
     using Models;
-    using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
-    using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner;
+    using global::PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
+    using global::PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner;
     using WelroMex.API.Administration.Permissions.Models;
     using WelroMex.API.Administration.Shared.Permissions.Models;
 
-    using WebScannerPage = PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner.WSAPage;
+    using WebScannerPage = global::PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner.WSAPage;
     using ClientPage = Models.WebScannerPage;
 
     /// <summary>
