@@ -31,9 +31,16 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
                 if (page.SubmitEnabled)
                     yield return new ActionConfiguration("approve", page.SubmitButtonName, page.SubmitConfiguration);
                 if (page.RouteEnabled)
-                    yield return new ActionConfiguration("route", page.RouteButtonName, null);
+                    yield return new ActionConfiguration("route", page.RouteButtonName, null,
+                        new QueueSelectionDialog
+                        {
+                            UserSelectablePage = page.UserSelectablePageRoute,
+                            RestrictRouteToGroup = page.RestrictRouteToGroup,
+                            DefaultPage = page.DefaultRoutePage
+                        });
                 if (page.ExceptionEnabled)
-                    yield return new ActionConfiguration("exception", page.ExceptionButtonName, page.ExceptionConfiguration);
+                    yield return new ActionConfiguration("exception", page.ExceptionButtonName, page.ExceptionConfiguration,
+                        new CommentsDialog { Mandatory = page.ExceptionCommentsMandatory });
                 if (page.DeleteEnabled)
                     yield return new ActionConfiguration("delete", page.DeleteButtonName, null);
                 if (page.SaveEnabled)
@@ -45,12 +52,32 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
             }
         }
 
+        public IndexingPageGroup Group
+        {
+            get
+            {
+                var group = Page.Group;
+                if (group == null)
+                {
+                    return null;
+                }
+
+                return new IndexingPageGroup
+                {
+                    Enabled = group.EnableMoveItems,
+                    ControlName = group.MoveItemsName,
+                    Pages = (group.Pages ?? new List<Group.Page>()).Select(p => p.Identifier).ToList()
+                };
+            }
+        }
+
         private class ActionConfiguration : IActionConfiguration
         {
-            public ActionConfiguration(string id, string name, SubmitConfiguration output)
+            public ActionConfiguration(string id, string name, SubmitConfiguration output, params IFrontEnd[] frontends)
             {
                 Id = id;
                 Name = name;
+                Frontends = frontends;
                 var stage = toStage(output);
                 Stages = stage == null ? new IProcessorStage[0] : new[] { stage };
             }
@@ -58,6 +85,10 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
             public string Id { get; }
 
             public string Name { get; }
+
+            public ActionDisplay Display { get; } = new ActionDisplay();
+
+            public IEnumerable<IFrontEnd> Frontends { get; }
 
             public IEnumerable<IProcessorStage> Stages { get; }
 

@@ -28,7 +28,16 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
 
         public IEnumerable<IPage> GetPages()
         {
-            return (_settings().AppPages ?? new List<AppPage>()).Select(toPage).ToList();
+            var settings = _settings();
+            var groups = settings.AppPageGroups ?? new List<Group>();
+            var pages = settings.AppPages ?? new List<AppPage>();
+            foreach (var page in pages)
+            {
+                // As the site's page service does, the stored page carries the group it is in.
+                page.Group = groups.FirstOrDefault(g => g.Pages != null && g.Pages.Any(p => p.Identifier == page.Id));
+            }
+
+            return pages.Select(toPage).ToList();
         }
 
         public TPage GetPage<TPage>(string id) where TPage : class, IPage

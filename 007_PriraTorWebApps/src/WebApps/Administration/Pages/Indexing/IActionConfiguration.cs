@@ -4,8 +4,8 @@ using PriraTor.WebApps.Administration.Pages.Indexing.Processing;
 namespace PriraTor.WebApps.Administration.Pages.Indexing
 {
     /// <summary>
-    /// An action on an indexing item ("approve", "route", "exception", ...) and the processing
-    /// stages it runs.
+    /// An action on an indexing item ("approve", "route", "exception", ...): its button, the
+    /// dialogs shown before it runs and the processing stages it runs.
     /// </summary>
     public interface IActionConfiguration
     {
@@ -13,6 +13,17 @@ namespace PriraTor.WebApps.Administration.Pages.Indexing
 
         string Name { get; }
 
+        ActionDisplay Display { get; }
+
+        IEnumerable<IFrontEnd> Frontends { get; }
+
         IEnumerable<IProcessorStage> Stages { get; }
+    }
+
+    public class ActionDisplay
+    {
+        public string Icon { get; set; }
+
+        public string Colour { get; set; }
     }
 }

@@ -16,5 +16,10 @@ namespace PriraTor.WebApps.Administration.Pages.Indexing
         /// The enabled actions only.
         /// </summary>
         IEnumerable<IActionConfiguration> Actions { get; }
+
+        /// <summary>
+        /// Null when the page is in no group.
+        /// </summary>
+        IndexingPageGroup Group { get; }
     }
 }
