@@ -22,7 +22,73 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
         {
         }
 
-        public IEnumerable<Field> Fields => ((DFAPage)Page).Fields ?? Enumerable.Empty<Field>();
+        private DFAPage Dfa => (DFAPage)Page;
+
+        public IEnumerable<Field> Fields => Dfa.Fields ?? Enumerable.Empty<Field>();
+
+        public FormSessions Sessions => new FormSessions
+        {
+            EnableSaving = Dfa.EnableSaving,
+            RetentionDays = Dfa.SessionRetention,
+            Contact = new FormContact { EmailSource = Dfa.EmailAddress }
+        };
+
+        public IEnumerable<IFormLink> Links => (Dfa.Links ?? new List<SharingLink>()).Select(l => new FormLink(l)).ToList();
+
+        public string CustomCss => Dfa.CustomCss;
+    }
+
+    public class FormLink : IFormLink
+    {
+        private readonly SharingLink _link;
+
+        public FormLink(SharingLink link)
+        {
+            _link = link;
+        }
+
+        public System.Guid Id => _link.Id;
+        public string Name => _link.Name;
+        public string Alias => _link.Alias;
+        public bool Enabled => _link.Enabled;
+        public bool IsPublic => _link.Public;
+        public string Referrer => _link.ReferrerCheck;
+        public bool RequireToken => _link.RequireToken;
+        public string CustomCss => _link.CustomCss;
+    }
+
+    /// <summary>
+    /// A forms page seen through one of its links; the link's id is the page's id.
+    /// </summary>
+    public class LinkedFormsPage : ILinkedFormsPage
+    {
+        public LinkedFormsPage(IFormsPage basePage, IFormLink link)
+        {
+            BasePage = basePage;
+            Link = link;
+        }
+
+        public IFormLink Link { get; }
+
+        public IFormsPage BasePage { get; }
+
+        public string Id => Link.Id.ToString("D");
+
+        public string Name => BasePage.Name;
+
+        public string Description => BasePage.Description;
+
+        public bool Enabled => BasePage.Enabled && Link.Enabled;
+
+        public bool Hidden => true;
+
+        public IEnumerable<Field> Fields => BasePage.Fields;
+
+        public FormSessions Sessions => BasePage.Sessions;
+
+        public IEnumerable<IFormLink> Links => BasePage.Links;
+
+        public string CustomCss => BasePage.CustomCss;
     }
 
     public class LegacyUploadPage : LegacyPage, IUploadPage

@@ -22,10 +22,63 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Forms
         public OutputSettings OutputSettings { get; set; } = new OutputSettings();
         public string SessionDirectory { get; set; }
         public string SubmissionDirectory { get; set; }
+
+        /// <summary>
+        /// The field whose value is the e-mail address of the form's contact.
+        /// </summary>
         public string EmailAddress { get; set; }
         public bool CreateNewAfterSubmission { get; set; }
         public bool GenerateNew { get; set; }
         public bool GeneratePdf { get; set; } = true;
+
+        /// <summary>
+        /// Only signed-in users may open the form.
+        /// </summary>
+        public bool RequiresAuthentication { get; set; }
+
+        /// <summary>
+        /// Users may save a form and come back to it.
+        /// </summary>
+        public bool EnableSaving { get; set; }
+
+        /// <summary>
+        /// Days a saved form is kept; 0 keeps it.
+        /// </summary>
+        public int SessionRetention { get; set; }
+
+        public bool ReviewEnabled { get; set; }
+
+        /// <summary>
+        /// Base64 encoded style sheet for the form.
+        /// </summary>
+        public string CustomCss { get; set; }
+
+        /// <summary>
+        /// Links through which the form is shared, for example embedded in another site.
+        /// </summary>
+        public List<SharingLink> Links { get; set; } = new List<SharingLink>();
+    }
+
+    public class SharingLink
+    {
+        public System.Guid Id { get; set; }
+        public string Url { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public bool Enabled { get; set; }
+        public string Alias { get; set; }
+
+        /// <summary>
+        /// The page the form must be opened from, when set.
+        /// </summary>
+        public string ReferrerCheck { get; set; }
+        public bool RequireToken { get; set; }
+        public bool Public { get; set; }
+
+        /// <summary>
+        /// Base64 encoded style sheet used through this link.
+        /// </summary>
+        public string CustomCss { get; set; }
     }
 
     public class OutputSettings
@@ -98,5 +151,6 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Forms
 
         public override string TypeId => Name;
         public bool AttachmentAppendix { get; set; }
+        public bool IncludeUnmatchedMetadata { get; set; }
     }
 }
