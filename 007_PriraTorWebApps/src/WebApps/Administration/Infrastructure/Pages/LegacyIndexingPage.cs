@@ -100,8 +100,8 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
                         return new PriraTorServerStage
                         {
                             Id = server.Id,
-                            Selection = server.Selected?.Selection,
-                            InstanceId = server.InstanceId,
+                            Selected = server.Selected,
+                            TargetId = server.InstanceId,
                             RouteId = server.RouteId,
                             RouteName = server.RouteName
                         };
@@ -109,18 +109,17 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
                         return new ExportFileProcessorStage
                         {
                             Id = directory.Id,
-                            Selection = directory.Selected?.Selection,
+                            Selected = directory.Selected,
                             Directory = directory.Directory,
                             Filename = directory.Filename,
                             UniqueFilename = directory.UniqueFilename,
-                            IncludeMetadata = directory.IncludeMetadata,
-                            OutputFormat = directory.Selected?.OutputFormat ?? default(Administration.Pages.Indexing.DirectoryOutputFormat)
+                            IncludeMetadata = directory.IncludeMetadata
                         };
                     case UploadConfiguration upload:
                         return new UploadProcessorStage
                         {
                             Id = upload.Id,
-                            Selection = upload.Selected?.Selection,
+                            Selected = upload.Selected,
                             IntegrationId = upload.Settings?.IntegrationId,
                             ActionId = upload.Settings?.ActionId
                         };
@@ -128,7 +127,7 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
                         return new IndexingProcessorStage
                         {
                             Id = indexing.Id,
-                            Selection = indexing.Selected?.Selection,
+                            Selected = indexing.Selected,
                             PageId = indexing.PageId,
                             QueueTypeId = indexing.QueueTypeId,
                             QueueId = indexing.QueueId,

@@ -97,7 +97,19 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
         {
         }
 
-        public IEnumerable<Field> Fields => ((FUAPage)Page).Fields ?? Enumerable.Empty<Field>();
+        private FUAPage Fua => (FUAPage)Page;
+
+        public IEnumerable<Field> Fields => Fua.Fields ?? Enumerable.Empty<Field>();
+
+        public UploadRestrictions Restrictions =>
+            !Fua.RestrictFileSize && !Fua.RestrictFileTypes && !Fua.RestrictFileCount
+                ? null
+                : new UploadRestrictions
+                {
+                    Length = Fua.RestrictFileSize ? Fua.RestrictFileSizeAmount : (long?)null,
+                    Type = Fua.RestrictFileTypes ? Fua.RestrictFileTypesRegex : null,
+                    Count = Fua.RestrictFileCount ? Fua.RestrictFileCountAmount : (int?)null
+                };
     }
 
     public class LegacyBarcodeCoversheetPage : LegacyPage, IBarcodeCoversheetPage
@@ -106,7 +118,17 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
         {
         }
 
-        public IEnumerable<Field> Fields => ((BCGPage)Page).Fields ?? Enumerable.Empty<Field>();
+        private BCGPage Bcg => (BCGPage)Page;
+
+        public IEnumerable<Field> Fields => Bcg.Fields ?? Enumerable.Empty<Field>();
+
+        public string Title => Bcg.PageName;
+
+        public OutputFormat OutputFormat => Bcg.OutputFormat;
+
+        public GeneratedBySource GeneratedBy => Bcg.GeneratedByField;
+
+        public string BarcodeType => Bcg.BarcodeType;
     }
 
     public class LegacyCustomBarcodePage : LegacyPage, ICustomBarcodePage
@@ -114,12 +136,48 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
         public LegacyCustomBarcodePage(CBGPage page) : base(page)
         {
         }
+
+        public IEnumerable<string> SupportedBarcodes => ((CBGPage)Page).SupportedBarcodeTypes ?? Enumerable.Empty<string>();
     }
 
     public class LegacyMonitoringPage : LegacyPage, IMonitoringPage
     {
         public LegacyMonitoringPage(MTFPage page) : base(page)
         {
+        }
+
+        /// <summary>
+        /// Pages stored with folders only show each folder as a directory observee, with an id
+        /// derived from the folder's name.
+        /// </summary>
+        public IEnumerable<IObservee> Observees
+        {
+            get
+            {
+                var page = (MTFPage)Page;
+                if (page.Observees != null)
+                {
+                    return page.Observees;
+                }
+
+                return (page.FoldersToMonitor ?? new List<MonitorFolder>())
+                    .Select(folder => new DirectoryObservee
+                    {
+                        Id = idFor(folder.FolderName),
+                        Name = folder.DisplayName,
+                        Enabled = true,
+                        Path = folder.FolderLocation
+                    })
+                    .ToList();
+            }
+        }
+
+        private static System.Guid idFor(string name)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                return new System.Guid(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(name ?? string.Empty)));
+            }
         }
     }
 
@@ -128,5 +186,7 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
         public LegacyQuickLinkPage(QLAPage page) : base(page)
         {
         }
+
+        public IQuickLink Link => ((QLAPage)Page).Link;
     }
 }

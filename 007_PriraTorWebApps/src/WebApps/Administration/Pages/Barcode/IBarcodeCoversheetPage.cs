@@ -9,5 +9,16 @@ namespace PriraTor.WebApps.Administration.Pages.Barcode
     public interface IBarcodeCoversheetPage : IPage
     {
         IEnumerable<Field> Fields { get; }
+
+        /// <summary>
+        /// Heading printed on the coversheet.
+        /// </summary>
+        string Title { get; }
+
+        OutputFormat OutputFormat { get; }
+
+        GeneratedBySource GeneratedBy { get; }
+
+        string BarcodeType { get; }
     }
 }

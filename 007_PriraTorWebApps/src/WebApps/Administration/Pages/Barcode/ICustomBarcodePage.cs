@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace PriraTor.WebApps.Administration.Pages.Barcode
 {
     /// <summary>
@@ -5,5 +7,6 @@ namespace PriraTor.WebApps.Administration.Pages.Barcode
     /// </summary>
     public interface ICustomBarcodePage : IPage
     {
+        IEnumerable<string> SupportedBarcodes { get; }
     }
 }

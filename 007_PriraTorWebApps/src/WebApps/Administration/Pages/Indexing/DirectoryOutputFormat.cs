@@ -1,11 +1,12 @@
 namespace PriraTor.WebApps.Administration.Pages.Indexing
 {
     /// <summary>
-    /// Format of the metadata file written beside an exported item.
+    /// Format of the metadata written with an output; Disabled writes none.
     /// </summary>
     public enum DirectoryOutputFormat
     {
         Xml,
-        Json
+        Json,
+        Disabled
     }
 }

@@ -32,12 +32,16 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages
     public enum PermissionLevel
     {
         None,
+        Quarantine,
         Deny,
+        Read,
         View,
         Allow,
+        FormEdit,
         Initiate,
         Create,
         Edit,
+        Template,
         Manage,
         Admin
     }

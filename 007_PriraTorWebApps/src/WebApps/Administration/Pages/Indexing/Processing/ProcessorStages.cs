@@ -1,5 +1,4 @@
 using System;
-using PriraTor.WebApps.Administration.Pages.Indexing.Collections;
 
 namespace PriraTor.WebApps.Administration.Pages.Indexing.Processing
 {
@@ -8,19 +7,31 @@ namespace PriraTor.WebApps.Administration.Pages.Indexing.Processing
         public Guid Id { get; set; }
 
         /// <summary>
-        /// Which metadata and queues go with the output.
+        /// Which parts of the item, which metadata and which queues go with the output, and in
+        /// which format.
         /// </summary>
-        public SelectionConfiguration Selection { get; set; }
+        public OutputSelection Selected { get; set; }
     }
 
     /// <summary>
-    /// Sends the item to a server instance's route.
+    /// Sends the item to a route of a server instance (TargetId).
     /// </summary>
     public class PriraTorServerStage : ProcessorStageBase
     {
-        public Guid InstanceId { get; set; }
-        public Guid RouteId { get; set; }
+        public enum ReturnTypes
+        {
+            /// <summary>
+            /// Nothing comes back.
+            /// </summary>
+            None,
+            Single,
+            Multiple
+        }
+
+        public Guid TargetId { get; set; }
+        public Guid? RouteId { get; set; }
         public string RouteName { get; set; }
+        public ReturnTypes ReturnType { get; set; }
     }
 
     /// <summary>
@@ -32,7 +43,6 @@ namespace PriraTor.WebApps.Administration.Pages.Indexing.Processing
         public string Filename { get; set; }
         public bool UniqueFilename { get; set; }
         public bool IncludeMetadata { get; set; }
-        public DirectoryOutputFormat OutputFormat { get; set; }
     }
 
     /// <summary>

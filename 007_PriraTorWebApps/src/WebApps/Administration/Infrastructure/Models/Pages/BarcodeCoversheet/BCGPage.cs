@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using PriraTor.WebApps.Administration.Fields;
 using PriraTor.WebApps.Administration.Infrastructure.Pages;
+using PriraTor.WebApps.Administration.Pages.Barcode;
 
 namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.BarcodeCoversheet
 {
@@ -16,6 +17,8 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.BarcodeCov
 
         public List<Field> Fields { get; set; } = new List<Field>();
         public string BarcodeType { get; set; }
+        public OutputFormat OutputFormat { get; set; }
+        public GeneratedBySource GeneratedByField { get; set; }
         public int BarcodeColumns { get; set; }
         public int BarcodeDpi { get; set; }
     }

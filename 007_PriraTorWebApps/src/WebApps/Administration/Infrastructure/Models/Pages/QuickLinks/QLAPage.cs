@@ -1,4 +1,6 @@
+using System.Xml.Serialization;
 using PriraTor.WebApps.Administration.Infrastructure.Pages;
+using PriraTor.WebApps.Administration.Pages.QuickLinks;
 
 namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.QuickLinks
 {
@@ -11,5 +13,17 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.QuickLinks
         {
             PageType = PageType.QLAPage;
         }
+
+        public QuickLink Link { get; set; }
+    }
+
+    [XmlInclude(typeof(UrlQuickLink))]
+    public abstract class QuickLink : IQuickLink
+    {
+    }
+
+    public class UrlQuickLink : QuickLink, IUrlLink
+    {
+        public string Target { get; set; }
     }
 }
