@@ -1,0 +1,8 @@
+namespace PriraTor.WebApps.Payments.Charge
+{
+    public enum ChargeType
+    {
+        Debit,
+        Credit
+    }
+}

@@ -1,0 +1,6 @@
+namespace PriraTor.WebApps.Payments.Settings
+{
+    public class TextProviderSetting : ProviderSetting
+    {
+    }
+}

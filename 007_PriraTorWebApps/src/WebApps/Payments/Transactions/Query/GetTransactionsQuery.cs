@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using MediatR;
+
+namespace PriraTor.WebApps.Payments.Transactions.Query
+{
+    /// <summary>
+    /// One page of transactions, newest first.
+    /// </summary>
+    public class GetTransactionsQuery : IRequest<IEnumerable<Transaction>>
+    {
+        public int Skip { get; set; }
+
+        public int Take { get; set; }
+    }
+}
