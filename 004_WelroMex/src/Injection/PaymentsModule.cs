@@ -1,6 +1,7 @@
 using System.Linq;
 using Autofac;
 using Autofac.Core;
+using PriraTor.WebApps.Administration.Payments;
 using PriraTor.WebApps.Common.Infrastructure.Filesystem;
 using PriraTor.WebApps.Payments;
 using PriraTor.WebApps.Payments.Modules;
@@ -27,6 +28,9 @@ namespace WelroMex.Injection
                 .AsImplementedInterfaces()
                 .SingleInstance();
             builder.RegisterType<PaymentModelStrategy>()
+                .AsImplementedInterfaces()
+                .SingleInstance();
+            builder.RegisterType<PaymentProviderInstanceRepository>()
                 .AsImplementedInterfaces()
                 .SingleInstance();
             registerTransactions(builder);
@@ -65,8 +69,8 @@ namespace WelroMex.Injection
         }
 
         /// <summary>
-        /// Registers every provider module found in the provider's assembly, so adding a provider
-        /// only needs another call with its type.
+        /// Registers every provider module found in the provider's assembly and namespace, so adding
+        /// a provider only needs another call with its type.
         /// </summary>
         private void loadProviderModule<TProvider>(ContainerBuilder builder)
             where TProvider : IProvider
@@ -74,7 +78,7 @@ namespace WelroMex.Injection
             // A type in that assembly implementing more than one interface is exposed as each of
             // them, all sharing one instance.
             builder.RegisterAssemblyTypes(typeof(TProvider).Assembly)
-                .Where(type => type.IsAssignableTo<IProviderModule>())
+                .Where(type => type.IsAssignableTo<IProviderModule>() && type.Namespace == typeof(TProvider).Namespace)
                 .AsImplementedInterfaces()
                 .SingleInstance();
         }

@@ -9,6 +9,9 @@ namespace WelroMex.API.Administration.Payments.Requests
     {
         public DisableInstanceRequest(string providerId)
         {
+            InstanceId = providerId;
         }
+
+        public string InstanceId { get; }
     }
 }

@@ -55,8 +55,8 @@ namespace WelroMex.API.Administration.Payments.Requests.Handlers
         }
 
         /// <summary>
-        /// Credit is true only for ChargeType.Credit; Status is Success only when the provider
-        /// response reported success, every other outcome is Error.
+        /// Credit is true only for ChargeType.Credit; Status is Accepted only when the provider
+        /// response reported success, every other outcome is Rejected.
         /// </summary>
         private async Task<TransactionDetail> mapResult(Transaction arg) => new TransactionDetail
         {
@@ -68,7 +68,7 @@ namespace WelroMex.API.Administration.Payments.Requests.Handlers
             Credit = arg.Charge.Type == ChargeType.Credit,
             Reference = arg.Response.Reference,
             PageId = arg.Source.PageId,
-            Status = arg.Response.Success ? TransactionStatus.Success : TransactionStatus.Error,
+            Status = arg.Response.Success ? TransactionStatus.Accepted : TransactionStatus.Rejected,
             Metadata = mapMetadata(arg.Response.Data),
             Message = arg.Response.Message,
             ResponseCode = arg.Response.ResponseCode

@@ -83,7 +83,7 @@ namespace WelroMex.API.Administration.Payments.Requests.Handlers
                 Credit = arg.Charge.Type == ChargeType.Credit,
                 Reference = arg.Response.Reference,
                 PageId = arg.Source.PageId,
-                Status = arg.Response.Success ? TransactionStatus.Success : TransactionStatus.Error,
+                Status = arg.Response.Success ? TransactionStatus.Accepted : TransactionStatus.Rejected,
             };
         }
     }

@@ -8,12 +8,12 @@ namespace WelroMex.API.Administration.Pages.Forms.Requests.Handlers
     /// </summary>
     class PaymentModelStrategy : IPaymentModelStrategy
     {
-        public async Task Process(Payments model)
+        public async Task Process(Models.Payments model)
         {
             await processSecrets(model);
         }
 
-        private Task processSecrets(Payments model)
+        private Task processSecrets(Models.Payments model)
         {
             return Task.CompletedTask;
         }
