@@ -12,7 +12,6 @@ using Serilog.Core;
 
 namespace WelroMex.API.Administration.LocalUsers
 {
-    using PriraTor = global::PriraTor;
     /// <summary>
     /// Local user management is restricted to the administrator role.
     /// </summary>
@@ -30,7 +29,7 @@ namespace WelroMex.API.Administration.LocalUsers
 
         [HttpGet]
         [Route("")]
-        [SwaggerResponse(HttpStatusCode.OK, "Successfully listed users", typeof(System.Collections.Generic.List<global::PriraTor.WebApps.Administration.Infrastructure.Models.LocalUser>))]
+        [SwaggerResponse(HttpStatusCode.OK, "Successfully listed users", typeof(System.Collections.Generic.List<PriraTor.WebApps.Administration.Infrastructure.Models.LocalUser>))]
         public async Task<IHttpActionResult> GetLocalUsers(CancellationToken cancellationToken = new CancellationToken())
         {
             var result = await _mediator.Send(new GetLocalUsersRequest(),
@@ -40,7 +39,7 @@ namespace WelroMex.API.Administration.LocalUsers
 
         [HttpPost]
         [Route("")]
-        [SwaggerResponse(HttpStatusCode.OK, "Successfully created user", typeof(global::PriraTor.WebApps.Administration.Infrastructure.Models.LocalUser))]
+        [SwaggerResponse(HttpStatusCode.OK, "Successfully created user", typeof(PriraTor.WebApps.Administration.Infrastructure.Models.LocalUser))]
         public async Task<IHttpActionResult> CreateLocalUser(LocalUser localUser, CancellationToken cancellationToken = new CancellationToken())
         {
             // Any failure while creating a user becomes a 400 whose body is the exception message,

@@ -9,7 +9,7 @@ namespace WelroMex.API.Administration.AppPages.Models
     public class AppPageModel
     {
         public string Id { get; set; }
-        public global::PriraTor.WebApps.Administration.Infrastructure.Pages.PageType Type { get; set; }
+        public PriraTor.WebApps.Administration.Infrastructure.Pages.PageType Type { get; set; }
         public string Name { get; set; }
         public string Url { get; set; }
         public string Description { get; set; }

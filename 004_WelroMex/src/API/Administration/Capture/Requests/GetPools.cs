@@ -10,7 +10,7 @@ using NodaTime;
 
 namespace WelroMex.API.Administration.Capture.Requests
 {
-    using Models = global::PriraTor.WebApps.Capture.Throughput;
+    using Models = PriraTor.WebApps.Capture.Throughput;
 
     /// <summary>
     /// Request and handler for listing capture usage pools, each flagged when its licence tie no

@@ -8,7 +8,6 @@ using ImageField = WelroMex.API.Administration.Shared.Fields.Models.ImageField;
 
 namespace WelroMex.API.Administration.Shared.Fields
 {
-	using PriraTor = global::PriraTor;
 	/// <summary>
 	/// Copies image field content between the page field, which holds an image id, and the API
 	/// model, which holds inline bytes.

@@ -8,7 +8,6 @@ using ImageField = WelroMex.API.Administration.Shared.Fields.Models.ImageField;
 
 namespace WelroMex.API.Administration.Shared.Fields
 {
-	using PriraTor = global::PriraTor;
 	/// <summary>
 	/// Runs the extra mapping steps that a plain field copy can't do. Only image fields are handled
 	/// so far.

@@ -9,7 +9,6 @@ using IoFile = System.IO.File;
 
 namespace WelroMex.API.Administration.License.Requests.Handlers
 {
-    using PriraTor = global::PriraTor;
     public static class SetLicenseHandler
     {
         public class Handler : IRequestHandler<SetLicenseRequest, bool>

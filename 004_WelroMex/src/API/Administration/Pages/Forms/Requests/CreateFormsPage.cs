@@ -8,7 +8,6 @@ using MediatR;
 
 namespace WelroMex.API.Administration.Pages.Forms.Requests
 {
-    using PriraTor = global::PriraTor;
     internal static class CreateFormsPage
     {
         public class Request : IRequest

@@ -10,7 +10,6 @@ using MediatR;
 
 namespace WelroMex.API.Administration.Pages.Forms.Requests
 {
-    using PriraTor = global::PriraTor;
     internal static class UpdateFormsPage
     {
         public class Request : IRequest

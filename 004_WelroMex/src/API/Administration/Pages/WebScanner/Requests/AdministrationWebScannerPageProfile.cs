@@ -5,12 +5,12 @@ namespace WelroMex.API.Administration.Pages.WebScanner.Requests
     using AutoMapper;
     using Serilog;
     using Models;
-    using global::PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
-    using global::PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner;
+    using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
+    using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner;
     using WelroMex.API.Administration.Permissions.Models;
     using WelroMex.API.Administration.Shared.Permissions.Models;
 
-    using WebScannerPage = global::PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner.WSAPage;
+    using WebScannerPage = PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner.WSAPage;
     using ClientPage = Models.WebScannerPage;
 
     /// <summary>

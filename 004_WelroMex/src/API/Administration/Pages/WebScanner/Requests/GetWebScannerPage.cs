@@ -27,7 +27,7 @@ namespace WelroMex.API.Administration.Pages.WebScanner.Requests.Handlers
     using Models;
     using Serilog;
     using WelroMex.API.Administration.Shared.Fields;
-    using global::PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner;
+    using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner;
 
     /// <summary>
     /// Returns the stored web scanning page with the given id in its client form.

@@ -14,7 +14,6 @@ using MediatR;
 
 namespace WelroMex.API.Administration.Payments.Requests.Handlers
 {
-    using PriraTor = global::PriraTor;
     /// <summary>
     /// Returns full detail of one payment transaction, including its instance summary and response
     /// metadata.

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 
 namespace WelroMex.API.Administration.SMTP.Requests.Handlers
 {
-	using PriraTor = global::PriraTor;
 	/// <summary>
 	/// Applies new SMTP server settings, saves them, then brings the running server into line with
 	/// them.

@@ -5,7 +5,6 @@ using CustomField = WelroMex.API.Administration.Shared.Fields.Models.CustomField
 
 namespace WelroMex.API.Administration.Shared.Fields.Converters
 {
-    using PriraTor = global::PriraTor;
     /// <summary>
     /// Maps custom fields both ways. The display type is converted through the mapper, so an enum
     /// mapping between the two display types must be registered for conversion to work.

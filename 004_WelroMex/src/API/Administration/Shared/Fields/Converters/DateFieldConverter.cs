@@ -5,7 +5,6 @@ using DateField = WelroMex.API.Administration.Shared.Fields.Models.DateField;
 
 namespace WelroMex.API.Administration.Shared.Fields.Converters
 {
-    using PriraTor = global::PriraTor;
     /// <summary>
     /// Maps date fields both ways between the administration model and the stored field
     /// configuration.

@@ -8,8 +8,7 @@ using IntegrationLookupField =
 
 namespace WelroMex.API.Administration.Shared.Fields.Converters
 {
-    using PriraTor = global::PriraTor;
-    using Fields = global::PriraTor.WebApps.Administration.Fields;
+    using Fields = PriraTor.WebApps.Administration.Fields;
 
     /// <summary>
     /// AutoMapper profile for every field type. Each concrete field pairs with its model through a

@@ -3,7 +3,6 @@ using WelroMex.API.Administration.Shared.Fields.Models;
 
 namespace WelroMex.API.Administration.Shared.Fields.Converters
 {
-    using PriraTor = global::PriraTor;
     /// <summary>
     /// Maps grid fields both ways. Stored row limits use -1 or any negative value to mean no limit,
     /// while the API model uses null for the same thing.

@@ -4,7 +4,6 @@ using PriraTor.WebApps.Util.Encoding;
 
 namespace WelroMex.API.Administration.Shared.Fields.Converters
 {
-    using PriraTor = global::PriraTor;
     /// <summary>
     /// Maps HTML content fields, keeping the content Base64-encoded in both directions.
     /// </summary>

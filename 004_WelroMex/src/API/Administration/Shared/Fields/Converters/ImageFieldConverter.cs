@@ -3,7 +3,6 @@ using WelroMex.API.Administration.Shared.Fields.Models;
 
 namespace WelroMex.API.Administration.Shared.Fields.Converters
 {
-    using PriraTor = global::PriraTor;
     /// <summary>
     /// Maps image fields both ways. Only the id, name and disabled flag are carried across; any
     /// other members on the target are left untouched.

@@ -11,7 +11,6 @@ using IntegrationFindRecordValueConfiguration = WelroMex.API.Administration.Shar
 
 namespace WelroMex.API.Administration.Shared.Fields.Converters
 {
-    using PriraTor = global::PriraTor;
     /// <summary>
     /// Maps integration find fields both ways; unlike the other converters it ignores the
     /// destination argument and always builds a new object.

@@ -5,7 +5,6 @@ using LookupField = WelroMex.API.Administration.Shared.Fields.Models.LookupField
 
 namespace WelroMex.API.Administration.Shared.Fields.Converters
 {
-    using PriraTor = global::PriraTor;
     /// <summary>
     /// Maps database lookup fields both ways, including the query, connection string and provider
     /// name.

@@ -5,7 +5,6 @@ using PaymentField = WelroMex.API.Administration.Shared.Fields.Models.PaymentFie
 
 namespace WelroMex.API.Administration.Shared.Fields.Converters
 {
-    using PriraTor = global::PriraTor;
     /// <summary>
     /// Maps payment fields both ways; only the id, name and disabled flag are carried.
     /// </summary>

@@ -3,7 +3,6 @@ using WelroMex.API.Administration.Shared.Fields.Models;
 
 namespace WelroMex.API.Administration.Shared.Fields.Converters
 {
-    using PriraTor = global::PriraTor;
     /// <summary>
     /// Maps the API Separator to the stored PageSeperator type, whose name is spelled that way.
     /// </summary>

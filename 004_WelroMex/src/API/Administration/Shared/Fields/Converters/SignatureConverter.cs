@@ -3,7 +3,6 @@ using WelroMex.API.Administration.Shared.Fields.Models;
 
 namespace WelroMex.API.Administration.Shared.Fields.Converters
 {
-    using PriraTor = global::PriraTor;
     /// <summary>
     /// Maps a signature field both ways between the API model and the stored configuration type.
     /// Each direction fills the target passed in, or a new one when it is null, so an existing

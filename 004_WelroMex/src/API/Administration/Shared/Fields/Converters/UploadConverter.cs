@@ -5,7 +5,6 @@ using WelroMex.API.Administration.Shared.Fields.Models;
 
 namespace WelroMex.API.Administration.Shared.Fields.Converters
 {
-    using PriraTor = global::PriraTor;
     /// <summary>
     /// Maps upload field settings both ways. File counts, size limit, allowed types and the
     /// multiple flag are copied as they stand, with no check that the minimum is at most the

@@ -3,7 +3,6 @@ using WelroMex.API.Administration.Shared.Fields.Models;
 
 namespace WelroMex.API.Administration.Shared.Fields.Converters
 {
-    using PriraTor = global::PriraTor;
     /// <summary>
     /// Maps user information fields. InfoType and Hidden are copied as they are, and the API
     /// UserField corresponds to the stored UserInfoField.
