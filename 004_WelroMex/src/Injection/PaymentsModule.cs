@@ -33,6 +33,9 @@ namespace WelroMex.Injection
             builder.RegisterType<PaymentProviderInstanceRepository>()
                 .AsImplementedInterfaces()
                 .SingleInstance();
+            builder.RegisterType<Administration.SettingsPaymentProviderInstanceStore>()
+                .AsImplementedInterfaces()
+                .SingleInstance();
             registerTransactions(builder);
         }
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
 using PriraTor.WebApps.Administration.Infrastructure.Models.SMTP;
+using PriraTor.WebApps.Administration.Payments;
 
 namespace PriraTor.WebApps.Administration.Infrastructure.Models
 {
@@ -36,5 +37,10 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models
         /// Folders that monitoring pages may watch.
         /// </summary>
         public List<string> MTFAllowedPaths { get; set; } = new List<string>();
+
+        /// <summary>
+        /// The payment providers configured by the administrator, deleted ones included.
+        /// </summary>
+        public List<PaymentProviderInstance> PaymentProviderInstances { get; set; } = new List<PaymentProviderInstance>();
     }
 }
