@@ -7,7 +7,6 @@ namespace WelroMex
     using PriraTor.WebApps.Capture;
     using PriraTor.WebApps.Capture.Throughput;
     using PriraTor.WebApps.Core;
-    using PriraTor.WebApps.Core.Messages;
     using PriraTor.WebApps.Forms;
     using PriraTor.WebApps.Indexing.Throughput;
     using PriraTor.WebApps.Licensing;
@@ -16,7 +15,6 @@ namespace WelroMex
     using WelroMex.Administration;
     using WelroMex.Injection;
     using WelroMex.Infrastructure.Scheduler;
-    using WelroMex.Infrastructure.Tasks;
     using WelroMex.Logging;
     using WelroMex.Models;
     using Serilog;
@@ -51,10 +49,13 @@ namespace WelroMex
         public static LicenseDataModel LicenseData = new LicenseDataModel();
         public static UserGroupCache GroupCache = new UserGroupCache();
         public static AuthenticationMode CurrentAuthenticationMode;
+        public static CurrentlyProcessingFiles CurrentlyProcessingFiles = new CurrentlyProcessingFiles();
 
         private static string logLayout = "${longdate}|${level:uppercase=true}|${logger}|${message}${onexception:${newline}EXCEPTION OCCURED\\:${newline}${exception:format=tostring}}";
 
         private static readonly SettingsManager SettingsManager = Resolver.Container.Resolve<SettingsManager>();
+
+        public static PriraTor.WebApps.Administration.Infrastructure.Models.SettingsModel AppSetting => SettingsManager.Cached;
 
         static Startup()
         {
@@ -113,6 +114,9 @@ namespace WelroMex
                 Resolver.Container.Resolve<ICaptureFacade>().UpdatePools(licenseManager.License, CancellationToken.None).ConfigureAwait(false).GetAwaiter().GetResult();
                 Resolver.Container.Resolve<IPoolUpdater>().Update(licenseManager.License, CancellationToken.None).ConfigureAwait(false).GetAwaiter().GetResult();
                 Resolver.Container.Resolve<PriraTor.WebApps.Forms.Throughput.IPoolUpdater>().Update(licenseManager.License, CancellationToken.None).ConfigureAwait(false).GetAwaiter().GetResult();
+
+                LicenseData.License = licenseManager.License;
+                LicenseData.Status = licenseManager.Status;
             }
 
             CurrentAuthenticationMode = ((AuthenticationSection)WebConfigurationManager.

@@ -1,5 +1,8 @@
 using System.Net.Http.Formatting;
 using System.Web.Http;
+using WelroMex.WebAPI.Filters;
+using WelroMex.WebAPI.MediaTypeFormatters;
+using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Serialization;
 
 namespace WelroMex.WebAPI
@@ -16,8 +19,17 @@ namespace WelroMex.WebAPI
             jsonFormatter.SerializerSettings.ContractResolver = new CamelCasePropertyNamesContractResolver();
             jsonFormatter.SerializerSettings.Formatting = Newtonsoft.Json.Formatting.Indented;
 
+            // Enums are written as camelCase strings.
+            jsonFormatter.SerializerSettings.Converters.Add(new StringEnumConverter {CamelCaseText = true});
+            config.Formatters.Add(new RalvirixJsonFormatter());
+
             // Filter for protecting our web api
             config.Filters.Add(new AuthorizationProtectionFilter());
+
+            // These filters apply to every Web API action.
+            config.Filters.Add(new ExceptionFilter());
+            config.Filters.Add(new ValidationFilter());
+            config.Filters.Add(new ApiVersionFilter());
 
             // Enable attribute based routing
             config.MapHttpAttributeRoutes();
