@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using PriraTor.IntegrationServices.Client;
+
+namespace PriraTor.WebApps.Integrations.EIS.Templates
+{
+    /// <summary>
+    /// The settings a search action of an instance's connector asks for.
+    /// </summary>
+    public class SearchTemplate
+    {
+        public IIntegrationInstance Instance { get; set; }
+
+        public IEnumerable<Setting> Template { get; set; }
+    }
+}
