@@ -32,7 +32,7 @@ namespace PriraTor.IntegrationServices.Client
 
         public static readonly JsonSerializerSettings SerializerSettings = new JsonSerializerSettings
         {
-            ContractResolver = new CamelCasePropertyNamesContractResolver(),
+            ContractResolver = new DefaultContractResolver { NamingStrategy = new CamelCaseNamingStrategy() },
             Converters = { new StringEnumConverter() },
             NullValueHandling = NullValueHandling.Ignore
         };

@@ -25,7 +25,7 @@ namespace PriraTor.WebApps.Integrations.PriraTor
 
         private static readonly JsonSerializerSettings SerializerSettings = new JsonSerializerSettings
         {
-            ContractResolver = new CamelCasePropertyNamesContractResolver()
+            ContractResolver = new DefaultContractResolver { NamingStrategy = new CamelCaseNamingStrategy() }
         };
 
         private readonly Uri _endpoint;
