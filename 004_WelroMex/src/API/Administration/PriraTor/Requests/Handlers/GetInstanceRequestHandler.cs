@@ -20,7 +20,7 @@ namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
 
         private static IMapper createMapper()
         {
-            return new MapperConfiguration(cfg => cfg.CreateMap<global::PriraTor.WebApps.Integrations.PriraTor.Instance, API.Administration.PriraTor.Models.Instance>()).CreateMapper();
+            return new MapperConfiguration(cfg => cfg.CreateMap<global::PriraTor.WebApps.Integrations.PriraTor.Instance, API.Administration.PriraTorServer.Models.Instance>()).CreateMapper();
         }
 
         public GetInstanceRequestHandler(IPriraTorServerService service)

@@ -17,7 +17,7 @@ namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
         private static IMapper createMapper()
         {
             // Same single map as the one-instance handler; arrays map element by element.
-            return new MapperConfiguration(cfg => cfg.CreateMap<global::PriraTor.WebApps.Integrations.PriraTor.Instance, API.Administration.PriraTor.Models.Instance>()).CreateMapper();
+            return new MapperConfiguration(cfg => cfg.CreateMap<global::PriraTor.WebApps.Integrations.PriraTor.Instance, API.Administration.PriraTorServer.Models.Instance>()).CreateMapper();
         }
 
         public GetInstancesRequestHandler(IPriraTorServerService service)

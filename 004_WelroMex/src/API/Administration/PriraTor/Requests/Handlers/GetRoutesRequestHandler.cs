@@ -37,7 +37,7 @@ namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
 
         public async Task<Route[]> Handle(GetRoutesRequest request, CancellationToken cancellationToken)
         {
-            IEnumerable<PriraTorServer.Route> routes = await _service.GetRoutes(request.InstanceId, cancellationToken);
+            IEnumerable<WelroMex.PriraTorServer.Route> routes = await _service.GetRoutes(request.InstanceId, cancellationToken);
             // An empty route list maps to an empty array.
             return Mapper.Map<Route[]>(routes);
         }

@@ -8,7 +8,7 @@ namespace PriraTor.WebApps.Integrations.EIS
     /// the values of its connection settings. Type and the settings' templates come from the
     /// integration service when the instance is loaded, so they are not stored.
     /// </summary>
-    public class IntegrationInstance : IIntegrationInstance
+    public class SavedIntegrationInstance : IIntegrationInstance
     {
         public string Id { get; set; }
 

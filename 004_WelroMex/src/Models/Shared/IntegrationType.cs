@@ -1,4 +1,6 @@
-namespace PriraTor.WebApps.Integrations.EIS
+using PriraTor.WebApps.Integrations.EIS;
+
+namespace WelroMex.Models.Shared
 {
     public class IntegrationType : IIntegrationType
     {
