@@ -243,6 +243,7 @@ namespace WelroMex.Integrations
             throwIfNotSuccess(defaultPropertiesResponse.StatusCode, defaultPropertiesResponse.Errors);
             var uploadPropertiesTemplate = new UploadDefaultPropertiesTemplate
             {
+                InstanceId = instance.Id,
                 AllowUserFields = defaultPropertiesResponse.AllowUserToAddFields!.Value,
                 UploadSettings = defaultPropertiesResponse.UploadSettings,
                 BuiltIn = defaultPropertiesResponse.BuiltinFields,

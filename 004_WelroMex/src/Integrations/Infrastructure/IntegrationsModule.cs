@@ -1,5 +1,6 @@
 using Autofac;
 using PriraTor.WebApps.Administration.Infrastructure.Models;
+using PriraTor.WebApps.Integrations.PriraTor;
 using WelroMex.Administration;
 using WelroMex.Integrations.Exceptions;
 
@@ -11,7 +12,12 @@ namespace WelroMex.Integrations.Infrastructure
         {
             // One repository for the whole container lifetime, shared by all requests.
             builder.RegisterType<IntegrationsRepository>().SingleInstance();
+            builder.RegisterType<SettingsIntegrationInstanceStore>().As<IIntegrationInstanceStore>().SingleInstance();
             builder.RegisterType<ClientFactory>().InstancePerLifetimeScope();
+            builder.RegisterType<SettingsPriraTorServerSettings>().As<IPriraTorServerSettings>().SingleInstance();
+            builder.RegisterType<PriraTorServerService>().As<IPriraTorServerService>().SingleInstance();
+            builder.RegisterType<PriraTorServerUploadFacade>().As<IPriraTorServerUploadFacade>();
+            builder.RegisterType<PriraTorServerDownloadFacade>().As<IPriraTorServerDownloadFacade>();
             builder.Register(context =>
             {
                 // Read from cached settings on every resolve, because the endpoint is registered

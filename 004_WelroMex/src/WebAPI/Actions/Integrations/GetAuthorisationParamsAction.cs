@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using PriraTor.IntegrationServices.Client;
-using PriraTor.WebApps.Indexing.Domain.Integration;
 using PriraTor.WebApps.Integrations.EIS;
 using PriraTor.WebApps.Util.Filter;
 using WelroMex.Integrations;
