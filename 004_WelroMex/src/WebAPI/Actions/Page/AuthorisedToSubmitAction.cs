@@ -7,7 +7,6 @@ using PriraTor.IntegrationServices.Client;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
 using PriraTor.WebApps.Administration.Infrastructure.Pages;
 using PriraTor.WebApps.Administration.Integrations;
-using PriraTor.WebApps.Administration.Integrations.Enums;
 using PriraTor.WebApps.Authentication;
 using PriraTor.WebApps.Authorization;
 using PriraTor.WebApps.Integrations.EIS;

@@ -1,5 +1,4 @@
 using System.Net.Http;
-using PriraTor.IntegrationServices.SDK;
 using PriraTor.WebApps.Administration.Fields.Integration;
 using PriraTor.WebApps.Administration.SharedSettings;
 using PriraTor.WebApps.Authentication;
