@@ -3,8 +3,9 @@
 // record store that it keeps in its data folder (store.json and the files): "records", whose users sign in
 // with the Username and Password connection settings (checked against Users when any are given), and
 // "records-oauth", whose users sign in interactively through the stand-in's own OAuth 2 endpoints
-// (oauth/authorize consents at once). Uploads become documents in a folder of the instance's library; browse,
-// search and lookup work on what was uploaded. Start it on 127.0.0.1 with a chosen port:
+// (oauth/authorize consents at once). Uploads (Initialised, Processing once begun, then Completed or Failed)
+// become documents in a folder of the instance's library; browse, search and lookup work on what was
+// uploaded. Start it on 127.0.0.1 with a chosen port:
 //   using (var eis = new IntegrationServicesStandIn(5101, dataDirectory, apiKey)) { eis.Start(); ... }
 using System;
 using System.Collections.Concurrent;
@@ -528,7 +529,7 @@ namespace Stubs.IntegrationServices
 
                 if (path.Length == 3 && path[1] == "files" && request.HttpMethod == "PUT")
                 {
-                    if (upload.StatusCode != "Initialised" && upload.StatusCode != "ReceivedFromClient")
+                    if (upload.StatusCode != "Initialised")
                     {
                         throw new HttpStatusException(HttpStatusCode.Conflict, "The upload has begun");
                     }
@@ -540,19 +541,18 @@ namespace Stubs.IntegrationServices
                         request.InputStream.CopyTo(file);
                     }
 
-                    if (upload.Files.All(f => File.Exists(Path.Combine(uploadDirectory(upload), f.FileName ?? string.Empty))))
-                    {
-                        changeStatus(upload, "ReceivedFromClient", "All files received");
-                    }
-
-                    save();
                     Status(response, HttpStatusCode.NoContent);
                     return;
                 }
 
                 if (path.Length == 2 && path[1] == "begin" && request.HttpMethod == "POST")
                 {
-                    changeStatus(upload, "Queued", "Waiting to be stored");
+                    if (upload.StatusCode != "Initialised")
+                    {
+                        throw new HttpStatusException(HttpStatusCode.Conflict, "The upload has begun");
+                    }
+
+                    changeStatus(upload, "Processing", "Storing the document");
                     save();
                     Json(response, upload);
                     Task.Run(() => process(upload));
@@ -571,7 +571,6 @@ namespace Stubs.IntegrationServices
         {
             lock (_sync)
             {
-                changeStatus(upload, "Processing", "Storing the document");
                 try
                 {
                     var call = new ConnectorCall
