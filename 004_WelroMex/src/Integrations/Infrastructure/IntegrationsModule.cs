@@ -12,9 +12,7 @@ namespace WelroMex.Integrations.Infrastructure
         {
             // One repository for the whole container lifetime, shared by all requests.
             builder.RegisterType<IntegrationsRepository>().SingleInstance();
-            builder.RegisterType<SettingsIntegrationInstanceStore>().As<IIntegrationInstanceStore>().SingleInstance();
             builder.RegisterType<ClientFactory>().InstancePerLifetimeScope();
-            builder.RegisterType<SettingsPriraTorServerSettings>().As<IPriraTorServerSettings>().SingleInstance();
             builder.RegisterType<PriraTorServerService>().As<IPriraTorServerService>().SingleInstance();
             builder.RegisterType<PriraTorServerUploadFacade>().As<IPriraTorServerUploadFacade>();
             builder.RegisterType<PriraTorServerDownloadFacade>().As<IPriraTorServerDownloadFacade>();

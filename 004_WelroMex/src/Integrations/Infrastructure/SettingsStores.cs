@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Autofac;
 using PriraTor.WebApps.Integrations.EIS;
 using PriraTor.WebApps.Integrations.PriraTor;
 using WelroMex.Administration;
@@ -8,6 +9,18 @@ using WelroMex.PriraTorServer;
 
 namespace WelroMex.Integrations.Infrastructure
 {
+    /// <summary>
+    /// Hands the site's settings to the integrations repository and the PriraTor server service.
+    /// </summary>
+    public class IntegrationSettingsStoresModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            builder.RegisterType<SettingsIntegrationInstanceStore>().As<IIntegrationInstanceStore>().SingleInstance();
+            builder.RegisterType<SettingsPriraTorServerSettings>().As<IPriraTorServerSettings>().SingleInstance();
+        }
+    }
+
     /// <summary>
     /// The integration instances of the site's settings (IntegrationSettings.Instances).
     /// </summary>
