@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using PriraTor.WebApps.Integrations.EIS;
+
 namespace PriraTor.WebApps.Administration.Infrastructure.Models
 {
     /// <summary>
@@ -8,5 +11,7 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models
         public string Endpoint { get; set; }
         public string ApiKey { get; set; }
         public bool Enabled { get; set; }
+
+        public List<SavedIntegrationInstance> Instances { get; set; } = new List<SavedIntegrationInstance>();
     }
 }

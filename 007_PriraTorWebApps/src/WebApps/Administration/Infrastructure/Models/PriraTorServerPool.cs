@@ -11,6 +11,6 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models
         public string Name { get; set; }
         public string Description { get; set; }
         public Guid[] Members { get; set; } = new Guid[0];
-        public bool Disabled { get; set; }
+        public bool Enabled { get; set; }
     }
 }

@@ -27,6 +27,8 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models
 
         public List<Group> AppPageGroups { get; set; } = new List<Group>();
 
+        public List<PriraTor.WebApps.Integrations.PriraTor.Instance> PriraTorServer { get; set; } = new List<PriraTor.WebApps.Integrations.PriraTor.Instance>();
+
         public List<PriraTorServerPool> PriraTorServerPool { get; set; } = new List<PriraTorServerPool>();
 
         public SMTPSettings SMTPSettings { get; set; } = new SMTPSettings();
