@@ -1,7 +1,11 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
-using WelroMex.Interfaces.Services;
-using WelroMex.Models.Settings.AppPages;
-using WelroMex.New_Core.Types.Internal;
+using System.Web.Hosting;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner;
+using WelroMex.Pages;
+using ScannerInstance = WelroMex.New_Core.Types.Internal.ScannerInstance;
+using InstanceSetting = WelroMex.New_Core.Types.Internal.InstanceSetting;
 
 namespace WelroMex.New_Business.Repositories.Scanner
 {
@@ -27,8 +31,28 @@ namespace WelroMex.New_Business.Repositories.Scanner
                 .OfType<WSAPage>()
                 .Where(page => page.Instance != null || page.Instances != null)
                 .AsEnumerable()
-                .SelectMany(page => page.GetScanners())
+                .SelectMany(GetScanners)
                 .FirstOrDefault(instance => instance.Id == instanceId);
+        }
+
+        /// <summary>
+        /// The scanners of a page (its single Instance when set, else its Instances), with the
+        /// page's temporary folder.
+        /// </summary>
+        private static IEnumerable<ScannerInstance> GetScanners(WSAPage page)
+        {
+            return (page.Instance == null ? page.Instances : new[] { page.Instance }).Select(i => new ScannerInstance
+            {
+                Id = i.Id,
+                TypeId = i.TypeId,
+                Address = i.Address,
+                Username = i.Username,
+                Settings = (i.Settings ?? new PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner.InstanceSetting[0])
+                    .Select(s => new InstanceSetting { Key = s.Key, Value = s.Value }).ToArray(),
+                Name = i.Name,
+                Description = i.Description,
+                TempPath = new DirectoryInfo(HostingEnvironment.MapPath(page.TempPath))
+            });
         }
     }
 }

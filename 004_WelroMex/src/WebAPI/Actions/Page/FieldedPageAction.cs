@@ -2,7 +2,6 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using PriraTor.WebApps.Administration.Infrastructure.Pages;
-using PriraTor.WebApps.Administration.Infrastructure.Services;
 using PriraTor.WebApps.Authentication;
 using PriraTor.WebApps.Authorization;
 using PriraTor.WebApps.Integrations.EIS;

@@ -1,6 +1,5 @@
 using System.Net.Http;
 using PriraTor.WebApps.Administration.Fields.Integration;
-using PriraTor.WebApps.Administration.SharedSettings;
 using PriraTor.WebApps.Authentication;
 using PriraTor.WebApps.Authorization;
 using PriraTor.WebApps.Integrations.EIS;

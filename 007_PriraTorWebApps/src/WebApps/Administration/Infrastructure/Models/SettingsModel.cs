@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
+using PriraTor.WebApps.Administration.Infrastructure.Models.ScanProfiles;
 using PriraTor.WebApps.Administration.Infrastructure.Models.SMTP;
 using PriraTor.WebApps.Administration.Payments;
 
@@ -44,5 +45,10 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models
         /// The payment providers configured by the administrator, deleted ones included.
         /// </summary>
         public List<PaymentProviderInstance> PaymentProviderInstances { get; set; } = new List<PaymentProviderInstance>();
+
+        /// <summary>
+        /// The scan profiles that capture clients scan with.
+        /// </summary>
+        public List<ScanProfile> ScanProfiles { get; set; } = new List<ScanProfile>();
     }
 }

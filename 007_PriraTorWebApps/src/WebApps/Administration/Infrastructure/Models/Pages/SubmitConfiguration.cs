@@ -63,9 +63,8 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages
         public UploadNamingSettings Naming { get; set; } = new UploadNamingSettings();
     }
 
-    public class UploadFunctionSettings
+    public class UploadFunctionSettings : PriraTor.WebApps.Administration.Integrations.IntegrationFunctionSettings
     {
-        public string IntegrationId { get; set; }
         public string ActionId { get; set; }
         public IntegrationSetting[] BuiltIn { get; set; } = new IntegrationSetting[0];
         public IntegrationSetting[] Upload { get; set; } = new IntegrationSetting[0];

@@ -14,6 +14,12 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner
 
         public string TempPath { get; set; }
         public string TargetPageId { get; set; }
+
+        /// <summary>
+        /// A single scanner; when set, Instances is not offered.
+        /// </summary>
+        public WebScannerInstance Instance { get; set; }
+        public WebScannerInstance[] Instances { get; set; }
         public bool OpenTarget { get; set; }
     }
 }
