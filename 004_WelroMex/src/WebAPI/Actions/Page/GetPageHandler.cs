@@ -41,7 +41,7 @@ namespace WelroMex.WebAPI.Actions.Page
         {
             // Indexing pages need the indexing view permission on that page; all other page types
             // use the page's own access check.
-            var isAuthorized = page is IRIAPage
+            var isAuthorized = page is RIAPage
                 ? _authz.Authorize(user, IndexingResource.ForPage(page.UrlName), "http://webapps.prirator.com/authorization/operations/indexing/page#view")
                 : page.UserCanAccess(user);
 

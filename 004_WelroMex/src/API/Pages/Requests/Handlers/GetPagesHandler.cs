@@ -33,7 +33,7 @@ namespace WelroMex.API.Pages.Requests.Handlers
 				cfg.CreateMap<IAppPage, PageSummary>()
 					.ForMember(model => model.Id, map => map.MapFrom(page => page.Id))
 					.ForMember(model => model.Name, map => map.MapFrom(page => page.Name))
-					.ForMember(model=>model.Type, map=>map.ResolveUsing(page=>page.PageType.Humanize(LetterCasing.AllCaps)));
+					.ForMember(model=>model.Type, map=>map.MapFrom(page=>page.PageType.Humanize(LetterCasing.AllCaps)));
 			}).CreateMapper();
 		}
 
