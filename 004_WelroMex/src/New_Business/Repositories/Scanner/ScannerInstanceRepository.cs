@@ -47,7 +47,7 @@ namespace WelroMex.New_Business.Repositories.Scanner
                 TypeId = i.TypeId,
                 Address = i.Address,
                 Username = i.Username,
-                Settings = (i.Settings ?? new PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner.InstanceSetting[0])
+                Settings = (i.Settings ?? new WebScannerInstanceSetting[0])
                     .Select(s => new InstanceSetting { Key = s.Key, Value = s.Value }).ToArray(),
                 Name = i.Name,
                 Description = i.Description,

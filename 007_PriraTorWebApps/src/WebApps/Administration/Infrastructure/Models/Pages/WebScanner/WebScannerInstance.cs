@@ -10,7 +10,7 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner
         public string TypeId { get; set; }
         public string Address { get; set; }
         public string Username { get; set; }
-        public InstanceSetting[] Settings { get; set; }
+        public WebScannerInstanceSetting[] Settings { get; set; }
         public string Name { get; set; }
         public string Description { get; set; }
         public string TempPath { get; set; }
@@ -19,7 +19,7 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner
     /// <summary>
     /// One driver setting of a scanner, by key.
     /// </summary>
-    public class InstanceSetting
+    public class WebScannerInstanceSetting
     {
         public string Key { get; set; }
         public string Value { get; set; }
