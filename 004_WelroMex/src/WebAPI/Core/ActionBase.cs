@@ -8,6 +8,7 @@ using System.Net.Http.Headers;
 using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Web;
 using System.Web.Http;
 using System.Web.Http.Controllers;
 using WelroMex.Session;
@@ -19,6 +20,7 @@ namespace WelroMex.WebAPI.Core
     public partial class ActionBase : IHttpActionResult
     {
         private readonly ISessionService _sessionService;
+        private HttpContext _httpContext;
         protected IPrincipal User { get; private set; }
 
         /// <summary>
@@ -46,6 +48,7 @@ namespace WelroMex.WebAPI.Core
         {
             Request = actionContext.Request;
             User = actionContext.RequestContext.Principal;
+            _httpContext = HttpContext.Current;
             return this;
         }
 
@@ -70,6 +73,9 @@ namespace WelroMex.WebAPI.Core
         {
             foreach (var action in _actions)
             {
+                // Each step starts in the request's context (session, path mapping), which the
+                // host need not carry across the awaits of the steps before it.
+                HttpContext.Current = _httpContext;
                 var task = action(ct);
                 // A null task is skipped like Continue(), so a step may return either to pass
                 // control on.

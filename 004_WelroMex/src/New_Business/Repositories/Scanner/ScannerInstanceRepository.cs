@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -51,8 +52,18 @@ namespace WelroMex.New_Business.Repositories.Scanner
                     .Select(s => new InstanceSetting { Key = s.Key, Value = s.Value }).ToArray(),
                 Name = i.Name,
                 Description = i.Description,
-                TempPath = new DirectoryInfo(HostingEnvironment.MapPath(page.TempPath))
+                TempPath = new DirectoryInfo(MapPath(page.TempPath))
             });
+        }
+
+        /// <summary>
+        /// The site folder of a path such as "~/App_Data/scans"; where the request's context is not at
+        /// hand (after an await on a host that does not carry it), against the application folder.
+        /// </summary>
+        private static string MapPath(string path)
+        {
+            return HostingEnvironment.MapPath(path)
+                   ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path.TrimStart('~', '/').Replace('/', Path.DirectorySeparatorChar));
         }
     }
 }
