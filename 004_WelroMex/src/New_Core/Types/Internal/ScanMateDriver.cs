@@ -121,6 +121,7 @@ namespace WelroMex.New_Core.Types.Internal
 
         public override async Task CloseSession(IDriverSession sessionDriverSession, ScannerInstance instance, CancellationToken ct)
         {
+            var connected = sessionDriverSession.Connected;
             if (_sessions.TryRemove(sessionDriverSession.Id, out var closed) && closed.Live != null)
             {
                 await closed.Live.Stop(ct);
@@ -131,7 +132,12 @@ namespace WelroMex.New_Core.Types.Internal
                 scanMate.Connected = false;
             }
 
-            await send<object>(instance, HttpMethod.Delete, $"sessions/{sessionDriverSession.Id}", null, ct);
+            // A session closed before (finished, then submitted or disposed) or lost by the scanner
+            // is not closed on the scanner again.
+            if (connected)
+            {
+                await send<object>(instance, HttpMethod.Delete, $"sessions/{sessionDriverSession.Id}", null, ct);
+            }
         }
 
         private Task<ScanMateSessionResponseModel> readSession(IDriverSession session, ScannerInstance instance, CancellationToken ct)
