@@ -16,7 +16,7 @@ using PriraTor.WebApps.Administration.Pages.Upload;
 
 namespace PriraTor.WebApps.Administration.Infrastructure.Pages
 {
-    public class LegacyFormsPage : LegacyPage, IFormsPage
+    public partial class LegacyFormsPage : LegacyPage, IFormsPage
     {
         public LegacyFormsPage(DFAPage page) : base(page)
         {
@@ -60,7 +60,7 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
     /// <summary>
     /// A forms page seen through one of its links; the link's id is the page's id.
     /// </summary>
-    public class LinkedFormsPage : ILinkedFormsPage
+    public partial class LinkedFormsPage : ILinkedFormsPage
     {
         public LinkedFormsPage(IFormsPage basePage, IFormLink link)
         {

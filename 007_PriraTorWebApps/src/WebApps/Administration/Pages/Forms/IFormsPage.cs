@@ -7,7 +7,7 @@ namespace PriraTor.WebApps.Administration.Pages.Forms
     /// A forms page: the fields a user fills in, how unfinished forms are kept, and the links
     /// through which the form is shared.
     /// </summary>
-    public interface IFormsPage : IPage
+    public partial interface IFormsPage : IPage
     {
         IEnumerable<Field> Fields { get; }
 

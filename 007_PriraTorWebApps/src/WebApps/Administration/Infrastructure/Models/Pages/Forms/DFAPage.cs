@@ -1,6 +1,10 @@
 using System.Collections.Generic;
 using PriraTor.WebApps.Administration.Fields;
 using PriraTor.WebApps.Administration.Infrastructure.Pages;
+using PriraTor.WebApps.Administration.Pages.Forms;
+using PriraTor.WebApps.Administration.Pages.Forms.Output;
+using PriraTor.WebApps.Forms.Generators;
+using PriraTor.WebApps.Forms.Generators.PDF;
 
 namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Forms
 {
@@ -11,7 +15,7 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Forms
     /// <summary>
     /// Forms page as stored in the settings.
     /// </summary>
-    public class DFAPage : AppPage, IDFAPage
+    public partial class DFAPage : AppPage, IDFAPage
     {
         public DFAPage()
         {
@@ -89,13 +93,14 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Forms
 
     [System.Xml.Serialization.XmlInclude(typeof(EmailOutputConfiguration))]
     [System.Xml.Serialization.XmlInclude(typeof(FilesystemOutputConfiguration))]
-    public abstract class OutputConfiguration
+    [System.Xml.Serialization.XmlInclude(typeof(DispatchOutputConfiguration))]
+    public abstract class OutputConfiguration : IOutput
     {
         public abstract string TypeId { get; }
     }
 
     [System.Xml.Serialization.XmlInclude(typeof(PdfArtefactConfiguration))]
-    public abstract class ArtefactConfiguration
+    public abstract class ArtefactConfiguration : IGenerator
     {
         public abstract string TypeId { get; }
     }
@@ -108,7 +113,7 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Forms
         public OutputItem[] Items { get; set; } = new OutputItem[0];
     }
 
-    public class EmailOutputConfiguration : OutputConfiguration
+    public partial class EmailOutputConfiguration : OutputConfiguration
     {
         public const string Name = "PriraTor.OutputConfiguration.Email";
         public override string TypeId => Name;
@@ -119,12 +124,12 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Forms
     [System.Xml.Serialization.XmlInclude(typeof(ArtefactOutputItem))]
     [System.Xml.Serialization.XmlInclude(typeof(MetadataOutputItem))]
     [System.Xml.Serialization.XmlInclude(typeof(BundleOutputItem))]
-    public abstract class OutputItem
+    public abstract class OutputItem : IOutputItem
     {
         public abstract string TypeId { get; }
     }
 
-    public class ArtefactOutputItem : OutputItem
+    public partial class ArtefactOutputItem : OutputItem
     {
         public const string Name = "PriraTor.OutputItem.Artefact";
         public override string TypeId => Name;
@@ -145,7 +150,7 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Forms
         public override string TypeId => Name;
     }
 
-    public class PdfArtefactConfiguration : ArtefactConfiguration
+    public class PdfArtefactConfiguration : ArtefactConfiguration, IPdfGenerator
     {
         public const string Name = "PriraTor.ArtefactGenerator.Pdf";
 
