@@ -40,6 +40,10 @@ namespace PriraTor.WebApps.Forms.Throughput
 
         public async Task Migrate()
         {
+            var file = new SqliteConnectionStringBuilder(_connectionString).DataSource;
+            if (!string.IsNullOrEmpty(file) && file != ":memory:")
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(file)));
+
             using (var connection = await open(CancellationToken.None))
             {
                 var command = connection.CreateCommand();
