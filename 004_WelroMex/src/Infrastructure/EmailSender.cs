@@ -80,8 +80,8 @@ namespace WelroMex.Infrastructure
                     client.UseDefaultCredentials = false;
                 }
 
-                // Only SmtpSecurity.Ssl turns on TLS; every other value sends in plain text.
-                if (_security == SmtpSecurity.Ssl)
+                // Only SmtpSecurity.Explicit turns on TLS; every other value sends in plain text.
+                if (_security == SmtpSecurity.Explicit)
                 {
                     _logger.Debug("Using SMTP Security");
                     client.EnableSsl = true;

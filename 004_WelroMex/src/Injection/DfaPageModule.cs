@@ -1,4 +1,5 @@
 using Autofac;
+using Autofac.Builder;
 using PriraTor.Abstractions.Archive;
 using PriraTor.WebApps.FileManagement.Bundle;
 using PriraTor.WebApps.FileManagement.Bundle.Archive;

@@ -11,7 +11,7 @@ namespace WelroMex.Shared.Fields.Results
 		{
 		}
 
-		public override FieldTypes? Type => FieldTypes.CheckBox;
+		public override FieldTypes? Type => FieldTypes.Checkbox;
 
 		public string[]? Values { get; internal set; }
 	}

@@ -11,7 +11,7 @@ namespace WelroMex.Shared.Fields.Results
 		{
 		}
 
-		public override FieldTypes? Type => FieldTypes.DropDownList;
+		public override FieldTypes? Type => FieldTypes.DropDown;
 
 		public string? Value { get; internal set; }
 	}

@@ -11,7 +11,7 @@ namespace WelroMex.Shared.Fields.Results
 		{
 		}
 
-		public override FieldTypes? Type => FieldTypes.MultipleSelect;
+		public override FieldTypes? Type => FieldTypes.MultiSelect;
 
 		public string[]? Values { get; internal set; }
 	}

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace PriraTor.WebApps.Administration.Fields
 {
     /// <summary>
@@ -7,5 +9,10 @@ namespace PriraTor.WebApps.Administration.Fields
     {
         public bool Optional { get; set; }
         public string HelpText { get; set; }
+
+        /// <summary>
+        /// The fields of the section.
+        /// </summary>
+        public List<Field> Fields { get; set; } = new List<Field>();
     }
 }

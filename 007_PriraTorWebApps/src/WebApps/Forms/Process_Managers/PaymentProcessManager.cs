@@ -135,7 +135,7 @@ namespace PriraTor.WebApps.Forms.Process_Managers
         private static IMetadataCollection paymentData(IFormsPage page, IReadOnlyMetadataCollection metadata)
         {
             var collection = new MetadataCollection();
-            var field = page.Fields.OfType<PaymentField>().FirstOrDefault(f => !f.Disabled);
+            var field = paymentField(page.Fields);
             var value = field == null ? null : metadata[field.FieldName];
             if (value is ObjectMetadataItem items)
             {
@@ -149,6 +149,10 @@ namespace PriraTor.WebApps.Forms.Process_Managers
 
             return collection;
         }
+
+        private static PaymentField paymentField(System.Collections.Generic.IEnumerable<Field> fields) =>
+            fields.OfType<PaymentField>().FirstOrDefault(f => !f.Disabled)
+            ?? fields.OfType<PageSeperator>().Select(section => paymentField(section.Fields)).FirstOrDefault(f => f != null);
     }
 
     /// <summary>

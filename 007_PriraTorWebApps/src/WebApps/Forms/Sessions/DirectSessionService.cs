@@ -24,15 +24,14 @@ namespace PriraTor.WebApps.Forms.Sessions
         private static readonly SemaphoreSlim Mutex = new SemaphoreSlim(1, 1);
 
         private readonly DirectoryInfoBase _root;
-        private readonly XmlSessionReader _reader;
+        private readonly XmlSessionReader _reader = new XmlSessionReader();
         private readonly Func<IFormStorageRepository> _formStorage;
         private readonly ITemplateService _templates;
         private readonly ILogger _logger = Log.ForContext<DirectSessionService>();
 
-        public DirectSessionService(DirectoryInfoBase root, XmlSessionReader reader, Func<IFormStorageRepository> formStorage, ITemplateService templates)
+        public DirectSessionService(DirectoryInfoBase root, Func<IFormStorageRepository> formStorage, ITemplateService templates)
         {
             _root = root;
-            _reader = reader;
             _formStorage = formStorage;
             _templates = templates;
         }

@@ -13,9 +13,9 @@ namespace PriraTor.WebApps.Forms.Sessions
     public class SessionService : DirectSessionService
     {
         /// <param name="path">The sessions folder, app-relative ("~/...") or physical.</param>
-        public SessionService(string path, IFileSystem filesystem, IPathResolverHelper pathResolver, XmlSessionReader reader,
+        public SessionService(string path, IFileSystem filesystem, IPathResolverHelper pathResolver,
             Func<IFormStorageRepository> formStorage, ITemplateService templates)
-            : base((DirectoryInfoBase)filesystem.DirectoryInfo.FromDirectoryName(path.StartsWith("~") ? pathResolver.Resolve(path) : path), reader, formStorage, templates)
+            : base((DirectoryInfoBase)filesystem.DirectoryInfo.FromDirectoryName(path.StartsWith("~") ? pathResolver.Resolve(path) : path), formStorage, templates)
         {
         }
     }

@@ -17,14 +17,13 @@ namespace PriraTor.WebApps.Forms.Templates
     public class FilesystemTemplateService : ITemplateService
     {
         private readonly IFileSystem _filesystem;
-        private readonly XmlTemplateReader _reader;
+        private readonly XmlTemplateReader _reader = new XmlTemplateReader();
         private readonly string _root;
 
         /// <param name="path">The templates folder, app-relative ("~/...") or physical.</param>
-        public FilesystemTemplateService(string path, IFileSystem filesystem, IPathResolverHelper pathResolver, XmlTemplateReader reader)
+        public FilesystemTemplateService(string path, IFileSystem filesystem, IPathResolverHelper pathResolver)
         {
             _filesystem = filesystem;
-            _reader = reader;
             _root = path.StartsWith("~") ? pathResolver.Resolve(path) : path;
         }
 

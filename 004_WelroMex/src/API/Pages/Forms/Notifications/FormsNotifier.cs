@@ -308,7 +308,7 @@ namespace WelroMex.API.Pages.Forms.Notifications
                 var linkedFileInfo = _filesystem.FileInfo.FromFileName(_filesystem.Path.Combine(pageTemplateDirectory, linkedPage.GetBasePage().Id, linkedPage.Id, "DFA-Dispatch.html"));
                 if (linkedFileInfo.Exists)
                 {
-                    _logger.Debug("Found linked form template for {pageId} and link {linkId}", linkedPage.Page.Id, linkedPage.Id);
+                    _logger.Debug("Found linked form template for {pageId} and link {linkId}", linkedPage.BasePage.Id, linkedPage.Id);
                     return linkedFileInfo.OpenRead();
                 }
             }
@@ -339,7 +339,7 @@ namespace WelroMex.API.Pages.Forms.Notifications
                 var linkedFileInfo = _filesystem.FileInfo.FromFileName(_filesystem.Path.Combine(pageTemplateDirectory, linkedPage.GetBasePage().Id, linkedPage.Id, "DFA-Rejection.html"));
                 if (linkedFileInfo.Exists)
                 {
-                    _logger.Debug("Found linked form template for {pageId} and link {linkId}", linkedPage.Page.Id, linkedPage.Id);
+                    _logger.Debug("Found linked form template for {pageId} and link {linkId}", linkedPage.BasePage.Id, linkedPage.Id);
                     return linkedFileInfo.OpenRead();
                 }
             }

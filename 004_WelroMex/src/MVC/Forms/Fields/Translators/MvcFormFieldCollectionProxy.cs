@@ -33,10 +33,10 @@ namespace WelroMex.MVC.Forms.Fields.Translators
         {
             switch (field)
             {
-                case CustomField _:
-                    return new CustomFieldTranslator(_logger);
                 case DateField _:
                     return new DateFieldTranslator(_logger);
+                case CustomField _:
+                    return new CustomFieldTranslator(_logger);
                 case ExistingField _:
                     return new ExistingFieldTranslator();
                 case GridField _:

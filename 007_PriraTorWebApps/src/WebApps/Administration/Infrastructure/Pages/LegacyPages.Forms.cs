@@ -59,6 +59,6 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
         public bool Credit => _settings.Charge?.Credit ?? false;
 
         private static bool hasPaymentField(IEnumerable<Field> fields) =>
-            fields.Any(f => f is PaymentField || f is PageSeperator section && false);
+            fields.Any(f => f is PaymentField || f is PageSeperator section && hasPaymentField(section.Fields));
     }
 }

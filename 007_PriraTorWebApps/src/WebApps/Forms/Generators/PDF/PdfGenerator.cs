@@ -77,9 +77,10 @@ namespace PriraTor.WebApps.Forms.Generators.PDF
         {
             foreach (var field in fields.Where(f => !f.Disabled).OrderBy(f => f.DisplayOrder))
             {
-                if (field is PageSeperator)
+                if (field is PageSeperator section)
                 {
                     writer.Heading(field.DisplayName ?? field.FieldName, 13);
+                    writeFields(writer, section.Fields, metadata, shown);
                     continue;
                 }
 

@@ -44,16 +44,4 @@ namespace PriraTor.WebApps.Forms.Sessions.Serialization
         [XmlAttribute]
         public long Length { get; set; }
     }
-
-    /// <summary>
-    /// Reads and writes session.xml.
-    /// </summary>
-    public class XmlSessionReader
-    {
-        private static readonly XmlSerializer Serializer = new XmlSerializer(typeof(SessionInfo));
-
-        public SessionInfo Read(Stream stream) => (SessionInfo)Serializer.Deserialize(stream);
-
-        public void Write(SessionInfo session, Stream stream) => Serializer.Serialize(stream, session);
-    }
 }
