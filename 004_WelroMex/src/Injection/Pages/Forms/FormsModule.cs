@@ -93,7 +93,7 @@ public class FormsModule : Autofac.Module
     {
         builder.RegisterType<DirectSessionService>()
                .WithParameter((info, context) => info.ParameterType == typeof(DirectoryInfoBase),
-                              (info, context) => context.Resolve<IFileSystem>().DirectoryInfo.FromDirectoryName(StoredSessionPath))
+                              (info, context) => context.Resolve<IFileSystem>().DirectoryInfo.FromDirectoryName(context.Resolve<IPathResolverHelper>().Resolve(StoredSessionPath)))
                .AsImplementedInterfaces()
                .InstancePerDependency();
     }
@@ -141,14 +141,24 @@ public class FormsModule : Autofac.Module
                .WithParameter(ResolvedParameter.ForNamed<string>("forms.db.events"))
                .InstancePerDependency();
 
-        // Every handler in that assembly is offered the named repository and the read connection
-        // string. Handlers that have no such parameter ignore them.
-        builder.RegisterMediatrHandlers(typeof(CreateSessionCommand).Assembly)
+        // Every forms handler is offered the named repository and the read connection string.
+        // Handlers that have no such parameter ignore them.
+        builder.RegisterMediatrHandlers(typeof(CreateSessionCommand).Assembly, isFormsHandler)
                .WithParameter(ResolvedParameter.ForNamed<IRepository>("forms"))
                .WithParameter(ResolvedParameter.ForNamed<string>("forms.db.read.connectionString"));
 
         registerProcessManagers(builder);
     }
+
+    /// <summary>
+    /// The platform is one assembly, so each registration of its handlers keeps to the namespaces of
+    /// its own part.
+    /// </summary>
+    private static bool isFormsHandler(System.Type type) =>
+        type.Namespace != null && type.Namespace.StartsWith("PriraTor.WebApps.Forms") && !isThroughputHandler(type);
+
+    private static bool isThroughputHandler(System.Type type) =>
+        type.Namespace != null && type.Namespace.StartsWith("PriraTor.WebApps.Forms.Throughput");
 
     private static void registerProcessManagers(ContainerBuilder builder)
     {
@@ -189,11 +199,11 @@ public class FormsModule : Autofac.Module
                .AsSelf()
                .InstancePerDependency();
 
-        // Both calls register handlers. If IThroughputRepository and ThroughputRepository live in
-        // the same assembly, the handlers are registered twice and the later registration wins.
-        builder.RegisterMediatrHandlers(typeof(IThroughputRepository).Assembly);
+        // Both calls register the throughput handlers; the later registration, with the connection,
+        // wins.
+        builder.RegisterMediatrHandlers(typeof(IThroughputRepository).Assembly, isThroughputHandler);
 
-        builder.RegisterMediatrHandlers(typeof(ThroughputRepository).Assembly)
+        builder.RegisterMediatrHandlers(typeof(ThroughputRepository).Assembly, isThroughputHandler)
                .WithParameter(ResolvedParameter.ForNamed<string>("forms.throughput.connection"));
 
         builder.RegisterType<PoolUpdater>()
@@ -237,9 +247,11 @@ public class FormsModule : Autofac.Module
                .As<IOutputItemRunner>()
                .InstancePerDependency();
 
+        // The runners also implement IOutputItemRunner, which stays served by AutofacOutputItemRunner.
         builder.RegisterAssemblyTypes(Assembly.GetAssembly(typeof(IOutputItemRunner)))
                .Where(t => t.IsClosedTypeOf(typeof(IOutputItemRunner<>)))
                .AsImplementedInterfaces()
+               .PreserveExistingDefaults()
                .InstancePerDependency();
     }
 }
