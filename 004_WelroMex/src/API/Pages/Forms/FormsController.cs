@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using WelroMex.API.Pages.Forms.Models;
 using WelroMex.API.Pages.Forms.Requests;
-using WelroMex.Exceptions;
 using MediatR;
 using Swashbuckle.Swagger.Annotations;
 

@@ -70,7 +70,7 @@ namespace WelroMex.API.Pages.Forms.Requests
                 expression.CreateMap<FormStatus, FormStatus>();
                 expression.CreateMap<Form, Management.Models.Form>();
                 expression.CreateMap<Contact, Management.Models.Contact>();
-                expression.CreateMap<Rejection, Management.Models.Rejection>();
+                expression.CreateMap<Rejection, Management.Models.Rejection>().ForMember(r => r.Comment, o => o.MapFrom(s => s.Comments));
                 expression.CreateMap<FormsQueryResult, Management.Models.GetFormsResponse>();
                 
                 expression.CreateMap<Management.Requests.GetFormsRequest, FormsQuery>()

@@ -3,7 +3,7 @@ using System.IO;
 using System.IO.Abstractions;
 using System.Threading;
 using System.Threading.Tasks;
-using WelroMex.Util.IO;
+using WelroMex.MVC.Helpers;
 using MediatR;
 
 namespace WelroMex.API.Pages.Forms.CustomFormMessages.Requests.Handlers

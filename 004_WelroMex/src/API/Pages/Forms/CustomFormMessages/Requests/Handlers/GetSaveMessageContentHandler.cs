@@ -4,7 +4,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using WelroMex.API.Pages.Forms.CustomFormMessages.Models;
-using WelroMex.Util.IO;
+using WelroMex.MVC.Helpers;
 using MediatR;
 using System.IO.Abstractions;
 

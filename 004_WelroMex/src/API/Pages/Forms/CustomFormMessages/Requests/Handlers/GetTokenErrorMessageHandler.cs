@@ -12,7 +12,7 @@ using PriraTor.WebApps.Util.Filter.Data;
 using PriraTor.WebApps.Util.Filter.Runtime;
 using WelroMex.Administration;
 using WelroMex.API.Pages.Forms.CustomFormMessages.Models;
-using WelroMex.Util.IO;
+using WelroMex.MVC.Helpers;
 using MediatR;
 using System.IO.Abstractions;
 

@@ -12,7 +12,7 @@ using WelroMex.API.Pages.Forms.CustomFormMessages.Models;
 using PriraTor.WebApps.Util.Filter;
 using PriraTor.WebApps.Util.Filter.Data;
 using PriraTor.WebApps.Util.Filter.Runtime;
-using WelroMex.Util.IO;
+using WelroMex.MVC.Helpers;
 using MediatR;
 
 

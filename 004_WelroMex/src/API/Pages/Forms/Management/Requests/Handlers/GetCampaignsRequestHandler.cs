@@ -31,7 +31,7 @@ namespace WelroMex.API.Pages.Forms.Management.Requests.Handlers
                 {
                     Id = c.Id,
                     Name = c.Name,
-                    Status = c.Status,
+                    Status = (Models.CampaignStatus)c.Status,
                     Pending = c.Pending,
                     Active = c.Active,
                     Expiry = c.Expiry,

@@ -43,7 +43,7 @@ namespace WelroMex.API.Pages.Forms.Management.Requests.Handlers
                 expression.CreateMap<PriraTor.WebApps.Forms.Queries.FormStatus, API.Pages.Forms.Management.Models.FormStatus>();
                 expression.CreateMap<PriraTor.WebApps.Forms.Queries.Form, API.Pages.Forms.Management.Models.Form>();
                 expression.CreateMap<PriraTor.WebApps.Forms.Queries.Contact, API.Pages.Forms.Management.Models.Contact>();
-                expression.CreateMap<PriraTor.WebApps.Forms.Queries.Rejection, API.Pages.Forms.Management.Models.Rejection>();
+                expression.CreateMap<PriraTor.WebApps.Forms.Queries.Rejection, API.Pages.Forms.Management.Models.Rejection>().ForMember(r => r.Comment, o => o.MapFrom(s => s.Comments));
                 expression.CreateMap<PriraTor.WebApps.Forms.Queries.FormsQueryResult, API.Pages.Forms.Management.Models.GetFormsResponse>();
                 // The query needs the page id in its constructor, so it is built from the request
                 // first and the optional filter parameters are then copied onto it.
