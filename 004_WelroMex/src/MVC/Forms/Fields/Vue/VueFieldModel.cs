@@ -10,7 +10,6 @@ using PriraTor.WebApps.Payments;
 using PriraTor.WebApps.Metadata;
 using PriraTor.WebApps.Util;
 using PriraTor.WebApps.Util.Filter.Runtime;
-using WelroMex.Fields;
 using Castle.Core.Internal;
 
 namespace WelroMex.MVC.Forms.Fields.Vue

@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 using PriraTor.WebApps.Administration.Fields;
-using WelroMex.Fields;
 
 namespace WelroMex.MVC.Forms.Fields.Vue
 {

@@ -34,7 +34,6 @@ using Polly.Timeout;
 using Serilog;
 using FileMode = System.IO.FileMode;
 using IFileSystem = System.IO.Abstractions.IFileSystem;
-using PriraTor.WebApps.Administration.Fields.Metadata;
 using PriraTor.WebApps.Administration.Fields;
 using PriraTor.WebApps.Util;
 
