@@ -10,6 +10,7 @@ using PriraTor.WebApps.Payments;
 using PriraTor.WebApps.Metadata;
 using PriraTor.WebApps.Util;
 using PriraTor.WebApps.Util.Filter.Runtime;
+using WelroMex.Fields;
 using Castle.Core.Internal;
 
 namespace WelroMex.MVC.Forms.Fields.Vue

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using PriraTor.WebApps.Administration.Fields.Integration;
+using WelroMex.Fields;
 using Newtonsoft.Json;
 
 namespace WelroMex.MVC.Forms.Fields.Vue

@@ -1,5 +1,6 @@
 using System.Runtime.Serialization;
 using PriraTor.WebApps.Administration.Fields;
+using WelroMex.Fields;
 
 namespace WelroMex.MVC.Forms.Fields.Vue
 {

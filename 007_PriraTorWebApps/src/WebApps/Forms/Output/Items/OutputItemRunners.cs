@@ -54,7 +54,7 @@ namespace PriraTor.WebApps.Forms.Output.Items
                 var name = await artefactName(itemType, artefact, submission, artefacts.Count);
                 using (var content = artefact.Open())
                     await OutputFiles.Copy(outputDirectory, name, content, cancellationToken);
-                if (itemType.AttachmentMetadata)
+                if (itemType.AttachmentMetadata?.Value == true)
                     OutputFiles.Write(outputDirectory, Path.GetFileNameWithoutExtension(name) + ".xml", stream => _metadata.Write(submission.Metadata, stream));
             }
 

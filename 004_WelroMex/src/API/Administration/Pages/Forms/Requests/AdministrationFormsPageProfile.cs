@@ -62,7 +62,7 @@ namespace WelroMex.API.Administration.Pages.Forms.Requests
                 {
                     // Fields are exposed through the converter decorator rather than mapped member
                     // by member.
-                    cfg.ResolveUsing(page => new global::PriraTor.WebApps.Administration.Fields.FindFieldConverterDecorator(page.Fields));
+                    cfg.MapFrom(page => new global::PriraTor.WebApps.Administration.Fields.FindFieldConverterDecorator(page.Fields));
                 })
                 .ForMember(model => model.Permissions, cfg =>
                 {
@@ -92,7 +92,7 @@ namespace WelroMex.API.Administration.Pages.Forms.Requests
                 {
                     cfg.MapFrom(page => page);
                 })
-                .AfterMap((page, dfaPage) => { page.Permissions.RequiresAuthentication = dfaPage.RequiresAuthentication; });
+                .AfterMap((dfaPage, page) => { page.Permissions.RequiresAuthentication = dfaPage.RequiresAuthentication; });
 
             // These calls register the section maps that the two page maps above rely on. Every
             // pair used by the AfterMaps and MapFrom(page => page) calls must be registered here.
@@ -232,7 +232,7 @@ namespace WelroMex.API.Administration.Pages.Forms.Requests
                 {
                     // Stored as a plain value and wrapped in BoolAsString for the API model. The
                     // reverse mapping unwraps Value.
-                    cfg.ResolveUsing(config => new BoolAsString {Value = config.AttachmentMetadata});
+                    cfg.MapFrom(config => new BoolAsString {Value = config.AttachmentMetadata});
                 });
             CreateMap<ArtefactOutputItem, ArtefactOutputFileItem>()
                 .IncludeBase<OutputItem, OutputFileItem>()
@@ -410,7 +410,7 @@ namespace WelroMex.API.Administration.Pages.Forms.Requests
             CreateMap<Sharing, DFAPage>(MemberList.Source)
                 .ForMember(page => page.Links, expression =>
                 {
-                    expression.ResolveUsing((sharing, page, list, ctx) => mergeLinks(ctx, sharing, page));
+                    expression.MapFrom((sharing, page, list, ctx) => mergeLinks(ctx, sharing, page));
                 });
             
             CreateMap<Link, SharingLink>(MemberList.Source)

@@ -47,7 +47,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
             _logger.Debug("Successfully copied data of attachment {attachmentId} from session {sessionId}", attachmentId, sessionId);
             
             
-            return new GetAttachmentResponse(attachment.Name, tempFile);
+            return new GetAttachmentResponse(attachment.Name, (FileInfoBase)tempFile);
         }
 
         private Task guard(GetAttachmentRequest message)

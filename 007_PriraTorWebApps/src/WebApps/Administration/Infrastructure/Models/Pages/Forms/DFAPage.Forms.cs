@@ -65,6 +65,14 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Forms
         /// <summary>
         /// The metadata is written beside each artefact.
         /// </summary>
-        public bool AttachmentMetadata { get; set; }
+        public BoolAsString AttachmentMetadata { get; set; } = new BoolAsString();
+    }
+
+    /// <summary>
+    /// A switch of an output item as stored.
+    /// </summary>
+    public class BoolAsString
+    {
+        public bool Value { get; set; }
     }
 }
