@@ -115,11 +115,9 @@ namespace WelroMex.WebAPI.Controllers
             {
                 var cmd = new DeleteApplicationKeyCommand(applicationId);
 
-                var response = await _mediator.Send(cmd, ct);
-
-                // Any reported error becomes a bare 500, and the error details are not sent to the
-                // caller.
-                if (response.Errors.Any()) return InternalServerError();
+                // A key that is missing or not the caller's throws, and the exception filter answers
+                // a bare 500 without the error details.
+                await _mediator.Send(cmd, ct);
 
                 return StatusCode(HttpStatusCode.NoContent);
             }

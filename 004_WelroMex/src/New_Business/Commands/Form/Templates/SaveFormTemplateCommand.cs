@@ -6,8 +6,6 @@ using System.Threading.Tasks;
 using System.Web.Hosting;
 using System.Xml;
 using System.Xml.Serialization;
-using WelroMex.Extensions;
-using WelroMex.New_Business.Contexts.Authentication.Metadata;
 using WelroMex.New_Business.Metadata.Values;
 using WelroMex.New_Business.Types.Form.Template;
 using FluentValidation;

@@ -10,11 +10,6 @@ using MediatR;
 
 namespace WelroMex.WebAPI.Commands.Account.Applications
 {
-    public class CreateApplicationKeyCommand : IRequest<ApplicationKeyModel>
-    {
-        
-    }
-
     internal class PostCreateApplicationRequestModelValidator : AbstractValidator<PostCreateApplicationRequestModel>
     {
         public PostCreateApplicationRequestModelValidator()

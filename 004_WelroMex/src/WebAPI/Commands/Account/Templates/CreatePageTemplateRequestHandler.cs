@@ -4,10 +4,10 @@ using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using PriraTor.WebApps.Core.Metadata;
-using WelroMex.Models.Settings.AppPages;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Forms;
 using WelroMex.New_Business.Commands.Artifacts;
 using WelroMex.New_Business.Commands.Form.Templates;
-using WelroMex.New_Business.Exceptions;
 using WelroMex.New_Business.Metadata;
 using WelroMex.New_Business.Services;
 using WelroMex.New_Business.Types.Form.Template;
@@ -21,9 +21,9 @@ namespace WelroMex.WebAPI.Commands.Account.Templates {
     readonly IPrincipal _user;
     readonly IMediator _mediator;
     readonly MetadataXmlSerializerProxy.Factory _metadataFactory;
-    readonly Interfaces.Services.IPageService _pageService;
+    readonly WelroMex.Pages.IPageService _pageService;
 
-    public CreatePageTemplateRequestHandler(ILogger logger, IPrincipal user, MetadataXmlSerializerProxy.Factory metadataFactory, IMediator mediator, Interfaces.Services.IPageService pageService) {
+    public CreatePageTemplateRequestHandler(ILogger logger, IPrincipal user, MetadataXmlSerializerProxy.Factory metadataFactory, IMediator mediator, WelroMex.Pages.IPageService pageService) {
       _logger = logger;
       _user = user;
       _metadataFactory = metadataFactory;

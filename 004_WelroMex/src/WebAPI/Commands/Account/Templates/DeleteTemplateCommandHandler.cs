@@ -21,7 +21,7 @@ namespace WelroMex.WebAPI.Commands.Account.Templates {
         .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
       var templatePath = Path.GetFullPath(
         Path.ChangeExtension(
-          Path.Combine(templateDirectory, message.TemplateId),
+          Path.Combine(templateDirectory, message.TemplateId, "template"),
           "xml"
         )
       );

@@ -7,9 +7,9 @@ using System.Web.Hosting;
 using System.Xml.Serialization;
 using MediatR;
 using WelroMex.New_Business.Types.Form.Template;
-using WelroMex.Models.Settings.AppPages;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Forms;
 using WelroMex.WebAPI.Models.Account.Templates;
-using WelroMex.Interfaces.Services;
+using WelroMex.Pages;
 
 namespace WelroMex.WebAPI.Commands.Account.Templates
 {

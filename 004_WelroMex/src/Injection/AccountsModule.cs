@@ -1,0 +1,26 @@
+using Autofac;
+using WelroMex.Authentication.ApplicationKeys;
+using WelroMex.Session;
+
+namespace WelroMex.Injection
+{
+    /// <summary>
+    /// Sessions and the users' application keys.
+    /// </summary>
+    public class AccountsModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            // The same registrations as in ServicesModule, so that sessions and application keys are
+            // there while that module is not built; where both load, the one registered last is
+            // resolved. One session service holds the sessions of the whole application.
+            builder.RegisterType<CachedSessionService>()
+                .As<ISessionService>()
+                .SingleInstance();
+
+            builder.RegisterType<BasicApplicationKeyManagerService>()
+                .AsImplementedInterfaces()
+                .SingleInstance();
+        }
+    }
+}
