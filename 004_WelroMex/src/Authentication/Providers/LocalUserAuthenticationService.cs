@@ -57,7 +57,8 @@ namespace WelroMex.Authentication.Providers
                         {
                                 throw new SecurityException("Authentication of type " + user.Identity.AuthenticationType + " is not supported by current authentication provider (" + GetType().FullName + ")");
                         }
-                        var forms = user.Identity as ClaimsIdentity;
+                        // Mono's FormsIdentity is no ClaimsIdentity: its name and type are taken over.
+                        var forms = user.Identity as ClaimsIdentity ?? new ClaimsIdentity(user.Identity);
                         if (forms == null)
                         {
                                 throw new SecurityException("Current username is not a valid FormsIdentity");
