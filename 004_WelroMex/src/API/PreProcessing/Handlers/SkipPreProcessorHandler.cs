@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Routing;
 using WelroMex.API;
+using WelroMex.MVC.Pages.Indexing.Requests;
 using PriraTor.WebApps.Indexing.Domain.Commands.PreProcessor;
 using PriraTor.WebApps.Indexing.ReadModel;
 using PriraTor.WebApps.Indexing.ReadModel.PreProcessing;

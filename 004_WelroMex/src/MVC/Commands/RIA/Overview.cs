@@ -87,11 +87,11 @@ namespace WelroMex.MVC.Commands.RIA
                     cfg.CreateMap<QueueDto, OverviewQueueModel>()
                         .ForMember( model => model.Type, map =>
                         {
-                            map.ResolveUsing(queue => getQueueType(_pageService.GetPages().OfType<IIndexingPage>().SelectMany(p => p.QueueTypes).Single(t => t.Id == queue.TypeId)));
+                            map.MapFrom(queue => getQueueType(_pageService.GetPages().OfType<IIndexingPage>().SelectMany(p => p.QueueTypes).Single(t => t.Id == queue.TypeId)));
                         })
                         .ForMember(model => model.Name, map =>
                         {
-                            map.ResolveUsing(queue => getQueueName(queue, _pageService.GetPages().OfType<IIndexingPage>().SelectMany(p => p.QueueTypes).Single(t => t.Id == queue.TypeId)));
+                            map.MapFrom(queue => getQueueName(queue, _pageService.GetPages().OfType<IIndexingPage>().SelectMany(p => p.QueueTypes).Single(t => t.Id == queue.TypeId)));
                         });
                 }).CreateMapper();
             }
@@ -110,8 +110,8 @@ namespace WelroMex.MVC.Commands.RIA
                 guard(page);
 
                 var pageTypes = page.QueueTypes;
-                var queueInformation = await _indexingReadModel.Queues.Where(q => pageTypes.Any(t => t.Id == q.TypeId) && q.Status != QueueDto.QueueStatus.Closed)
-                    .Select(q => new { Queue = q, Items = q.Items.Where(item => item.Status != ItemDto.ItemStatus.Deleted)})
+                var queueInformation = await _indexingReadModel.Queues.Where(q => pageTypes.Any(t => t.Id == q.TypeId) && q.Status != QueueStatus.Closed)
+                    .Select(q => new { Queue = q, Items = q.Items.Where(item => item.Status != ItemStatus.Deleted)})
                     .Select(q => new
                     {
                         Queue = q.Queue,

@@ -122,7 +122,7 @@ namespace WelroMex.Pages.RIA.Queries
                     // Only items that are available, have no processors in either stage and are
                     // unclaimed or claimed by this same user are candidates.
                     var items = response.Items
-                        .Where(dto => dto.Status == WelroMex.API.Pages.Indexing.Models.ItemStatus.Available &&
+                        .Where(dto => dto.Status == WelroMex.API.Pages.Indexing.Models.ItemStatus.Active &&
                                       dto.Processing.Processors.Any() == false &&
                                       dto.PreProcessing.Processors.Any() == false &&
                                       (dto.Claim == null || dto.Claim.User == destUserId));

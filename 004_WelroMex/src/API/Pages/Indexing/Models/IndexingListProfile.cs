@@ -20,7 +20,7 @@ namespace WelroMex.API.Pages.Indexing.Models
                 {
                     // Only the file Id is carried over; name, size and other file details stay at
                     // their defaults here.
-                    expression.ResolveUsing(dto => new FileInformation
+                    expression.MapFrom(dto => new FileInformation
                     {
                         Id = dto.File.Id
                     });
@@ -40,7 +40,7 @@ namespace WelroMex.API.Pages.Indexing.Models
                     // A claim counts only if stamped within the last fifteen minutes; older or
                     // missing claims map to null, so the page shows the item as unclaimed rather
                     // than the default empty Claim.
-                    expression.ResolveUsing((dto, detail, claim, ctx) => dto.Claimed != null && dto.Claimed.Timestamp > DateTimeOffset.UtcNow - TimeSpan.FromMinutes(15)
+                    expression.MapFrom((dto, detail, claim, ctx) => dto.Claimed != null && dto.Claimed.Timestamp > DateTimeOffset.UtcNow - TimeSpan.FromMinutes(15)
                         ? ctx.Mapper.Map<Claim>(dto.Claimed)
                         : null);
                 });
@@ -76,7 +76,7 @@ namespace WelroMex.API.Pages.Indexing.Models
                 .ForMember(processing => processing.Processors, expression => expression.MapFrom(dto => dto.Processors));
 
             CreateMap<PreProcessorDto, ItemPreProcessor>()
-                .ForMember(processor => processor.Parent, expression => expression.ResolveUsing(dto =>
+                .ForMember(processor => processor.Parent, expression => expression.MapFrom(dto =>
                 {
                     // Any missing link in the parent chain yields null, so top-level
                     // pre-processors get no Parent.
@@ -104,7 +104,7 @@ namespace WelroMex.API.Pages.Indexing.Models
                     .Select(processorDto => processorDto.Item)));
 
             CreateMap<PriraTor.WebApps.Indexing.ReadModel.ProcessorDto, ItemProcessor>()
-                .ForMember(processor => processor.Status, expression => expression.ResolveUsing(dto => dto.Status))
+                .ForMember(processor => processor.Status, expression => expression.MapFrom(dto => dto.Status))
                 .ForMember(processor => processor.Item, expression => expression.Ignore());
 
             CreateMap<PriraTor.WebApps.Indexing.ReadModel.ProcessorStageDto, ItemProcessorStage>();

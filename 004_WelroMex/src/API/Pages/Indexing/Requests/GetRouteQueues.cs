@@ -75,7 +75,7 @@ namespace WelroMex.API.Pages.Indexing.Requests
                     var queues = _read.Queues.Where(q => types.Select(t => t.Id).Contains(q.TypeId))
                         .ToList();
 
-                    queues = queues.Where(q => q.Status == QueueStatus.Enabled).ToList();
+                    queues = queues.Where(q => q.Status == QueueStatus.Open).ToList();
                     queues = queues.Where(q => q.Id != queue).ToList();
 
                     return createMapper().Map<IndexingQueueModel[]>(queues);
@@ -140,9 +140,9 @@ namespace WelroMex.API.Pages.Indexing.Requests
                         // indexing pages.
                         cfg.CreateMap<QueueDto, IndexingQueueModel>()
                             .ForMember(model => model.Type,
-                                expression => expression.ResolveUsing(dto => getType(dto.TypeId)));
+                                expression => expression.MapFrom(dto => getType(dto.TypeId)));
                         cfg.CreateMap<IQueueType, QueueTypeModel>()
-                            .ForMember(model => model.Type, expression => expression.ResolveUsing(getTypeName));
+                            .ForMember(model => model.Type, expression => expression.MapFrom(type => getTypeName(type)));
                     }).CreateMapper();
                 }
 

@@ -26,7 +26,7 @@ namespace WelroMex.Application.Projections.Pages.Indexing
         long Size { get; }
         IThumbnail Thumbnail { get; }
         IEnumerable<IItemFile> Files { get; }
-        Status Status { get; }
+        ItemStatus Status { get; }
         IEnumerable<IPreProcessor> PreProcessors { get; }
         IEnumerable<IProcessor> Processors { get; }
         /// <summary>

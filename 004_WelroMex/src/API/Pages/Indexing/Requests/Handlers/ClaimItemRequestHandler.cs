@@ -93,7 +93,7 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
             // Retries three times on EventConcurrencyException, four attempts in all. Any other
             // exception, or a fourth conflict, propagates.
             await Policy
-                .Handle<EventConcurrencyException>()
+                .Handle<System.Data.DBConcurrencyException>()
                 .RetryAsync(3)
                 .ExecuteAsync(async () =>
                 {

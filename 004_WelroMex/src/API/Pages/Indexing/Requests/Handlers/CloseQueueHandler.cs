@@ -65,7 +65,7 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
             if (await _readModel.Queues
                 .Where(q => q.Id == id)
                 .SelectMany(q => q.Items)
-                .Where(dto => dto.Status != Status.Completed)
+                .Where(dto => dto.Status != ItemStatus.Completed)
                 .AnyAsync())
                 throw new InvalidOperationException("Queue still contains items");
 

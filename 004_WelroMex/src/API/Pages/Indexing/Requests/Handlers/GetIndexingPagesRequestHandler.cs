@@ -10,7 +10,8 @@ using PriraTor.WebApps.Authorization;
 using PriraTor.WebApps.Authorization.Contracts.Pages.Indexing;
 using PriraTor.WebApps.Indexing;
 using PriraTor.WebApps.Indexing.ReadModel;
-using PriraTor.WebApps.WebAPI.Indexing.Commands;
+using WelroMex.WebAPI.Indexing.Commands;
+using QueueStatus = PriraTor.WebApps.Indexing.ReadModel.QueueStatus;
 using WelroMex.API.Pages.Indexing.Models;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
@@ -55,7 +56,7 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
                 _authz.Authorize(_user, IndexingResource.ForQueueType(t.Id), "http://webapps.prirator.com/authorization/operations/indexing/queueType#view")).ToList();
 
             var queuesResult = await _context.Queues.Where(dto => 
-                 types.Any(t => t.Id == dto.TypeId && !t.Deleted) && dto.Status != QueueStatus.Offline
+                 types.Any(t => t.Id == dto.TypeId && !t.Deleted) && dto.Status != QueueStatus.Closed
             ).ToListAsync(cancellationToken);
 
             var queues = queuesResult.Where(dto => _authz.Authorize(_user,

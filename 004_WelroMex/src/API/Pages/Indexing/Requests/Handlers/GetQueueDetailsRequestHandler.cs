@@ -72,7 +72,7 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
                 Items = await _readModel.Entry(queue)
                     .Collection(dto => dto.Items)
                     .Query()
-                    .LongCountAsync(dto => dto.Status != 2, cancellationToken),
+                    .LongCountAsync(dto => dto.Status != ItemStatus.Completed, cancellationToken),
                 CanSearch = _authz.Authorize(Thread.CurrentPrincipal, IndexingResource.ForPage(page.Id),
                     "http://webapps.prirator.com/authorization/operations/indexing/page#search"),
                 CanOverview = _authz.Authorize(Thread.CurrentPrincipal, IndexingResource.ForPage(page.Id),
@@ -85,10 +85,10 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
             {
                 Running = _readModel.PreProcessors
                     .Where(p => p.Item.Queue.Id == queue.Id)
-                    .Count(dto => dto.Status == 1 || dto.Status == 2),
+                    .Count(dto => dto.Status == PreProcessorStatus.Queued || dto.Status == PreProcessorStatus.Running),
                 Errors = _readModel.PreProcessors
                     .Where(p => p.Item.Queue.Id == queue.Id)
-                    .Count(dto => dto.Status == 4),
+                    .Count(dto => dto.Status == PreProcessorStatus.Failed),
 
             };
             // Processing counts statuses 0 and 1 as running, and status 2 only if started within
@@ -98,14 +98,14 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
                 Running = _readModel.Processors
                     .Where(p => p.Item.Queue.Id == queue.Id)
                     .Count(dto =>
-                            dto.Status == 1
-                            || dto.Status == 0
-                            || (dto.Status == 2
+                            dto.Status == PriraTor.WebApps.Indexing.Domain.Processor.ProcessorStatus.Processing
+                            || dto.Status == PriraTor.WebApps.Indexing.Domain.Processor.ProcessorStatus.Queued
+                            || (dto.Status == PriraTor.WebApps.Indexing.Domain.Processor.ProcessorStatus.Paused
                                 && dto.Started > DateTimeOffset.UtcNow.Subtract(TimeSpan.FromMinutes(15)))
                     ),
                 Errors = _readModel.Processors
                     .Where(p => p.Item.Queue.Id == queue.Id)
-                    .Count(dto => dto.Status == 4),
+                    .Count(dto => dto.Status == PriraTor.WebApps.Indexing.Domain.Processor.ProcessorStatus.Failed),
 
             };
 

@@ -15,6 +15,7 @@ using PriraTor.WebApps.Indexing.ReadModel;
 using PriraTor.WebApps.Util;
 using MediatR;
 using Serilog;
+using QueueStatus = PriraTor.WebApps.Indexing.ReadModel.QueueStatus;
 
 namespace WelroMex.API.Pages.Indexing.Requests.Handlers
 {
@@ -263,7 +264,7 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
                     {
                         // Only the type Id is copied here. Name, Default and Type are filled in
                         // later in buildModel from the page definitions.
-                        configurationExpression.ResolveUsing<QueueTypeModel>(summary => new QueueTypeModel { Id = summary.TypeId });
+                        configurationExpression.MapFrom(summary => new QueueTypeModel { Id = summary.TypeId });
                     });
             });
 

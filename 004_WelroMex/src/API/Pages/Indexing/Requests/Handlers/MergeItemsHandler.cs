@@ -52,7 +52,7 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
             await PollyHelpers.PollWithTimeout<bool>(
                 async token => await _read.Items
                     .Where(dto => payloadSources.Any(guid => dto.Id == guid))
-                    .AllAsync(dto => dto.Status == ItemStatus.Editing, token),
+                    .AllAsync(dto => dto.Status == ItemStatus.Merged, token),
                 b => !b,
                 System.TimeSpan.FromSeconds(30),
                 i => System.TimeSpan.FromMilliseconds(100 * i),

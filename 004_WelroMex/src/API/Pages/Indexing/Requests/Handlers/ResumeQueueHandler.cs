@@ -1,8 +1,7 @@
 using AutoMapper;
-using PriraTor.WebApps.API.Contracts.Indexing;
 using PriraTor.WebApps.Authorization;
 using PriraTor.WebApps.Authorization.Contracts.Pages.Indexing;
-using PriraTor.WebApps.Indexing.Domain.Commands.Item;
+using PriraTor.WebApps.Indexing.Domain.Commands.Queue;
 using PriraTor.WebApps.Indexing.ReadModel;
 using MediatR;
 using Microsoft.EntityFrameworkCore;

@@ -14,6 +14,7 @@ using WelroMex.API.Pages.Indexing.Models;
 using WelroMex.API.Shared.Files.Models;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
+using QueueStatus = PriraTor.WebApps.Indexing.ReadModel.QueueStatus;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -104,7 +105,7 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
             {
                 // Only active items are returned; an empty term matches every active item, since
                 // every name contains the empty string.
-                var items = queue.Items.Where(i => i.File.Name.ToLowerInvariant().Contains(termLowered) && i.Status == Status.Active).ToList();
+                var items = queue.Items.Where(i => i.File.Name.ToLowerInvariant().Contains(termLowered) && i.Status == ItemStatus.Active).ToList();
 
                 // The matches are already copied into a separate list, so clearing the loaded
                 // collection leaves the results unchanged.

@@ -1,5 +1,4 @@
 using AutoMapper;
-using PriraTor.WebApps.API.Contracts.Indexing;
 using PriraTor.WebApps.Authorization;
 using PriraTor.WebApps.Authorization.Contracts.Pages.Indexing;
 using PriraTor.WebApps.Indexing.Domain.Commands.Queue;

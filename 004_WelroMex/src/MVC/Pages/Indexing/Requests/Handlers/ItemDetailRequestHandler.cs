@@ -90,7 +90,7 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
                         expression =>
                         {
                             // ReSharper disable once RedundantArgumentDefaultValue
-                            expression.ResolveUsing(file =>
+                            expression.MapFrom(file =>
                             {
                                 // File order is subject first, then attachments, then artefacts;
                                 // the client name below takes the first file typed "subject".
@@ -119,7 +119,7 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
                     .ForMember(model => model.Comments, expression =>
                     {
                         // ReSharper disable once RedundantArgumentDefaultValue
-                        expression.ResolveUsing(@event =>
+                        expression.MapFrom(@event =>
                         {
                             // Yields the comment text only when the "comments" entry is a single
                             // value; any other metadata shape gives null.
@@ -174,7 +174,7 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
 
             // Returns null, not an error, when the item is no longer pending or the caller's
             // source queue type equals the item's current queue type.
-            if (_item.Status != Status.Pending || message.SourceQueueId == _item.Queue.TypeId)
+            if (_item.Status != ItemStatus.Active || message.SourceQueueId == _item.Queue.TypeId)
             {
                 return null;
             }

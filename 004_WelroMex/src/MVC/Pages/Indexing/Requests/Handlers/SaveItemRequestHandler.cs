@@ -132,7 +132,7 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
                 IQueryable<ItemDto> items = from queue in _readModel.Queues.AsNoTracking().Include(dto => dto.Items).ThenInclude(dto => dto.File)
                                             from i in queue.Items
                                             where queue.Id == new Guid(dstQueueId)
-                                                && i.Status == ItemStatus.Unclaimed && (i.Claimed == null || i.Claimed.UserId == userId)
+                                                && i.Status == ItemStatus.Active && (i.Claimed == null || i.Claimed.UserId == userId)
                                             select i;
 
                 ItemDto nextItem = null;

@@ -267,7 +267,7 @@ namespace WelroMex.Presentation.MVC.Commands.Pages.Indexing
             {
                 if (item == null) return false;
                 if (item.Queue.Id != queueId) return true;
-                if (item.Status != Status.Open) return true;
+                if (item.Status != ItemStatus.Active) return true;
                 return false;
             }
 
