@@ -1,6 +1,5 @@
 using System;
 using PriraTor.WebApps.Indexing.Domain.Processor;
-using WelroMex.API.Util.Models;
 
 namespace WelroMex.API.Pages.Indexing.Requests
 {

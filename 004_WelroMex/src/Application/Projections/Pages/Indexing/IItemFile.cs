@@ -4,7 +4,6 @@ using PriraTor.WebApps.Bundle;
 using PriraTor.WebApps.Common;
 using PriraTor.WebApps.Indexing.Domain.Item;
 using PriraTor.WebApps.Indexing.Domain.Queue;
-using PriraTor.WebApps.Indexing.Person;
 using WelroMex.Shared;
 
 namespace WelroMex.Application.Projections.Pages.Indexing {
