@@ -64,8 +64,8 @@ namespace WelroMex.API.Pages.Indexing.Models
             // A claim that reaches this map is always shown as claimable and never exclusive,
             // whatever the source holds.
             CreateMap<ClaimedDto, Claim>()
-                .ForMember(claim => claim.CanClaim, expression => expression.UseValue(true))
-                .ForMember(claim => claim.Exclusive, expression => expression.UseValue(false))
+                .ForMember(claim => claim.CanClaim, expression => expression.MapFrom(dto => true))
+                .ForMember(claim => claim.Exclusive, expression => expression.MapFrom(dto => false))
                 .ForMember(claim => claim.User, expression => expression.MapFrom(dto => dto.UserId))
                 .ForMember(claim => claim.Timestamp, expression => expression.MapFrom(dto => dto.Timestamp));
 
@@ -76,7 +76,7 @@ namespace WelroMex.API.Pages.Indexing.Models
                 .ForMember(processing => processing.Processors, expression => expression.MapFrom(dto => dto.Processors));
 
             CreateMap<PreProcessorDto, ItemPreProcessor>()
-                .ForMember(processor => processor.Parent, expression => expression.MapFrom(dto =>
+                .ForMember(processor => processor.Parent, expression => expression.MapFrom((dto, processor) =>
                 {
                     // Any missing link in the parent chain yields null, so top-level
                     // pre-processors get no Parent.

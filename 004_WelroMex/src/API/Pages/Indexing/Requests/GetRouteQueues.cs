@@ -13,6 +13,7 @@ using WelroMex.API.Util.Validation;
 using FluentValidation;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
+using QueueStatus = PriraTor.WebApps.Indexing.ReadModel.QueueStatus;
 
 namespace WelroMex.API.Pages.Indexing.Requests
 {

@@ -27,7 +27,7 @@ namespace WelroMex.API.Administration.Quota.Requests.Handlers
             return new MapperConfiguration(expression =>
             {
                 expression.CreateMap<IPoolSummary, IndexingPoolSummary>()
-                    .ForMember(summary => summary.Active, exp => exp.UseValue(true))
+                    .ForMember(summary => summary.Active, exp => exp.MapFrom(summary => true))
                     .ForMember(summary => summary.Total,
                         exp => exp.MapFrom(summary => summary.TotalQuota))
                     .ForMember(summary => summary.Used, exp => exp.MapFrom(summary => summary.UsedQuota));

@@ -12,6 +12,7 @@ using PriraTor.WebApps.Indexing;
 using PriraTor.WebApps.Indexing.ReadModel;
 using WelroMex.WebAPI.Indexing.Commands;
 using QueueStatus = PriraTor.WebApps.Indexing.ReadModel.QueueStatus;
+using ItemStatus = PriraTor.WebApps.Indexing.ReadModel.ItemStatus;
 using WelroMex.API.Pages.Indexing.Models;
 using MediatR;
 using Microsoft.EntityFrameworkCore;

@@ -13,6 +13,7 @@ using WelroMex.API.Pages.Indexing.Models;
 using WelroMex.API.Pages.Models;
 using System.Security.Principal;
 using PriraTor.WebApps.Administration.Pages.Indexing;
+using ItemStatus = PriraTor.WebApps.Indexing.ReadModel.ItemStatus;
 
 
 namespace WelroMex.API.Pages.Indexing.Requests.Handlers
