@@ -8,7 +8,6 @@ using PriraTor.WebApps.Common.Domain;
 using PriraTor.WebApps.Common.Infrastructure;
 using PriraTor.WebApps.Common.Infrastructure.EventStore;
 using PriraTor.WebApps.Common.Infrastructure.Filesystem;
-using PriraTor.WebApps.Common.Infrastructure.Mediator;
 using PriraTor.WebApps.Indexing;
 using PriraTor.WebApps.Indexing.Domain;
 using PriraTor.WebApps.Indexing.Domain.Item;
@@ -57,6 +56,13 @@ namespace WelroMex.Injection
         /// </summary>
         private const string ProcessManagerScope = "PriraTor.WebApps.Indexing.ProcessManager";
         /// <summary>
+        /// The platform assembly holds every application's classes; these registrations take the
+        /// indexing ones.
+        /// </summary>
+        private static bool inIndexing(Type type) => type.Namespace != null && type.Namespace.StartsWith("PriraTor.WebApps.Indexing");
+
+        private static bool inThroughput(Type type) => type.Namespace != null && type.Namespace.StartsWith("PriraTor.WebApps.Indexing.Throughput");
+        /// <summary>
         /// The five steps only add registrations, and Autofac resolves lazily, so cross references
         /// between steps do not depend on order. Where two steps register the same service, the
         /// later one becomes the default.
@@ -79,12 +85,11 @@ namespace WelroMex.Injection
             // one throughput database.
             builder.RegisterType<QuotaRepository>().WithParameter(ResolvedParameter.ForNamed<string>("indexing.throughput.db"))
                 .AsSelf().AsImplementedInterfaces();
-            builder.RegisterMediatrHandlers(typeof(QuotaRepository).Assembly)
+            builder.RegisterMediatrHandlers(typeof(QuotaRepository).Assembly, inThroughput)
                 .WithParameter(ResolvedParameter.ForNamed<string>("indexing.throughput.db"));
-            builder.RegisterMediatrHandlers(typeof(Pool).Assembly);
             // ForKeyed matches the Named<DbContext>("indexing") read context, because Autofac
             // names are string keys. Which database this is depends on the read provider.
-            builder.RegisterMediatrHandlers(typeof(Bootstrap).Assembly)
+            builder.RegisterMediatrHandlers(typeof(Bootstrap).Assembly, type => inIndexing(type) && !inThroughput(type))
                 .WithParameter(ResolvedParameter.ForKeyed<DbContext>("indexing"));
             builder.RegisterType<PoolUpdater>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<QuotaFacade>().AsImplementedInterfaces().InstancePerDependency();
@@ -276,6 +281,9 @@ namespace WelroMex.Injection
             // scan, this registration is the one resolved for its concrete type.
             builder.RegisterType<OcrStageExecutor>().AsImplementedInterfaces()
                 .AsSelf().InstancePerDependency();
+            builder.RegisterType<OcrStageValidator>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<XmlCaptureMetadataImportStrategy>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<PagePreProcessingConfiguration>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<XmlBundleMetadataStrategy>()
                 .AsImplementedInterfaces().SingleInstance();
         }
@@ -292,7 +300,7 @@ namespace WelroMex.Injection
             registerProcessManagers(builder);
             // Consumers get the keyed "indexing" read context, so they write to the configured
             // read model.
-            builder.RegisterConsumers(typeof(Bootstrap).Assembly)
+            builder.RegisterConsumers(typeof(Bootstrap).Assembly).Where(inIndexing)
                 .WithParameter(ResolvedParameter.ForKeyed<DbContext>("indexing"));
             registerReadModel(builder);
             builder.RegisterType<ProcessActionFactory>().AsImplementedInterfaces();
@@ -397,6 +405,7 @@ namespace WelroMex.Injection
         private static void registerApplicationServices(ContainerBuilder builder)
         {
             builder.RegisterType<QueueService>().AsImplementedInterfaces();
+            builder.RegisterType<MessageIndexer>().AsImplementedInterfaces();
             builder.RegisterType<MergeService>().AsImplementedInterfaces();
         }
         private void registerDomain(ContainerBuilder builder)
