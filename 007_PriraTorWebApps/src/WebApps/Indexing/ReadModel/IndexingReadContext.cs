@@ -1,3 +1,4 @@
+using System.Linq;
 using Microsoft.EntityFrameworkCore;
 
 namespace PriraTor.WebApps.Indexing.ReadModel
@@ -94,6 +95,14 @@ namespace PriraTor.WebApps.Indexing.ReadModel
                 position.ToTable("Positions");
                 position.HasKey(p => p.Name);
             });
+
+            // Every key is the id of what it stands for (an aggregate, a job, a file), so rows found
+            // through a navigation are new rows, not updates.
+            foreach (var key in modelBuilder.Model.GetEntityTypes().Select(type => type.FindPrimaryKey()))
+            {
+                foreach (var property in key.Properties.Where(p => p.ClrType == typeof(System.Guid)))
+                    property.ValueGenerated = Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never;
+            }
         }
     }
 }
