@@ -17,6 +17,7 @@ using PriraTor.WebApps.Integrations.PriraTor;
 using PriraTor.WebApps.SDK.Core.Serilog;
 using Serilog;
 using Serilog.Context;
+using IFile = PriraTor.WebApps.FileManagement.IFile;
 
 namespace WelroMex.Indexing.PreProcessing.Executors
 {

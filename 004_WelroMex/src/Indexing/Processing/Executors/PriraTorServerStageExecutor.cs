@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Autofac;
 using PriraTor.WebApps.Administration.Pages;
 using PriraTor.WebApps.Administration.Pages.Indexing;
+using PriraTor.WebApps.Administration.Pages.Indexing.Processing;
 using PriraTor.WebApps.Bundle;
 using PriraTor.WebApps.Common.Domain;
 using PriraTor.WebApps.Common.Infrastructure.EventStore;
@@ -163,7 +164,7 @@ namespace WelroMex.Indexing.Processing.Executors
             var dir = _filesystem.DirectoryInfo.FromDirectoryName(dirName);
             dir.Create();
             _logger.Debug("Created direcotory {path}", dir.FullName);
-            return dir;
+            return (System.IO.Abstractions.DirectoryInfoBase)dir;
         }
 
         public bool Rollback(ProcessorStageContext context)
