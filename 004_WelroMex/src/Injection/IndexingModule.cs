@@ -36,6 +36,7 @@ using WelroMex.Indexing.PreProcessing.Executors;
 using PriraTor.WebApps.Indexing.PreProcessor.OCR;
 using GreenPipes.Internals.Extensions;
 using MassTransit;
+using MassTransit.AutofacIntegration;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PriraTor.WebApps.Indexing.Processing.PreProcessing;
 
-namespace WelroMex.Indexing.PreProcessing
+namespace WelroMex.Indexing.PreProcessing.Executors
 {
     /// <summary>
     /// The pre-processing pipelines of the indexing pages. The stored indexing page (RIAPage) holds
