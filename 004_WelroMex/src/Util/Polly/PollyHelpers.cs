@@ -8,28 +8,29 @@ namespace WelroMex.Util.Polly
     public static class PollyHelpers
     {
         /// <summary>
-        /// Polls until <paramref name="retryWhen"/> no longer holds for the result, waiting
-        /// <paramref name="delay"/>(attempt) between polls; answers the last result. Past
-        /// <paramref name="timeout"/> the wait ends with a TimeoutRejectedException.
+        /// Runs the action again, after the delay for each attempt, for as long as the condition holds on
+        /// its result, and returns the first result for which it does not. Past the timeout a
+        /// <see cref="global::Polly.Timeout.TimeoutRejectedException"/> is thrown.
         /// </summary>
         public static Task<T> PollWithTimeout<T>(
-            Func<CancellationToken, Task<T>> poll,
-            Func<T, bool> retryWhen,
+            Func<CancellationToken, Task<T>> action,
+            Func<T, bool> retryWhile,
             TimeSpan timeout,
             Func<int, TimeSpan> delay,
             CancellationToken cancellationToken,
             Action<T, int, TimeSpan> onRetry = null)
         {
             var retry = Policy
-                .HandleResult(retryWhen)
+                .HandleResult(retryWhile)
                 .WaitAndRetryForeverAsync(
-                    delay,
-                    (outcome, attempt, wait) => onRetry?.Invoke(outcome.Result, attempt, wait));
+                    (attempt, outcome, context) => delay(attempt),
+                    (outcome, attempt, wait, context) =>
+                    {
+                        onRetry?.Invoke(outcome.Result, attempt, wait);
+                        return Task.CompletedTask;
+                    });
 
-            return Policy
-                .TimeoutAsync(timeout)
-                .WrapAsync(retry)
-                .ExecuteAsync(poll, cancellationToken);
+            return Policy.TimeoutAsync(timeout).WrapAsync(retry).ExecuteAsync(action, cancellationToken);
         }
     }
 }
