@@ -1,5 +1,4 @@
 using AutoMapper;
-using WelroMex.DataSources;
 using System.Web;
 using PriraTor.WebApps.Indexing.ReadModel;
 using WelroMex.Models.RIA;
