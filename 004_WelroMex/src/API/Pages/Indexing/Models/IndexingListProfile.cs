@@ -20,7 +20,7 @@ namespace WelroMex.API.Pages.Indexing.Models
                 {
                     // Only the file Id is carried over; name, size and other file details stay at
                     // their defaults here.
-                    expression.ResolveUsing(dto => new FileInformation
+                    expression.MapFrom(dto => new FileInformation
                     {
                         Id = dto.File.Id
                     });
@@ -40,7 +40,7 @@ namespace WelroMex.API.Pages.Indexing.Models
                     // A claim counts only if stamped within the last fifteen minutes; older or
                     // missing claims map to null, so the page shows the item as unclaimed rather
                     // than the default empty Claim.
-                    expression.ResolveUsing((dto, detail, claim, ctx) => dto.Claimed != null && dto.Claimed.Timestamp > DateTimeOffset.UtcNow - TimeSpan.FromMinutes(15)
+                    expression.MapFrom((dto, detail, claim, ctx) => dto.Claimed != null && dto.Claimed.Timestamp > DateTimeOffset.UtcNow - TimeSpan.FromMinutes(15)
                         ? ctx.Mapper.Map<Claim>(dto.Claimed)
                         : null);
                 });
@@ -64,8 +64,8 @@ namespace WelroMex.API.Pages.Indexing.Models
             // A claim that reaches this map is always shown as claimable and never exclusive,
             // whatever the source holds.
             CreateMap<ClaimedDto, Claim>()
-                .ForMember(claim => claim.CanClaim, expression => expression.UseValue(true))
-                .ForMember(claim => claim.Exclusive, expression => expression.UseValue(false))
+                .ForMember(claim => claim.CanClaim, expression => expression.MapFrom(dto => true))
+                .ForMember(claim => claim.Exclusive, expression => expression.MapFrom(dto => false))
                 .ForMember(claim => claim.User, expression => expression.MapFrom(dto => dto.UserId))
                 .ForMember(claim => claim.Timestamp, expression => expression.MapFrom(dto => dto.Timestamp));
 
@@ -76,7 +76,7 @@ namespace WelroMex.API.Pages.Indexing.Models
                 .ForMember(processing => processing.Processors, expression => expression.MapFrom(dto => dto.Processors));
 
             CreateMap<PreProcessorDto, ItemPreProcessor>()
-                .ForMember(processor => processor.Parent, expression => expression.ResolveUsing(dto =>
+                .ForMember(processor => processor.Parent, expression => expression.MapFrom((dto, processor) =>
                 {
                     // Any missing link in the parent chain yields null, so top-level
                     // pre-processors get no Parent.
@@ -104,7 +104,7 @@ namespace WelroMex.API.Pages.Indexing.Models
                     .Select(processorDto => processorDto.Item)));
 
             CreateMap<PriraTor.WebApps.Indexing.ReadModel.ProcessorDto, ItemProcessor>()
-                .ForMember(processor => processor.Status, expression => expression.ResolveUsing(dto => dto.Status))
+                .ForMember(processor => processor.Status, expression => expression.MapFrom(dto => dto.Status))
                 .ForMember(processor => processor.Item, expression => expression.Ignore());
 
             CreateMap<PriraTor.WebApps.Indexing.ReadModel.ProcessorStageDto, ItemProcessorStage>();
