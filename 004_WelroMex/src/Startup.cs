@@ -1,6 +1,7 @@
 namespace WelroMex
 {
     using Autofac;
+    using Microsoft.Extensions.Configuration;
     using PriraTor.Migrations.Runners;
     using PriraTor.WebApps.Administration;
     using PriraTor.WebApps.Authentication;

@@ -1,11 +1,9 @@
 using Autofac;
 using Autofac.Features.AttributeFilters;
-using PriraTor.WebApps.Administration.Infrastructure.Filesystem;
 using PriraTor.WebApps.Administration.Infrastructure.Pages;
 using PriraTor.WebApps.FileManagement;
 using PriraTor.WebApps.Indexing.Services;
 using WelroMex.Infrastructure.Scheduler;
-using IPageManagementService = PriraTor.WebApps.Indexing.Services.IPageManagementService;
 
 namespace WelroMex.Infrastructure;
 

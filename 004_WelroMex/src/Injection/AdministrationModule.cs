@@ -2,14 +2,12 @@ using System.IO.Abstractions;
 using System.Web.Hosting;
 using Autofac;
 using PriraTor.WebApps.Administration.Fields;
-using PriraTor.WebApps.Administration.Infrastructure.Pages;
-using PriraTor.WebApps.Administration.Pages;
 
 namespace WelroMex.Injection
 {
     /// <summary>
-    /// The page model served from the stored settings (SettingsModel comes from SettingsModule),
-    /// and the store of image field images.
+    /// The store of image field images; the page model is served by LegacyPageManagementService,
+    /// which DomainModule registers.
     /// </summary>
     public class AdministrationModule : Module
     {
@@ -17,10 +15,6 @@ namespace WelroMex.Injection
 
         protected override void Load(ContainerBuilder builder)
         {
-            builder.RegisterType<PageManagementService>()
-                .As<IPageManagementService>()
-                .SingleInstance();
-
             builder.Register(context => new FilesystemImageFieldRepository(
                     context.Resolve<IFileSystem>(),
                     HostingEnvironment.MapPath(ImageFieldsPath)))

@@ -20,7 +20,8 @@ namespace WelroMex.Infrastructure.Bus
             // Consumers are registered in the container so the endpoints below can resolve them
             // per message.
             cb.RegisterConsumers(ThisAssembly);
-            cb.RegisterConsumers(typeof(SubmissionProcessManagerRouter).Assembly);
+            cb.RegisterConsumers(typeof(SubmissionProcessManagerRouter).Assembly)
+                .Where(type => type.Namespace?.StartsWith("PriraTor.WebApps.Forms") ?? false);
 
             cb.Register(ctx =>
             {

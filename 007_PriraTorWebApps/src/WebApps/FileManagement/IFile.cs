@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using PriraTor.WebApps.Bundle;
+using PriraTor.WebApps.Metadata;
 
 namespace PriraTor.WebApps.FileManagement
 {
@@ -9,5 +11,10 @@ namespace PriraTor.WebApps.FileManagement
     public interface IFile : IBundle
     {
         Guid Id { get; }
+
+        /// <summary>
+        /// Appends to the file's history; written with the index.
+        /// </summary>
+        void AddHistory(IEnumerable<IHistoryEvent> events);
     }
 }

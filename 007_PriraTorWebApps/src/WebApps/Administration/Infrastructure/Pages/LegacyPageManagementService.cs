@@ -17,11 +17,11 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
     /// Serves the pages stored in the settings, each seen through the interface of its kind.
     /// The settings are read on every call, so saved changes show at once.
     /// </summary>
-    public class PageManagementService : IPageManagementService
+    public class LegacyPageManagementService : IPageManagementService
     {
         private readonly Func<SettingsModel> _settings;
 
-        public PageManagementService(Func<SettingsModel> settings)
+        public LegacyPageManagementService(Func<SettingsModel> settings)
         {
             _settings = settings;
         }
