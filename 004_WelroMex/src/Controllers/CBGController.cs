@@ -16,13 +16,13 @@ namespace WelroMex.Controllers
         {
             _mediator = mediator;
         }
-        public FileStreamResult Image(string data, string type)
+        public async Task<FileStreamResult> Image(string data, string type)
         {
             var memoryStream = new MemoryStream();
 
             try
             {
-                _mediator.Send(new GenerateCustomBarcodeImageRequest(memoryStream, data, type));
+                await _mediator.Send(new GenerateCustomBarcodeImageRequest(memoryStream, data, type));
                 memoryStream.Position = 0;
 
                 return File(memoryStream, "image/png");

@@ -1,5 +1,6 @@
 using Autofac;
 using PriraTor.WebApps.App.Upload;
+using WelroMex.MVC.Pages.Upload;
 using WelroMex.MVC.Pages.Upload.Requests.Handlers;
 
 namespace WelroMex.Injection.Pages
@@ -11,6 +12,11 @@ namespace WelroMex.Injection.Pages
             builder
                 .RegisterType<UploadService>()
                 .AsImplementedInterfaces()
+                .SingleInstance();
+
+            builder
+                .RegisterType<SettingsUploadTargets>()
+                .As<IUploadTargets>()
                 .SingleInstance();
 
             // Transient, so each upload request gets its own factory instance.

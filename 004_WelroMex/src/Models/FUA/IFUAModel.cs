@@ -1,11 +1,6 @@
 using System.Collections.Generic;
-using WelroMex.IndexFormFields;
-using WelroMex.New_Core.Interfaces.Fields;
-using WelroMex.New_Core.Interfaces.Sessions.Types;
 using System.Collections.Specialized;
 using System.ComponentModel.DataAnnotations;
-using PriraTor.WebApps.Fua.Requests;
-using PriraTor.WebApps.Fua.RequestsAndResponseTypes;
 using WelroMex.MVC.Pages.Upload.Models;
 using WelroMex.Models.Shared;
 

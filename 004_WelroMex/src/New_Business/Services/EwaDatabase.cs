@@ -77,26 +77,26 @@ namespace WelroMex.New_Business.Services
             try
             {
                 using (var connection = GetConnection())
-                using (var tx = connection.BeginTransaction(System.Data.IsolationLevel.Serializable))
+                using (var tx = connection.BeginTransaction(global::System.Data.IsolationLevel.Serializable))
                 {
                     using (var updateVersionCmd = connection.CreateCommand())
                     {
-                        updateVersionCmd.CommandType = System.Data.CommandType.Text;
+                        updateVersionCmd.CommandType = global::System.Data.CommandType.Text;
                         updateVersionCmd.CommandText = "PRAGMA user_version = @version";
-                        updateVersionCmd.Parameters["version"] = Version;
+                        updateVersionCmd.Parameters.AddWithValue("version", Version);
                         updateVersionCmd.ExecuteNonQuery();
                     }
 
                     using (var initCmd = connection.CreateCommand())
                     {
-                        initCmd.CommandType = System.Data.CommandType.Text;
+                        initCmd.CommandType = global::System.Data.CommandType.Text;
                         initCmd.CommandText = uploadTasksInit;
                         initCmd.ExecuteNonQuery();
                     }
                     
                     using (var initCmd = connection.CreateCommand())
                     {
-                        initCmd.CommandType = System.Data.CommandType.Text;
+                        initCmd.CommandType = global::System.Data.CommandType.Text;
                         initCmd.CommandText = uploadTaskEventsInit;
                         initCmd.ExecuteNonQuery();
                     }

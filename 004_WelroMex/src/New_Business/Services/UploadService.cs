@@ -38,9 +38,9 @@ namespace WelroMex.New_Business.Services
     public class IntegrationUploadPayload
     {
         public PriraTor.WebApps.Integrations.EIS.IIntegrationInstance Instance { get; internal set; }
-        public System.Collections.Generic.IEnumerable<PriraTor.IntegrationServices.Client.Setting> BuiltInFields { get; internal set; }
-        public System.Collections.Generic.IEnumerable<PriraTor.IntegrationServices.Client.Setting> UploadSettings { get; internal set; }
-        public System.IO.FileInfo File { get; internal set; }
+        public global::System.Collections.Generic.IEnumerable<PriraTor.IntegrationServices.Client.Setting> BuiltInFields { get; internal set; }
+        public global::System.Collections.Generic.IEnumerable<PriraTor.IntegrationServices.Client.Setting> UploadSettings { get; internal set; }
+        public global::System.IO.FileInfo File { get; internal set; }
     }
 
     /// <summary>

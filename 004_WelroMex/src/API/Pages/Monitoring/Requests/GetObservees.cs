@@ -2,6 +2,7 @@ using System.Linq;
 using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Monitoring;
 using PriraTor.WebApps.Administration.Pages.Monitoring;
 using PriraTor.WebApps.Authorization;
 using PriraTor.WebApps.Authorization.Contracts.Pages.Indexing;

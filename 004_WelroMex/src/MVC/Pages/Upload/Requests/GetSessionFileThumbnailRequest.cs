@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Web.Helpers;
 using System.Web.Http;
 using AutoMapper;
-using PriraTor.WebApps.Administration.Core.Mapping;
 using PriraTor.WebApps.Administration.Pages;
 using WelroMex.MVC.Pages.Upload.Requests.Handlers;
 using MediatR;

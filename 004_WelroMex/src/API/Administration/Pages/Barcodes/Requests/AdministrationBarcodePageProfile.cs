@@ -46,7 +46,7 @@ namespace WelroMex.API.Administration.Pages.Barcodes.Requests
             // Settings is mapped from the whole page, because BCGPage holds the settings values
             // directly rather than in a nested object.
             CreateMap<BCGPage, BarcodesPage>(MemberList.Destination)
-                .ForMember(model => model.Fields, cfg => cfg.ResolveUsing(page => new FindFieldConverterDecorator(page.Fields)))
+                .ForMember(model => model.Fields, cfg => cfg.MapFrom(page => new FindFieldConverterDecorator(page.Fields)))
                 .ForMember(model => model.Settings, cfg => cfg.MapFrom(page => page));
 
             mapSettings();

@@ -156,9 +156,9 @@ namespace WelroMex.API.Administration.Pages.Monitor.Requests
 
             // Shared permission fields map as Allow to Grant, Agent to principal Id and Type and
             // Name unchanged.
-            CreateMap<PriraTor.WebApps.Administration.Infrastructure.Models.Shared.Permission, Shared.Permissions.Models.Permission>().ConvertUsing((permission, model, ctx) =>
+            CreateMap<PriraTor.WebApps.Administration.Infrastructure.Models.Shared.Permission, WelroMex.API.Administration.Shared.Permissions.Models.Permission>().ConvertUsing((permission, model, ctx) =>
             {
-                model = model ?? new Shared.Permissions.Models.Permission();
+                model = model ?? new WelroMex.API.Administration.Shared.Permissions.Models.Permission();
                 model.Grant = permission.Allow;
                 model.Principal = new AuthorizationEntryModel
                 {
@@ -168,7 +168,7 @@ namespace WelroMex.API.Administration.Pages.Monitor.Requests
                 };
                 return model;
             });
-            CreateMap<Shared.Permissions.Models.Permission, PriraTor.WebApps.Administration.Infrastructure.Models.Shared.Permission>().ConvertUsing((model, permission, ctx) =>
+            CreateMap<WelroMex.API.Administration.Shared.Permissions.Models.Permission, PriraTor.WebApps.Administration.Infrastructure.Models.Shared.Permission>().ConvertUsing((model, permission, ctx) =>
             {
                 permission = permission ?? new PriraTor.WebApps.Administration.Infrastructure.Models.Shared.Permission();
                 permission.Allow = model.Grant;
@@ -187,23 +187,23 @@ namespace WelroMex.API.Administration.Pages.Monitor.Requests
                 return new Models.Permissions
                 {
                     Managers = model.AllowedGroups.Where(p => p.Permission == PriraTor.WebApps.Administration.Infrastructure.Models.Pages.PermissionLevel.Manage)
-                                    .Select( g => new Shared.Permissions.Models.Permission
+                                    .Select( g => new WelroMex.API.Administration.Shared.Permissions.Models.Permission
                                     {
                                        Grant = true,   
                                        Principal = new AuthorizationEntryModel { Id = g.GroupName, Name = g.GroupName, Type = "role" }
                                     }).Concat(model.AllowedUsers.Where(p => p.Permission == PriraTor.WebApps.Administration.Infrastructure.Models.Pages.PermissionLevel.Manage)
-                                    .Select(u => new Shared.Permissions.Models.Permission
+                                    .Select(u => new WelroMex.API.Administration.Shared.Permissions.Models.Permission
                                     {
                                         Grant = true,
                                         Principal = new AuthorizationEntryModel { Id = u.UserName, Name = u.UserName, Type = "user" }
                                     })).ToArray(),
                     Users = model.AllowedGroups.Where(p => p.Permission == PriraTor.WebApps.Administration.Infrastructure.Models.Pages.PermissionLevel.View || p.Permission == PriraTor.WebApps.Administration.Infrastructure.Models.Pages.PermissionLevel.None)
-                                    .Select(g => new Shared.Permissions.Models.Permission
+                                    .Select(g => new WelroMex.API.Administration.Shared.Permissions.Models.Permission
                                     {
                                         Grant = g.Permission == PriraTor.WebApps.Administration.Infrastructure.Models.Pages.PermissionLevel.View, 
                                         Principal = new AuthorizationEntryModel { Id = g.GroupName, Name = g.GroupName, Type = "role" }
                                     }).Concat(model.AllowedUsers.Where(p => p.Permission == PriraTor.WebApps.Administration.Infrastructure.Models.Pages.PermissionLevel.View || p.Permission == PriraTor.WebApps.Administration.Infrastructure.Models.Pages.PermissionLevel.None)
-                                    .Select(u => new Shared.Permissions.Models.Permission
+                                    .Select(u => new WelroMex.API.Administration.Shared.Permissions.Models.Permission
                                     {
                                         Grant = u.Permission == PriraTor.WebApps.Administration.Infrastructure.Models.Pages.PermissionLevel.View,
                                         Principal = new AuthorizationEntryModel { Id = u.UserName, Name = u.UserName, Type = "user" }

@@ -10,6 +10,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using DirectoryObservee = WelroMex.API.Administration.Pages.Monitor.Models.DirectoryObservee;
+using Observee = WelroMex.API.Administration.Pages.Monitor.Models.Observee;
 
 namespace WelroMex.API.Administration.Pages.Monitor.Requests
 {

@@ -17,14 +17,14 @@ namespace WelroMex.API.Administration.Pages.QuickLinks.Requests
                 .ForMember(page => page.Link, expression =>
                 {
                     // A stored page holds a UrlQuickLink whose Target is the Address.
-                    expression.ResolveUsing(page => new UrlQuickLink {Target = page.Address});
+                    expression.MapFrom(page => new UrlQuickLink {Target = page.Address});
                 });
 
             CreateMap<QLAPage, QuickLinkPage>(MemberList.Destination)
                 .ForMember(page => page.Address, expression =>
                 {
                     // A link of any other type gives a null Address.
-                    expression.ResolveUsing(page => (page.Link as UrlQuickLink)?.Target);
+                    expression.MapFrom((page, _) => (page.Link as UrlQuickLink)?.Target);
                 });
 
             mapPermissions();

@@ -58,7 +58,7 @@ namespace WelroMex.API.Administration.Pages.Uploads.Requests
                                // Fields are not mapped member by member; the page's field
                                // collection is wrapped in a FindFieldConverterDecorator and that
                                // wrapper becomes the model's Fields value.
-                               cfg.ResolveUsing(page => new FindFieldConverterDecorator(page.Fields));
+                               cfg.MapFrom(page => new FindFieldConverterDecorator(page.Fields));
                            })
                 .ForMember(model => model.Settings,
                            cfg => { cfg.MapFrom(page => page); });

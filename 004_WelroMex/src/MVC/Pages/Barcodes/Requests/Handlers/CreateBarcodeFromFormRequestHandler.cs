@@ -79,7 +79,7 @@ namespace WelroMex.MVC.Pages.Barcodes.Requests.Handlers
                     }
                     else if (field is LookupField)
                     {
-                        if (((LookupField)field).FieldType == LookupField.LookupType.MultiSelectList)
+                        if (((LookupField)field).FieldType == LookupField.LookupType.MultipleSelect)
                         {
                             var multiSelectValue = JsonConvert.DeserializeObject<string[]>(request.Form[key]);
                             customFields[field.DisplayName] = string.Join(",", multiSelectValue);

@@ -1,0 +1,9 @@
+namespace WelroMex.New_Business.Services
+{
+    /// <summary>
+    /// Store of the integration upload tasks.
+    /// </summary>
+    public interface IUploadRepository
+    {
+    }
+}
