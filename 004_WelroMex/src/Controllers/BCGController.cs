@@ -56,9 +56,9 @@ namespace WelroMex.Controllers
             switch (response.Output)
             {
                 case OutputFormat.Screen:
-                    return RedirectToAction("Print", new { data = encodeAsUrl(response.Values), pageId = response.PageId });
+                    return RedirectToAction("Print", new { data = encodeAsUrl(response.Values), urlName = response.PageId });
                 case OutputFormat.Pdf:
-                    return RedirectToAction("PDF", new { data = encodeAsUrl(response.Values), pageId = response.PageId });
+                    return RedirectToAction("PDF", new { data = encodeAsUrl(response.Values), urlName = response.PageId });
                 default:
                     throw new ArgumentOutOfRangeException();
             }
@@ -85,6 +85,7 @@ namespace WelroMex.Controllers
             try
             {
                 await _mediator.Send(new GeneratePdfRequest(ms, HttpUtility.ParseQueryString(data), barcode_type, urlName));
+                ms.Position = 0;
                 return File(ms, "application/pdf");
             }
             catch

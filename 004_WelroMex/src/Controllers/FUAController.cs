@@ -71,6 +71,7 @@ namespace WelroMex.Controllers
         public async System.Threading.Tasks.Task<ActionResult> Process(FormCollection formCollection, string urlname, string sessionId, System.Threading.CancellationToken cancellationToken = default)
         {
 	        var result = await _mediator.Send(new SubmitUploadedFilesRequest(formCollection, urlname, sessionId), cancellationToken);
+	        AddUploadedEntryToAuditLog(urlname, sessionId, FUAMetaDataField.ConvertToMetaDataFields(formCollection), result.Files);
 
 	        // The message holds HTML markup, so the view must render it unencoded.
 	        TempData["SuccessMessage"] = string.Format("<b>Success!</b> {0} files sent to PriraTor Server for processing.", result.Count);

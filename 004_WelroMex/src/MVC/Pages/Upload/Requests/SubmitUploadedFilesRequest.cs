@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Web.Mvc;
 using MediatR;
 
@@ -20,5 +21,6 @@ namespace WelroMex.MVC.Pages.Upload.Requests
     public class SubmitUploadedFilesResponse
     {
         public int Count { get; set; }
+        public IEnumerable<string> Files { get; set; }
     }
 }

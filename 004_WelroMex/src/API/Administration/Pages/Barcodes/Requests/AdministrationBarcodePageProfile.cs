@@ -2,14 +2,11 @@ using System;
 using System.IO.Abstractions;
 using System.Linq;
 using AutoMapper;
-using PriraTor.WebApps.Administration.Configuration;
 using PriraTor.WebApps.Administration.Fields;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.BarcodeCoversheet;
-using PriraTor.WebApps.Administration.Infrastructure.Pages.Barcode;
 using WelroMex.API.Administration.Pages.Barcodes.Models;
 using WelroMex.API.Administration.Permissions.Models;
 using WelroMex.API.Administration.Shared.Fields.Converters;
-using WelroMex.API.Administration.Shared.Permissions.Converters;
 using WelroMex.API.Administration.Shared.Permissions.Models;
 using Serilog;
 using Infrastructure = PriraTor.WebApps.Administration.Infrastructure;
@@ -73,6 +70,17 @@ namespace WelroMex.API.Administration.Pages.Barcodes.Requests
 
         private void mapSettings()
         {
+            // The stored and the exchanged generator sources are matched by meaning; their
+            // members are named and ordered differently.
+            CreateMap<PriraTor.WebApps.Administration.Pages.Barcode.GeneratedBySource, Sources>().ConvertUsing(source =>
+                source == PriraTor.WebApps.Administration.Pages.Barcode.GeneratedBySource.ReceiptedUser ? Sources.UserName
+                : source == PriraTor.WebApps.Administration.Pages.Barcode.GeneratedBySource.ReceiptedUserEmail ? Sources.EmailAddress
+                : Sources.None);
+            CreateMap<Sources, PriraTor.WebApps.Administration.Pages.Barcode.GeneratedBySource>().ConvertUsing(source =>
+                source == Sources.UserName ? PriraTor.WebApps.Administration.Pages.Barcode.GeneratedBySource.ReceiptedUser
+                : source == Sources.EmailAddress ? PriraTor.WebApps.Administration.Pages.Barcode.GeneratedBySource.ReceiptedUserEmail
+                : PriraTor.WebApps.Administration.Pages.Barcode.GeneratedBySource.None);
+
             CreateMap<BCGPage, Settings>(MemberList.Destination)
                 .ForMember(setting => setting.AuditLogFilePath, cfg => cfg.MapFrom(page => page.AuditLogFilePath))
                 .ForMember(setting => setting.BarcodeColumns,cfg => cfg.MapFrom(page => page.BarcodeColumns))
@@ -92,8 +100,8 @@ namespace WelroMex.API.Administration.Pages.Barcodes.Requests
 
         private void mapFields()
         {
-            CreateMap<Field, Shared.Fields.Models.Field>().ConvertUsing((field) => FieldMapper.Map<Shared.Fields.Models.Field>( field ));
-            CreateMap<Shared.Fields.Models.Field, Field>().ConvertUsing((field) => FieldMapper.Map<Field>(field));
+            CreateMap<Field, WelroMex.API.Administration.Shared.Fields.Models.Field>().ConvertUsing((field) => FieldMapper.Map<WelroMex.API.Administration.Shared.Fields.Models.Field>( field ));
+            CreateMap<WelroMex.API.Administration.Shared.Fields.Models.Field, Field>().ConvertUsing((field) => FieldMapper.Map<Field>(field));
         }
         
         private void mapPermissions()
@@ -106,9 +114,9 @@ namespace WelroMex.API.Administration.Pages.Barcodes.Requests
                     model = model ?? new Models.Permissions();
                     // Groups come first, then users, in one list; any level other than NoAccess
                     // counts as granted, so partial levels read back as true.
-                    model.Users = permissions.AllowedGroups.Select(groups => new Shared.Permissions.Models.Permission
+                    model.Users = permissions.AllowedGroups.Select(groups => new WelroMex.API.Administration.Shared.Permissions.Models.Permission
                         {
-                            Grant = groups.Permission != Infrastructure.Models.Pages.PermissionLevel.NoAccess,
+                            Grant = groups.Permission != PriraTor.WebApps.Administration.Infrastructure.Models.Pages.PermissionLevel.NoAccess,
                             Principal = new AuthorizationEntryModel
                             {
                                 Type = "role",
@@ -116,9 +124,9 @@ namespace WelroMex.API.Administration.Pages.Barcodes.Requests
                                 Name = groups.GroupName
                             }
                         }).Concat(
-                            permissions.AllowedUsers.Select(users => new Shared.Permissions.Models.Permission
+                            permissions.AllowedUsers.Select(users => new WelroMex.API.Administration.Shared.Permissions.Models.Permission
                             {
-                                Grant = users.Permission != Infrastructure.Models.Pages.PermissionLevel.NoAccess,
+                                Grant = users.Permission != PriraTor.WebApps.Administration.Infrastructure.Models.Pages.PermissionLevel.NoAccess,
                                 Principal = new AuthorizationEntryModel
                                 {
                                     Type = "user",
@@ -139,16 +147,16 @@ namespace WelroMex.API.Administration.Pages.Barcodes.Requests
                     // type are dropped without notice.
                     permissions.AllowedUsers = model.Users
                         .Where(permission => permission.Principal.Type == "user")
-                        .Select(permission => new Infrastructure.Models.Pages.AllowedUsers
+                        .Select(permission => new PriraTor.WebApps.Administration.Infrastructure.Models.Pages.AllowedUsers
                         {
-                            Permission = permission.Grant ? Infrastructure.Models.Pages.PermissionLevel.FullAccess : Infrastructure.Models.Pages.PermissionLevel.NoAccess,
+                            Permission = permission.Grant ? PriraTor.WebApps.Administration.Infrastructure.Models.Pages.PermissionLevel.FullAccess : PriraTor.WebApps.Administration.Infrastructure.Models.Pages.PermissionLevel.NoAccess,
                             UserName = permission.Principal.Id
                         }).ToList();
 					
                     permissions.AllowedGroups = model.Users
                         .Where(permission => permission.Principal.Type == "role")
-                        .Select(permission => new Infrastructure.Models.Pages.AllowedGroups{
-                            Permission = permission.Grant ? Infrastructure.Models.Pages.PermissionLevel.FullAccess : Infrastructure.Models.Pages.PermissionLevel.NoAccess,
+                        .Select(permission => new PriraTor.WebApps.Administration.Infrastructure.Models.Pages.AllowedGroups{
+                            Permission = permission.Grant ? PriraTor.WebApps.Administration.Infrastructure.Models.Pages.PermissionLevel.FullAccess : PriraTor.WebApps.Administration.Infrastructure.Models.Pages.PermissionLevel.NoAccess,
                             GroupName = permission.Principal.Id
                         }).ToList();
                     

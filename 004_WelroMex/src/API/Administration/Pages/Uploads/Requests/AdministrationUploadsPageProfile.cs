@@ -9,7 +9,6 @@ using WelroMex.API.Administration.Pages.Uploads.Models;
 using WelroMex.API.Administration.Shared.Fields.Converters;
 using WelroMex.API.Administration.Shared.Fields.Models;
 using WelroMex.API.Administration.Shared.Permissions.Models;
-using WelroMex.API.Administration.Shared.Requests;
 using Serilog;
 using AuthorizationEntryModel = WelroMex.API.Administration.Permissions.Models.AuthorizationEntryModel;
 using Field = PriraTor.WebApps.Administration.Fields.Field;
@@ -183,8 +182,8 @@ namespace WelroMex.API.Administration.Pages.Uploads.Requests
         {
             // Both directions go through FieldMapper, so FieldModelProfile must define the
             // conversion each way.
-            CreateMap<Field, Shared.Fields.Models.Field>().ConvertUsing(field => FieldMapper.Map<Shared.Fields.Models.Field>(field));
-            CreateMap<Shared.Fields.Models.Field, Field>().ConvertUsing(field => FieldMapper.Map<Field>(field));
+            CreateMap<Field, WelroMex.API.Administration.Shared.Fields.Models.Field>().ConvertUsing(field => FieldMapper.Map<WelroMex.API.Administration.Shared.Fields.Models.Field>(field));
+            CreateMap<WelroMex.API.Administration.Shared.Fields.Models.Field, Field>().ConvertUsing(field => FieldMapper.Map<Field>(field));
         }
 
         private void mapPermissions()

@@ -49,13 +49,10 @@ namespace WelroMex.API.Administration.Pages.Uploads.Requests
                 return Unit.Value;
             }
 
-            Task updatePage(FUAPage page, UploadsPage model)
+            async Task updatePage(FUAPage page, UploadsPage model)
             {
                 Mapper.Map(model, page);
-                // The returned task is not awaited, so Save can run before the field conversion
-                // finishes and errors from it are not observed here.
-                _fieldStrategy.FromModel(model.Fields, page.Fields);
-                return Task.CompletedTask;
+                await _fieldStrategy.FromModel(model.Fields, page.Fields);
             }
 
             /// <summary>

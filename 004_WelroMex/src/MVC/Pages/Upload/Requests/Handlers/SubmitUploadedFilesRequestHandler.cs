@@ -42,7 +42,8 @@ namespace WelroMex.MVC.Pages.Upload.Requests.Handlers
 
             return new SubmitUploadedFilesResponse
             {
-                Count = commit.Count()
+                Count = commit.Count(),
+                Files = commit.Select(file => file.Name).ToList()
             };
         }
 

@@ -29,10 +29,10 @@ namespace WelroMex.MVC.Pages.Upload.Requests.Handlers
                 Type = MimeTypes.GetMimeType(file.Name),
                 Name = file.Name,
                 DeleteType = "DELETE",
-                DeleteUrl = _url.Action("Delete", "FUA", new {folder = page.Id, sessionId = sessionId, name = file.Name}),
+                DeleteUrl = _url.Action("Delete", "FUA", new {urlname = page.Id, sessionId = sessionId, fileName = file.Name}),
                 Size = file.Length,
                 ThumbnailUrl = getThumbnailUrl(file, page, sessionId),
-                Url = _url.Action("Download", "FUA", new {folder = page.Id, sessionId = sessionId, name = file.Name})
+                Url = _url.Action("Download", "FUA", new {urlname = page.Id, sessionId = sessionId, filename = file.Name})
             };
         }
 
@@ -46,7 +46,7 @@ namespace WelroMex.MVC.Pages.Upload.Requests.Handlers
             if ((fileSize <= 5 * 1024 * 1024) && (isImage(extn.ToLower())))
             {
 
-                return _url.Action("Thumbnail", "FUA", new {page = page.Id, sessionId = sessionId, name = file.Name});
+                return _url.Action("Thumbnail", "FUA", new {urlname = page.Id, sessionId = sessionId, name = file.Name});
             }
 
             switch (extn)

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using AutoMapper;
-using PriraTor.WebApps.Administration.Infrastructure.Models.Fields;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.BarcodeCoversheet;
 using WelroMex.API.Administration.Pages.Barcodes.Models;

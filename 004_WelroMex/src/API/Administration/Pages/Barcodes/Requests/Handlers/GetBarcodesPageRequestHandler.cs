@@ -32,15 +32,14 @@ namespace WelroMex.API.Administration.Pages.Barcodes.Requests.Handlers
             _urlHelper = urlHelper;
         }
 
-        public Task<BarcodesPage> Handle(GetBarcodesPageRequest request, CancellationToken cancellationToken)
+        public async Task<BarcodesPage> Handle(GetBarcodesPageRequest request, CancellationToken cancellationToken)
         {
             var bcgPage = getPage(request);
             var page = Mapper.Map<BarcodesPage>(bcgPage);
-            // Fields go through the field strategy after the AutoMapper pass, and the returned
-            // task is not awaited.
-            _fieldStrategy.ToModel(bcgPage.Fields, page.Fields);
+            // Fields go through the field strategy after the AutoMapper pass.
+            await _fieldStrategy.ToModel(bcgPage.Fields, page.Fields);
 
-            return Task.FromResult(page);
+            return page;
         }
 
         private static IMapper getMapper() => new MapperConfiguration(cfg => { cfg.AddProfile<AdministrationBarcodePageProfile>(); }).CreateMapper();

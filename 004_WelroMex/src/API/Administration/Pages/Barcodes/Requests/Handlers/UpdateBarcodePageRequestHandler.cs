@@ -37,15 +37,12 @@ namespace WelroMex.API.Administration.Pages.Barcodes.Requests.Handlers
             return Unit.Value;
         }
 
-        private Task updatePage(BCGPage page, BarcodesPage model)
+        private async Task updatePage(BCGPage page, BarcodesPage model)
         {
             // Maps into the existing instance, so the object held in the cached page list is the
             // one that changes.
             Mapper.Map(model, page);
-            // The task returned by FromModel is not awaited here, so Save can run before the field
-            // mapping finishes.
-            _fieldStrategy.FromModel(model.Fields, page.Fields);
-            return Task.CompletedTask;
+            await _fieldStrategy.FromModel(model.Fields, page.Fields);
         }
 
         private BCGPage getPage(string existingId)

@@ -31,16 +31,16 @@ namespace WelroMex.API.Administration.Pages.Uploads.Requests.Handlers
             _urlHelper = urlHelper;
         }
 
-        public Task<UploadsPage> Handle(GetUploadsPage request, CancellationToken cancellationToken)
+        public async Task<UploadsPage> Handle(GetUploadsPage request, CancellationToken cancellationToken)
         {
             // Looks the page up first so a missing Id becomes a 404 before any mapping runs.
             var page = getPage(request);
             var model = Mapper.Map<UploadsPage>(page);
             // Fields go through the field strategy after AutoMapper, filling the model's field
             // array from the stored page's fields.
-            _fieldStrategy.ToModel(page.Fields, model.Fields);
+            await _fieldStrategy.ToModel(page.Fields, model.Fields);
 
-            return Task.FromResult(model);
+            return model;
         }
 
         /// <summary>
