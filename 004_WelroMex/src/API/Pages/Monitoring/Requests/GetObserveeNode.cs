@@ -37,7 +37,7 @@ namespace WelroMex.API.Pages.Monitoring.Requests
                 var config = new MapperConfiguration(expression =>
                 {
                     expression.CreateMap<INodeChild, ObserveeNodeChild>()
-                        .ProjectUsing(child => new ObserveeNodeChild
+                        .ConvertUsing(child => new ObserveeNodeChild
                         {
                             Children = child.Children,
                             Name = child.Name,
@@ -46,7 +46,7 @@ namespace WelroMex.API.Pages.Monitoring.Requests
                             SubType = child.Type,
                         });
                     expression.CreateMap<INodeSummary, NodeSummary>()
-                        .ProjectUsing(summary => new NodeSummary
+                        .ConvertUsing(summary => new NodeSummary
                         {
                             Name = summary.Name,
                             Id = summary.Id,
@@ -54,7 +54,7 @@ namespace WelroMex.API.Pages.Monitoring.Requests
                         });
 
                     expression.CreateMap<PriraTor.WebApps.Administration.Pages.Monitoring.IObservee, ObserveeSummary>()
-                        .ProjectUsing(observee => new ObserveeSummary
+                        .ConvertUsing(observee => new ObserveeSummary
                         {
                             Id = observee.Id.ToString("D"),
                             Name = observee.Name,
