@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using PdfSharp;
+using PdfSharp.Fonts;
 using PdfSharp.Drawing;
 using PdfSharp.Drawing.Layout;
 using PdfSharp.Pdf;
+using PriraTor.WebApps.Forms.Generators.PDF;
 
 namespace PriraTor.WebApps.Barcodes.Coversheet
 {
@@ -21,7 +23,10 @@ namespace PriraTor.WebApps.Barcodes.Coversheet
 
         public PdfGenerator()
         {
-            SystemFontResolver.Install();
+            if (GlobalFontSettings.FontResolver == null)
+            {
+                GlobalFontSettings.FontResolver = new EmbeddedFontResolver();
+            }
         }
 
         /// <summary>
@@ -42,7 +47,7 @@ namespace PriraTor.WebApps.Barcodes.Coversheet
 
                     if (!string.IsNullOrEmpty(content.Title))
                     {
-                        var titleFont = new XFont("Arial", TitleSize, XFontStyleEx.Bold);
+                        var titleFont = new XFont(EmbeddedFontResolver.Family, TitleSize, XFontStyleEx.Bold);
                         var height = textHeight(gfx, content.Title, titleFont, width);
                         var formatter = new XTextFormatter(gfx) {Alignment = XParagraphAlignment.Center};
                         formatter.DrawString(content.Title, titleFont, XBrushes.Black, new XRect(Margin, y, width, height));
@@ -62,8 +67,8 @@ namespace PriraTor.WebApps.Barcodes.Coversheet
                         }
                     }
 
-                    var nameFont = new XFont("Arial", ValueSize, XFontStyleEx.Bold);
-                    var valueFont = new XFont("Arial", ValueSize, XFontStyleEx.Regular);
+                    var nameFont = new XFont(EmbeddedFontResolver.Family, ValueSize, XFontStyleEx.Bold);
+                    var valueFont = new XFont(EmbeddedFontResolver.Family, ValueSize, XFontStyleEx.Regular);
                     var nameWidth = width * 0.35;
                     var valueWidth = width - nameWidth;
 
