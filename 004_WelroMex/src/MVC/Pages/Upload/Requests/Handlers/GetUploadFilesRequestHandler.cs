@@ -28,10 +28,10 @@ namespace WelroMex.MVC.Pages.Upload.Requests.Handlers
         private readonly IPageManagementService _pageManagement;
         private readonly ItemMetadataFieldFactory _imfFactory;
         private readonly IPrincipal _user;
-        private readonly Forms.Fields.Vue.VueHelper _vueHelper;
+        private readonly WelroMex.MVC.Forms.Fields.Vue.VueHelper _vueHelper;
         private readonly IUploadService _uploadService;
 
-        public GetUploadFilesRequestHandler(IPageManagementService pageManagement, ItemMetadataFieldFactory imfFactory, IPrincipal user, Forms.Fields.Vue.VueHelper vueHelper,
+        public GetUploadFilesRequestHandler(IPageManagementService pageManagement, ItemMetadataFieldFactory imfFactory, IPrincipal user, WelroMex.MVC.Forms.Fields.Vue.VueHelper vueHelper,
             IUploadService uploadService)
         {
             _pageManagement = pageManagement;
