@@ -1,7 +1,6 @@
 using PriraTor.WebApps.Administration.Pages.Indexing;
 using PriraTor.WebApps.Authorization;
 using WelroMex.Domain.Pages.Indexing;
-using WelroMex.Infrastructure.Monitoring;
 using WelroMex.MVC.Forms.Fields.Translators;
 using MediatR;
 
