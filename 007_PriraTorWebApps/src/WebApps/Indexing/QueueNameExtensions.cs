@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Indexing;
 using PriraTor.WebApps.Administration.Pages.Indexing;
 using PriraTor.WebApps.Indexing.ReadModel;
 
@@ -15,9 +14,9 @@ namespace PriraTor.WebApps.Indexing
         {
             switch (type)
             {
-                case PersonalQueue _:
+                case PersonalQueueType _:
                     return "personal";
-                case SharedQueue _:
+                case SharedQueueType _:
                     return "shared";
                 default:
                     return "unknown";
@@ -33,11 +32,11 @@ namespace PriraTor.WebApps.Indexing
             var type = types?.FirstOrDefault(t => t.Id == queue.TypeId);
             switch (type)
             {
-                case PersonalQueue _:
+                case PersonalQueueType _:
                     return queue.Name ?? "";
-                case SharedQueue shared when queue.Name == "default":
+                case SharedQueueType shared when queue.Name == "default":
                     return shared.Name ?? "";
-                case SharedQueue shared:
+                case SharedQueueType shared:
                     return $"{shared.Name} - {queue.Name}";
                 default:
                     return "Unknown Queue";

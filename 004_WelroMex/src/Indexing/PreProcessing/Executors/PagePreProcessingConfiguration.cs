@@ -1,16 +1,25 @@
 using System.Collections.Generic;
+using System.Linq;
+using PriraTor.WebApps.Administration.Pages;
+using PriraTor.WebApps.Administration.Pages.Indexing;
 using PriraTor.WebApps.Indexing.Processing.PreProcessing;
 
 namespace WelroMex.Indexing.PreProcessing.Executors
 {
     /// <summary>
-    /// The pre-processing pipelines of the indexing pages. The stored indexing page (RIAPage) holds
-    /// no pipeline, so every page's items go straight from creation to their queue.
+    /// The pre-processing pipelines of the indexing pages, as each page configures them; an unknown
+    /// page has none, so its items go straight from creation to their queue.
     /// </summary>
     internal class PagePreProcessingConfiguration : IPreProcessingConfiguration
     {
-        private static readonly IPreProcessorStage[] None = new IPreProcessorStage[0];
+        private readonly IPageManagementService _pageManagement;
 
-        public IReadOnlyList<IPreProcessorStage> For(string pageId) => None;
+        public PagePreProcessingConfiguration(IPageManagementService pageManagement)
+        {
+            _pageManagement = pageManagement;
+        }
+
+        public IReadOnlyList<IPreProcessorStage> For(string pageId) =>
+            _pageManagement.GetPage<IIndexingPage>(pageId)?.PreProcessors.ToList() ?? new List<IPreProcessorStage>();
     }
 }

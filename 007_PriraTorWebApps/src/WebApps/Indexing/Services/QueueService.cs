@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
-using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Indexing;
 using PriraTor.WebApps.Administration.Pages;
 using PriraTor.WebApps.Administration.Pages.Indexing;
 using PriraTor.WebApps.Authorization;
@@ -22,7 +21,7 @@ namespace PriraTor.WebApps.Indexing.Services
     public interface IQueueService
     {
         /// <summary>
-        /// The queue new work of the page goes to: of the page's first queue type, the user's own
+        /// The queue new work of the page goes to: of the page's default (else first) queue type, the user's own
         /// queue for a personal type, else the type's "default" queue; made when missing. Null for
         /// an unknown page, or a personal type without a user.
         /// </summary>
@@ -68,12 +67,12 @@ namespace PriraTor.WebApps.Indexing.Services
         /// <summary>
         /// The name of a user's own queue of a personal queue type.
         /// </summary>
-        public static string PersonalQueueName(IPrincipal user) => user?.GetUserId() ?? user?.Identity?.Name;
+        public static string PersonalQueueName(IPrincipal user) => PersonalQueueType.GetQueueForUser(user);
 
         public async Task<Guid?> GetDefaultQueueForPage(string pageId, CancellationToken ct, IPrincipal user = null)
         {
             var page = _pageManagement.GetPage<IIndexingPage>(pageId);
-            var type = page?.QueueTypes.FirstOrDefault(t => !t.Deleted);
+            var type = page?.QueueTypes.Where(t => !t.Deleted).OrderByDescending(t => t.Default).FirstOrDefault();
             return type == null ? null : await queueFor(type, user ?? Thread.CurrentPrincipal, ct);
         }
 
@@ -103,7 +102,7 @@ namespace PriraTor.WebApps.Indexing.Services
             OpenQueueConfiguration options;
             switch (type)
             {
-                case PersonalQueue _:
+                case PersonalQueueType _:
                     name = PersonalQueueName(user);
                     if (string.IsNullOrEmpty(name))
                         return null;

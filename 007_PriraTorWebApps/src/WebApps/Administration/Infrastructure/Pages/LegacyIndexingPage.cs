@@ -1,15 +1,19 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using PriraTor.WebApps.Administration.Fields;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Indexing;
 using PriraTor.WebApps.Administration.Pages.Indexing;
 using PriraTor.WebApps.Administration.Pages.Indexing.Processing;
+using PriraTor.WebApps.Indexing.Processing.PreProcessing;
 
 namespace PriraTor.WebApps.Administration.Infrastructure.Pages
 {
     /// <summary>
     /// An indexing page seen through its stored RIAPage. Actions are the enabled ones, each with
-    /// the output stage its stored configuration describes.
+    /// the output stage its stored configuration describes; queue types, display and pipeline are
+    /// read from the stored settings of the same names.
     /// </summary>
     public class LegacyIndexingPage : LegacyPage, IIndexingPage
     {
@@ -21,7 +25,64 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
 
         public IEnumerable<Field> Fields => Ria.Fields ?? Enumerable.Empty<Field>();
 
-        public IEnumerable<IQueueType> QueueTypes => Ria.Queues ?? Enumerable.Empty<IQueueType>();
+        public IEnumerable<IQueueType> QueueTypes => (Ria.Queues ?? new List<QueueBase>()).Select(toQueueType).Where(t => t != null).ToList();
+
+        public IndexingDisplay Display
+        {
+            get
+            {
+                var page = Ria;
+                var display = new IndexingDisplay();
+                display.List.DefaultView = page.DefaultListView;
+                display.List.Content = new ListContentDisplay
+                {
+                    Enabled = page.ListContentEnabled,
+                    EnableMetadata = page.EnableSummary,
+                    ShowMetadata = page.ShowSummaryByDefault,
+                    ListShowHistory = page.ListShowHistory,
+                    CustomMetaDataSelection = page.CustomMetaDataSelection,
+                    HiddenFields = page.HiddenFields ?? new string[0],
+                    ThumbnailSize = (ThumbnailSize)(int)page.ListContentThumbnailSize
+                };
+                display.List.Detail = new ListDetailDisplay
+                {
+                    Enabled = page.ListDetailEnabled,
+                    ShowThumbnails = page.ListDetailShowThumbnailsEnabled,
+                    Columns = page.ListDetailCustomColumnsEnabled && page.ListDetailCustomColumns != null
+                        ? page.ListDetailCustomColumns.ToList<ICustomColumn>()
+                        : new List<ICustomColumn>(),
+                    BulkActions = page.BulkActions?.Actions?.ToList<IBulkAction>()
+                };
+                display.List.AutoRefresh = new AutoRefreshDisplay
+                {
+                    Enabled = page.AutoRefresh?.Enabled ?? false,
+                    Timeout = page.AutoRefresh?.Timeout ?? 60
+                };
+                display.General = new GeneralDisplay
+                {
+                    AllowUploads = page.AllowUploads,
+                    PdfViewerZoom = page.PdfViewerZoom,
+                    PdfSidebar = page.PdfSidebar,
+                    SplitEnabled = page.SplitEnabled,
+                    Badges = new BadgesDisplay { Enabled = page.ShowPageBadges }
+                };
+                display.Process = toProcess(page.AutoOpenNextFile, page.AutoOpenNextFileType);
+                return display;
+            }
+        }
+
+        public IEnumerable<IPreProcessorStage> PreProcessors =>
+            (Ria.PreProcessing?.Stages ?? new List<PreProcessingStage>())
+            .Where(s => s.Processor != null)
+            .Select(s => new PreProcessorStage(s))
+            .ToList();
+
+        public CaptureOptions Capture => new CaptureOptions
+        {
+            Fields = (Ria.CaptureFields ?? new string[0]).Select(id => new CaptureField(id)).ToList()
+        };
+
+        public IEnumerable<Guid> ScanProfiles => Ria.ScanProfiles ?? new List<Guid>();
 
         public IEnumerable<IActionConfiguration> Actions
         {
@@ -36,7 +97,8 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
                         {
                             UserSelectablePage = page.UserSelectablePageRoute,
                             RestrictRouteToGroup = page.RestrictRouteToGroup,
-                            DefaultPage = page.DefaultRoutePage
+                            DefaultPage = page.DefaultRoutePage,
+                            RouteCommentsMandatory = page.RouteCommentsMandatory
                         });
                 if (page.ExceptionEnabled)
                     yield return new ActionConfiguration("exception", page.ExceptionButtonName, page.ExceptionConfiguration,
@@ -69,6 +131,102 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
                     Pages = (group.Pages ?? new List<Group.Page>()).Select(p => p.Identifier).ToList()
                 };
             }
+        }
+
+        private static IQueueType toQueueType(QueueBase queue)
+        {
+            switch (queue)
+            {
+                case PersonalQueue personal:
+                    return new PersonalQueueType { Id = personal.Id, Name = personal.Name, Deleted = personal.Deleted, Default = personal.Default };
+                case SharedQueue shared:
+                    return new SharedQueueType { Id = shared.Id, Name = shared.Name, Deleted = shared.Deleted, Default = shared.Default };
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// The stored next-file type: "oldest"/"newest" (by time added), "smallest"/"largest" (by
+        /// file size) or "az"/"za" (by file name); any other value opens the oldest.
+        /// </summary>
+        private static ProcessDisplay toProcess(bool enabled, string type)
+        {
+            if (!enabled)
+                return new ProcessDisplay { AutoOpenType = AutoOpenType.None };
+            switch (type)
+            {
+                case "newest":
+                    return new ProcessDisplay { AutoOpenType = AutoOpenType.DateTimeAdded, AutoOpenOrder = AutoOpenOrder.Highest };
+                case "smallest":
+                    return new ProcessDisplay { AutoOpenType = AutoOpenType.FileSize, AutoOpenOrder = AutoOpenOrder.Lowest };
+                case "largest":
+                    return new ProcessDisplay { AutoOpenType = AutoOpenType.FileSize, AutoOpenOrder = AutoOpenOrder.Highest };
+                case "az":
+                    return new ProcessDisplay { AutoOpenType = AutoOpenType.Filename, AutoOpenOrder = AutoOpenOrder.Lowest };
+                case "za":
+                    return new ProcessDisplay { AutoOpenType = AutoOpenType.Filename, AutoOpenOrder = AutoOpenOrder.Highest };
+                default:
+                    return new ProcessDisplay { AutoOpenType = AutoOpenType.DateTimeAdded, AutoOpenOrder = AutoOpenOrder.Lowest };
+            }
+        }
+
+        private class CaptureField : ICaptureField
+        {
+            public CaptureField(string id)
+            {
+                Id = id;
+            }
+
+            public string Id { get; }
+        }
+
+        /// <summary>
+        /// A stored pipeline stage as the pipeline runs it; its processor's kind names the worker,
+        /// and the processor itself is the worker's arguments.
+        /// </summary>
+        private class PreProcessorStage : IPreProcessorStage
+        {
+            private readonly PreProcessingStage _stage;
+
+            public PreProcessorStage(PreProcessingStage stage)
+            {
+                _stage = stage;
+            }
+
+            public Guid Id => _stage.Id;
+
+            public string Worker
+            {
+                get
+                {
+                    switch (_stage.Processor)
+                    {
+                        case PriraTorServerPreProcessingStage _:
+                            return "PriraTor.WebApps.PriraTorServer";
+                        case ConverterPreProcessingStage _:
+                            return "PriraTor.WebApps.FileConversion";
+                        case OCRPreProcessingStage _:
+                            return "PriraTor.WebApps.OCR";
+                        default:
+                            return null;
+                    }
+                }
+            }
+
+            public dynamic Args => _stage.Processor;
+
+            private PriraTorServerPreProcessingStage Server => _stage.Processor as PriraTorServerPreProcessingStage;
+
+            public Guid TargetId => Server?.InstanceId ?? Guid.Empty;
+
+            public string AdditionalPath => Server?.AdditionalPath;
+
+            public string NotFoundPath => Server?.NotFoundPath;
+
+            public string CompletedPath => Server?.CompletedPath;
+
+            public string PredefinedPath => Server?.PredefinedPath;
         }
 
         private class ActionConfiguration : IActionConfiguration

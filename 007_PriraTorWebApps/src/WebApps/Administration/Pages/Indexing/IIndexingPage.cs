@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using PriraTor.WebApps.Administration.Fields;
+using PriraTor.WebApps.Indexing.Processing.PreProcessing;
 
 namespace PriraTor.WebApps.Administration.Pages.Indexing
 {
@@ -21,5 +23,19 @@ namespace PriraTor.WebApps.Administration.Pages.Indexing
         /// Null when the page is in no group.
         /// </summary>
         IndexingPageGroup Group { get; }
+
+        IndexingDisplay Display { get; }
+
+        /// <summary>
+        /// The stages of the page's pre-processing pipeline, in order.
+        /// </summary>
+        IEnumerable<IPreProcessorStage> PreProcessors { get; }
+
+        CaptureOptions Capture { get; }
+
+        /// <summary>
+        /// The scan profiles capture devices use for the page.
+        /// </summary>
+        IEnumerable<Guid> ScanProfiles { get; }
     }
 }

@@ -39,6 +39,9 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages
         public List<Permission> UploadUsers { get; set; } = new List<Permission>();
         public string[] CaptureFields { get; set; } = new string[0];
 
+        // Pre-processing
+        public PreProcessing PreProcessing { get; set; } = new PreProcessing();
+
         // Approve
         public bool SubmitEnabled { get; set; }
         public string SubmitButtonName { get; set; }
@@ -84,9 +87,15 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages
         public bool ShowSummaryByDefault { get; set; }
         public bool ListShowHistory { get; set; }
         public bool EnableSummary { get; set; }
+        public bool CustomMetaDataSelection { get; set; }
+        public string[] HiddenFields { get; set; } = new string[0];
+        public ListDetailThumbnailSize ListContentThumbnailSize { get; set; }
+        public AutoRefreshConfiguration AutoRefresh { get; set; }
         public bool ListDetailEnabled { get; set; }
         public bool ListDetailCustomColumnsEnabled { get; set; }
         public bool ListDetailShowThumbnailsEnabled { get; set; }
+        public List<CustomColumn> ListDetailCustomColumns { get; set; } = new List<CustomColumn>();
+        public ListDetailBulkActions BulkActions { get; set; }
         public bool AutoOpenNextFile { get; set; }
         public string AutoOpenNextFileType { get; set; } = "oldest";
         public bool ShowPageBadges { get; set; }

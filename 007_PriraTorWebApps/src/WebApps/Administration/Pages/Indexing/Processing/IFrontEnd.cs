@@ -25,6 +25,8 @@ namespace PriraTor.WebApps.Administration.Pages.Indexing.Processing
         public bool RestrictRouteToGroup { get; set; }
 
         public string DefaultPage { get; set; }
+
+        public bool RouteCommentsMandatory { get; set; }
     }
 
     /// <summary>

@@ -19,6 +19,11 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Indexing
 
         public bool Deleted { get; set; }
 
+        /// <summary>
+        /// New work of the page goes to a queue of this type.
+        /// </summary>
+        public bool Default { get; set; }
+
         public List<Permission> Permissions { get; set; } = new List<Permission>();
     }
 
