@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.IO.Abstractions;
 using Autofac;
+using PriraTor.Migrations.Runners;
+using PriraTor.WebApps.Administration.Infrastructure.Legacy.Migrations;
 using PriraTor.WebApps.Administration.Infrastructure.Models;
 using WelroMex.Administration;
 using WelroMex.Models;
@@ -31,6 +34,18 @@ namespace WelroMex.Injection
                 .Register(cont => cont.Resolve<SettingsManager>().Cached)
                 .As<SettingsModel>()
                 .InstancePerDependency();
+
+            // The administration migrations of part 002, run by Startup up to the version it names; the
+            // version is kept in settings.xml.
+            builder.RegisterType<AdministrationVersionResolver>()
+                .Named<IMigrationVersionResolver>("administration");
+            builder.RegisterAssemblyTypes(typeof(AdministrationVersionResolver).Assembly)
+                .AssignableTo<MigrationRunnerBase>()
+                .Named<MigrationRunnerBase>("administration");
+            builder
+                .Register(context => new Migrator(context.ResolveNamed<IMigrationVersionResolver>("administration"),
+                                                  context.ResolveNamed<IEnumerable<MigrationRunnerBase>>("administration")))
+                .Named<Migrator>("administration");
 
             // Read from the static on every resolve, so the value must be set by Startup before
             // anything depending on LicenseDataModel is resolved.

@@ -21,6 +21,10 @@ namespace WelroMex.Injection
             builder.RegisterMediatrHandlers(typeof(ReceivedMessage).Assembly, type => type.Namespace?.StartsWith(typeof(ReceivedMessage).Namespace) ?? false)
                 .WithParameter(ResolvedParameter.ForNamed<string>("smtp.db"));
 
+            builder.RegisterType<Administration.SettingsSmtpConfiguration>()
+                .AsImplementedInterfaces()
+                .SingleInstance();
+
             builder.RegisterType<Server>()
                 .SingleInstance()
                 .AsSelf();

@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using PriraTor.WebApps.SMTP.Rules;
+using PriraTor.WebApps.SMTP.Rules.Actions;
+using PriraTor.WebApps.SMTP.Rules.Conditions;
 
 namespace PriraTor.WebApps.Administration.Infrastructure.Models.SMTP
 {
@@ -10,5 +14,8 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.SMTP
         public Guid Id { get; set; }
         public string Name { get; set; }
         public string Description { get; set; }
+        public Operator Operator { get; set; }
+        public List<ConditionDefinition> Conditions { get; set; } = new List<ConditionDefinition>();
+        public ActionDefinition Action { get; set; }
     }
 }

@@ -1,0 +1,208 @@
+// Stand-in for System.DirectoryServices.AccountManagement, a framework assembly that Mono does not ship:
+// the principal context, user and group lookups and credential checks that the site's directory sign-in
+// calls, done over LDAP with Mono's System.DirectoryServices. Built with Mono's mcs by
+// Directory.Build.targets under the framework assembly's name, version and public key, so that the site's
+// references find it in bin. Own code, written from the site's calls.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.DirectoryServices;
+using System.Linq;
+using System.Reflection;
+
+[assembly: AssemblyVersion("4.0.0.0")]
+
+namespace System.DirectoryServices.AccountManagement
+{
+    public enum ContextType
+    {
+        Machine,
+        Domain,
+        ApplicationDirectory
+    }
+
+    /// <summary>
+    /// A directory server (Name), optionally a container in it, and the account that binds to it.
+    /// </summary>
+    public class PrincipalContext : IDisposable
+    {
+        private readonly string _password;
+
+        public PrincipalContext(ContextType contextType, string name, string userName, string password)
+            : this(contextType, name, null, userName, password)
+        {
+        }
+
+        public PrincipalContext(ContextType contextType, string name, string container, string userName, string password)
+        {
+            ContextType = contextType;
+            Name = name;
+            Container = container;
+            UserName = userName;
+            _password = password;
+        }
+
+        public ContextType ContextType { get; }
+
+        public string Name { get; }
+
+        public string Container { get; }
+
+        public string UserName { get; }
+
+        internal string Path => "LDAP://" + Name + (string.IsNullOrEmpty(Container) ? "" : "/" + Container);
+
+        internal DirectoryEntry Root() => new DirectoryEntry(Path, UserName, _password);
+
+        internal IEnumerable<SearchResult> Search(string filter)
+        {
+            using (var searcher = new DirectorySearcher(Root(), filter))
+                return searcher.FindAll().Cast<SearchResult>().ToList();
+        }
+
+        /// <summary>
+        /// True when the directory accepts the password for the account of this name.
+        /// </summary>
+        public bool ValidateCredentials(string userName, string password)
+        {
+            var user = UserPrincipal.FindByIdentity(this, userName);
+            if (user == null || string.IsNullOrEmpty(password))
+                return false;
+            try
+            {
+                using (var entry = new DirectoryEntry(Path, user.DistinguishedName, password))
+                    return entry.NativeObject != null;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public abstract class Principal : IDisposable
+    {
+        private DirectoryEntry _entry;
+
+        protected Principal(PrincipalContext context)
+        {
+            Context = context;
+        }
+
+        public PrincipalContext Context { get; }
+
+        public string Name { get; protected set; }
+
+        public string DistinguishedName { get; protected set; }
+
+        public string StructuralObjectClass { get; protected set; }
+
+        internal abstract string ObjectClass { get; }
+
+        internal static T From<T>(T principal, SearchResult result) where T : Principal
+        {
+            principal._entry = result.GetDirectoryEntry();
+            principal.Name = first(result, "cn") ?? first(result, "name");
+            principal.DistinguishedName = first(result, "distinguishedName") ?? principal._entry.Properties["distinguishedName"].Value?.ToString() ?? result.Path;
+            var classes = result.Properties["objectClass"];
+            principal.StructuralObjectClass = classes.Count > 0 ? classes[classes.Count - 1]?.ToString() : principal.ObjectClass;
+            return principal;
+        }
+
+        private static string first(SearchResult result, string property)
+        {
+            var values = result.Properties[property];
+            return values.Count > 0 ? values[0]?.ToString() : null;
+        }
+
+        /// <summary>
+        /// The directory entry the principal was read from.
+        /// </summary>
+        public object GetUnderlyingObject() => _entry;
+
+        public void Dispose() => _entry?.Dispose();
+    }
+
+    public class UserPrincipal : Principal
+    {
+        public UserPrincipal(PrincipalContext context) : base(context)
+        {
+        }
+
+        internal override string ObjectClass => "user";
+
+        /// <summary>
+        /// The user whose account name, user principal name or common name is the identity; null when none is.
+        /// </summary>
+        public static UserPrincipal FindByIdentity(PrincipalContext context, string identityValue)
+        {
+            var value = escape(identityValue);
+            var result = context.Search($"(&(objectClass=user)(|(sAMAccountName={value})(userPrincipalName={value})(cn={value})))").FirstOrDefault();
+            return result == null ? null : From(new UserPrincipal(context), result);
+        }
+
+        internal static string escape(string value)
+        {
+            return string.Concat((value ?? "").Select(c => c == '\\' || c == '*' || c == '(' || c == ')' || c == '\0' ? "\\" + ((int)c).ToString("x2") : c.ToString()));
+        }
+    }
+
+    public class GroupPrincipal : Principal
+    {
+        public GroupPrincipal(PrincipalContext context) : base(context)
+        {
+        }
+
+        internal override string ObjectClass => "group";
+    }
+
+    /// <summary>
+    /// Finds the principals of the query filter's kind in the filter's context.
+    /// </summary>
+    public class PrincipalSearcher : IDisposable
+    {
+        public PrincipalSearcher(Principal queryFilter)
+        {
+            QueryFilter = queryFilter;
+        }
+
+        public Principal QueryFilter { get; set; }
+
+        public PrincipalSearchResult<Principal> FindAll()
+        {
+            var context = QueryFilter.Context;
+            var kind = QueryFilter.ObjectClass;
+            return new PrincipalSearchResult<Principal>(context.Search($"(objectClass={kind})")
+                .Select(result => kind == "group"
+                    ? (Principal)Principal.From(new GroupPrincipal(context), result)
+                    : Principal.From(new UserPrincipal(context), result))
+                .ToList());
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class PrincipalSearchResult<T> : IEnumerable<T>, IDisposable
+    {
+        private readonly IReadOnlyList<T> _results;
+
+        internal PrincipalSearchResult(IReadOnlyList<T> results)
+        {
+            _results = results;
+        }
+
+        public IEnumerator<T> GetEnumerator() => _results.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        public void Dispose()
+        {
+        }
+    }
+}
