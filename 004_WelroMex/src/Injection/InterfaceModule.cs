@@ -1,5 +1,7 @@
 using Autofac;
+using PriraTor.WebApps.Common.Infrastructure.Filesystem;
 using PriraTor.WebApps.Util.Encoding;
+using WelroMex.MVC.Helpers;
 
 namespace WelroMex.Injection
 {
@@ -12,6 +14,9 @@ namespace WelroMex.Injection
         {
             // Route and page values are encoded with this helper by controllers and handlers.
             builder.RegisterType<EncodingHelper>().AsSelf().SingleInstance();
+
+            // App-relative paths ("~/App_Data/...") are mapped to the site's folders.
+            builder.RegisterType<PathResolverHelper>().As<IPathResolverHelper>().SingleInstance();
         }
     }
 }

@@ -9,7 +9,6 @@ using WelroMex.Administration.ScanProfiles;
 using WelroMex.Authentication.ApplicationKeys;
 using WelroMex.Integrations;
 using WelroMex.Interfaces.Services;
-using WelroMex.Licensing;
 using WelroMex.New_Business.Services;
 using WelroMex.New_Business.Services.Legacy;
 using WelroMex.New_Business.Services.Metadata;
@@ -23,12 +22,16 @@ using System.Linq;
 
 namespace WelroMex.Injection
 {
-    public class ServicesModule : Module
+    public class ServicesModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {
             builder.RegisterType<LegacyPageService>()
                 .As<IPageService>()
+                .SingleInstance();
+
+            builder.RegisterType<ResolvingPageCloner>()
+                .As<IPageCloner>()
                 .SingleInstance();
 
             builder.RegisterType<LegacyScanProfileService>()

@@ -1,5 +1,5 @@
 using System.Web.Hosting;
-using WelroMex.New_Business.Helpers.Path;
+using PriraTor.WebApps.Common.Infrastructure.Filesystem;
 
 namespace WelroMex.MVC.Helpers
 {

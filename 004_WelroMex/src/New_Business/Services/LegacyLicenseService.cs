@@ -30,7 +30,7 @@ namespace WelroMex.New_Business.Services
         {
             // An unlicensed module gets a null legacy module, and ModuleLicense is built from
             // that.
-            Module legacyModule = _licenseManager.TryGetModule(module.Id, out var v)
+            PriraTor.WebApps.Licensing.Module legacyModule = _licenseManager.TryGetModule(module.Id, out var v)
                 ? v
                 : null;
 
@@ -42,7 +42,8 @@ namespace WelroMex.New_Business.Services
         {
             // module.Id must be a PageType name, or Enum.Parse throws. The enum is parsed once for
             // every page.
-            return _pageService.GetPages().Count(p => p.PageType == (PageType) Enum.Parse(typeof(PageType), module.Id));
+            // Each page class is named after its module: RIAPage for RIA, and so on.
+            return _pageService.GetPages().Count(p => p.GetType().Name == module.Id + "Page");
         }
     }
 }

@@ -13,6 +13,7 @@ namespace WelroMex.New_Core.Types
         MTF, //Manage Template FIles
         DFA, //Digital Forms Actions
         WSA, //Web services Actions
+        QLA, //Quick Link Actions
         
     }
 }

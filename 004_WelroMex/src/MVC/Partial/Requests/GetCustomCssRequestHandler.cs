@@ -1,3 +1,4 @@
+using System.Web.Hosting;
 using System.IO;
 using System.IO.Abstractions;
 using System.Threading;
@@ -9,9 +10,9 @@ namespace WelroMex.MVC.Partial.Requests
     public class GetCustomCssRequestHandler : IRequestHandler<GetCustomCssRequest, GetCustomCssResponse>
     {
         /// <summary>
-        /// This app-relative path is passed to the file system as it is.
+        /// The app-relative path mapped to its physical path in the site.
         /// </summary>
-        private const string CustomPath = "~/App_Data/Customisation/custom.css";
+        private static readonly string CustomPath = HostingEnvironment.MapPath("~/App_Data/Customisation/custom.css");
         private readonly IFileSystem _filesystem;
         
         public GetCustomCssRequestHandler(IFileSystem filesystem)

@@ -4,7 +4,7 @@ using Serilog;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PriraTor.WebApps.Administration.Infrastructure.Pages;
+using PageType = WelroMex.New_Core.Types.PageType;
 
 namespace WelroMex.New_Core.Interfaces.Services
 {
@@ -66,23 +66,26 @@ namespace WelroMex.New_Core.Interfaces.Services
                     module.Description = "Monitor a filesystem locaiton, and action files that appear";
                     break;
 
-                case PageType.DigitalForm:
+                case PageType.DFA:
                     module.ShortName = "DFAPage";
                     module.FullName = "Digital Forms Assistant";
                     module.Description = "Create rich forms, that generate records-friendly output on submission";
                     break;
 
-                case PageType.WebScanner:
+                case PageType.WSA:
                     module.ShortName = "WSAPage";
                     module.FullName = "Web Scanner Assistant";
                     module.Description = "Scan documents using a supported network scanner, and send to a queue, page, or other destination";
                     break;
 
-                case PageType.QuickLink:
+                case PageType.QLA:
                     module.ShortName = "QLAPage";
                     module.FullName = "Quick Link Assistant";
                     module.Description = "Quickly link to internal, or external sites and pages";
                     break;
+                // File access pages are no module of their own.
+                case PageType.FAA:
+                    return null;
                 default:
                     throw new ArgumentException("Module Identifier is not valid.", nameof(moduleId));
             }

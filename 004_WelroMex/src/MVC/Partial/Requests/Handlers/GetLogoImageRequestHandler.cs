@@ -1,3 +1,4 @@
+using System.Web.Hosting;
 using System.IO;
 using System.IO.Abstractions;
 using System.Threading;
@@ -11,10 +12,9 @@ namespace WelroMex.MVC.Partial.Requests.Handlers
     {
         private readonly IFileSystem _filesystem;
         /// <summary>
-        /// App-relative path passed to the file system as it stands; no mapping to a physical path
-        /// happens here.
+        /// The app-relative path mapped to its physical path in the site.
         /// </summary>
-        private const string CustomPath = "~/App_Data/Customisation/logo.png";
+        private static readonly string CustomPath = HostingEnvironment.MapPath("~/App_Data/Customisation/logo.png");
 
         public GetLogoImageRequestHandler(IFileSystem filesystem)
         {

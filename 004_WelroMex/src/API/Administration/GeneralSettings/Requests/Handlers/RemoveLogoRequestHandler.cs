@@ -1,3 +1,4 @@
+using System.Web.Hosting;
 using WelroMex.API.Administration.GeneralSettings.Requests;
 using System.IO.Abstractions;
 using System.Threading;
@@ -14,7 +15,7 @@ namespace WelroMex.API.Administration.GeneralSettings.Requests.Handlers
         /// Must match the path UploadLogoRequestHandler writes to, or removal misses the uploaded
         /// logo.
         /// </summary>
-        private const string CustomPath = "~/App_Data/Customisation/logo.png";
+        private static readonly string CustomPath = HostingEnvironment.MapPath("~/App_Data/Customisation/logo.png");
 
         public RemoveLogoRequestHandler(IFileSystem filesystem)
         {

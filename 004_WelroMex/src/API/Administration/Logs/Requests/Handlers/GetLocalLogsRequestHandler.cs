@@ -1,3 +1,4 @@
+using System.Web.Hosting;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -15,7 +16,7 @@ namespace WelroMex.API.Administration.Logs.Requests.Handlers
     public class GetLocalLogsRequestHandler : IRequestHandler<GetLocalLogsRequest, IEnumerable<LogModel>>
     {
         private readonly IFileSystem _filesystem;
-        private const string LogDirectory = "~/App_Data/Logs";
+        private static readonly string LogDirectory = HostingEnvironment.MapPath("~/App_Data/Logs");
 
         public GetLocalLogsRequestHandler(IFileSystem filesystem)
         {

@@ -1,3 +1,4 @@
+using System.Web.Hosting;
 using System.IO;
 using System.IO.Abstractions;
 using System.Linq;
@@ -15,7 +16,7 @@ namespace WelroMex.API.Administration.Logs.Requests.Handlers
     public class GetLogFileRequestHandler : IRequestHandler<GetLogFileRequest, GetLogFileResponse>
     {
         private readonly IFileSystem _filesystem;
-        private const string LogDirectory = "~/App_Data/Logs";
+        private static readonly string LogDirectory = HostingEnvironment.MapPath("~/App_Data/Logs");
 
 
         public GetLogFileRequestHandler(IFileSystem filesystem)
