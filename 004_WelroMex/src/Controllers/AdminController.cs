@@ -239,16 +239,19 @@ namespace WelroMex.Controllers
 
         #region AppPages
 
+        // Each page screen takes the page id as its model; the object cast keeps View from reading
+        // the id as a view name.
+
         [HttpGet]
         public async Task<ActionResult> MTFPage(string id)
         {
-            return View(id);
+            return View((object) id);
         }
 
         [HttpGet]
         public ActionResult BCGPage(string id)
         {
-            return View(id);
+            return View((object) id);
         }
 
         public ActionResult WSAPage()
@@ -258,31 +261,31 @@ namespace WelroMex.Controllers
 
         public ActionResult FUAPage(string id)
         {
-            return View(id);
+            return View((object) id);
         }
 
         [HttpGet]
         public ActionResult RIAPage(string id)
         {
-            return View(id);
+            return View((object) id);
         }
 
         [HttpGet]
         public ActionResult CBGPage(string id)
         {
-            return View(id);
+            return View((object) id);
         }
 
         [HttpGet]
         public ActionResult DFAPage(string id = null)
         {
-            return View(id);
+            return View((object) id);
         }
 
         [HttpGet]
         public ActionResult QLAPage(string id = null)
         {
-            return View(id);
+            return View((object) id);
         }
 
         #endregion
