@@ -45,6 +45,33 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
             return GetPages().GetPage<TPage>(id);
         }
 
+        public IEnumerable<PageGroup> GetGroups(bool includeUngrouped, bool includeEmpty)
+        {
+            var pages = GetPages().ToList();
+            var groups = (_settings().AppPageGroups ?? new List<Group>())
+                .Select(g => new PageGroup
+                {
+                    Id = g.GroupName,
+                    Pages = (g.Pages ?? new List<Group.Page>())
+                        .Select(member => pages.FirstOrDefault(p => p.Id == member.Identifier))
+                        .Where(p => p != null)
+                        .Select(p => new PageGroupMember { Page = p })
+                        .ToList()
+                })
+                .ToList();
+
+            if (includeUngrouped)
+            {
+                var grouped = new HashSet<string>(groups.SelectMany(g => g.Pages).Select(m => m.Page.Id));
+                groups.Insert(0, new PageGroup
+                {
+                    Pages = pages.Where(p => !grouped.Contains(p.Id)).Select(p => new PageGroupMember { Page = p }).ToList()
+                });
+            }
+
+            return includeEmpty ? groups : groups.Where(g => g.Pages.Any()).ToList();
+        }
+
         private static IPage toPage(AppPage page)
         {
             switch (page)
