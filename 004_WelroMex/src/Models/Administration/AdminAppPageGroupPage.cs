@@ -1,4 +1,5 @@
-using WelroMex.Models.Settings.AppPages;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
+using PriraTor.WebApps.Administration.Infrastructure.Pages;
 
 namespace WelroMex.Models.Administration
 {
@@ -16,7 +17,7 @@ namespace WelroMex.Models.Administration
             this.Identifier = appPage.Id;
             // Stores the PageType enum name; Enum.GetName returns null for a value that is not
             // defined.
-            this.Type = System.Enum.GetName(typeof(New_Core.Types.PageType), appPage.PageType);
+            this.Type = System.Enum.GetName(typeof(PageType), appPage.PageType);
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
-using WelroMex.Models.Settings.AppPages;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
+using PriraTor.WebApps.Administration.Infrastructure.Pages;
 
 namespace WelroMex.Models.Administration
 {
@@ -16,7 +17,7 @@ namespace WelroMex.Models.Administration
             this.Id = p.UrlName;
             this.Description = p.Description;
             // Enum name of the page type, or null for an undefined value.
-            this.Type = System.Enum.GetName(typeof(New_Core.Types.PageType), p.PageType);
+            this.Type = System.Enum.GetName(typeof(PageType), p.PageType);
             this.Enabled = p.Enabled;
         }
 

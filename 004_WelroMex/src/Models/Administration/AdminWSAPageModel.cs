@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using WelroMex.Models.Settings.AppPages;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner;
 
 namespace WelroMex.Models.Administration
 {

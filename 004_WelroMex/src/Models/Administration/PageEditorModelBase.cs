@@ -1,5 +1,5 @@
 using System.ComponentModel.DataAnnotations;
-using WelroMex.Models.Settings.AppPages;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
 using WelroMex.Models.Shared;
 
 namespace WelroMex.Models.Administration

@@ -1,4 +1,3 @@
-using WelroMex.Models.Settings.AppPages;
 using Newtonsoft.Json;
 
 namespace WelroMex.Models.Administration

@@ -1,5 +1,6 @@
 using WelroMex.Models;
-using WelroMex.Models.Settings.Fields;
+using PriraTor.WebApps.Administration.Fields;
+using PriraTor.WebApps.Administration.Fields.Integration;
 
 
 namespace WelroMex.New_Core.Interfaces.Factories

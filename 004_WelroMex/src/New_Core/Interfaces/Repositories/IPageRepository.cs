@@ -1,4 +1,4 @@
-using WelroMex.Models.Settings.AppPages;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
 using System.Collections.Generic;
 
 namespace WelroMex.New_Core.Interfaces.Repositories
