@@ -1,5 +1,6 @@
 using Autofac;
 using PriraTor.WebApps.Administration.Infrastructure.Models;
+using PriraTor.WebApps.Integrations.PriraTor;
 using WelroMex.Administration;
 using WelroMex.Integrations.Exceptions;
 
@@ -12,6 +13,9 @@ namespace WelroMex.Integrations.Infrastructure
             // One repository for the whole container lifetime, shared by all requests.
             builder.RegisterType<IntegrationsRepository>().SingleInstance();
             builder.RegisterType<ClientFactory>().InstancePerLifetimeScope();
+            builder.RegisterType<PriraTorServerService>().As<IPriraTorServerService>().SingleInstance();
+            builder.RegisterType<PriraTorServerUploadFacade>().As<IPriraTorServerUploadFacade>();
+            builder.RegisterType<PriraTorServerDownloadFacade>().As<IPriraTorServerDownloadFacade>();
             builder.Register(context =>
             {
                 // Read from cached settings on every resolve, because the endpoint is registered
