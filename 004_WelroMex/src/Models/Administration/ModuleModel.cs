@@ -1,4 +1,4 @@
-using WelroMex.Models.Shared;
+using WelroMex.API.Administration.License.Models;
 
 namespace WelroMex.Models.Administration
 {

@@ -51,7 +51,7 @@ namespace WelroMex.New_Core.Interfaces.Services
             smtpClient.Host = notificationSettings.SmtpHostName;
             smtpClient.Port = Convert.ToInt32(notificationSettings.SmtpPort);
             smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
-            if (notificationSettings.SmtpSecurity == SmtpSecurity.SslTls)
+            if (notificationSettings.SmtpSecurity == SmtpSecurity.Explicit)
             {
                 _logger.Debug("Using Explicit SSL/TLS security.");
                 smtpClient.EnableSsl = true;

@@ -8,7 +8,6 @@ using WelroMex.New_Core.Interfaces.Services;
 using MediatR;
 using NodaTime;
 using NodaTime.Text;
-using SmtpSecurityType = WelroMex.New_Core.Types.Configuration.SmtpSecurityType;
 
 namespace WelroMex.API.Administration.Notifications.Requests.Handlers
 {
