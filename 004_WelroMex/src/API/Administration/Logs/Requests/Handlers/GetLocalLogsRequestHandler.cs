@@ -35,7 +35,7 @@ namespace WelroMex.API.Administration.Logs.Requests.Handlers
                 .Select(mapLog);
         }
 
-        private LogModel mapLog(FileInfoBase file)
+        private LogModel mapLog(IFileInfo file)
         {
             return new LogModel()
             {
