@@ -1,5 +1,6 @@
 using System.Reflection;
 using Autofac;
+using Autofac.Builder;
 using WelroMex.API.Pages.Shared.Fields.Configuration;
 using WelroMex.MVC.Forms.Fields.Translators;
 using WelroMex.WebAPI.Actions;

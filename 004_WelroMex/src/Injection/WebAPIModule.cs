@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Autofac;
+using Autofac.Builder;
 using WelroMex.MVC.Forms.Fields.Translators;
 using WelroMex.WebAPI.Actions;
 using WelroMex.WebAPI.Core;
