@@ -3,7 +3,7 @@ using PriraTor.WebApps.Administration.Fields;
 namespace WelroMex.Shared.Fields
 {
     /// <summary>
-    /// The result of one field of the kind <typeparamref name="TField"/>.
+    /// Field result of one kind of field.
     /// </summary>
     public interface IFieldResult<TField> : IFieldResult where TField : Field
     {
