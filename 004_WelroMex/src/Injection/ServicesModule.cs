@@ -85,7 +85,7 @@ namespace WelroMex.Injection
                 .As<ISmtpService>()
                 .SingleInstance();
 
-            builder.RegisterType<BasicApplicationKeyManagerService>()
+            builder.RegisterType<WelroMex.Authentication.ApplicationKeys.BasicApplicationKeyManagerService>()
 	            .AsImplementedInterfaces()
 	            .SingleInstance();
             
