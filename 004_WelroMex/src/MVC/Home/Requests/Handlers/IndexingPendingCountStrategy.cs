@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Principal;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Indexing;
 using PriraTor.WebApps.Administration.Pages;
 using PriraTor.WebApps.Administration.Pages.Indexing;
 using PriraTor.WebApps.Authorization;
 using PriraTor.WebApps.Authorization.Contracts.Pages.Indexing;
 using PriraTor.WebApps.Indexing.ReadModel;
+using PriraTor.WebApps.Indexing.Services;
 using WelroMex.MVC.Partial.Models;
 
 namespace WelroMex.MVC.Home.Requests.Handlers
@@ -72,9 +74,9 @@ namespace WelroMex.MVC.Home.Requests.Handlers
                 .Where(q =>
                     page.QueueTypes.SingleOrDefault(t => t.Id == q.TypeId && !t.Deleted) switch
                     {
-                        PersonalQueueType _ => getCachedQueueTypePermission(q.TypeId) &&
-                                             (manager || q.Name == PersonalQueueType.GetQueueForUser(_user)),
-                        SharedQueueType _ => getCachedQueueTypePermission(q.TypeId),
+                        PersonalQueue _ => getCachedQueueTypePermission(q.TypeId) &&
+                                             (manager || q.Name == QueueService.PersonalQueueName(_user)),
+                        SharedQueue _ => getCachedQueueTypePermission(q.TypeId),
                         _ => false
                     })
                 .Sum(q => q.Count);

@@ -71,6 +71,11 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
             }
         }
 
+        public IndexingPageDisplay Display => new IndexingPageDisplay
+        {
+            General = { Badges = { Enabled = Ria.ShowPageBadges } }
+        };
+
         private class ActionConfiguration : IActionConfiguration
         {
             public ActionConfiguration(string id, string name, SubmitConfiguration output, params IFrontEnd[] frontends)

@@ -21,5 +21,7 @@ namespace PriraTor.WebApps.Administration.Pages.Indexing
         /// Null when the page is in no group.
         /// </summary>
         IndexingPageGroup Group { get; }
+
+        IndexingPageDisplay Display { get; }
     }
 }
