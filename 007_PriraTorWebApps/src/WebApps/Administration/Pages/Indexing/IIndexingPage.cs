@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using PriraTor.WebApps.Administration.Fields;
+using PriraTor.WebApps.Indexing.Processing.PreProcessing;
 
 namespace PriraTor.WebApps.Administration.Pages.Indexing
 {
@@ -22,6 +24,18 @@ namespace PriraTor.WebApps.Administration.Pages.Indexing
         /// </summary>
         IndexingPageGroup Group { get; }
 
-        IndexingPageDisplay Display { get; }
+        IndexingDisplay Display { get; }
+
+        /// <summary>
+        /// The stages of the page's pre-processing pipeline, in order.
+        /// </summary>
+        IEnumerable<IPreProcessorStage> PreProcessors { get; }
+
+        CaptureOptions Capture { get; }
+
+        /// <summary>
+        /// The scan profiles capture devices use for the page.
+        /// </summary>
+        IEnumerable<Guid> ScanProfiles { get; }
     }
 }
