@@ -4,15 +4,9 @@ using PriraTor.WebApps.Administration.Pages.Indexing;
 using PriraTor.WebApps.Administration.Pages.Monitoring;
 using PriraTor.WebApps.Administration.Pages.QuickLinks;
 using PriraTor.WebApps.Administration.Pages.Upload;
-using WelroMex.MVC.BCG.Controllers;
-using WelroMex.MVC.CBG.Controllers;
+using WelroMex.Controllers;
 using WelroMex.MVC.Controllers;
-using WelroMex.MVC.DFA.Controllers;
-using WelroMex.MVC.FUA.Controllers;
-using WelroMex.MVC.MTF.Controllers;
 using WelroMex.MVC.Partial.Models;
-using WelroMex.MVC.QLA.Controllers;
-using WelroMex.MVC.RIA.Controllers;
 
 namespace WelroMex.MVC.Shared
 {
@@ -52,7 +46,7 @@ namespace WelroMex.MVC.Shared
                         model.Page = MenuItemModel.PageType.BCG;
                         model.Url = _url.Action(nameof(BCGController.Index), 
                             "BCG",
-                            new { page = page.Id });
+                            new { urlname = page.Id });
 
                         break;
                     }
@@ -61,18 +55,18 @@ namespace WelroMex.MVC.Shared
                         model.Page = MenuItemModel.PageType.FUA;
                         model.Url = _url.Action(nameof(FUAController.Index), 
                             "FUA",
-                            new { page = page.Id });
+                            new { urlname = page.Id });
 
                         break;
                     }
-                // Indexing pages route to List and pass the page id as "id", not "page". The route
-                // value name must match the action's parameter.
+                // Each page id goes under the name its controller's action reads: urlname, id or
+                // pageId.
                 case IIndexingPage _:
                     {
                         model.Page = MenuItemModel.PageType.RIA;
                         model.Url = _url.Action(nameof(RIAController.List), 
                             "RIA",
-                            new { id = page.Id });
+                            new { pageId = page.Id });
 
                         break;
                     }
@@ -81,7 +75,7 @@ namespace WelroMex.MVC.Shared
                         model.Page = MenuItemModel.PageType.CBG;
                         model.Url = _url.Action(nameof(CBGController.Index), 
                             "CBG",
-                            new { page = page.Id });
+                            new { id = page.Id });
 
                         break;
                     }
@@ -90,7 +84,7 @@ namespace WelroMex.MVC.Shared
                         model.Page = MenuItemModel.PageType.MTF;
                         model.Url = _url.Action(nameof(MTFController.Index), 
                             "MTF",
-                            new { page = page.Id });
+                            new { urlname = page.Id });
 
                         break;
                     }
@@ -99,7 +93,7 @@ namespace WelroMex.MVC.Shared
                         model.Page = MenuItemModel.PageType.QLA;
                         model.Url = _url.Action(nameof(QLAController.Index), 
                             "QLA",
-                            new { page = page.Id });
+                            new { id = page.Id });
 
                         break;
                     }
