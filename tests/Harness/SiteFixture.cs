@@ -10,10 +10,9 @@ using System.Threading;
 namespace WelroMex.Tests.Harness
 {
     /// <summary>
-    /// Starts the built site the way the README does (tools/start-site: fastcgi-mono-server4 behind nginx on
-    /// 127.0.0.1), from a copy of the site folder whose Global.asax names <see cref="HarnessApplication"/>,
-    /// which runs the site's start steps without the Aspose licence step. App_Data starts from the shipped
-    /// defaults in a temporary folder, so runs leave the checkout untouched.
+    /// Starts the built site through tools/start-harness (the README's start, fastcgi-mono-server4 behind nginx
+    /// on 127.0.0.1, from a copy of the site whose Global.asax names <see cref="HarnessApplication"/>) in a
+    /// temporary folder, so runs leave the checkout untouched.
     /// </summary>
     public class SiteFixture : IDisposable
     {
@@ -24,16 +23,14 @@ namespace WelroMex.Tests.Harness
         public SiteFixture()
         {
             SiteDirectory = Path.Combine(_root, "site");
-            copySite();
 
             var port = freePort();
             BaseAddress = new Uri($"http://127.0.0.1:{port}/");
-            var start = new ProcessStartInfo("bash", $"\"{Path.Combine(_repository, "tools", "start-site")}\"")
+            var start = new ProcessStartInfo("bash", $"\"{Path.Combine(_repository, "tools", "start-harness")}\"")
             {
                 UseShellExecute = false
             };
-            start.EnvironmentVariables["SITE_DIR"] = SiteDirectory;
-            start.EnvironmentVariables["RUN_DIR"] = Path.Combine(_root, "run");
+            start.EnvironmentVariables["HARNESS_DIR"] = _root;
             start.EnvironmentVariables["PORT"] = port.ToString();
             start.EnvironmentVariables["FCGI_PORT"] = freePort().ToString();
             _process = Process.Start(start);
@@ -64,28 +61,6 @@ namespace WelroMex.Tests.Harness
             }));
         }
 
-        private void copySite()
-        {
-            var site = Path.Combine(_repository, "004_WelroMex");
-            copy(Path.Combine(site, "bin"), Path.Combine(SiteDirectory, "bin"));
-            copy(Path.Combine(site, "Views"), Path.Combine(SiteDirectory, "Views"));
-            copy(Path.Combine(site, "App_Data"), Path.Combine(SiteDirectory, "App_Data"), "_internal", "Logs");
-            File.Copy(Path.Combine(site, "Web.config"), Path.Combine(SiteDirectory, "Web.config"));
-            File.Copy(typeof(SiteFixture).Assembly.Location, Path.Combine(SiteDirectory, "bin", Path.GetFileName(typeof(SiteFixture).Assembly.Location)), true);
-            File.WriteAllText(Path.Combine(SiteDirectory, "Global.asax"),
-                $"<%@ Application Inherits=\"{typeof(HarnessApplication).FullName}\" Language=\"C#\" %>\n");
-        }
-
-        private static void copy(string from, string to, params string[] skip)
-        {
-            Directory.CreateDirectory(to);
-            if (!Directory.Exists(from))
-                return;
-            foreach (var file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
-            foreach (var directory in Directory.GetDirectories(from).Where(d => !skip.Contains(Path.GetFileName(d))))
-                copy(directory, Path.Combine(to, Path.GetFileName(directory)));
-        }
 
         private void waitForStart()
         {

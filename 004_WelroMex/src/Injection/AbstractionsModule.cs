@@ -9,9 +9,6 @@ namespace WelroMex.Injection
         {
             // A single shared FileSystem instance serves every IFileSystem dependency.
             builder.RegisterType<FileSystem>().As<IFileSystem>().SingleInstance();
-
-            // App-relative paths ("~/...") resolved against the site root, for the site and the platform.
-            builder.RegisterType<MVC.Helpers.PathResolverHelper>().AsImplementedInterfaces().SingleInstance();
         }
     }
 }

@@ -16,7 +16,7 @@ namespace WelroMex.Injection
             builder.RegisterType<EncodingHelper>().AsSelf().SingleInstance();
 
             // App-relative paths ("~/App_Data/...") are mapped to the site's folders.
-            builder.RegisterType<PathResolverHelper>().As<IPathResolverHelper>().SingleInstance();
+            builder.RegisterType<PathResolverHelper>().AsImplementedInterfaces().SingleInstance();
         }
     }
 }
