@@ -6,14 +6,12 @@ namespace WelroMex.WebAPI.Core
     public partial class ActionBase
     {
         /// <summary>
-        /// A response to the request with the payload in the format the request negotiates; no
-        /// body when there is no payload.
+        /// A response of the request with this status, the payload (if any) as its body in the
+        /// format the request negotiates.
         /// </summary>
         protected HttpResponseMessage CreateResponse(HttpStatusCode code, object payload)
         {
-            return payload == null
-                ? Request.CreateResponse(code)
-                : Request.CreateResponse(code, payload);
+            return payload == null ? Request.CreateResponse(code) : Request.CreateResponse(code, payload);
         }
     }
 }

@@ -3,7 +3,8 @@ using System;
 namespace WelroMex.WebAPI.Models
 {
     /// <summary>
-    /// The body of an error answer: its kind, a message for the user and when it happened.
+    /// The body of a Web API error response: the kind of error, a message for the user and when it
+    /// happened.
     /// </summary>
     public abstract class ErrorModel
     {
