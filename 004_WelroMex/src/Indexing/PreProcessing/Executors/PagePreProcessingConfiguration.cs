@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PriraTor.WebApps.Administration.Pages;
 using PriraTor.WebApps.Administration.Pages.Indexing;
+using PriraTor.WebApps.Indexing.Domain.PreProcessor;
 using PriraTor.WebApps.Indexing.Processing.PreProcessing;
 
 namespace WelroMex.Indexing.PreProcessing.Executors

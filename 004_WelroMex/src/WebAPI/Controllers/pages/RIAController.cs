@@ -9,7 +9,7 @@ using WelroMex.WebAPI.Models.Page.Request;
 using WelroMex.WebAPI.Models.Pages.RIA.Response;
 using MediatR;
 using Swashbuckle.Swagger.Annotations;
-using SwaggerConfig;
+using static WelroMex.SwaggerConfig;
 
 namespace WelroMex.WebAPI.Controllers.pages
 {

@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using WelroMex.API.Shared.Indexing.Metadata.Models;
 
 namespace WelroMex.API.Pages.Indexing.Models
 {

@@ -83,7 +83,7 @@ namespace WelroMex.API.Pages.Indexing.Requests
                                 var result = await _mediator.Send(
                                     new ProcessItemCommand(itemId, new ProcessPayload
                                     {
-                                        SessionId = Session.Get(),
+                                        SessionId = Session.Session.Get(),
                                         ActionId = "delete",
                                         FileSelection = null,
                                         Metadata = getMetadata(request.Payload),
@@ -113,7 +113,7 @@ namespace WelroMex.API.Pages.Indexing.Requests
                         var result = await _mediator.Send(
                             new ProcessItemCommand(itemId, new ProcessPayload
                             {
-                                SessionId = Session.Get(),
+                                SessionId = Session.Session.Get(),
                                 ActionId = request.Payload.Action.Id,
                                 FileSelection = null,
                                 Metadata = getMetadata(request.Payload),

@@ -25,6 +25,7 @@ using WelroMex.API.Pages.Indexing.Models;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 using Serilog;
+using ItemStatus = PriraTor.WebApps.Indexing.ReadModel.ItemStatus;
 
 namespace WelroMex.API.Pages.Indexing.Requests
 {

@@ -82,10 +82,10 @@ namespace WelroMex.API.Pages.Indexing.Requests
                     // IQueueType are still copied, while Type is set from the concrete class.
                     cfg.CreateMap<SharedQueueType, QueueTypeModel>()
                         .IncludeBase<IQueueType, QueueTypeModel>()
-                        .ForMember(model => model.Type, expression => expression.MapFrom(getTypeName));
+                        .ForMember(model => model.Type, expression => expression.MapFrom(type => getTypeName(type)));
                     cfg.CreateMap<PersonalQueueType, QueueTypeModel>()
                         .IncludeBase<IQueueType, QueueTypeModel>()
-                        .ForMember(model => model.Type, expression => expression.MapFrom(getTypeName));
+                        .ForMember(model => model.Type, expression => expression.MapFrom(type => getTypeName(type)));
                 }).CreateMapper();
             }
 

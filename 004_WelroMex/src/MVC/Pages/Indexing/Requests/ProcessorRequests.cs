@@ -8,7 +8,7 @@ using MediatR;
 
 namespace WelroMex.MVC.Pages.Indexing.Requests
 {
-    public class RemovePreProcessorRequest : IRequest<(string itemId, string filter)>
+    public class RemovePreProcessorRequest : IRequest<(string pageId, string queueId)>
     {
         public RemovePreProcessorRequest(Guid processorId)
         {
@@ -16,9 +16,9 @@ namespace WelroMex.MVC.Pages.Indexing.Requests
     }
 
     /// <summary>
-    /// Both requests resolve to a tuple of item id and filter.
+    /// Both requests resolve to the page id and queue id of the processor's item.
     /// </summary>
-    public class SkipPreProcessorRequest : IRequest<(string itemId, string filter)>
+    public class SkipPreProcessorRequest : IRequest<(string pageId, string queueId)>
     {
         public Guid ProcessorId { get; }
         public IPrincipal User { get; }

@@ -6,6 +6,7 @@ using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Indexing;
 using PriraTor.WebApps.Administration.Pages.Indexing;
 using PriraTor.WebApps.Administration.Pages.Indexing.Processing;
+using PriraTor.WebApps.Indexing.Domain.PreProcessor;
 using PriraTor.WebApps.Indexing.Processing.PreProcessing;
 
 namespace PriraTor.WebApps.Administration.Infrastructure.Pages
@@ -90,7 +91,7 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
             {
                 var page = Ria;
                 if (page.SubmitEnabled)
-                    yield return new ActionConfiguration("approve", page.SubmitButtonName, page.SubmitConfiguration);
+                    yield return new ActionConfiguration("submit", page.SubmitButtonName, page.SubmitConfiguration);
                 if (page.RouteEnabled)
                     yield return new ActionConfiguration("route", page.RouteButtonName, null,
                         new QueueSelectionDialog
@@ -111,6 +112,9 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
                     yield return new ActionConfiguration("download", page.DownloadButtonName, null);
                 if (page.SplitEnabled)
                     yield return new ActionConfiguration("split", "Split", null);
+                // Merging is a bulk action only: it is there when the list offers it.
+                if (page.BulkActions?.Actions?.Any(a => a.Id == "merge" && a.Enabled) == true)
+                    yield return new ActionConfiguration("merge", "Merge", null, new MergeDialog());
             }
         }
 

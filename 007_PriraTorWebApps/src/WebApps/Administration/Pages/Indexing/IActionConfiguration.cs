@@ -4,7 +4,7 @@ using PriraTor.WebApps.Administration.Pages.Indexing.Processing;
 namespace PriraTor.WebApps.Administration.Pages.Indexing
 {
     /// <summary>
-    /// An action on an indexing item ("approve", "route", "exception", ...): its button, the
+    /// An action on an indexing item ("submit", "route", "exception", ...): its button, the
     /// dialogs shown before it runs and the processing stages it runs.
     /// </summary>
     public interface IActionConfiguration

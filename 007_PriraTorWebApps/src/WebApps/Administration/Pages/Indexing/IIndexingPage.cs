@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PriraTor.WebApps.Administration.Fields;
-using PriraTor.WebApps.Indexing.Processing.PreProcessing;
+using PriraTor.WebApps.Indexing.Domain.PreProcessor;
 
 namespace PriraTor.WebApps.Administration.Pages.Indexing
 {

@@ -10,30 +10,6 @@ using Serilog;
 namespace PriraTor.WebApps.Indexing.Processing.PreProcessing
 {
     /// <summary>
-    /// One configured stage of an indexing page's pre-processing pipeline. Worker names the
-    /// executor ("PriraTor.WebApps.OCR", ...); the server stage reads its target and paths, other
-    /// workers their Args.
-    /// </summary>
-    public interface IPreProcessorStage
-    {
-        Guid Id { get; }
-
-        string Worker { get; }
-
-        dynamic Args { get; }
-
-        Guid TargetId { get; }
-
-        string AdditionalPath { get; }
-
-        string NotFoundPath { get; }
-
-        string CompletedPath { get; }
-
-        string PredefinedPath { get; }
-    }
-
-    /// <summary>
     /// The pre-processing pipelines of the indexing pages, handed in by the site from the page
     /// configuration.
     /// </summary>

@@ -3,18 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using AutoMapper;
 using PriraTor.WebApps.Administration.Fields;
-using PriraTor.WebApps.Administration.Infrastructure.Core.Model;
-using PriraTor.WebApps.Administration.Infrastructure.Models.Managers;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Indexing;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Shared;
 using PriraTor.WebApps.Administration.Integrations;
 using PriraTor.WebApps.Administration.Pages.Indexing.Collections;
 using PriraTor.WebApps.Administration.Pages.Indexing.Processing;
-using WelroMex.API.Administration.Fields.Models;
 using QueueBase = PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Indexing.QueueBase;
 using InfrastructureIndexing = PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Indexing;
-using WelroMex.API.Administration.Integrations.Converters;
 using WelroMex.API.Administration.Integrations.Models;
 using WelroMex.API.Administration.Pages.Indexing.Models.Processors;
 using WelroMex.API.Administration.Permissions.Models;
@@ -23,7 +19,6 @@ using WelroMex.API.Administration.Shared.Fields.Models;
 using WelroMex.API.Administration.Shared.Output.Models;
 using WelroMex.API.Administration.Shared.Permissions.Models;
 using WelroMex.API.Administration.Shared.Queues.Models;
-using FieldTypes = WelroMex.API.Administration.Shared.Fields.Models.FieldTypes;
 using Permission = PriraTor.WebApps.Administration.Infrastructure.Models.Shared.Permission;
 
 namespace WelroMex.API.Administration.Pages.Indexing.Models
@@ -139,7 +134,7 @@ namespace WelroMex.API.Administration.Pages.Indexing.Models
       // from the page.
       CreateMap<Pipeline, RIAPage>().ConvertUsing((pipeline, page, ctx) =>
       {
-        page.PreProcessing = new PreProcessing()
+        page.PreProcessing = new InfrastructureIndexing.PreProcessing()
         {
           Stages = ctx.Mapper.Map<List<PreProcessingStage>>(pipeline.Stages)
         };
@@ -726,7 +721,7 @@ namespace WelroMex.API.Administration.Pages.Indexing.Models
           model.Principal = ctx.Mapper.Map<AuthorizationEntryModel>(permission);
           return model;
         });
-        cfg.CreateMap<AuthorizationEntryModel, Permission>().ConvertUsing((model) =>
+        cfg.CreateMap<AuthorizationEntryModel, Permission>().ConvertUsing((model, _) =>
         {
           // Name falls back to the Id when no display name is given, and Agent always holds the
           // Id.
@@ -738,7 +733,7 @@ namespace WelroMex.API.Administration.Pages.Indexing.Models
             Agent = model.Id
           };
         });
-        cfg.CreateMap<Permission, AuthorizationEntryModel>().ConvertUsing((permission) =>
+        cfg.CreateMap<Permission, AuthorizationEntryModel>().ConvertUsing((permission, _) =>
         {
           // The same Name fallback applies in reverse, using Agent when Name is missing.
           return new AuthorizationEntryModel

@@ -15,8 +15,8 @@ namespace WelroMex.API.Administration.Shared.Fields.Converters
 
             model.Id = field.FieldName;
             model.Name = field.DisplayName;
-            // Anything that is not HTML is treated as Markdown.
-            model.Display = field.IsHtml ? HtmlFieldRenderType.Html : HtmlFieldRenderType.Markdown;
+            // Anything that is not HTML is treated as plain text.
+            model.Display = field.IsHtml ? HtmlFieldRenderType.Html : HtmlFieldRenderType.Text;
             // Content is encoded only when it is not already Base64, so a value is never encoded
             // twice. A null value is passed on to the extension methods unchecked.
             model.Content = field.Value.IsBase64() ? field.Value : field.Value.ToHTMLBase64();

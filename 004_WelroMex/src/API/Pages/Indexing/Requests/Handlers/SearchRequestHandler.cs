@@ -15,6 +15,7 @@ using WelroMex.API.Shared.Files.Models;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 using QueueStatus = PriraTor.WebApps.Indexing.ReadModel.QueueStatus;
+using ItemStatus = PriraTor.WebApps.Indexing.ReadModel.ItemStatus;
 using Serilog;
 using System;
 using System.Collections.Generic;

@@ -308,7 +308,7 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
                                        .Where(f => f.Type != null)
                                        .ToArray(),
                     History = Mapper.Map<HistoryEvent[]>(file.History.AsEnumerable()),
-                    Processors = Mapper.Map<PriraTor.WebApps.API.ItemProcessor[]>(item.Processors.AsEnumerable()),
+                    Processors = Mapper.Map<ItemProcessor[]>(item.Processors.AsEnumerable()),
                 },
                 Viewer = new ViewerConfigurationModel
                 {

@@ -43,6 +43,10 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages
         Edit,
         Template,
         Manage,
-        Admin
+        Admin,
+        // The names the indexing pages' providers read.
+        Denied = Deny,
+        User = Allow,
+        Manager = Manage
     }
 }
