@@ -109,14 +109,14 @@ namespace WelroMex.MVC.Commands.RIA
 
                 guard(page);
 
-                var pageTypes = page.QueueTypes;
-                var queueInformation = await _indexingReadModel.Queues.Where(q => pageTypes.Any(t => t.Id == q.TypeId) && q.Status != QueueStatus.Closed)
+                var pageTypes = page.QueueTypes.Select(t => t.Id).ToList();
+                var queueInformation = await _indexingReadModel.Queues.Where(q => pageTypes.Contains(q.TypeId) && q.Status != QueueStatus.Closed)
                     .Select(q => new { Queue = q, Items = q.Items.Where(item => item.Status != ItemStatus.Deleted)})
                     .Select(q => new
                     {
                         Queue = q.Queue,
-                        Oldest = q.Items.Select(i => i.Added).Concat(new[] {DateTimeOffset.MaxValue}).Min(),
-                        Newest = q.Items.Select(dto => dto.Added).Concat(new[] {DateTimeOffset.MinValue}).Max(),
+                        Oldest = q.Items.Select(i => (DateTimeOffset?)i.Added).Min() ?? DateTimeOffset.MaxValue,
+                        Newest = q.Items.Select(dto => (DateTimeOffset?)dto.Added).Max() ?? DateTimeOffset.MinValue,
                         Count = q.Items.Count()
                     })
                     .OrderByDescending(q => q.Count)

@@ -150,7 +150,7 @@ namespace WelroMex.API.Pages.Indexing.Requests
                     {
                         case QueueSelectionFrontendResult queueSelection:
 
-                            metadata.Add(new SingleMetadataItem("route.commends")
+                            metadata.Add(new SingleMetadataItem("route.comments")
                             {
                                 Value = queueSelection.Comments
                             });

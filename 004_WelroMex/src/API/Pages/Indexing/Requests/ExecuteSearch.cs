@@ -99,6 +99,8 @@ namespace WelroMex.API.Pages.Indexing.Requests
 
                 // The item query includes the preprocessor tree and claim data because the mapped
                 // item detail reads them, so the results must be loaded in full before filtering.
+                var typeIds = types.Select(t => t.Id).ToList();
+                var lastRun = DateTimeOffset.UtcNow.AddMinutes(-30);
                 var items = await _indexRepository.Items
                     .Include(q => q.Queue)
                     .Include(dto => dto.File)
@@ -114,7 +116,7 @@ namespace WelroMex.API.Pages.Indexing.Requests
                     .Include(dto => dto.Processors)
                     .ThenInclude(dto => dto.Stages)
                     .Include(dto => dto.Claimed)
-                    .Where(q => types.Any(t => t.Id == q.Queue.TypeId))
+                    .Where(q => typeIds.Contains(q.Queue.TypeId))
                     .Where(item => 
                         // items in the following states are finished
                         item.Status == ItemStatus.Completed ||
@@ -124,7 +126,7 @@ namespace WelroMex.API.Pages.Indexing.Requests
                         item.PreProcessors.SelectMany(p => p.Stages).All(stageDto => 
                             !stageDto.Jobs.SelectMany(j => j.Children).Any() && // have no more preprocessors to run
                             !stageDto.Jobs.SelectMany(j => j.Children).Any() &&
-                            stageDto.PreProcessor.Started > DateTimeOffset.UtcNow.AddMinutes(-30)) // and have not run more than 30 minutes ago
+                            stageDto.PreProcessor.Started > lastRun) // and have not run more than 30 minutes ago
                     )
                     .ToListAsync(cancellationToken);
 

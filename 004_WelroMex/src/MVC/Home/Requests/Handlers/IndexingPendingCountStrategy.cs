@@ -65,8 +65,9 @@ namespace WelroMex.MVC.Home.Requests.Handlers
             // Closed queues are skipped, and items that failed to index are not counted. The type
             // switch and permission checks run in memory after ToList. Example: open queues
             // holding 3 and 5 countable items, both permitted, give 8.
+            var typeIds = page.QueueTypes.Select(t => t.Id).ToList();
             return _readModel.Queues
-                .Where(q => q.Status != QueueStatus.Closed && page.QueueTypes.Any(t => t.Id == q.TypeId))
+                .Where(q => q.Status != QueueStatus.Closed && typeIds.Contains(q.TypeId))
                 .Select(q => new { q.TypeId, q.Id, q.Name, Count = q.Items.Count(i => i.Status != ItemStatus.FailedToIndex)})
                 .ToList()
                 .Where(q =>

@@ -56,8 +56,9 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
             var types = indexingPages.SelectMany(page => page.QueueTypes).Where(t => 
                 _authz.Authorize(_user, IndexingResource.ForQueueType(t.Id), "http://webapps.prirator.com/authorization/operations/indexing/queueType#view")).ToList();
 
+            var typeIds = types.Where(t => !t.Deleted).Select(t => t.Id).ToList();
             var queuesResult = await _context.Queues.Where(dto => 
-                 types.Any(t => t.Id == dto.TypeId && !t.Deleted) && dto.Status != QueueStatus.Closed
+                 typeIds.Contains(dto.TypeId) && dto.Status != QueueStatus.Closed
             ).ToListAsync(cancellationToken);
 
             var queues = queuesResult.Where(dto => _authz.Authorize(_user,

@@ -94,6 +94,7 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
             };
             // Processing counts statuses 0 and 1 as running, and status 2 only if started within
             // the last 15 minutes; status 4 counts as errors.
+            var recent = DateTimeOffset.UtcNow.Subtract(TimeSpan.FromMinutes(15));
             details.Processing = new ProcessingSummary
             {
                 Running = _readModel.Processors
@@ -102,7 +103,7 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
                             dto.Status == PriraTor.WebApps.Indexing.Domain.Processor.ProcessorStatus.Processing
                             || dto.Status == PriraTor.WebApps.Indexing.Domain.Processor.ProcessorStatus.Queued
                             || (dto.Status == PriraTor.WebApps.Indexing.Domain.Processor.ProcessorStatus.Paused
-                                && dto.Started > DateTimeOffset.UtcNow.Subtract(TimeSpan.FromMinutes(15)))
+                                && dto.Started > recent)
                     ),
                 Errors = _readModel.Processors
                     .Where(p => p.Item.Queue.Id == queue.Id)
