@@ -125,7 +125,7 @@ namespace WelroMex.Pages
 
 			// Existing fields are never replaced, so importing the same file twice duplicates
 			// every field.
-			this.UpdatePage(fieldedPage);
+			this.UpdatePage(page);
 		}
 	}
 }
