@@ -283,7 +283,10 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
                             Id = upload.Id,
                             Selected = upload.Selected,
                             IntegrationId = upload.Settings?.IntegrationId,
-                            ActionId = upload.Settings?.ActionId
+                            ActionId = upload.Settings?.ActionId,
+                            BuiltIn = values(upload.Settings?.BuiltIn),
+                            Upload = values(upload.Settings?.Upload),
+                            Custom = values(upload.Settings?.Custom)
                         };
                     case IndexingConfiguration indexing:
                         return new IndexingProcessorStage
@@ -299,6 +302,12 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
                         return null;
                 }
             }
+
+            private static IDictionary<string, string> values(IntegrationSetting[] settings) =>
+                (settings ?? new IntegrationSetting[0])
+                .Where(setting => setting.Id != null)
+                .GroupBy(setting => setting.Id)
+                .ToDictionary(group => group.Key, group => group.Last().Value);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace PriraTor.WebApps.Administration.Pages.Indexing.Processing
 {
@@ -52,6 +53,14 @@ namespace PriraTor.WebApps.Administration.Pages.Indexing.Processing
     {
         public string IntegrationId { get; set; }
         public string ActionId { get; set; }
+
+        /// <summary>
+        /// Values of the upload's built-in fields, of its settings and of the fields of its own,
+        /// by id.
+        /// </summary>
+        public IDictionary<string, string> BuiltIn { get; set; } = new Dictionary<string, string>();
+        public IDictionary<string, string> Upload { get; set; } = new Dictionary<string, string>();
+        public IDictionary<string, string> Custom { get; set; } = new Dictionary<string, string>();
     }
 
     /// <summary>
