@@ -270,7 +270,7 @@ namespace WelroMex.Injection
                 .AsImplementedInterfaces()
                 .InstancePerLifetimeScope();
             builder.RegisterType<StageResolverHelper>().AsImplementedInterfaces();
-            builder.RegisterType<LocalExecutionCoordinator>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<LocalExecutionCoordinator>().AsSelf().AsImplementedInterfaces().SingleInstance();
 
             // Pre-processor stage executors are registered only as their concrete types, so they
             // can be resolved by type.
