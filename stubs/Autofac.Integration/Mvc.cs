@@ -39,7 +39,8 @@ namespace Autofac.Integration.Mvc
                 if (context == null)
                     return _container;
                 if (!(context.Items[ScopeKey] is ILifetimeScope scope))
-                    context.Items[ScopeKey] = scope = _container.BeginLifetimeScope(MatchingScopeLifetimeTags.RequestLifetimeScopeTag);
+                    context.Items[ScopeKey] = scope = _container.BeginLifetimeScope(MatchingScopeLifetimeTags.RequestLifetimeScopeTag,
+                        builder => builder.RegisterInstance<HttpContextBase>(new HttpContextWrapper(context)));
                 return scope;
             }
         }
@@ -59,7 +60,9 @@ namespace Autofac.Integration.Mvc
     }
 
     /// <summary>
-    /// Registers the web abstractions of the current request.
+    /// Registers the web abstractions of the current request. A request scope holds the request's context
+    /// from its start, so that code resolved after an await, where HttpContext.Current may be gone, still
+    /// gets it.
     /// </summary>
     public class AutofacWebTypesModule : Module
     {

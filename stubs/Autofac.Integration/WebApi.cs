@@ -44,7 +44,15 @@ namespace Autofac.Integration.WebApi
             _container = container;
         }
 
-        public IDependencyScope BeginScope() => new AutofacWebApiDependencyScope(_container.BeginLifetimeScope(MatchingScopeLifetimeTags.RequestLifetimeScopeTag));
+        public IDependencyScope BeginScope()
+        {
+            var context = System.Web.HttpContext.Current;
+            return new AutofacWebApiDependencyScope(_container.BeginLifetimeScope(MatchingScopeLifetimeTags.RequestLifetimeScopeTag, builder =>
+            {
+                if (context != null)
+                    builder.RegisterInstance<System.Web.HttpContextBase>(new System.Web.HttpContextWrapper(context));
+            }));
+        }
 
         public object GetService(Type serviceType) => _container.ResolveOptional(serviceType);
 

@@ -6,8 +6,8 @@ using PriraTor.WebApps.Administration.Fields;
 namespace WelroMex.Injection
 {
     /// <summary>
-    /// The store of image field images; the page model is served by LegacyPageManagementService,
-    /// which DomainModule registers.
+    /// The store of image field images and the field mapping of the page administration; the page model
+    /// is served by LegacyPageManagementService, which DomainModule registers.
     /// </summary>
     public class AdministrationModule : Module
     {
@@ -20,6 +20,13 @@ namespace WelroMex.Injection
                     HostingEnvironment.MapPath(ImageFieldsPath)))
                 .As<IImageFieldRepository>()
                 .SingleInstance();
+
+            // The page administration handlers map fields through the post-map strategy, which runs the
+            // field visitors (image fields so far).
+            builder.RegisterType<API.Administration.Shared.Fields.VisitingFieldPostMapStrategy>()
+                .As<API.Administration.Shared.Fields.IFieldPostMapStrategy>();
+            builder.RegisterType<API.Administration.Shared.Fields.ImageFieldVisitor>()
+                .AsImplementedInterfaces();
         }
     }
 }
