@@ -1,11 +1,15 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
+using System.Xml.Serialization;
+using PriraTor.WebApps.Administration.Infrastructure.Models;
+using WelroMex.New_Core.Types;
 
 namespace WelroMex.Tests.Harness
 {
@@ -23,6 +27,9 @@ namespace WelroMex.Tests.Harness
         public SiteFixture()
         {
             SiteDirectory = Path.Combine(_root, "site");
+            Directory.CreateDirectory(_root);
+            var settings = Path.Combine(_root, "settings.xml");
+            writeSettings(settings);
 
             var port = freePort();
             BaseAddress = new Uri($"http://127.0.0.1:{port}/");
@@ -31,6 +38,7 @@ namespace WelroMex.Tests.Harness
                 UseShellExecute = false
             };
             start.EnvironmentVariables["HARNESS_DIR"] = _root;
+            start.EnvironmentVariables["HARNESS_SETTINGS"] = settings;
             start.EnvironmentVariables["PORT"] = port.ToString();
             start.EnvironmentVariables["FCGI_PORT"] = freePort().ToString();
             _process = Process.Start(start);
@@ -44,6 +52,41 @@ namespace WelroMex.Tests.Harness
         public Uri BaseAddress { get; }
 
         public HttpClient Client { get; }
+
+        /// <summary>
+        /// The built-in administrator and two local users (alice, in the group "clerks", and bob) that the
+        /// harness site starts with; passwords are the user names followed by "-pass".
+        /// </summary>
+        public const string Administrator = "admin";
+
+        /// <summary>
+        /// A client that signed in through the login page as the user; it keeps the session's cookies.
+        /// </summary>
+        public HttpClient SignedIn(string user)
+        {
+            var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() }) { BaseAddress = BaseAddress, Timeout = Client.Timeout };
+            var login = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("Username", user), new KeyValuePair<string, string>("Password", user + "-pass") });
+            using (var response = client.PostAsync("Account/Login", login).GetAwaiter().GetResult())
+                if (response.StatusCode != HttpStatusCode.Redirect)
+                    throw new InvalidOperationException($"{user} could not sign in: {(int)response.StatusCode}");
+            return client;
+        }
+
+        private static void writeSettings(string path)
+        {
+            var serializer = new XmlSerializer(typeof(SettingsModel));
+            SettingsModel settings;
+            using (var defaults = File.OpenRead(Path.Combine(findRepository(), "004_WelroMex", "App_Data", "default-settings.xml")))
+                settings = (SettingsModel)serializer.Deserialize(defaults);
+            var encryption = new LegacyEncryptionHelper();
+            settings.GeneralSettings.AdminPassword = encryption.Encrypt(Administrator + "-pass");
+            settings.AuthenticationSettings.Provider = AuthenticationSettings.AuthenticationProviders.LocalUsers;
+            settings.LocalUsersSettings.Users.Add(new LocalUser { UserName = "alice", Password = encryption.Encrypt("alice-pass"), EmailAddress = "alice@example.org" });
+            settings.LocalUsersSettings.Users.Add(new LocalUser { UserName = "bob", Password = encryption.Encrypt("bob-pass"), EmailAddress = "bob@example.org" });
+            settings.LocalUsersSettings.Groups.Add(new LocalGroup { Name = "clerks", Members = { "alice" } });
+            using (var file = File.Create(path))
+                serializer.Serialize(file, settings);
+        }
 
         /// <summary>
         /// Everything the site's Serilog log holds so far.

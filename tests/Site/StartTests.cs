@@ -40,6 +40,9 @@ namespace WelroMex.Tests.Site
                 Assert.Equal(HttpStatusCode.OK, home.StatusCode);
             using (var api = _site.Client.GetAsync("administration/apps/pages").GetAwaiter().GetResult())
                 Assert.Equal(HttpStatusCode.Unauthorized, api.StatusCode);
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+            using (var api = admin.GetAsync("administration/apps/pages").GetAwaiter().GetResult())
+                Assert.Equal(HttpStatusCode.OK, api.StatusCode);
         }
     }
 }
