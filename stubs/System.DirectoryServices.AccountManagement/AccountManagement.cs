@@ -40,6 +40,19 @@ namespace System.DirectoryServices.AccountManagement
             Container = container;
             UserName = userName;
             _password = password;
+            // As the framework's does, a directory context contacts its server when it is made.
+            if (contextType != ContextType.Machine && !string.IsNullOrEmpty(name))
+                try
+                {
+                    var server = name.Split('/')[0].Split(':');
+                    using (var client = new System.Net.Sockets.TcpClient())
+                        if (!client.ConnectAsync(server[0], server.Length > 1 ? int.Parse(server[1]) : 389).Wait(5000))
+                            throw new TimeoutException();
+                }
+                catch (Exception e)
+                {
+                    throw new PrincipalServerDownException("The server could not be contacted.", e);
+                }
         }
 
         public ContextType ContextType { get; }
@@ -80,6 +93,13 @@ namespace System.DirectoryServices.AccountManagement
         }
 
         public void Dispose()
+        {
+        }
+    }
+
+    public class PrincipalServerDownException : SystemException
+    {
+        public PrincipalServerDownException(string message, Exception innerException) : base(message, innerException)
         {
         }
     }

@@ -100,7 +100,8 @@ namespace WelroMex.Authentication.Providers
                 throw new ArgumentNullException(nameof(user));
             }
 
-            var identity = user.Identity as ClaimsIdentity;
+            // Mono's FormsIdentity is no ClaimsIdentity: its name and type are taken over.
+            var identity = user.Identity as ClaimsIdentity ?? new ClaimsIdentity(user.Identity);
             if (identity is null) throw new InvalidOperationException("Identity is not a valid form type");
 
             //Custom check outside of users
