@@ -104,7 +104,7 @@ namespace WelroMex.Authorization.Impl.Legacy.Forms
 		}
 
 		/// <summary>
-		/// Entries at the Initiate level become view denials for that user or group. The comment
+		/// Entries at the Quarantine level (a denied user or manager) become view denials for that user or group. The comment
 		/// below says these override everything else.
 		/// </summary>
 		private IEnumerable<Permission> getDeniedPermissions(IAppPage page, string resource)
@@ -115,20 +115,20 @@ namespace WelroMex.Authorization.Impl.Legacy.Forms
 			var deniedUsers = page
 				.Permissions
 				.AllowedUsers
-				.Where(u => u.Permission == PermissionLevel.Initiate)
+				.Where(u => u.Permission == PermissionLevel.Quarantine)
 				.Select(p => Permission.Create(new UserAgent(p.UserName), resource, PageViewOperation, false));
 
 			var deniedRoles = page
 				.Permissions
 				.AllowedGroups
-				.Where(u => u.Permission == PermissionLevel.Initiate)
+				.Where(u => u.Permission == PermissionLevel.Quarantine)
 				.Select(p => Permission.Create(new RoleAgent(p.GroupName), resource, PageViewOperation, false));
 
 			return deniedUsers.Concat(deniedRoles);
 		}
 
 		/// <summary>
-		/// The Create level grants view only. The list is materialised so the Any() check in Get
+		/// The FormEdit level (a granted user) grants view only. The list is materialised so the Any() check in Get
 		/// does not enumerate the query twice.
 		/// </summary>
 		private IEnumerable<Permission> getUserPermissions(DFAPage page, string resource)
@@ -136,7 +136,7 @@ namespace WelroMex.Authorization.Impl.Legacy.Forms
 			var users = page
 				.Permissions
 				.AllowedUsers
-				.Where(u => u.Permission == PermissionLevel.Create)
+				.Where(u => u.Permission == PermissionLevel.FormEdit)
 				.Select(p => new []
 				             {
 					             Permission.Create(new UserAgent(p.UserName), resource, PageViewOperation, true)
@@ -146,7 +146,7 @@ namespace WelroMex.Authorization.Impl.Legacy.Forms
 			var roles = page
 				.Permissions
 				.AllowedGroups
-				.Where(u => u.Permission == PermissionLevel.Create)
+				.Where(u => u.Permission == PermissionLevel.FormEdit)
 				.Select(p => new []
 				             {
 					             Permission.Create(new RoleAgent(p.GroupName), resource, PageViewOperation, true)
@@ -157,14 +157,14 @@ namespace WelroMex.Authorization.Impl.Legacy.Forms
 		}
 
 		/// <summary>
-		/// The Manage level grants view, overview and create to each listed user or group.
+		/// The Template level (a granted manager) grants view, overview and create to each listed user or group.
 		/// </summary>
 		private IEnumerable<Permission> getManagerPermissions(DFAPage page, string resource)
 		{
 			var users = page
 				.Permissions
 				.AllowedUsers
-				.Where(u => u.Permission == PermissionLevel.Manage)
+				.Where(u => u.Permission == PermissionLevel.Template)
 				.Select(p => new []
 				             {
 					             Permission.Create(new UserAgent(p.UserName), resource, PageViewOperation, true),
@@ -176,7 +176,7 @@ namespace WelroMex.Authorization.Impl.Legacy.Forms
 			var roles = page
 				.Permissions
 				.AllowedGroups
-				.Where(u => u.Permission == PermissionLevel.Manage)
+				.Where(u => u.Permission == PermissionLevel.Template)
 				.Select(p => new []
 				             {
 					             Permission.Create(new RoleAgent(p.GroupName), resource, PageViewOperation, true),

@@ -42,7 +42,7 @@ namespace WelroMex.Authorization.Impl.Legacy.Monitoring
             var permissions = getDeniedPermissions(page, resource).Concat(getUserPermissions(page, resource)).ToList();
 
             // When a page has no user or group entries, everyone may view it. Entries that are
-            // neither Allowed nor Denied count as no entry.
+            // neither View nor None count as no entry.
             if (!permissions.Any())
             {
                 permissions = getDefaultPermissions(resource).ToList();
@@ -62,28 +62,28 @@ namespace WelroMex.Authorization.Impl.Legacy.Monitoring
         };
 
         /// <summary>
-        /// Users and groups the page marks as Denied, made into non-granting permissions.
+        /// Users and groups the page marks as None (not granted), made into non-granting permissions.
         /// </summary>
         private IEnumerable<Permission> getDeniedPermissions(IAppPage page, string resource)
         {
-            var deniedUsers = page.Permissions.AllowedUsers.Where(u => u.Permission == PermissionLevel.Denied)
+            var deniedUsers = page.Permissions.AllowedUsers.Where(u => u.Permission == PermissionLevel.None)
                .Select(p => Permission.Create(new UserAgent(p.UserName), resource, "http://webapps.prirator.com/authorization/operations/monitoring/page#view",grant:false));
 
-            var deniedUserRoles = page.Permissions.AllowedGroups.Where(u => u.Permission == PermissionLevel.Denied)
+            var deniedUserRoles = page.Permissions.AllowedGroups.Where(u => u.Permission == PermissionLevel.None)
                .Select(p => Permission.Create(new RoleAgent(p.GroupName), resource, "http://webapps.prirator.com/authorization/operations/monitoring/page#view", grant:	false));
 
            return deniedUsers.Concat(deniedUserRoles);
         }
 
         /// <summary>
-        /// Users and groups the page marks as Allowed, made into granting permissions.
+        /// Users and groups the page marks as View, made into granting permissions.
         /// </summary>
         private IEnumerable<Permission> getUserPermissions(IAppPage page, string resource)
         {
-            var allowedUsers = page.Permissions.AllowedUsers.Where(u => u.Permission == PermissionLevel.Allowed)
+            var allowedUsers = page.Permissions.AllowedUsers.Where(u => u.Permission == PermissionLevel.View)
                .Select(p => Permission.Create(new UserAgent(p.UserName), resource, "http://webapps.prirator.com/authorization/operations/monitoring/page#view"));
 
-            var allowedUserRoles = page.Permissions.AllowedGroups.Where(u => u.Permission == PermissionLevel.Allowed)
+            var allowedUserRoles = page.Permissions.AllowedGroups.Where(u => u.Permission == PermissionLevel.View)
                .Select(p => Permission.Create(new RoleAgent(p.GroupName), resource, "http://webapps.prirator.com/authorization/operations/monitoring/page#view"));
 
             return allowedUsers.Concat(allowedUserRoles);

@@ -44,9 +44,8 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages
         Template,
         Manage,
         Admin,
-        // The names the indexing, monitoring and quick-link pages' providers read.
+        // The names the indexing pages' providers read.
         Denied = Deny,
-        Allowed = Allow,
         User = Allow,
         Manager = Manage
     }
