@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using PriraTor.WebApps.Administration.Fields;
+using WelroMex.MVC.Forms.Fields.Vue;
 
 namespace WelroMex.Models.Shared
 {
@@ -73,6 +74,13 @@ namespace WelroMex.Models.Shared
         public string UploadFileUrl { get; set; }
 
         public string DeleteUrl { get; set; }
+
+        public string DownloadUrl { get; set; }
+
+        /// <summary>
+        /// The field as the browser-side form builder receives it; null for kinds it does not show.
+        /// </summary>
+        public VueFieldModel Vue { get; set; }
     }
 
     /// <summary>
@@ -109,5 +117,7 @@ namespace WelroMex.Models.Shared
         public string Id { get; set; }
 
         public string Name { get; set; }
+
+        public long Length { get; set; }
     }
 }

@@ -121,10 +121,11 @@ namespace WelroMex.MVC.Shared.Fields
             // pull strong type to use
             switch (metadata.FieldType)
             {
-                case FieldTypes.Checkbox:
                 case FieldTypes.TextBox:
-                case FieldTypes.DatePicker:
-                case FieldTypes.Label:
+                case FieldTypes.DropDown:
+                case FieldTypes.Radio:
+                case FieldTypes.Date:
+                case FieldTypes.ReadOnly:
                 case FieldTypes.TextArea:
                 case FieldTypes.TimePicker:
                 case FieldTypes.Rating:
@@ -148,10 +149,8 @@ namespace WelroMex.MVC.Shared.Fields
                 }
                     break;
 
-                case FieldTypes.SelectMultipleValue:
                 case FieldTypes.MultiSelect:
-                case FieldTypes.CheckboxGroup:
-                case FieldTypes.RadioGroup:
+                case FieldTypes.Checkbox:
                 {
                     if (!(value is CollectionMetadataItem collection))
                     {
@@ -190,7 +189,7 @@ namespace WelroMex.MVC.Shared.Fields
                 }
                     break;
 
-                case FieldTypes.MultipleFile:
+                case FieldTypes.Upload:
                 {
                     if (!(value is CollectionMetadataItem collection))
                     {

@@ -1,7 +1,8 @@
 namespace PriraTor.WebApps.Administration.Fields
 {
     /// <summary>
-    /// Control kinds of a custom field.
+    /// Control kinds of a custom field, and the kinds an item metadata field takes for the other
+    /// fields (grids, integration fields). Stored by name in settings.xml.
     /// </summary>
     public enum FieldTypes
     {
@@ -15,6 +16,13 @@ namespace PriraTor.WebApps.Administration.Fields
         ReadOnly,
         Array,
         Upload,
-        Payment
+        Payment,
+        TimePicker,
+        Rating,
+        Alert,
+        Number,
+        GridView,
+        Connector,
+        DynamicConnector
     }
 }

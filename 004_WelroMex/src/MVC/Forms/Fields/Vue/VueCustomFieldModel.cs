@@ -36,17 +36,17 @@ namespace WelroMex.MVC.Forms.Fields.Vue
 			// Any field type not listed leaves ControlType null.
 			switch (field.FieldType)
 			{
-				case FieldTypes.Textbox:
+				case FieldTypes.TextBox:
 					ControlType = "textbox"; break;
-				case FieldTypes.Dropdown:
+				case FieldTypes.DropDown:
 					ControlType = "dropdown"; break;
 				case FieldTypes.Radio:
 					ControlType = "radiobuttons"; break;
-				case FieldTypes.Checkboxes:
+				case FieldTypes.Checkbox:
 					ControlType = "checkboxes"; break;
-				case FieldTypes.Multiselect:
+				case FieldTypes.MultiSelect:
 					ControlType = "multiselect"; break;
-				case FieldTypes.Textarea:
+				case FieldTypes.TextArea:
 					ControlType = "textarea"; break;
 				case FieldTypes.Date:
 					ControlType = "date"; break;

@@ -176,6 +176,9 @@ namespace WelroMex.MVC.Forms.Fields.Vue
 				case IntegrationFindField f:
 					model = new VueIntegrationFindFieldModel(f);
 					break;
+				case DateField d:
+					model = new VueDateFieldModel(d);
+					break;
 				case CustomField c:
 					model = new VueCustomFieldModel(c);
 					break;
@@ -186,9 +189,6 @@ namespace WelroMex.MVC.Forms.Fields.Vue
 					break;
 				case ConnectorLookupField l:
 					model = new VueIntegrationLookupFieldModel(l);
-					break;
-				case DateField d:
-					model = new VueDateFieldModel(d);
 					break;
 				case PaymentField p:
 					model = new VuePaymentFieldModel(p);

@@ -36,19 +36,19 @@ namespace WelroMex.MVC.Forms.Fields.Vue
 			// A lookup type not listed here leaves ControlType null.
 			switch (field.FieldType)
 			{
-				case LookupField.LookupType.Textbox:
+				case LookupField.LookupType.TextBox:
 					ControlType = "textbox";
 					break;
-				case LookupField.LookupType.CheckBoxes:
+				case LookupField.LookupType.CheckBox:
 					ControlType = "checkboxes";
 					break;
 				case LookupField.LookupType.DropDown:
 					ControlType = "dropdown";
 					break;
-				case LookupField.LookupType.MultiSelect:
+				case LookupField.LookupType.MultipleSelect:
 					ControlType = "multiselect";
 					break;
-				case LookupField.LookupType.RadioButtons:
+				case LookupField.LookupType.RadioButton:
 					ControlType = "radiobuttons";
 					break;
 			}

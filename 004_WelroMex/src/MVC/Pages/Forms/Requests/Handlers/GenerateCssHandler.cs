@@ -6,7 +6,6 @@ using WelroMex.MVC.Forms.Fields.Vue;
 using MediatR;
 using WelroMex.MVC.Pages.Forms.Models;
 using WelroMex.MVC.Shared.Fields;
-using PriraTor.WebApps.Administration.CustomCss;
 using PriraTor.WebApps.Administration.Pages;
 using PriraTor.WebApps.Administration.Pages.Forms;
 using PriraTor.WebApps.Authorization;

@@ -52,7 +52,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
             var getSaveMessage = await _mediator.Send(new GetSaveMessageRequest(
                 page.GetBasePage().Id,
                 token:token,
-                savedId:savedId
+                saveId:savedId
             ), cancellationToken);
 
             if (getSaveMessage.HasMessage) saved.HasTemplate = getSaveMessage.HasMessage;

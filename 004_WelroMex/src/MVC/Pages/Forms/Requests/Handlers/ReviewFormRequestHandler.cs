@@ -25,7 +25,6 @@ using WelroMex.MVC.Forms.Requests;
 using WelroMex.MVC.Models.Shared.Page;
 using WelroMex.MVC.Pages.Forms.Models;
 using WelroMex.MVC.Shared.Fields;
-using WelroMex.MVC.Tenant;
 using MediatR;
 using Serilog;
 
@@ -188,7 +187,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
                                 {
                                     new CustomField
                                     {
-                                        FieldType = FieldTypes.MemoText,
+                                        FieldType = FieldTypes.TextArea,
                                         ValidationMandatory = true,
                                         FieldName = "reject.comments",
                                         DisplayName = "Comments"
@@ -226,7 +225,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
         {
             var context = new FilterContextBuilderFactory().Default().Build();
             var metadataFields = _imfMapper.Translate(fields, context, form.Metadata).ToList();
-            var uploads = metadataFields.Where(i => i.FieldType == FieldTypes.UploadField);
+            var uploads = metadataFields.Where(i => i.FieldType == FieldTypes.Upload);
             foreach (var upload in uploads)
             {
                 prepareUploadField(form, upload);
@@ -262,7 +261,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
 
         private void preparePaymentField(IFormsPage page, IEnumerable<ItemMetaDataField> itemMetaDataFields)
         {
-            var paymentField = itemMetaDataFields.SingleOrDefault(i => i.FieldType == FieldTypes.PaymentField);
+            var paymentField = itemMetaDataFields.SingleOrDefault(i => i.FieldType == FieldTypes.Payment);
             if (paymentField != null)
             {
                 _logger.Debug("Getting payment field settings");
