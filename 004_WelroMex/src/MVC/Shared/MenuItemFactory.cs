@@ -103,7 +103,7 @@ namespace WelroMex.MVC.Shared
                     model.Page = MenuItemModel.PageType.DFA;
                     model.Url = _url.Action(nameof(DFAController.Generate),
                         "DFA",
-                        new { page = page.Id });
+                        new { id = page.Id });
                     
                     break;
                 }

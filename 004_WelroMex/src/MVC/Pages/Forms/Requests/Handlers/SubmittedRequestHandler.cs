@@ -94,7 +94,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
         private FilterHelper buildFilterHelper(IFormsPage page, ISubmission submission, IForm form)
         {
             var startOverUrl = _urlHelper.Action(nameof(DFAController.Generate), "DFA",
-                new {pageId = page.Id});
+                new {id = page.Id});
 
             var downloadFormUrl = _urlHelper.Action(nameof(DFAController.DownloadForm), "DFA",
                 new {id = page.Id, submissionId = submission.Id});
