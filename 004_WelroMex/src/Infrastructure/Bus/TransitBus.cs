@@ -60,7 +60,7 @@ namespace WelroMex.Infrastructure.Bus
 
             _mutex.Release();
 
-            while (events.Any()) await _bus.Publish(events.Dequeue(), context => { context.CorrelationId = correlationId; }, ct);
+            while (events.Any()) await _bus.Publish((object) events.Dequeue(), context => { context.CorrelationId = correlationId; }, ct);
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.Web.Mvc;
 using WelroMex.MVC.Forms.Requests;
 using WelroMex.MVC.Pages.Forms.Requests;
 using MediatR;
+using Newtonsoft.Json;
 
 namespace WelroMex.MVC.Controllers
 {
@@ -123,7 +124,9 @@ namespace WelroMex.MVC.Controllers
         [HttpPost]
         public async Task<ActionResult> UploadFile(Guid sessionId, CancellationToken cancellationToken)
         {
-            return Json(await _mediator.Send(new UploadFileRequest(sessionId), cancellationToken));
+            var response = await _mediator.Send(new UploadFileRequest(sessionId), cancellationToken);
+
+            return Content(JsonConvert.SerializeObject(response), "application/json");
         }
 
         [HttpGet]
