@@ -20,6 +20,7 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages
     [XmlInclude(typeof(BCGPage))]
     [XmlInclude(typeof(FUAPage))]
     [XmlInclude(typeof(RIAPage))]
+    [XmlInclude(typeof(FAAPage))]
     [XmlInclude(typeof(CBGPage))]
     [XmlInclude(typeof(MTFPage))]
     [XmlInclude(typeof(DFAPage))]
