@@ -99,23 +99,19 @@ namespace WelroMex.API.Pages.Shared.Fields.Requests.Handlers {
 				// skipping the field.
 				case CustomField custom:
 					switch (custom.FieldType) {
-						case FieldTypes.String:
-						case FieldTypes.Dropdown:
-						case FieldTypes.DatePickerDateOnly:
-						case FieldTypes.DatePicker:
-						case FieldTypes.MultilinePlainText:
-						case FieldTypes.NumberRange:
-						case FieldTypes.Numeric:
-						case FieldTypes.Url:
-						case FieldTypes.Email:
+						case FieldTypes.TextBox:
+						case FieldTypes.DropDown:
+						case FieldTypes.Radio:
+						case FieldTypes.Date:
+						case FieldTypes.TextArea:
+						case FieldTypes.ReadOnly:
+						case FieldTypes.Number:
 							return new SingleMetadataDefinition {
 								Id = custom.FieldName
 							};
-						case FieldTypes.CheckList:
-						case FieldTypes.CheckBox:
-						case FieldTypes.ComboMultiselect:
-						case FieldTypes.MultiDropdown:
-						case FieldTypes.CheckListNonFlow:
+						case FieldTypes.Checkbox:
+						case FieldTypes.MultiSelect:
+						case FieldTypes.Array:
 							// Multi-value fields become a collection whose members are single
 							// values with id "value".
 							return new CollectionMetadataDefinition {
@@ -160,14 +156,14 @@ namespace WelroMex.API.Pages.Shared.Fields.Requests.Handlers {
 					};
 				case LookupField lookupField:
 					switch (lookupField.FieldType) {
-						case LookupField.LookupType.MasterTable:
-						case LookupField.LookupType.TemplateData:
-						case LookupField.LookupType.List:
+						case LookupField.LookupType.TextBox:
+						case LookupField.LookupType.DropDown:
+						case LookupField.LookupType.RadioButton:
 							return new SingleMetadataDefinition {
 								Id = lookupField.FieldName
 							};
-						case LookupField.LookupType.CheckList:
-						case LookupField.LookupType.MultiSelect:
+						case LookupField.LookupType.CheckBox:
+						case LookupField.LookupType.MultipleSelect:
 							return new CollectionMetadataDefinition {
 								Id = lookupField.FieldName,
 								Member = new SingleMetadataDefinition {
@@ -181,10 +177,6 @@ namespace WelroMex.API.Pages.Shared.Fields.Requests.Handlers {
 				case IntegrationFindField _:
 					return new SingleMetadataDefinition {
 						Id = arg.FieldName
-					};
-				case DateField _:
-					return new SingleMetadataDefinition {
-					Id = arg.FieldName
 					};
 				default:
 					return null;

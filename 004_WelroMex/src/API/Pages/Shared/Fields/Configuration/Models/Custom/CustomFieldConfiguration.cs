@@ -22,17 +22,17 @@ namespace WelroMex.API.Pages.Shared.Fields.Configuration.Models.Custom
 			// Each field type maps to one display class; any other type yields a null Display.
 			switch (customField.FieldType)
 			{
-				case FieldTypes.Text:
+				case FieldTypes.TextBox:
 					return new TextBoxDisplayConfiguration(customField);
-				case FieldTypes.DynamicDropDown:
+				case FieldTypes.DropDown:
 					return new DropDownDisplayConfiguration(customField);
 				case FieldTypes.Radio:
 					return new RadioDisplayConfiguration(customField);
-				case FieldTypes.CheckBox:
+				case FieldTypes.Checkbox:
 					return new CheckBoxDisplayConfiguration(customField);
 				case FieldTypes.MultiSelect:
 					return new MultiSelectDisplayConfiguration(customField);
-				case FieldTypes.MultiLine:
+				case FieldTypes.TextArea:
 					return new TextAreaDisplayConfiguration(customField);
 				case FieldTypes.Date:
 					return new DateDisplayConfiguration(customField);
