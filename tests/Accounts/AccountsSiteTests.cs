@@ -205,22 +205,34 @@ namespace WelroMex.Tests.Accounts
         }
 
         [Fact]
-        public void TheApiRefusesUnknownCredentialsAndGrantsFormManagersTheOverview()
+        public void TheApiRefusesUnknownCredentials()
         {
             Assert.False((bool)JObject.Parse(get(_site.Client, "api/account").body)["authenticated"]);
             Assert.Equal(HttpStatusCode.Unauthorized, get(_site.Client, "api/account/applications").status);
             foreach (var header in new[] { ("Authorization", "EWA 0123456789"), ("X-Ewa-Session", "0123456789"), ("Authorization", "Basic YTpi"), ("Authorization", "Key unknown") })
                 Assert.Equal(HttpStatusCode.Unauthorized, get(_site.Client, "api/account", header).status);
+        }
 
-            var pageId = unique("managed");
+        [Fact]
+        public void FormsPagesFollowThePermissionsTheAdministrationSets()
+        {
+            var managed = unique("managed");
+            var listed = unique("listed");
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
             using (var alice = _site.SignedIn("alice"))
             using (var bob = _site.SignedIn("bob"))
             {
-                object entry(string user) => new { principal = new { type = "user", id = user }, grant = true };
-                createFormsPage(admin, pageId, new[] { entry("alice") }, new[] { entry("bob") });
-                Assert.Equal(HttpStatusCode.OK, get(bob, $"api/page/forms/{pageId}/management/summary").status);
-                Assert.Equal(HttpStatusCode.Forbidden, get(alice, $"api/page/forms/{pageId}/management/summary").status);
+                object entry(string user, bool grant = true) => new { principal = new { type = "user", id = user }, grant };
+                createFormsPage(admin, managed, new[] { entry("alice", false) }, new[] { entry("bob") });
+                createFormsPage(admin, listed, new[] { entry("alice") });
+                Assert.Equal(HttpStatusCode.OK, get(bob, $"api/page/forms/{managed}/management/summary").status);
+                Assert.Equal(HttpStatusCode.Forbidden, get(alice, $"api/page/forms/{managed}/management/summary").status);
+
+                // The home page lists the pages the user may view.
+                var aliceHome = get(alice, "").body;
+                var bobHome = get(bob, "").body;
+                Assert.True(!aliceHome.Contains(managed) && aliceHome.Contains(listed));
+                Assert.True(bobHome.Contains(managed) && !bobHome.Contains(listed));
             }
         }
     }
