@@ -256,9 +256,9 @@ namespace WelroMex.New_Business.Services
 
         public Task DisposeSession(ScanSession session, CancellationToken ct)
         {
-            // Deletes all scanned page files for the session recursively; the session is not
-            // removed from the cache here.
+            // Deletes all scanned page files for the session recursively, and releases the session.
             session.TempDirectory.Delete(true);
+            _scanSessionRepository.Remove(session.Id);
 
             return Task.FromResult(true);
         }

@@ -33,6 +33,14 @@ namespace WelroMex.New_Business.Repositories.Scanner
             return sessionId != null && _sessions.TryGetValue(sessionId, out var session) ? session : null;
         }
 
+        /// <summary>
+        /// Releases the session: it is no longer found.
+        /// </summary>
+        public void Remove(string sessionId)
+        {
+            _sessions.TryRemove(sessionId, out _);
+        }
+
         public IEnumerable<ScanSession> Find(Func<ScanSession, bool> predicate)
         {
             return _sessions.Values.Where(predicate);

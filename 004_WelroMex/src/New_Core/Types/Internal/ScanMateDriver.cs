@@ -61,6 +61,9 @@ namespace WelroMex.New_Core.Types.Internal
         {
             await send<object>(instance, HttpMethod.Post, $"sessions/{session.Id}/scan", null, ct);
             state(session).Delivered = 0;
+            // The session is scanning now: the next state the scanner reports is news, even when the
+            // scan ended before the poll saw it start.
+            state(session).Live?.Scanning();
         }
 
         public override Task StopScanning(IDriverSession session, ScannerInstance instance, CancellationToken ct)
@@ -254,6 +257,7 @@ namespace WelroMex.New_Core.Types.Internal
             private Func<ScanSessionStatus, Task> _onStatusChanged = status => Task.CompletedTask;
             private Func<string, Task> _onError = error => Task.CompletedTask;
             private Task _polling = Task.CompletedTask;
+            private string _state;
 
             public LiveSession(ScanMateDriver driver, ScannerInstance instance, IDictionary<string, string> settings)
             {
@@ -294,9 +298,10 @@ namespace WelroMex.New_Core.Types.Internal
                 await _polling;
             }
 
+            public void Scanning() => _state = ScanSessionStatus.Scanning.ToString();
+
             private async Task poll(ScanMateSession session)
             {
-                string state = null;
                 string error = null;
                 while (!_stop.IsCancellationRequested)
                 {
@@ -311,7 +316,7 @@ namespace WelroMex.New_Core.Types.Internal
                             await _onNewPage(page);
                         }
 
-                        if (status.State != state && Enum.TryParse<ScanSessionStatus>(status.State, true, out var changed))
+                        if (status.State != _state && Enum.TryParse<ScanSessionStatus>(status.State, true, out var changed))
                         {
                             await _onStatusChanged(changed);
                         }
@@ -321,7 +326,7 @@ namespace WelroMex.New_Core.Types.Internal
                             await _onError(status.LastError);
                         }
 
-                        state = status.State;
+                        _state = status.State;
                         error = status.LastError;
                     }
                     catch (OperationCanceledException) when (_stop.IsCancellationRequested)

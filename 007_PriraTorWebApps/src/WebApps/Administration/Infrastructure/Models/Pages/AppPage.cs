@@ -73,10 +73,10 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages
             if (Permissions == null || (!Permissions.AllowedUsers.Any() && !Permissions.AllowedGroups.Any()))
                 return true;
 
-            if (user.Identity.AuthenticationType == "http://ewa.prirator.example/security/authenticationTypes/none")
+            if (user.Identity.AuthenticationType == "http://ewa.prirator.com.au/security/authenticationTypes/none")
                 return true;
 
-            if (user.IsInRole("http://ewa.prirator.example/security/roles/administrator"))
+            if (user.IsInRole("http://ewa.prirator.com.au/security/roles/administrator"))
                 return true;
 
             // Users match on user id, falling back to user name; groups match by role name.

@@ -47,6 +47,8 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages
         // The names the indexing pages' providers read.
         Denied = Deny,
         User = Allow,
+        // The name the web scanning pages' permissions give a granted user or group.
+        Regular = Allow,
         Manager = Manage
     }
 }
