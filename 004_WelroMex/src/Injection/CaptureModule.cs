@@ -32,13 +32,6 @@ namespace WelroMex.Injection
             builder.RegisterMediatrHandlers(typeof(ThroughputRepository).Assembly,
                 type => type.Namespace?.StartsWith("PriraTor.WebApps.Capture") ?? false);
 
-            // The same registration as in ServicesModule, so that the registry is there while that
-            // module is not built; where both load, the one registered last is resolved.
-            builder.RegisterType<CaptureDeviceService>()
-                .WithParameter(new TypedParameter(typeof(string), "~/App_Data/_internal/devices.xml"))
-                .As<ICaptureDevicesService>()
-                .SingleInstance();
-
             builder.RegisterType<CaptureFacade>()
                 .As<ICaptureFacade>()
                 .InstancePerDependency();

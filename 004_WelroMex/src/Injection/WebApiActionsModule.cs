@@ -1,7 +1,5 @@
 using System.Linq;
 using Autofac;
-using PriraTor.WebApps.Integrations.EIS;
-using WelroMex.Integrations;
 using WelroMex.WebAPI.Actions;
 using WelroMex.WebAPI.Core;
 
@@ -9,20 +7,13 @@ namespace WelroMex.Injection
 {
     /// <summary>
     /// The Web API actions, a new one for each request, the factories the page and integration
-    /// controllers build them with, and the integration service they call. The same registrations
-    /// as in ApiModule and ServicesModule, so that they are there while those modules are not built;
-    /// where both load, the one registered last is resolved.
+    /// controllers build them with. The same registrations as in ApiModule, so that they are there
+    /// while that module is not built.
     /// </summary>
     public class WebApiActionsModule : Module
     {
         protected override void Load(ContainerBuilder builder)
         {
-            // The integration service the page and integration actions call, as ServicesModule
-            // registers it.
-            builder.RegisterType<IntegrationService>()
-                .As<IIntegrationService>()
-                .SingleInstance();
-
             builder.RegisterType<IntegrationsActionFactory>().SingleInstance();
             builder.RegisterType<PageActionFactory>().SingleInstance();
 

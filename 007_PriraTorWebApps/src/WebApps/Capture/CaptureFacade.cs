@@ -36,6 +36,12 @@ namespace PriraTor.WebApps.Capture
 
         public async Task UpdatePools(License license, CancellationToken ct)
         {
+            if (license != null && !_licenseManager.Status.Valid)
+            {
+                _logger.Warning("No capture pool for licence {licence}: it is not valid", license.Id);
+                return;
+            }
+
             if (license == null || !Guid.TryParse(license.Id, out var id))
             {
                 _logger.Warning("No capture pool for licence {licence}: its id is not a GUID", license?.Id);

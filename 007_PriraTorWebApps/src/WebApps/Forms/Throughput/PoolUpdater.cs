@@ -26,15 +26,23 @@ namespace PriraTor.WebApps.Forms.Throughput
         private const string QuotaOption = "MaxPages";
 
         private readonly IThroughputRepository _repository;
+        private readonly ILicenseManager _licenseManager;
         private readonly ILogger _logger = Log.ForContext<PoolUpdater>();
 
-        public PoolUpdater(IThroughputRepository repository)
+        public PoolUpdater(IThroughputRepository repository, ILicenseManager licenseManager)
         {
             _repository = repository;
+            _licenseManager = licenseManager;
         }
 
         public async Task Update(License license, CancellationToken cancellationToken)
         {
+            if (license != null && !_licenseManager.Status.Valid)
+            {
+                _logger.Warning("No forms pool for licence {licence}: it is not valid", license.Id);
+                return;
+            }
+
             if (license == null || !Guid.TryParse(license.Id, out var id))
             {
                 _logger.Warning("No forms pool for licence {licence}: its id is not a GUID", license?.Id);

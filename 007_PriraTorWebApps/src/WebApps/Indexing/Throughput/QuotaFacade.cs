@@ -127,15 +127,23 @@ namespace PriraTor.WebApps.Indexing.Throughput
     public class PoolUpdater : IPoolUpdater
     {
         private readonly QuotaRepository _repository;
+        private readonly ILicenseManager _licenseManager;
         private readonly ILogger _logger = Log.ForContext<PoolUpdater>();
 
-        public PoolUpdater(QuotaRepository repository)
+        public PoolUpdater(QuotaRepository repository, ILicenseManager licenseManager)
         {
             _repository = repository;
+            _licenseManager = licenseManager;
         }
 
         public async Task Update(License license, CancellationToken cancellationToken)
         {
+            if (license != null && !_licenseManager.Status.Valid)
+            {
+                _logger.Warning("No indexing pool for licence {licence}: it is not valid", license.Id);
+                return;
+            }
+
             if (license == null || !Guid.TryParse(license.Id, out var id))
             {
                 _logger.Warning("No indexing pool for licence {licence}: its id is not a GUID", license?.Id);

@@ -34,7 +34,7 @@ namespace WelroMex.API.Administration.Logs.Requests.Handlers
 
             if (logFile is null)
             {
-                throw new HttpResponseException(HttpStatusCode.NotFound);
+                throw new System.Web.HttpException((int)HttpStatusCode.NotFound, "Log not found");
             }
 
             return new GetLogFileResponse()
