@@ -111,6 +111,10 @@ namespace WelroMex.Tests.Administration
             Assert.Equal(new[] { ids[0] + "|" + ids[0], ids[2] + "|" + ids[2] }, group["pages"].Select(p => (string)p["identifier"] + "|" + (string)p["name"]));
             Assert.Contains(read["ungroupedPages"], p => (string)p["identifier"] == ids[1]);
 
+            using (var response = _admin.GetAsync("Admin/AppPage/" + ids[2]).GetAwaiter().GetResult())
+                Assert.EndsWith("/Admin/QLAPage/" + ids[2], response.Headers.Location.ToString());
+            Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, "Admin/AppPage/nosuch-" + _tag).Status);
+
             Assert.True((bool)Send(HttpMethod.Delete, $"administration/apps/pages/{ids[0]}").Body);
             Assert.Null(Page(ids[0]));
             Assert.DoesNotContain(Get("administration/apps/pageGroups")["groups"].SelectMany(g => g["pages"]), p => (string)p["identifier"] == ids[0]);
