@@ -78,6 +78,9 @@ namespace WelroMex.Tests.Administration
             var png = new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
             Assert.Equal(true, (bool)Send(HttpMethod.Post, "administration/settings/logo", content: Upload("logo.png", png)).Body);
             Assert.Equal(false, (bool)Send(HttpMethod.Post, "administration/settings/logo", content: Upload("notes.txt", png)).Body);
+            // The pages show the uploaded logo.
+            using (var response = _admin.GetAsync("Partial/GetLogo").GetAwaiter().GetResult())
+                Assert.Equal(png, response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult());
             Assert.Equal(HttpStatusCode.BadRequest, Send(HttpMethod.Post, "administration/settings/logo", content: Upload(null, null)).Status);
             Assert.Equal(true, (bool)Send(HttpMethod.Delete, "administration/settings/logo").Body);
             Assert.Equal(false, (bool)Send(HttpMethod.Delete, "administration/settings/logo").Body);
@@ -199,6 +202,31 @@ namespace WelroMex.Tests.Administration
             Assert.Equal(times.OrderByDescending(t => t), times);
             Assert.IsType<JArray>(Get("api/administration/quota/indexing?expired=true&take=5"));
             Assert.IsType<JArray>(Get("api/administration/quota/forms?skip=1"));
+        }
+
+        [Fact]
+        public void ScreensShowWithTheLayout()
+        {
+            foreach (var screen in new[] { "", "Home/About", "spa", "Admin", "Admin/General", "Admin/AppPages", "Admin/AppPageGroups", "Admin/ImportPage", "Admin/License",
+                "Admin/Logs", "admin/logging", "Admin/Quota", "Admin/Reporting", "Admin/Smtp", "Admin/Notifications", "Admin/Authentication", "Admin/LocalUsers", "Admin/Integrations" })
+            using (var response = _admin.GetAsync(screen).GetAwaiter().GetResult())
+            {
+                Assert.True(response.StatusCode == HttpStatusCode.OK, screen + ": " + response.StatusCode);
+                Assert.Contains("<nav>", response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
+            }
+
+            Assert.Contains("href=\"/Admin\"", _admin.GetStringAsync("").GetAwaiter().GetResult());
+            using (var alice = _site.SignedIn("alice"))
+            using (var response = alice.GetAsync("Admin/General").GetAwaiter().GetResult())
+                Assert.Contains("Account/Login", response.Headers.Location.ToString());
+
+            // The groups screen saves the groups it is sent.
+            var id = CreatePage("grouped");
+            var groups = (JArray)Get("administration/apps/pageGroups")["groups"];
+            groups.Add(JObject.FromObject(new { GroupName = "screen-" + _tag, Pages = new[] { new { Identifier = id } } }));
+            var form = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("GroupsConfiguration", groups.ToString()) });
+            Assert.Equal(HttpStatusCode.Redirect, Send(HttpMethod.Post, "Admin/AppPageGroups", content: form).Status);
+            Assert.Contains(Get("administration/apps/pageGroups")["groups"], g => (string)g["groupName"] == "screen-" + _tag && (string)g["pages"][0]["identifier"] == id);
         }
 
         [Theory]
