@@ -1,6 +1,5 @@
 using Autofac;
 using WelroMex.Fields.IMF;
-using WelroMex.MVC.Forms.Fields.Translators;
 using WelroMex.MVC.Forms.Fields.Vue;
 using WelroMex.MVC.Shared.Fields;
 using WelroMex.New_Business.Services.Metadata;
@@ -20,8 +19,6 @@ namespace WelroMex.Injection
             builder.RegisterType<ItemMetadataFieldFactory>().SingleInstance();
             builder.RegisterType<VueHelper>().SingleInstance();
             builder.RegisterType<VuePaymentProviderFactory>().InstancePerDependency();
-            // Resolved through its Factory delegate by the form metadata factory.
-            builder.RegisterType<MvcFormFieldCollectionProxy>().InstancePerDependency();
             // Picks up every closed IItemMetadataFieldFactory<T> in this assembly, so a new field
             // factory is registered just by adding the class.
             builder.RegisterAssemblyTypes(ThisAssembly)
