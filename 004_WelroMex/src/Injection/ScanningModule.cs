@@ -4,8 +4,8 @@ using WelroMex.WebAPI.Controllers.pages;
 namespace WelroMex.Injection
 {
     /// <summary>
-    /// The page helper that the web scanning page delivers its scans with, which no other module
-    /// registers.
+    /// Scanning from the browser: the page helper that the web scanning page delivers its scans with
+    /// (ServicesModule registers the scanner service and the scan profiles).
     /// </summary>
     public class ScanningModule : Module
     {
