@@ -41,6 +41,7 @@ namespace WelroMex.Tests.Harness
             start.EnvironmentVariables["HARNESS_SETTINGS"] = settings;
             start.EnvironmentVariables["PORT"] = port.ToString();
             start.EnvironmentVariables["FCGI_PORT"] = freePort().ToString();
+            start.EnvironmentVariables["NO_HOSTS"] = "1";
             _process = Process.Start(start);
 
             Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false }) { BaseAddress = BaseAddress, Timeout = TimeSpan.FromMinutes(5) };
