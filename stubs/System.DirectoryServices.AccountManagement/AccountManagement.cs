@@ -67,6 +67,12 @@ namespace System.DirectoryServices.AccountManagement
 
         internal DirectoryEntry Root() => new DirectoryEntry(Path, UserName, _password);
 
+        /// <summary>
+        /// The entry of the distinguished name, read with the context's account on a connection of its own
+        /// (Mono's search results share the searcher's connection, which ends with the searcher).
+        /// </summary>
+        internal DirectoryEntry Entry(string distinguishedName) => new DirectoryEntry("LDAP://" + Name + "/" + distinguishedName, UserName, _password);
+
         internal IEnumerable<SearchResult> Search(string filter)
         {
             using (var searcher = new DirectorySearcher(Root(), filter))
@@ -78,13 +84,21 @@ namespace System.DirectoryServices.AccountManagement
         /// </summary>
         public bool ValidateCredentials(string userName, string password)
         {
-            var user = UserPrincipal.FindByIdentity(this, userName);
-            if (user == null || string.IsNullOrEmpty(password))
+            if (string.IsNullOrEmpty(password))
                 return false;
             try
             {
-                using (var entry = new DirectoryEntry(Path, user.DistinguishedName, password))
-                    return entry.NativeObject != null;
+                // An LDAP server binds by distinguished name: a name that is none is looked up with the
+                // context's account. Reading the entry binds as the user (Mono's DirectoryEntry has no
+                // NativeObject).
+                var name = (userName ?? "").Contains("=") ? userName : UserPrincipal.FindByIdentity(this, userName)?.DistinguishedName;
+                if (name == null)
+                    return false;
+                using (var entry = new DirectoryEntry(Path, name, password))
+                {
+                    entry.RefreshCache();
+                    return true;
+                }
             }
             catch (Exception)
             {
@@ -125,9 +139,10 @@ namespace System.DirectoryServices.AccountManagement
 
         internal static T From<T>(T principal, SearchResult result) where T : Principal
         {
-            principal._entry = result.GetDirectoryEntry();
             principal.Name = first(result, "cn") ?? first(result, "name");
-            principal.DistinguishedName = first(result, "distinguishedName") ?? principal._entry.Properties["distinguishedName"].Value?.ToString() ?? result.Path;
+            // A directory without the distinguishedName attribute gives the name in the result's path.
+            principal.DistinguishedName = first(result, "distinguishedName") ?? result.Path.Substring(result.Path.IndexOf('/', "LDAP://".Length) + 1);
+            principal._entry = principal.Context.Entry(principal.DistinguishedName);
             var classes = result.Properties["objectClass"];
             principal.StructuralObjectClass = classes.Count > 0 ? classes[classes.Count - 1]?.ToString() : principal.ObjectClass;
             return principal;
@@ -135,8 +150,9 @@ namespace System.DirectoryServices.AccountManagement
 
         private static string first(SearchResult result, string property)
         {
+            // Mono's result holds no collection for an attribute the entry lacks.
             var values = result.Properties[property];
-            return values.Count > 0 ? values[0]?.ToString() : null;
+            return values?.Count > 0 ? values[0]?.ToString() : null;
         }
 
         /// <summary>
@@ -156,12 +172,13 @@ namespace System.DirectoryServices.AccountManagement
         internal override string ObjectClass => "user";
 
         /// <summary>
-        /// The user whose account name, user principal name or common name is the identity; null when none is.
+        /// The user whose account name, user principal name, common name or distinguished name (the
+        /// distinguishedName attribute, or entryDN where the directory names it so) is the identity; null when none is.
         /// </summary>
         public static UserPrincipal FindByIdentity(PrincipalContext context, string identityValue)
         {
             var value = escape(identityValue);
-            var result = context.Search($"(&(objectClass=user)(|(sAMAccountName={value})(userPrincipalName={value})(cn={value})))").FirstOrDefault();
+            var result = context.Search($"(&(objectClass=user)(|(sAMAccountName={value})(userPrincipalName={value})(cn={value})(distinguishedName={value})(entryDN={value})))").FirstOrDefault();
             return result == null ? null : From(new UserPrincipal(context), result);
         }
 

@@ -157,7 +157,7 @@ namespace WelroMex.Authentication.Providers
 
             // Restricts to person user objects and drops disabled accounts (bit 2 of
             // userAccountControl).
-            var adSearchString = new StringBuilder("(&(objectCategory=person)(objectClass=user)(!userAccountControl:1.2.840.113556.1.4.803:=2)");
+            var adSearchString = new StringBuilder("(&(objectCategory=person)(objectClass=user)(!(userAccountControl:1.2.840.113556.1.4.803:=2))");
 
             var wildCard = "";
             var otherwise = "";
@@ -235,7 +235,8 @@ namespace WelroMex.Authentication.Providers
                     UserName = r.Properties["sAMAccountName"]?[0]?.ToString()
                 };
 
-                int arraylen = r.Properties["memberOf"].Count;
+                // Mono gives no collection for an attribute the entry lacks.
+                int arraylen = r.Properties["memberOf"]?.Count ?? 0;
 
                 var roleList = new List<String>();
 
