@@ -128,7 +128,7 @@ namespace WelroMex.Tests.Harness
             throw new InvalidOperationException("The site did not start; log:\n" + Log());
         }
 
-        private static int freePort()
+        internal static int freePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -137,7 +137,7 @@ namespace WelroMex.Tests.Harness
             return port;
         }
 
-        private static string findRepository()
+        internal static string findRepository()
         {
             var directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (directory != null && !File.Exists(Path.Combine(directory.FullName, "WelroMex.sln")))
