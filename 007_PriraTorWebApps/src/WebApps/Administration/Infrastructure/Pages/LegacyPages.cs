@@ -155,12 +155,7 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
             get
             {
                 var page = (MTFPage)Page;
-                if (page.Observees != null)
-                {
-                    return page.Observees;
-                }
-
-                return (page.FoldersToMonitor ?? new List<MonitorFolder>())
+                var observees = page.Observees ?? (page.FoldersToMonitor ?? new List<MonitorFolder>())
                     .Select(folder => new DirectoryObservee
                     {
                         Id = idFor(folder.FolderName),
@@ -168,7 +163,14 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
                         Enabled = true,
                         Path = folder.FolderLocation
                     })
-                    .ToList();
+                    .ToArray<Observee>();
+
+                foreach (var observee in observees)
+                {
+                    observee.AllowDownloadingFiles = page.AllowDownloadingFiles;
+                }
+
+                return observees;
             }
         }
 

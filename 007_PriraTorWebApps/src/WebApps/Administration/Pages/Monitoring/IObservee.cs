@@ -12,5 +12,15 @@ namespace PriraTor.WebApps.Administration.Pages.Monitoring
         string Name { get; }
 
         bool Enabled { get; }
+
+        /// <summary>
+        /// The kind of observee: "directory" or "indexing".
+        /// </summary>
+        string Type { get; }
+
+        /// <summary>
+        /// Whether the files below it may be downloaded (the page's setting).
+        /// </summary>
+        bool AllowDownloadingFiles { get; }
     }
 }

@@ -49,6 +49,10 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages
         User = Allow,
         // The name the web scanning pages' permissions give a granted user or group.
         Regular = Allow,
-        Manager = Manage
+        Manager = Manage,
+        // The names the upload and barcode pages' permissions give a granted or refused entry.
+        Owner = Admin,
+        FullAccess = Admin,
+        NoAccess = None
     }
 }

@@ -35,6 +35,15 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Monitoring
         public Guid Id { get; set; }
         public string Name { get; set; }
         public bool Enabled { get; set; }
+
+        [XmlIgnore]
+        public abstract string Type { get; }
+
+        /// <summary>
+        /// Not stored: the monitoring page hands on its own setting.
+        /// </summary>
+        [XmlIgnore]
+        public bool AllowDownloadingFiles { get; set; }
     }
 
     /// <summary>
@@ -42,6 +51,8 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Monitoring
     /// </summary>
     public class DirectoryObservee : Observee
     {
+        public override string Type => "directory";
+
         public string Path { get; set; }
     }
 
@@ -50,6 +61,8 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Monitoring
     /// </summary>
     public class IndexingObservee : Observee
     {
+        public override string Type => "indexing";
+
         public string PageId { get; set; }
         public Guid? QueueId { get; set; }
         public Guid? QueueTypeId { get; set; }
