@@ -84,6 +84,8 @@ namespace WelroMex.Tests.Harness
             settings.LocalUsersSettings.Users.Add(new LocalUser { UserName = "alice", Password = encryption.Encrypt("alice-pass"), EmailAddress = "alice@example.org" });
             settings.LocalUsersSettings.Users.Add(new LocalUser { UserName = "bob", Password = encryption.Encrypt("bob-pass"), EmailAddress = "bob@example.org" });
             settings.LocalUsersSettings.Groups.Add(new LocalGroup { Name = "clerks", Members = { "alice" } });
+            // Monitoring pages may watch folders below the harness folder's "watch".
+            settings.MTFAllowedPaths.Add(Path.Combine(Path.GetDirectoryName(path), "watch"));
             using (var file = File.Create(path))
                 serializer.Serialize(file, settings);
         }

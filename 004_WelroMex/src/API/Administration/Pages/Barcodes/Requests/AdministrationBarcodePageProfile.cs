@@ -37,7 +37,6 @@ namespace WelroMex.API.Administration.Pages.Barcodes.Requests
             // something or configuration validation fails.
             CreateMap<BarcodesPage, BCGPage>(MemberList.Source)
                 .ForMember(page => page.Permissions, cfg => cfg.MapFrom(page => page.Permissions))
-                .ForMember(page => page.BarcodeType, cfg => cfg.AddTransform(s => updateBarcode(s)))
                 .AfterMap((page, bcgPage, ctx) => ctx.Mapper.Map(page.Settings, bcgPage));
 
             // Settings is mapped from the whole page, because BCGPage holds the settings values
@@ -93,7 +92,7 @@ namespace WelroMex.API.Administration.Pages.Barcodes.Requests
                 .ForMember(page => page.AuditLogFilePath, cfg => cfg.MapFrom(setting => setting.AuditLogFilePath))
                 .ForMember(page => page.BarcodeColumns, cfg => cfg.MapFrom(setting => setting.BarcodeColumns))
                 .ForMember(page => page.BarcodeDpi, cfg => cfg.MapFrom(setting => setting.BarcodeDpi))
-                .ForMember(page => page.BarcodeType, cfg => cfg.MapFrom(setting => setting.BarcodeType))
+                .ForMember(page => page.BarcodeType, cfg => cfg.MapFrom(setting => updateBarcode(setting.BarcodeType)))
                 .ForMember(page => page.GeneratedByField, cfg => cfg.MapFrom(setting => setting.GeneratedByField))
                 .ForMember(page => page.OutputFormat, cfg => cfg.MapFrom(setting => setting.OutputFormat));
         }
