@@ -29,6 +29,7 @@ using WelroMex.Models.Settings;
 using WelroMex.Models.Settings.AppPages;
 using WelroMex.Models.Settings.Fields;
 using WelroMex.Models.Shared;
+using WelroMex.MVC.Partial.Models;
 using WelroMex.Types.Helpers;
 using WelroMex.Util.Filter.Configuration;
 using WelroMex.Util.Filter.Data;

@@ -156,6 +156,14 @@ namespace WelroMex.Tests.Uploads
                 var outside = HttpServerUtility.UrlTokenEncode(Encoding.UTF8.GetBytes("../b"));
                 Assert.Equal(HttpStatusCode.Forbidden, Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees/{a}?nodeId={outside}", client: alice).Status);
                 Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees/{a}/download", client: alice).Status);
+
+                // Once the page no longer allows downloads, its files are not handed out.
+                page["id"] = id;
+                page["observee"] = stored["observee"];
+                page["allowDownloadingFiles"] = false;
+                Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Put, $"api/administration/monitor/page/{id}", page).Status);
+                Assert.False((bool)Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees/{a}", client: alice).Body["allowDownloadingFiles"]);
+                Assert.Equal(HttpStatusCode.InternalServerError, Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees/{a}/download?fileId={file}", client: alice).Status);
             }
 
             using (var bob = _site.SignedIn("bob"))
