@@ -26,6 +26,20 @@ using WelroMex.MVC.Pages.Barcodes.Requests.Handlers;
 using WelroMex.MVC.Pages.CustomBarcode.Requests;
 using WelroMex.MVC.Pages.CustomBarcode.Requests.Handlers;
 using WelroMex.MVC.Pages.Upload;
+using WelroMex.MVC.Pages.Upload.Requests;
+using WelroMex.MVC.Pages.Upload.Requests.Handlers;
+using System.Security.Principal;
+using System.Web.Mvc;
+using System.Web.Routing;
+using Autofac;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Monitoring;
+using PriraTor.WebApps.Authorization;
+using PriraTor.WebApps.Common.Infrastructure.Filesystem;
+using PriraTor.WebApps.Monitoring.Query;
+using PriraTor.WebApps.Monitoring.Query.Directory;
+using WelroMex.Controllers;
+using WelroMex.Models.MTF;
+using WelroMex.Pages.Monitoring;
 using Xunit;
 using ZXing;
 
@@ -73,8 +87,13 @@ namespace WelroMex.Tests.Uploads
             var uploads = new UploadService(new SettingsUploadTargets(manager), new FileSystem(), new PathResolverHelper());
 
             var session = await uploads.CreateSession("up", "alice", false);
+            var (url, user) = Request("FUA", "alice");
+            var handler = new UploadFilesRequestHandler(user, uploads, new OnlyAlice(), new UploadFileModelFactory(url, new FileSystem()), new LegacyPageManagementService(() => manager.Cached));
             foreach (var name in new[] { "one.pdf", "two.txt", "one.pdf" })
-                await uploads.AddFileToSession("up", session.Id, name, new MemoryStream(Encoding.UTF8.GetBytes(name)), CancellationToken.None);
+            {
+                var added = (await handler.Handle(new UploadFilesRequest("up", session.Id, name, new MemoryStream(Encoding.UTF8.GetBytes(name))), CancellationToken.None)).Files.Single();
+                Assert.Equal($"/FUA/Download/up?sessionId={session.Id}&filename={name}", added.Url);
+            }
             Assert.Equal(new[] { "one.pdf", "two.txt" }, (await uploads.GetSessionFiles("up", session.Id)).Select(f => f.Name).OrderBy(n => n));
 
             var delivered = await uploads.CommitSession("up", session.Id, null, CancellationToken.None);
@@ -136,6 +155,87 @@ namespace WelroMex.Tests.Uploads
                 .Handle(new GenerateCustomBarcodeImageRequest(new MemoryStream(), "x", "Aztec"), CancellationToken.None));
             await Assert.ThrowsAsync<InvalidOperationException>(() => new GeneratePdfRequestHandler(Coversheets())
                 .Handle(new GeneratePdfRequest(new MemoryStream(), Form("Client=ACME"), null, "unknown"), CancellationToken.None));
+        }
+    
+        private class OnlyAlice : IPermissionsService
+        {
+            public bool Authorize(IPrincipal principal, string resource, string operation) => principal.Identity.Name == "alice";
+            public System.Collections.Generic.IEnumerable<PriraTor.WebApps.Authentication.UserSummary> Authorized(string resource, string operation) => throw new NotSupportedException();
+        }
+
+        private class FakeRequest : HttpRequestBase
+        {
+            public override string ApplicationPath => "/";
+            public override NameValueCollection ServerVariables { get; } = new NameValueCollection();
+        }
+
+        private class FakeResponse : HttpResponseBase
+        {
+            public override string ApplyAppPathModifier(string virtualPath) => virtualPath;
+        }
+
+        private class Context : HttpContextBase
+        {
+            public Context(string user) => User = new GenericPrincipal(new GenericIdentity(user), new string[0]);
+            public override IPrincipal User { get; set; }
+            public override HttpRequestBase Request { get; } = new FakeRequest();
+            public override HttpResponseBase Response { get; } = new FakeResponse();
+            public override System.Collections.IDictionary Items { get; } = new System.Collections.Hashtable();
+            public override object GetService(Type serviceType) => null;
+        }
+
+        /// <summary>
+        /// A request of the user to a page screen, with the site's routes of the upload and monitoring screens.
+        /// </summary>
+        private static (UrlHelper, IPrincipal) Request(string screen, string user)
+        {
+            var routes = new RouteCollection();
+            routes.MapRoute("MTFPage", "MTF/{action}/{urlname}/{folder}", new { controller = "MTF", action = "Index", urlname = UrlParameter.Optional });
+            routes.MapRoute("FUAPage", "FUA/{action}/{urlname}", new { controller = "FUA", action = "Index" });
+            var context = new Context(user);
+            return (new UrlHelper(new RequestContext(context, new RouteData { Values = { ["controller"] = screen, ["action"] = "Index" } }), routes), context.User);
+        }
+
+        /// <summary>
+        /// The monitoring screens (MTF/{action}/{urlname}/{folder}): a page's folders, one folder's folders and
+        /// files without the excluded extensions, and a file's download; a user the page does not allow is not found.
+        /// </summary>
+        [Fact]
+        public async Task TheMonitoringScreensBrowseAWatchedFolder()
+        {
+            var watched = Path.Combine(_folder, "watch");
+            Directory.CreateDirectory(Path.Combine(watched, "sub"));
+            File.WriteAllText(Path.Combine(watched, "one.txt"), "one");
+            File.WriteAllText(Path.Combine(watched, "skip.tmp"), "skip");
+            var manager = await Settings();
+            var folder = Guid.NewGuid();
+            manager.Cached.AppPages.Add(new MTFPage { UrlName = "mtf", PageName = "Watch", AllowDownloadingFiles = true, ExcludedFileTypes = ".tmp", Observees = new Observee[] { new DirectoryObservee { Id = folder, Name = "Folder", Enabled = true, Path = watched } } });
+            var container = new ContainerBuilder();
+            container.RegisterType<DirectoryQueryService>().As<IObserveeQueryService<DirectoryObservee>>();
+            container.RegisterInstance<IFileSystem>(new FileSystem());
+            container.RegisterInstance<IPathResolverHelper>(new PathResolverHelper());
+            var resolver = new AutofacQueryResolver(container.Build());
+            MTFController screen(string user)
+            {
+                var (url, _) = Request("MTF", user);
+                var controller = new MTFController(new LegacyPageManagementService(() => manager.Cached), resolver, new OnlyAlice(), manager) { Url = url };
+                controller.ControllerContext = new ControllerContext(url.RequestContext, controller);
+                return controller;
+            }
+
+            var pageModel = (MTFFoldersFilesModel)((ViewResult)await screen("alice").Index("mtf")).Model;
+            Assert.Equal($"Folder:3:/MTF/Index/mtf/{folder:N}", string.Join(",", pageModel.Folders.Select(f => $"{f.Name}:{f.Count}:{f.ViewUrl}")));
+            var folderModel = (MTFFoldersFilesModel)((ViewResult)await screen("alice").Index("mtf", folder.ToString("N"))).Model;
+            Assert.Equal(new[] { "Watch", "Folder" }, folderModel.BreadCrumb.Select(b => b.Name));
+            Assert.Equal("sub", folderModel.Folders.Single().Name);
+            var file = folderModel.Files.Single();
+            Assert.Equal("one.txt", file.Name);
+            var download = (FileStreamResult)await screen("alice").Download("mtf", folder.ToString("N"), HttpUtility.ParseQueryString(new Uri("http://h" + file.ViewUrl).Query)["file"]);
+            Assert.Equal("one.txt", download.FileDownloadName);
+            Assert.Equal("one", new StreamReader(download.FileStream).ReadToEnd());
+
+            Assert.Equal(404, (await Assert.ThrowsAsync<HttpException>(() => screen("bob").Index("mtf"))).GetHttpCode());
+            Assert.Equal(404, (await Assert.ThrowsAsync<HttpException>(() => screen("alice").Index("mtf", "unknown"))).GetHttpCode());
         }
     }
 }
