@@ -118,7 +118,7 @@ namespace WelroMex.Tests.Uploads
         }
 
         [Fact]
-        public async Task ACoverSheetPdfCarriesTheEnteredValuesInItsBarcode()
+        public async Task ACoverSheetPdfIsMadeFromTheEnteredValues()
         {
             using (var pdf = new MemoryStream())
             {
