@@ -63,7 +63,8 @@ namespace WelroMex.Infrastructure.Bus
                     {
                         // One message at a time, so read-model updates are applied one after
                         // another in arrival order.
-                        e.UseConcurrencyLimit(1);
+                        e.PrefetchCount = 1;
+                        e.ConcurrentMessageLimit = 1;
 
                         e.Consumer<FormsDenormaliser>(ctx, "message");
                     });

@@ -21,6 +21,7 @@ using PriraTor.WebApps.Util.Filter.Data;
 using PriraTor.WebApps.Util.Filter.Runtime;
 using MediatR;
 using WelroMex.Administration;
+using PriraTor.WebApps.Common.Infrastructure.Filesystem;
 using System.IO.Abstractions;
 using Serilog;
 
@@ -38,14 +39,16 @@ namespace WelroMex.API.Pages.Forms.Notifications
         private readonly SettingsManager _settings;
         private readonly IPageLocator<IFormsPage> _pageLocator;
         private readonly IFormStorageRepository _formStorage;
+        private readonly IPathResolverHelper _paths;
         private readonly ILogger _logger = Log.ForContext<FormsNotifier>();
 
         public const string LogoPath = "~/Content/logo.png";
         public const string CustomLogoPath = "~/App_Data/Customisation/logo.png";
 
         public FormsNotifier(IMediator mediator, IEmailSender emailSender, IFileSystem filesystem, SettingsManager settings,
-            IPageLocator<IFormsPage> pageLocator, IFormStorageRepository formStorage)
+            IPageLocator<IFormsPage> pageLocator, IFormStorageRepository formStorage, IPathResolverHelper paths)
         {
+            _paths = paths;
             _mediator = mediator;
             _emailSender = emailSender;
             _filesystem = filesystem;
@@ -177,9 +180,9 @@ namespace WelroMex.API.Pages.Forms.Notifications
         /// </summary>
         private string getLogo()
         {
-            return !_filesystem.File.Exists(CustomLogoPath)
-                ? _filesystem.FileInfo.FromFileName(LogoPath).FullName
-                : _filesystem.FileInfo.FromFileName(CustomLogoPath).FullName;
+            return !_filesystem.File.Exists(_paths.Resolve(CustomLogoPath))
+                ? _paths.Resolve(LogoPath)
+                : _paths.Resolve(CustomLogoPath);
         }
 
         /// <summary>
@@ -301,7 +304,7 @@ namespace WelroMex.API.Pages.Forms.Notifications
         {
             _logger.Debug("Loading form template");
 
-            var pageTemplateDirectory = "~/App_Data/Templates/Forms";
+            var pageTemplateDirectory = _paths.Resolve("~/App_Data/Templates/Forms");
             if (page is ILinkedFormsPage linkedPage)
             {
                 // Present a specific template when we have a template specific to the selected link
@@ -332,7 +335,7 @@ namespace WelroMex.API.Pages.Forms.Notifications
         {
             _logger.Debug("Loading form template");
 
-            var pageTemplateDirectory = "~/App_Data/Templates/Forms";
+            var pageTemplateDirectory = _paths.Resolve("~/App_Data/Templates/Forms");
             if (page is ILinkedFormsPage linkedPage)
             {
                 // Present a specific template when we have a template specific to the selected link

@@ -4,6 +4,8 @@ using PriraTor.WebApps.API.Contracts.Shared.Metadata;
 using PriraTor.WebApps.Forms.Commands;
 using PriraTor.WebApps.Forms.Forms;
 using PriraTor.WebApps.Forms.Notifier;
+using PriraTor.WebApps.Forms.Queries;
+using WelroMex.Util.Polly;
 
 using MediatR;
 
@@ -52,6 +54,14 @@ namespace WelroMex.API.Pages.Forms.Dispatcher.Requests.Handlers
             try
             {
                 _logger.Debug("Dispatching notification for form {formId}", formId);
+                // The notifier reads the form and its contact from the read model, which the bus
+                // fills after the commit.
+                await PollyHelpers.PollWithTimeout(
+                    async token => (await _mediator.Send(new FormQuery(formId), token)).Form?.Contact,
+                    contact => contact == null,
+                    TimeSpan.FromSeconds(30),
+                    i => TimeSpan.FromMilliseconds(i * 100),
+                    cancellationToken);
                 await _notifier.Dispatch(formId, cancellationToken);
             }
             catch (Exception e)
