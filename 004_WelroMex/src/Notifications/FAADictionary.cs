@@ -1,4 +1,4 @@
-using WelroMex.Models.Settings.AppPages;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
 
 namespace WelroMex.Notifications
 {
