@@ -177,8 +177,7 @@ namespace WelroMex.Tests.Forms
                 Assert.True(status == HttpStatusCode.OK, body);
                 Assert.Equal(new[] { "erin@example.org", "frank@example.org" }, mail.Recipients.OrderBy(r => r));
                 Assert.Contains("Subject: Orders " + pageId, mail.Messages[0]);
-                var forms = get(admin, $"api/page/forms/{pageId}/management/forms?campaignId={mailing}");
-                Assert.Equal(2, (int)forms["total"]);
+                eventually(() => (int)get(admin, $"api/page/forms/{pageId}/management/forms?campaignId={mailing}")["total"], n => n == 2);
 
                 // Only administrators dispatch.
                 using (var bob = _site.SignedIn("bob"))

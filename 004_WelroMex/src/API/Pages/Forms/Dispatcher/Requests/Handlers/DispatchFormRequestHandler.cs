@@ -13,6 +13,7 @@ using Serilog;
 
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -42,14 +43,14 @@ namespace WelroMex.API.Pages.Forms.Dispatcher.Requests.Handlers
             var formIds = await createForm(request.Payload.Addresses, request.FormId, request.Payload.CampaignId, request.Payload.LinkId);
             _logger.Debug("Dispatching notifications for created forms");
             // Sent one at a time; the first failure stops the rest, and earlier e-mails stay sent.
-            foreach (var formId in formIds)
+            foreach (var (formId, address) in formIds.Zip(request.Payload.Addresses, (formId, address) => (formId, address)))
             {
-                await sendNotification(formId, cancellationToken);
+                await sendNotification(formId, address, cancellationToken);
             }
             return new DispatchFormResponse();
         }
 
-        private async Task sendNotification(Guid formId, CancellationToken cancellationToken)
+        private async Task sendNotification(Guid formId, string address, CancellationToken cancellationToken)
         {
             try
             {
@@ -57,8 +58,8 @@ namespace WelroMex.API.Pages.Forms.Dispatcher.Requests.Handlers
                 // The notifier reads the form and its contact from the read model, which the bus
                 // fills after the commit.
                 await PollyHelpers.PollWithTimeout(
-                    async token => (await _mediator.Send(new FormQuery(formId), token)).Form?.Contact,
-                    contact => contact == null,
+                    async token => (await _mediator.Send(new FormQuery(formId), token)).Form,
+                    form => form == null || form.Contact == null && !string.IsNullOrWhiteSpace(address),
                     TimeSpan.FromSeconds(30),
                     i => TimeSpan.FromMilliseconds(i * 100),
                     cancellationToken);
