@@ -4,6 +4,8 @@ using PriraTor.WebApps.API.Contracts.Shared.Metadata;
 using PriraTor.WebApps.Forms.Commands;
 using PriraTor.WebApps.Forms.Forms;
 using PriraTor.WebApps.Forms.Notifier;
+using PriraTor.WebApps.Forms.Queries;
+using WelroMex.Util.Polly;
 
 using MediatR;
 
@@ -11,6 +13,7 @@ using Serilog;
 
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -40,18 +43,26 @@ namespace WelroMex.API.Pages.Forms.Dispatcher.Requests.Handlers
             var formIds = await createForm(request.Payload.Addresses, request.FormId, request.Payload.CampaignId, request.Payload.LinkId);
             _logger.Debug("Dispatching notifications for created forms");
             // Sent one at a time; the first failure stops the rest, and earlier e-mails stay sent.
-            foreach (var formId in formIds)
+            foreach (var (formId, address) in formIds.Zip(request.Payload.Addresses, (formId, address) => (formId, address)))
             {
-                await sendNotification(formId, cancellationToken);
+                await sendNotification(formId, address, cancellationToken);
             }
             return new DispatchFormResponse();
         }
 
-        private async Task sendNotification(Guid formId, CancellationToken cancellationToken)
+        private async Task sendNotification(Guid formId, string address, CancellationToken cancellationToken)
         {
             try
             {
                 _logger.Debug("Dispatching notification for form {formId}", formId);
+                // The notifier reads the form and its contact from the read model, which the bus
+                // fills after the commit.
+                await PollyHelpers.PollWithTimeout(
+                    async token => (await _mediator.Send(new FormQuery(formId), token)).Form,
+                    form => form == null || form.Contact == null && !string.IsNullOrWhiteSpace(address),
+                    TimeSpan.FromSeconds(30),
+                    i => TimeSpan.FromMilliseconds(i * 100),
+                    cancellationToken);
                 await _notifier.Dispatch(formId, cancellationToken);
             }
             catch (Exception e)
