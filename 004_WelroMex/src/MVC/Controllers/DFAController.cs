@@ -26,6 +26,16 @@ namespace WelroMex.MVC.Controllers
         }
 
         /// <summary>
+        /// The result may run on another thread than the request began on, after the action's awaits;
+        /// the host need not carry the request's context there, and finding a view needs it.
+        /// </summary>
+        protected override void OnResultExecuting(ResultExecutingContext filterContext)
+        {
+            System.Web.HttpContext.Current = filterContext.HttpContext.ApplicationInstance.Context;
+            base.OnResultExecuting(filterContext);
+        }
+
+        /// <summary>
         /// id is the page; formId opens a saved form, token a form saved under a token, editing
         /// a template of the page.
         /// </summary>
