@@ -77,8 +77,9 @@ namespace PriraTor.WebApps.Forms.Process_Managers
                 var payment = new DomainPayment(Guid.NewGuid(), submissionId, created.FormId, created.PageId);
                 submission.StartPayment(payment.Id);
                 repository.Add(payment);
-                await repository.UnitOfWork.Commit(cancellationToken, submissionId);
+                // The commit hands the payment to its process, whose answer may come back at once.
                 await _context.SetState(submissionId, SubmissionProcessState.Paying, payment.Id);
+                await repository.UnitOfWork.Commit(cancellationToken, submissionId);
                 _logger.Information("Submission {submissionId} waits for payment {paymentId}", submissionId, payment.Id);
                 return;
             }

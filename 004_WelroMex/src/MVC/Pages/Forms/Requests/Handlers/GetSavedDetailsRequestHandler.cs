@@ -10,6 +10,7 @@ using WelroMex.MVC.Controllers;
 using WelroMex.MVC.Models.Shared.Page;
 using WelroMex.MVC.Pages.Forms.Models;
 using MediatR;
+using WelroMex.Util.Polly;
 
 namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
 {
@@ -37,7 +38,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
                     IsEmbedded = page is ILinkedFormsPage,
                 };
 
-            var token = await getToken(page, savedId);
+            var token = await getToken(page, savedId, cancellationToken);
 
             if (token == null) throw new InvalidOperationException($"Token for form could not be found");
             
@@ -60,9 +61,17 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
             return saved;
         }
 
-        private Task<string> getToken(IFormsPage page, Guid savedId)
+        /// <summary>
+        /// The read model takes the saved form's token from the bus, which may not have brought it yet.
+        /// </summary>
+        private Task<string> getToken(IFormsPage page, Guid savedId, CancellationToken cancellationToken)
         {
-            return _mediator.Send(new TokenForFormQuery(savedId));
+            return PollyHelpers.PollWithTimeout(
+                token => _mediator.Send(new TokenForFormQuery(savedId), token),
+                string.IsNullOrEmpty,
+                TimeSpan.FromSeconds(30),
+                i => TimeSpan.FromMilliseconds(i * 100),
+                cancellationToken);
         }
 
         private PageModel createPageModel(IFormsPage page)

@@ -1,0 +1,244 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Microsoft.Data.Sqlite;
+using Newtonsoft.Json.Linq;
+using WelroMex.Tests.Harness;
+using Xunit;
+
+namespace WelroMex.Tests.Forms
+{
+    /// <summary>
+    /// Filling a form on the forms screens (DFA): attachments, signature, saving and resuming, templates,
+    /// submitting with the page's outputs, and the payment steps of a submission. Submissions need quota,
+    /// which a licence grants: the tests put a pool into the site's forms throughput database.
+    /// </summary>
+    [Collection("site")]
+    public class FormsTests
+    {
+        private const string Png = "data:image/png;base64,iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC";
+        private readonly SiteFixture _site;
+
+        public FormsTests(SiteFixture site)
+        {
+            _site = site;
+        }
+
+        private static string unique(string name) => name + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        private static HttpStatusCode post(HttpClient client, string url, object json, HttpMethod method = null)
+        {
+            using (var response = client.SendAsync(new HttpRequestMessage(method ?? HttpMethod.Post, url) { Content = new StringContent(JObject.FromObject(json).ToString(), Encoding.UTF8, "application/json") }).GetAwaiter().GetResult())
+                return response.StatusCode;
+        }
+
+        /// <summary>
+        /// A forms page with a mandatory name, an amount, receipts and a signature, delivered to a folder.
+        /// </summary>
+        private static object page(string id, string output, object payments = null, object[] fields = null) => new
+        {
+            id, name = id,
+            fields = fields ?? new object[]
+            {
+                new { type = "custom", id = "FullName", name = "Full name", mandatory = true },
+                new { type = "custom", id = "Amount", name = "Amount", mandatory = false },
+                new { type = "upload", id = "Receipts", name = "Receipts", maximumFiles = 3, multiple = true },
+                new { type = "signature", id = "Sign", name = "Signature" }
+            },
+            output = new
+            {
+                artefacts = new object[] { new { typeId = "PriraTor.ArtefactGenerator.Pdf", appendAttachments = true } },
+                destinations = new object[] { new { typeId = "PriraTor.OutputConfiguration.Filesystem", outputDirectory = output, items = new object[] { new { typeId = "PriraTor.OutputItem.Metadata", info = true }, new { typeId = "PriraTor.OutputItem.Artefact", attachments = true } } } }
+            },
+            payments,
+            sharing = new { links = new object[0] },
+            permissions = new { requiresAuthentication = true, users = new object[0], managers = new object[0] },
+            sessions = new { enableSaving = true }
+        };
+
+        private void quota(bool available)
+        {
+            using (var database = new SqliteConnection($"Data Source={Path.Combine(_site.SiteDirectory, "App_Data", "_internal", "Forms", "throughput.db3")}"))
+            {
+                database.Open();
+                var command = database.CreateCommand();
+                command.CommandText = available
+                    ? "INSERT INTO Pools (Id, License, Expiry, Quota, Used) VALUES (@id, @id, '2099-12-31', 100, 0)"
+                    : "UPDATE Pools SET Expiry = '2000-01-01'";
+                command.Parameters.AddWithValue("@id", Guid.NewGuid().ToString());
+                command.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
+        /// Opens the form and answers its page and the session the page holds.
+        /// </summary>
+        private static async Task<(string html, string session)> open(HttpClient client, string url)
+        {
+            var html = await client.GetStringAsync(url);
+            return (html, Regex.Match(html, "name=\"ewa.sessionId\" value=\"([^\"]+)\"").Groups[1].Value);
+        }
+
+        private static async Task<string> upload(HttpClient client, string session, string name, string content)
+        {
+            var form = new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes(content)), "file", name } };
+            using (var response = await client.PostAsync($"DFA/UploadFile?sessionId={session}", form))
+                return (string)JObject.Parse(await response.Content.ReadAsStringAsync())["uploadedId"];
+        }
+
+        /// <summary>
+        /// Posts the form's action; answers the status and where the site sends the browser.
+        /// </summary>
+        private static async Task<(HttpStatusCode status, string location)> act(HttpClient client, string pageId, string session, string action, params (string, string)[] values)
+        {
+            var fields = values.Concat(new[] { ("ewa.sessionId", session), ("ewa.action", action) }).Select(v => new System.Collections.Generic.KeyValuePair<string, string>(v.Item1, v.Item2));
+            using (var response = await client.PostAsync($"DFA/Submit/{pageId}", new FormUrlEncodedContent(fields)))
+                return (response.StatusCode, response.Headers.Location?.OriginalString);
+        }
+
+        [Fact]
+        public async Task AFormIsFilledSavedResumedAndSubmittedToItsOutputFolder()
+        {
+            var id = unique("claims");
+            quota(true);
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+                Assert.Equal(HttpStatusCode.OK, post(admin, "api/administration/forms/page", page(id, "~/App_Data/forms-output/" + id)));
+
+            using (var alice = _site.SignedIn("alice"))
+            {
+                var (_, session) = await open(alice, $"DFA/Generate/{id}");
+                var first = await upload(alice, session, "receipt-1.txt", "first receipt");
+                var second = await upload(alice, session, "receipt-2.txt", "second receipt");
+                Assert.Equal("first receipt", await alice.GetStringAsync($"DFA/DownloadFile?sessionId={session}&attachmentId={first}"));
+
+                var saved = await act(alice, id, session, "save", ("FullName", "Ann Smith"), ("Amount", "12.50"), ("Receipts", $"[\"{first}\",\"{second}\"]"), ("Sign", Png));
+                Assert.StartsWith($"/DFA/Saved/{id}?savedId=", saved.location);
+                var token = Regex.Match(await alice.GetStringAsync(saved.location), "token=([A-Z0-9]+)").Groups[1].Value;
+
+                var (resumed, next) = await open(alice, $"DFA/Generate/{id}?token={token}");
+                Assert.Contains("value=\"Ann Smith\"", resumed);
+                Assert.Contains(">receipt-2.txt</a>", resumed);
+
+                var submitted = await act(alice, id, next, "submit", ("FullName", "Ann Smith"), ("Amount", "13.75"), ("Receipts", Regex.Match(resumed, "name=\"Receipts\" value=\"([^\"]+)\"").Groups[1].Value.Replace("&quot;", "\"")));
+                var submission = Regex.Match(submitted.location ?? "", "submissionId=(.+)$").Groups[1].Value;
+                Assert.Contains("has been submitted", await alice.GetStringAsync(submitted.location));
+
+                var folder = Path.Combine(_site.SiteDirectory, "App_Data", "forms-output", id, submission);
+                Assert.Equal(new[] { "form.pdf", "info.xml", "metadata.xml", "receipt-1.txt", "receipt-2.txt", "signature.png" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n));
+                var metadata = File.ReadAllText(Path.Combine(folder, "metadata.xml"));
+                Assert.Contains(">Ann Smith</FullName>", metadata);
+                Assert.Contains(">13.75</Amount>", metadata);
+                using (var pdf = await alice.GetAsync($"DFA/DownloadForm/{id}?submissionId={submission}"))
+                    Assert.StartsWith("%PDF", Encoding.ASCII.GetString(await pdf.Content.ReadAsByteArrayAsync()));
+            }
+        }
+
+        [Fact]
+        public async Task ATemplateEditedOnTheFormKeepsItsValues()
+        {
+            var id = unique("letters");
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+                Assert.Equal(HttpStatusCode.OK, post(admin, "api/administration/forms/page", page(id, "~/App_Data/forms-output/" + id)));
+
+            using (var alice = _site.SignedIn("alice"))
+            {
+                using (var created = await alice.PostAsync($"api/page/forms/{id}/templates", new StringContent("{\"name\":\"Usual\"}", Encoding.UTF8, "application/json")))
+                {
+                    var template = (string)JObject.Parse(await created.Content.ReadAsStringAsync())["id"];
+                    var (editing, session) = await open(alice, $"DFA/Generate/{id}?editing={template}");
+                    Assert.Contains($"name=\"ewa.templateId\" value=\"{template}\"", editing);
+                    await act(alice, id, session, "save", ("ewa.templateId", template), ("FullName", "Usual Name"), ("Receipts", "[]"));
+                    Assert.Contains("value=\"Usual Name\"", (await open(alice, $"DFA/Generate/{id}?editing={template}")).html);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task APaymentThatIsDeclinedFailsTheSubmissionAndOnePaidDeliversIt()
+        {
+            var id = unique("fees");
+            var output = "~/App_Data/forms-output/" + id;
+            var fields = new object[] { new { type = "custom", id = "Payer", name = "Payer" }, new { type = "custom", id = "Fee", name = "Fee" }, new { type = "payment", id = "Card", name = "Card" } };
+            quota(true);
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+            {
+                string instance(string provider, params (string id, string value)[] settings)
+                {
+                    using (var created = admin.PostAsync("api/administration/payment/instances", new StringContent(JObject.FromObject(new { name = provider, providerId = provider, settings = settings.Select(s => new { s.id, value = new[] { s.value } }) }).ToString(), Encoding.UTF8, "application/json")).GetAwaiter().GetResult())
+                        return (string)JObject.Parse(created.Content.ReadAsStringAsync().GetAwaiter().GetResult())["id"];
+                }
+
+                object payments(string instanceId, string capability) => new { instanceId, capabilityId = capability, settings = new object[0], charge = new { amount = "{{fields[\"Fee\"]}}", currency = "AUD" } };
+
+                var gateway = instance("merchantwarrior", ("merchantUUID", "m"), ("apiKey", "k"), ("apiPassphrase", "p"), ("environment", "sandbox"));
+                Assert.Equal(HttpStatusCode.OK, post(admin, "api/administration/forms/page", page(id, output, payments(gateway, "card"), fields)));
+                using (var alice = _site.SignedIn("alice"))
+                {
+                    var declined = await act(alice, id, (await open(alice, $"DFA/Generate/{id}")).session, "submit", ("Payer", "Carl"), ("Fee", "25.50"), ("Card", "card-token"));
+                    Assert.Equal($"/DFA/Generate/{id}", declined.location);
+                    Assert.Contains("Payment Failed () - The Merchant Warrior gateway is not available", (await open(alice, declined.location)).html);
+                }
+
+                var transactions = JObject.Parse(await admin.GetStringAsync("api/administration/payment/transactions"))["transactions"].Where(t => (string)t["pageId"] == id).ToArray();
+                Assert.Equal((25.50m, "rejected"), ((decimal)transactions.Single()["amount"], (string)transactions.Single()["status"]));
+                Assert.False(Directory.Exists(Path.Combine(_site.SiteDirectory, "App_Data", "forms-output", id)));
+
+                // Only this test's own instance approves a charge.
+                var approving = instance("prirator-test", ("outcome", "approve"));
+                Assert.Equal(HttpStatusCode.OK, post(admin, $"api/administration/forms/page/{id}", page(id, output, payments(approving, "charge"), fields), HttpMethod.Put));
+                using (var alice = _site.SignedIn("alice"))
+                {
+                    var paid = await act(alice, id, (await open(alice, $"DFA/Generate/{id}")).session, "submit", ("Payer", "Dora"), ("Fee", "10"), ("Card", "card-token"));
+                    Assert.StartsWith($"/DFA/Submitted/{id}?submissionId=", paid.location);
+                }
+
+                Assert.Contains(">Dora</Payer>", File.ReadAllText(Directory.GetFiles(Path.Combine(_site.SiteDirectory, "App_Data", "forms-output", id), "metadata.xml", SearchOption.AllDirectories).Single()));
+                Assert.Equal(new[] { "accepted", "rejected" }, JObject.Parse(await admin.GetStringAsync("api/administration/payment/transactions"))["transactions"].Where(t => (string)t["pageId"] == id).Select(t => (string)t["status"]).OrderBy(s => s));
+            }
+        }
+
+        [Fact]
+        public async Task TheFormRefusesWhatItsRulesDoNotAllow()
+        {
+            var id = unique("rules");
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+            {
+                Assert.Equal(HttpStatusCode.OK, post(admin, "api/administration/forms/page", page(id, "~/App_Data/forms-output/" + id)));
+                var unsaved = JObject.FromObject(page(id + "-unsaved", "~/App_Data/forms-output/" + id));
+                unsaved["sessions"]["enableSaving"] = false;
+                Assert.Equal(HttpStatusCode.OK, post(admin, "api/administration/forms/page", unsaved));
+            }
+
+            using (var alice = _site.SignedIn("alice"))
+            {
+                var (_, session) = await open(alice, $"DFA/Generate/{id}");
+                var file = await upload(alice, session, "gone.txt", "gone");
+                Assert.Equal("true", await (await alice.PostAsync($"DFA/DeleteFile?sessionId={session}&attachmentId={file}", null)).Content.ReadAsStringAsync());
+                Assert.Equal(HttpStatusCode.NotFound, (await alice.GetAsync($"DFA/DownloadFile?sessionId={session}&attachmentId={file}")).StatusCode);
+
+                Assert.Equal($"/DFA/TokenError/{id}?token=NOSUCHTOKEN", (await alice.GetAsync($"DFA/Generate/{id}?token=NOSUCHTOKEN")).Headers.Location?.OriginalString);
+                Assert.Equal(HttpStatusCode.BadRequest, (await act(alice, id + "-unsaved", (await open(alice, $"DFA/Generate/{id}-unsaved")).session, "save", ("FullName", "x"), ("Receipts", "[]"))).status);
+                Assert.Equal(HttpStatusCode.InternalServerError, (await alice.GetAsync("DFA/Generate/" + unique("nosuchpage"))).StatusCode);
+                Assert.Equal(HttpStatusCode.InternalServerError, (await _site.Client.GetAsync($"DFA/Generate/{id}")).StatusCode);
+
+                quota(false);
+                try
+                {
+                    Assert.Equal(HttpStatusCode.PaymentRequired, (await act(alice, id, session, "submit", ("FullName", "x"), ("Receipts", "[]"))).status);
+                }
+                finally
+                {
+                    quota(true);
+                }
+
+                Assert.Equal($"/DFA/Generate/{id}", (await act(alice, id, session, "cancel")).location);
+                Assert.Equal(HttpStatusCode.InternalServerError, (await act(alice, id, session, "submit", ("FullName", "x"), ("Receipts", "[]"))).status);
+            }
+        }
+    }
+}
