@@ -159,6 +159,29 @@ namespace WelroMex.Tests.Forms
         }
 
         [Fact]
+        public async Task SavedAndTokenErrorPagesShowThePagesOwnMessages()
+        {
+            var id = unique("messages");
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+            {
+                Assert.Equal(HttpStatusCode.OK, post(admin, "api/administration/forms/page", page(id, "~/App_Data/forms-output/" + id)));
+                foreach (var (kind, text) in new[] { ("save", "Saved for {{fields[\"FullName\"]}}: {{saveToken}}"), ("tokenerror", "Unknown token") })
+                    using (var stored = await admin.PostAsync($"api/administration/forms/page/{id}/messages/{kind}", new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(text), Encoding.UTF8, "application/json")))
+                        Assert.Equal(text, (string)JObject.Parse(await stored.Content.ReadAsStringAsync())["content"]);
+            }
+
+            using (var alice = _site.SignedIn("alice"))
+            {
+                var saved = (await act(alice, id, (await open(alice, $"DFA/Generate/{id}")).session, "save", ("FullName", "Mia"), ("Receipts", "[]"))).location;
+                var token = Regex.Match(await alice.GetStringAsync(saved), "Saved for Mia: ([A-Z0-9]+)").Groups[1].Value;
+                var message = JObject.Parse(await alice.GetStringAsync($"api/page/{id}/messages/save?token={token}&savedId={saved.Split('=').Last()}"));
+                Assert.Equal($"Saved for Mia: {token}", (string)message["content"]);
+                Assert.Contains("Unknown token", await alice.GetStringAsync($"DFA/TokenError/{id}?token=NOSUCHTOKEN"));
+                Assert.Equal("Unknown token", (string)JObject.Parse(await alice.GetStringAsync($"api/page/{id}/messages/tokenerror?token=NOSUCHTOKEN"))["content"]);
+            }
+        }
+
+        [Fact]
         public async Task APaymentThatIsDeclinedFailsTheSubmissionAndOnePaidDeliversIt()
         {
             var id = unique("fees");
