@@ -211,14 +211,16 @@ namespace WelroMex.Tests.Forms
                 Assert.Equal((25.50m, "rejected"), ((decimal)transactions.Single()["amount"], (string)transactions.Single()["status"]));
                 Assert.False(Directory.Exists(Path.Combine(_site.SiteDirectory, "App_Data", "forms-output", id)));
 
-                // Only this test's own instance approves a charge.
-                var approving = instance("prirator-test", ("outcome", "approve"));
+                // The test provider approves only when this test says so.
+                var approving = instance("prirator-test");
+                Assert.Equal(HttpStatusCode.NoContent, (await _site.Client.PostAsync("harness/payments/approve?approve=true", null)).StatusCode);
                 Assert.Equal(HttpStatusCode.OK, post(admin, $"api/administration/forms/page/{id}", page(id, output, payments(approving, "charge"), fields), HttpMethod.Put));
                 using (var alice = _site.SignedIn("alice"))
                 {
                     var paid = await act(alice, id, (await open(alice, $"DFA/Generate/{id}")).session, "submit", ("Payer", "Dora"), ("Fee", "10"), ("Card", "card-token"));
                     Assert.StartsWith($"/DFA/Submitted/{id}?submissionId=", paid.location);
                 }
+                await _site.Client.PostAsync("harness/payments/approve?approve=false", null);
 
                 Assert.Contains(">Dora</Payer>", File.ReadAllText(Directory.GetFiles(Path.Combine(_site.SiteDirectory, "App_Data", "forms-output", id), "metadata.xml", SearchOption.AllDirectories).Single()));
                 Assert.Equal(new[] { "accepted", "rejected" }, JObject.Parse(await admin.GetStringAsync("api/administration/payment/transactions"))["transactions"].Where(t => (string)t["pageId"] == id).Select(t => (string)t["status"]).OrderBy(s => s));

@@ -8,7 +8,7 @@ using Serilog;
 namespace PriraTor.WebApps.Payments.Providers.PriraTorTest
 {
     /// <summary>
-    /// Answers a charge with the outcome set on the instance; an instance without one declines.
+    /// Declines every charge, unless a test has set <see cref="PriraTorTestProvider.ApprovesCharges"/>.
     /// </summary>
     public class PriraTorTestChargeCapability : IProviderCapability
     {
@@ -18,7 +18,7 @@ namespace PriraTor.WebApps.Payments.Providers.PriraTorTest
 
         public string Name => "Test charge";
 
-        public string Description => "Answers every charge with the instance's outcome; no money is taken";
+        public string Description => "Declines every charge; no money is taken";
 
         public bool CanCharge => true;
 
@@ -26,10 +26,9 @@ namespace PriraTor.WebApps.Payments.Providers.PriraTorTest
 
         public Task<ChargeResponse> Charge(ChargeContext context, CancellationToken cancellationToken)
         {
-            var outcome = ChargeContext.Value(context.ConnectionSettings, PriraTorTestProvider.OutcomeSetting);
-            _logger.Debug("Test charge of {amount} {currency}: {outcome}", context.Charge?.Amount, context.Charge?.Currency, outcome);
+            _logger.Debug("Test charge of {amount} {currency}: approved {approved}", context.Charge?.Amount, context.Charge?.Currency, PriraTorTestProvider.ApprovesCharges);
 
-            if (outcome != PriraTorTestProvider.Approve)
+            if (!PriraTorTestProvider.ApprovesCharges)
                 return Task.FromResult(ChargeResponse.Declined("Declined by the test provider", 1));
 
             return Task.FromResult(new ChargeResponse

@@ -4,21 +4,21 @@ using PriraTor.WebApps.Payments.Settings;
 namespace PriraTor.WebApps.Payments.Providers.PriraTorTest
 {
     /// <summary>
-    /// A provider for trying the payment flow without a payment gateway: an instance approves or
-    /// declines every charge, as its administrator set it. Nothing is approved unless an instance
-    /// is set to.
+    /// A provider for trying the payment flow without a payment gateway: it takes no money and declines
+    /// every charge. Only a test's own call (<see cref="ApprovesCharges"/>) makes it approve; no setting does.
     /// </summary>
     public class PriraTorTestProvider : IProvider
     {
-        public const string OutcomeSetting = "outcome";
-        public const string Approve = "approve";
-        public const string Decline = "decline";
+        /// <summary>
+        /// Set by tests alone, in the site's process.
+        /// </summary>
+        public static bool ApprovesCharges { get; set; }
 
         public string Id => "prirator-test";
 
         public string Name => "Test provider";
 
-        public string Description => "Approves or declines every charge without taking any money, for trying forms with payments";
+        public string Description => "Declines every charge without taking any money, for trying forms with payments";
 
         public string Website => null;
 
@@ -27,14 +27,6 @@ namespace PriraTor.WebApps.Payments.Providers.PriraTorTest
             new PriraTorTestChargeCapability()
         };
 
-        public ProviderSetting[] GetConnectionSettings() => new ProviderSetting[]
-        {
-            new SelectProviderSetting
-            {
-                Id = OutcomeSetting, Name = "Outcome", Description = "What every charge through this instance is answered with",
-                Required = true,
-                Options = new Dictionary<string, string> { [Decline] = "Decline every charge", [Approve] = "Approve every charge" }
-            }
-        };
+        public ProviderSetting[] GetConnectionSettings() => new ProviderSetting[0];
     }
 }
