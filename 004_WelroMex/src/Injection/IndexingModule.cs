@@ -287,6 +287,11 @@ namespace WelroMex.Injection
             builder.RegisterType<PagePreProcessingConfiguration>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<XmlBundleMetadataStrategy>()
                 .AsImplementedInterfaces().SingleInstance();
+            // The temporary copies an item's file is handed out from.
+            builder.RegisterType<WelroMex._Helpers.Filesystem.TemporaryFile>().AsSelf().InstancePerDependency();
+            builder.RegisterType<WelroMex._Helpers.Filesystem.TemporaryFileFactory>().AsImplementedInterfaces();
+            // Two-step uploads (api/page/ria/upload, then its data) are held in memory between the two calls.
+            builder.RegisterType<WelroMex.WebAPI.Commands.Pages.RIA.QueueUploadService>().AsImplementedInterfaces().SingleInstance();
         }
         private void registerBootstrap(ContainerBuilder builder)
         {

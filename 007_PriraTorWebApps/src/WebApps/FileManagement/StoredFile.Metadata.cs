@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using NodaTime;
 using NodaTime.Serialization.JsonNet;
 using PriraTor.WebApps.Metadata;
+using PriraTor.WebApps.Metadata.Values;
 
 namespace PriraTor.WebApps.FileManagement
 {
@@ -30,9 +31,12 @@ namespace PriraTor.WebApps.FileManagement
 
         partial void readIndex()
         {
-            if (_inclusions.Metadata && _record.Metadata != null)
+            if (_inclusions.Metadata)
             {
-                Metadata = JsonConvert.DeserializeObject<IMetadataCollection>(_record.Metadata, JsonSettings);
+                // A file stored without metadata reads as an empty collection.
+                Metadata = _record.Metadata == null
+                    ? new MetadataCollection()
+                    : JsonConvert.DeserializeObject<IMetadataCollection>(_record.Metadata, JsonSettings);
             }
 
             if (_inclusions.History && _record.History != null)

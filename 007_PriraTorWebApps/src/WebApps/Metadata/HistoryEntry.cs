@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using NodaTime;
 using PriraTor.WebApps.Metadata.Values;
 
@@ -13,6 +14,7 @@ namespace PriraTor.WebApps.Metadata
         {
         }
 
+        [JsonConstructor]
         public HistoryEntry(string type, string user, Instant timestamp, IMetadataCollection metadata = null)
         {
             Type = type;

@@ -130,6 +130,10 @@ namespace PriraTor.WebApps.Indexing.Services
                 _logger.Debug("Opening queue {name} of queue type {typeId}", name, type.Id);
                 var queueId = await _mediator.Send(new CreateQueueCommand(options), ct);
                 Opened[(type.Id, name)] = queueId;
+
+                // Callers look the queue up in the read model next: wait (up to 30 seconds) until it shows there.
+                for (var attempt = 0; attempt < 300 && !await _read.Queues.AsNoTracking().AnyAsync(q => q.Id == queueId, ct); attempt++)
+                    await Task.Delay(100, ct);
                 return queueId;
             }
             finally

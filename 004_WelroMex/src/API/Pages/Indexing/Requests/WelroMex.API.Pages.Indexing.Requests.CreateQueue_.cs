@@ -112,9 +112,10 @@ namespace WelroMex.API.Pages.Indexing.Requests
 					_logger.Debug($"QueueType Id {request.Payload.TypeId} doesn't exist");
 					throw new InvalidOperationException();
 				}
-				// Names are unique per queue type, compared case-insensitively, so "Inbox" and
+				// Names are unique per queue type, compared case-insensitively (in memory: the store
+				// cannot compare by culture), so "Inbox" and
 				// "inbox" collide within one type but not across types.
-				if (await _readModel.Queues.AnyAsync((QueueDto q) => q.TypeId == type.Id && string.Equals(q.Name, request.Payload.Name, StringComparison.InvariantCultureIgnoreCase)))
+				if ((await _readModel.Queues.Where((QueueDto q) => q.TypeId == type.Id).Select((QueueDto q) => q.Name).ToListAsync()).Any((string name) => string.Equals(name, request.Payload.Name, StringComparison.InvariantCultureIgnoreCase)))
 				{
 					_logger.Debug("Queue with specified name " + request.Payload.Name + " already exists");
 					throw new InvalidOperationException();

@@ -1,14 +1,12 @@
 using System.IO;
-using System.Linq;
+using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using FluentValidation;
 using MediatR;
+using WelroMex.API.Pages.Indexing.Models;
+using WelroMex.API.Pages.Indexing.Requests;
 using WelroMex.WebAPI.Commands.Pages.RIA;
-using WelroMex.New_Core.Interfaces.Factories.Proxies;
-using WelroMex.New_Core.Interfaces.Services;
-using WelroMex.New_Business.Services;
-using WelroMex.Interfaces.Services;
 
 namespace WelroMex.New_Business.Commands.Pages.RIA
 {
@@ -42,23 +40,21 @@ namespace WelroMex.New_Business.Commands.Pages.RIA
     public class PostUploadDataCommandHandler : IRequestHandler<PostUploadDataCommand, UploadDataResponse>
     {
         private readonly IQueueUploadService _uploadQueueService;
-        private readonly IPageService _pageService;
-        private readonly IIndexingPageProxyFactory _indexingPageProxy;
-        private readonly IIndexingPageService _indexingPageService;
+        private readonly IMediator _mediator;
+        private readonly IPrincipal _user;
 
-        public PostUploadDataCommandHandler(IQueueUploadService uploadQueueService, IPageService pageService, IIndexingPageProxyFactory indexingPageProxy, IIndexingPageService indexingPageService)
+        public PostUploadDataCommandHandler(IQueueUploadService uploadQueueService, IMediator mediator, IPrincipal user)
         {
             _uploadQueueService = uploadQueueService;
-            _pageService = pageService;
-            _indexingPageProxy = indexingPageProxy;
-            _indexingPageService = indexingPageService;
+            _mediator = mediator;
+            _user = user;
         }
 
         public async Task<UploadDataResponse> Handle(PostUploadDataCommand message, CancellationToken cancellationToken)
         {
             var upload = GetUpload(message);
 
-            await AddItemToQueue(upload, message.Stream);
+            await AddItemToQueue(upload, message.Stream, cancellationToken);
 
             RemoveUploadFromCache(upload);
 
@@ -73,18 +69,17 @@ namespace WelroMex.New_Business.Commands.Pages.RIA
             _uploadQueueService.Remove(upload);
         }
 
-        private async Task AddItemToQueue(IQueueUploadEntry upload, Stream stream)
+        private async Task AddItemToQueue(IQueueUploadEntry upload, Stream stream, CancellationToken cancellationToken)
         {
-            var page = _pageService.GetPages().FirstOrDefault(appPage => appPage.UrlName == upload.PageId) ?? throw new AppPageNotFoundException(upload.PageId);
-
-            var indexingPage = _indexingPageProxy.Create(page);
-
-            await _indexingPageService.AddFileToQueue(indexingPage, upload.Name, upload.QueueId, stream, true, null);
+            // The item is made in the queue the upload was created for, as an upload through
+            // api/indexing/upload would be.
+            var target = new UploadTarget { PageId = upload.PageId, QueueId = upload.QueueId };
+            await _mediator.Send(new UploadFile.Request(new PostCreateUploadRequestModel { Filename = upload.Name, Target = target }, stream, _user), cancellationToken);
         }
 
         private IQueueUploadEntry GetUpload(PostUploadDataCommand message)
         {
-            return _uploadQueueService.Get(message.UploadId) ?? throw new System.NullReferenceException();
+            return _uploadQueueService.Get(message.UploadId) ?? throw new global::System.NullReferenceException();
         }
     }
 }
