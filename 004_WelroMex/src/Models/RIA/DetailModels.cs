@@ -13,6 +13,8 @@ namespace WelroMex.Models.RIA
         public PageModel Page { get; set; }
         public QueueModel Queue { get; set; }
         public ItemModel Item { get; set; }
+        public WelroMex.Models.Shared.ItemMetaDataField[] Fields { get; set; }
+        public WelroMex.MVC.Forms.Fields.Vue.VueFieldModel[] VueFields { get; set; }
         public StateModel State { get; set; }
         public ActionModel[] Actions { get; set; } = new ActionModel[0];
 

@@ -1,5 +1,4 @@
 using WelroMex.MVC.Models.RIA;
-using WelroMex.MVC.Models.Settings;
 using WelroMex.New_Core.Mediator;
 using MediatR;
 

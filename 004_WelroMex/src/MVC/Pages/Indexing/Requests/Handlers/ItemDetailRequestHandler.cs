@@ -41,6 +41,9 @@ using NodaTime.Extensions;
 using Serilog;
 using FileModel = WelroMex.MVC.Models.RIA.FileModel;
 using SubjectFile = WelroMex.Application.Projections.Pages.Indexing.SubjectFile;
+using ItemModel = WelroMex.Models.RIA.ItemModel;
+using ItemStatus = PriraTor.WebApps.Indexing.ReadModel.ItemStatus;
+using QueueTypeModel = WelroMex.Models.RIA.QueueTypeModel;
 
 // ReSharper disable RedundantAssignment
 // ReSharper disable RedundantIfElseBlock
@@ -84,13 +87,13 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
                     .ForMember(model => model.History,
                         expression =>
                         {
-                            expression.MapFrom(file => file.History.AsEnumerable());
+                            expression.MapFrom((file, _) => file.History.AsEnumerable());
                         })
                     .ForMember(model => model.Files,
                         expression =>
                         {
                             // ReSharper disable once RedundantArgumentDefaultValue
-                            expression.MapFrom(file =>
+                            expression.MapFrom((file, _) =>
                             {
                                 // File order is subject first, then attachments, then artefacts;
                                 // the client name below takes the first file typed "subject".
@@ -119,7 +122,7 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
                     .ForMember(model => model.Comments, expression =>
                     {
                         // ReSharper disable once RedundantArgumentDefaultValue
-                        expression.MapFrom(@event =>
+                        expression.MapFrom((@event, _) =>
                         {
                             // Yields the comment text only when the "comments" entry is a single
                             // value; any other metadata shape gives null.
