@@ -326,6 +326,21 @@ namespace WelroMex.Tests.Indexing
         }
 
         [Fact]
+        public async Task AnItemWhoseCaptureServerIsUnknownFailsToIndex()
+        {
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+            {
+                var page = await createPage(admin, null, $"[{{\"id\":\"{Guid.NewGuid()}\",\"name\":\"Server\",\"processor\":{{\"type\":\"priraTor\",\"targetId\":\"{Guid.NewGuid()}\",\"completedPath\":\"Completed\"}}}}]");
+                await uploadTo(admin, $"{{\"pageId\":\"{page["id"]}\"}}", "server.txt", "server");
+                var queue = JObject.Parse(await admin.GetStringAsync("api/indexing/queues?limit=1000"))["queues"].Single(q => (string)q["type"]["id"] == (string)page["queues"][0]["id"]);
+
+                var item = (await until(() => items(admin, queue), l => l.Count == 1 && (string)l[0]["status"] == "failedToIndex"))[0];
+                Assert.Equal("failed", (string)item["preProcessing"]["processors"][0]["stages"][0]["jobs"][0]["status"]);
+                Assert.Equal(1, (int)JObject.Parse(await admin.GetStringAsync($"api/indexing/queues/{queue["id"]}"))["preProcessing"]["errors"]);
+            }
+        }
+
+        [Fact]
         public async Task ItemsAreSearchedByFileAndHistory()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
