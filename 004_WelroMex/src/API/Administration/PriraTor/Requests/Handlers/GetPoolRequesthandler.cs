@@ -49,8 +49,9 @@ namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
         public AdministrationPriraTorServerProfile()
         {
             // MemberList.None turns off member validation, so Pool members with no match in the
-            // source stay at their defaults.
-            CreateMap<PriraTorServerPool, Pool>(MemberList.None);
+            // source stay at their defaults. The stored pool keeps Enabled; the model shows Disabled.
+            CreateMap<PriraTorServerPool, Pool>(MemberList.None)
+                .ForMember(pool => pool.Disabled, c => c.MapFrom(pool => !pool.Enabled));
             CreateMap<UpdatePoolPayload, PriraTorServerPool>();
             // The destination Id is ignored so mapping never overwrites an identifier set
             // elsewhere.
