@@ -2,7 +2,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
-using WelroMex.Interfaces.Services;
+using PriraTor.WebApps.Integrations.EIS;
 
 namespace WelroMex.WebAPI.Controllers
 {
@@ -26,7 +26,7 @@ namespace WelroMex.WebAPI.Controllers
         public async Task<IHttpActionResult> GetUploadIntegrations(CancellationToken ct)
         {
             // Where and Select are deferred, so the filtering runs when the result is serialized.
-            var integrations = (await _integrationService.GetIntegrationInstances(ct))
+            var integrations = (await _integrationService.GetInstances(ct))
                 .Where(i => i.Type.Uploadable)
                 .Select(i => new UploadIntegration()
                 {

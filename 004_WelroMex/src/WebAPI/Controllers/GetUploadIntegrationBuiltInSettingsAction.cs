@@ -2,8 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using WelroMex.Integrations;
-using WelroMex.Interfaces.Services;
+using PriraTor.WebApps.Integrations.EIS;
+using PriraTor.WebApps.Integrations.EIS.Templates;
+using PriraTor.WebApps.Util.Filter;
+using WelroMex.Session;
 
 namespace WelroMex.WebAPI.Controllers
 {
@@ -21,8 +23,8 @@ namespace WelroMex.WebAPI.Controllers
         /// GetClientAuthorisation needs Instance, GetBuiltInSettings needs Injector and
         /// ClientAuthorisation, and Marshal needs Settings.
         /// </summary>
-        public GetUploadIntegrationBuiltInSettingsAction(string instanceId, IIntegrationService integrationService) : 
-            base (instanceId, integrationService)
+        public GetUploadIntegrationBuiltInSettingsAction(string instanceId, IIntegrationService integrationService, ISessionService sessionService) : 
+            base (instanceId, integrationService, sessionService)
         {
             _integrationService = integrationService;
 
@@ -36,7 +38,7 @@ namespace WelroMex.WebAPI.Controllers
         {
             var result = new UploadSettingTemplate
             {
-                BuiltIn = Settings.BuiltInFields.Select(f =>
+                BuiltIn = Settings.BuiltIn.Select(f =>
                 {
                     // The field name doubles as the id.
                     var field = new ControllerUploadSetting
@@ -64,39 +66,38 @@ namespace WelroMex.WebAPI.Controllers
 
         protected Task<System.Net.Http.HttpResponseMessage> InitialiseInjector(CancellationToken ct)
         {
-            // A missing session or missing credentials yield empty strings, so the injector always
-            // gets both keys.
+            // A missing session or missing credentials yield an empty password, so the filter
+            // always holds the current user and the integration credentials.
             var session = GetSession();
 
-            var parameters = new Dictionary<string, string>
-            {
-                { "username", session?.Credentials?.Username ?? string.Empty },
-                { "password", session?.Credentials?.Password ?? string.Empty }
-            };
-
-            Injector = new IntegrationPlaceholderInjector(parameters);
+            Injector = new FilterContextBuilderFactory().Default()
+                .AddCurrentUser()
+                .AddIntegrationCredentials(session?.Credentials?.Password ?? string.Empty)
+                .Build();
 
             return null;
         }
 
-        public IntegrationPlaceholderInjector Injector { get; set; }
+        public IFilterContext Injector { get; set; }
 
         public PriraTor.IntegrationServices.Client.ClientAuthorisation ClientAuthorisation { get; private set; }
 
         protected Task<System.Net.Http.HttpResponseMessage> GetClientAuthorisation(CancellationToken ct)
         {
-            // SingleOrDefault throws if the session holds more than one entry for this instance.
-            // When there is none, the authorisation stays null.
-            var sessionIntegration = GetSession().Integrations.SingleOrDefault(c => c.IntegrationId == Instance.Id);
-
-            ClientAuthorisation = sessionIntegration?.ClientAuthorisation;
+            // When the session holds no entry for this instance (or there is no session, as for
+            // the injector), the authorisation stays null.
+            var session = GetSession();
+            if (session != null && session.TryGetIntegration(Instance.Id, out var sessionIntegration))
+            {
+                ClientAuthorisation = sessionIntegration.ClientAuthorisation;
+            }
 
             return Continue();
         }
 
         private async Task<System.Net.Http.HttpResponseMessage> GetBuiltInSettings(CancellationToken ct)
         {
-            Settings = await _integrationService.GetUploadDefaultPropertiesTemplate(Instance, ct, Injector, ClientAuthorisation);
+            Settings = await _integrationService.GetUploadDefaultPropertiesTemplate(Instance.Id, Injector, ClientAuthorisation, null, ct);
 
             return null;
         }

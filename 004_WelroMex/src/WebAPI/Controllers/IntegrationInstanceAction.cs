@@ -1,10 +1,9 @@
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using WelroMex.Integrations;
-using WelroMex.Interfaces.Services;
+using PriraTor.WebApps.Integrations.EIS;
+using WelroMex.Session;
 using WelroMex.WebAPI.Core;
-using PriraTor.IntegrationServices.Client;
 
 namespace WelroMex.WebAPI.Controllers
 {
@@ -16,7 +15,8 @@ namespace WelroMex.WebAPI.Controllers
     {
         private readonly IIntegrationService _integrationService;
 
-        protected IntegrationInstanceAction(string instanceId, IIntegrationService integrationService)
+        protected IntegrationInstanceAction(string instanceId, IIntegrationService integrationService, ISessionService sessionService)
+            : base(sessionService)
         {
             _integrationService = integrationService;
 
@@ -29,7 +29,7 @@ namespace WelroMex.WebAPI.Controllers
         {
             try
             {
-                Instance = await _integrationService.GetIntegrationInstance(instanceId, ct);
+                Instance = await _integrationService.GetInstance(instanceId, ct);
             }
             catch {
                 throw;

@@ -2,8 +2,8 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using WelroMex.Integrations;
-using WelroMex.Interfaces.Services;
+using PriraTor.WebApps.Integrations.EIS;
+using WelroMex.Session;
 using WelroMex.WebAPI.Core;
 
 namespace WelroMex.WebAPI.Controllers
@@ -13,8 +13,8 @@ namespace WelroMex.WebAPI.Controllers
     /// </summary>
     public abstract class UploadIntegrationAction : IntegrationInstanceAction
     {
-        protected UploadIntegrationAction(string instanceId, IIntegrationService integrationService)
-            : base(instanceId, integrationService)
+        protected UploadIntegrationAction(string instanceId, IIntegrationService integrationService, ISessionService sessionService)
+            : base(instanceId, integrationService, sessionService)
         {
             // Registered after the base constructor's lookup step, so Instance is already set when
             // this runs.
