@@ -235,7 +235,7 @@ namespace Swashbuckle.Application
                     operation.responses[response.StatusCode.ToString()] = new Response
                     {
                         description = response.Description ?? ((HttpStatusCode)response.StatusCode).ToString(),
-                        schema = response.Type == null ? null : registry.GetOrRegister(response.Type)
+                        schema = response.Type == null || response.Type == typeof(void) ? null : registry.GetOrRegister(response.Type)
                     };
             else
             {

@@ -9,6 +9,10 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Xml.Serialization;
 using PriraTor.WebApps.Administration.Infrastructure.Models;
+using PriraTor.WebApps.Administration.Infrastructure.Models.SMTP;
+using PriraTor.WebApps.SMTP.Rules;
+using PriraTor.WebApps.SMTP.Rules.Actions;
+using PriraTor.WebApps.SMTP.Rules.Conditions;
 using WelroMex.New_Core.Types;
 
 namespace WelroMex.Tests.Harness
@@ -29,7 +33,9 @@ namespace WelroMex.Tests.Harness
             SiteDirectory = Path.Combine(_root, "site");
             Directory.CreateDirectory(_root);
             var settings = Path.Combine(_root, "settings.xml");
-            writeSettings(settings);
+            SmtpPort = freePort();
+            RelayPort = freePort();
+            writeSettings(settings, SmtpPort, RelayPort);
 
             var port = freePort();
             BaseAddress = new Uri($"http://127.0.0.1:{port}/");
@@ -54,6 +60,14 @@ namespace WelroMex.Tests.Harness
         public HttpClient Client { get; }
 
         /// <summary>
+        /// The port of the site's own SMTP server, on 127.0.0.1. Its rules: "Drop spam" deletes messages whose
+        /// subject contains "spam"; "Relay" sends messages for @relay.example on to 127.0.0.1:<see cref="RelayPort"/>.
+        /// </summary>
+        public int SmtpPort { get; }
+
+        public int RelayPort { get; }
+
+        /// <summary>
         /// The built-in administrator and two local users (alice, in the group "clerks", and bob) that the
         /// harness site starts with; passwords are the user names followed by "-pass".
         /// </summary>
@@ -72,7 +86,7 @@ namespace WelroMex.Tests.Harness
             return client;
         }
 
-        private static void writeSettings(string path)
+        private static void writeSettings(string path, int smtpPort, int relayPort)
         {
             var serializer = new XmlSerializer(typeof(SettingsModel));
             SettingsModel settings;
@@ -84,6 +98,12 @@ namespace WelroMex.Tests.Harness
             settings.LocalUsersSettings.Users.Add(new LocalUser { UserName = "alice", Password = encryption.Encrypt("alice-pass"), EmailAddress = "alice@example.org" });
             settings.LocalUsersSettings.Users.Add(new LocalUser { UserName = "bob", Password = encryption.Encrypt("bob-pass"), EmailAddress = "bob@example.org" });
             settings.LocalUsersSettings.Groups.Add(new LocalGroup { Name = "clerks", Members = { "alice" } });
+            settings.SMTPSettings.Enabled = true;
+            settings.SMTPSettings.Port = smtpPort;
+            settings.SMTPRules.Add(new SmtpRule { Id = Guid.NewGuid(), Name = "Drop spam", Action = new DeleteActionDefinition(),
+                Conditions = { new ConditionDefinition { Property = ConditionProperty.Subject, Constraint = ConditionConstraint.Contains, Value = "spam" } } });
+            settings.SMTPRules.Add(new SmtpRule { Id = Guid.NewGuid(), Name = "Relay", Operator = Operator.And, Action = new RelayActionDefinition { Host = "127.0.0.1", Port = relayPort },
+                Conditions = { new ConditionDefinition { Property = ConditionProperty.ToAddress, Constraint = ConditionConstraint.EndsWith, Value = "@relay.example" } } });
             using (var file = File.Create(path))
                 serializer.Serialize(file, settings);
         }

@@ -78,14 +78,16 @@ namespace WelroMex.New_Business.Services.Legacy
 
         public void SaveNotificationSettings(NotificationSettings settings)
         {   
-            ConvertNotifcationSettings(settings);
+            _settings.Cached.NotificationSettings = ConvertNotifcationSettings(settings);
             _settings.Save();
         }
 
         public PriraTor.WebApps.Administration.Infrastructure.Models.NotificationSettings
             ConvertNotifcationSettings(NotificationSettings settings)
         {
-            var oldSettings = _settings.Cached.NotificationSettings;
+            // A new object over the stored password: a test notification's settings reach the cache only
+            // when they are saved.
+            var oldSettings = new PriraTor.WebApps.Administration.Infrastructure.Models.NotificationSettings { SmtpPassword = _settings.Cached.NotificationSettings.SmtpPassword };
             oldSettings.SmtpHostName = settings.SmtpHostName;
             oldSettings.CheckPendingInterval = settings.CheckPendingInterval;
             oldSettings.CheckRejectedInterval = settings.CheckRejectedInterval;

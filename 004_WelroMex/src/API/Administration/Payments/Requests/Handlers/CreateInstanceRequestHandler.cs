@@ -102,6 +102,7 @@ namespace WelroMex.API.Administration.Payments.Requests.Handlers
                 Id = providerInstance.Id.ToString(),
                 Enabled = providerInstance.Enabled,
                 Name = providerInstance.Name,
+                Description = providerInstance.Description,
                 ProviderId = providerInstance.ProviderId
             };
         }
