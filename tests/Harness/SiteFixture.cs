@@ -61,7 +61,8 @@ namespace WelroMex.Tests.Harness
 
         /// <summary>
         /// The port of the site's own SMTP server, on 127.0.0.1. Its rules: "Drop spam" deletes messages whose
-        /// subject contains "spam"; "Relay" sends messages for @relay.example on to 127.0.0.1:<see cref="RelayPort"/>.
+        /// subject contains "spam"; "Relay" sends messages for @relay.example on to 127.0.0.1:<see cref="RelayPort"/>;
+        /// "Scans" hands the attachments of messages whose subject starts with "scan " to the indexing page "mail-intake".
         /// </summary>
         public int SmtpPort { get; }
 
@@ -104,6 +105,8 @@ namespace WelroMex.Tests.Harness
                 Conditions = { new ConditionDefinition { Property = ConditionProperty.Subject, Constraint = ConditionConstraint.Contains, Value = "spam" } } });
             settings.SMTPRules.Add(new SmtpRule { Id = Guid.NewGuid(), Name = "Relay", Operator = Operator.And, Action = new RelayActionDefinition { Host = "127.0.0.1", Port = relayPort },
                 Conditions = { new ConditionDefinition { Property = ConditionProperty.ToAddress, Constraint = ConditionConstraint.EndsWith, Value = "@relay.example" } } });
+            settings.SMTPRules.Add(new SmtpRule { Id = Guid.NewGuid(), Name = "Scans", Action = new IndexingActionDefinition { PageId = "mail-intake" },
+                Conditions = { new ConditionDefinition { Property = ConditionProperty.Subject, Constraint = ConditionConstraint.StartsWith, Value = "scan " } } });
             using (var file = File.Create(path))
                 serializer.Serialize(file, settings);
         }

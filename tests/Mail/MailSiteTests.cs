@@ -104,7 +104,7 @@ namespace WelroMex.Tests.Mail
         public void SmtpAdministrationUpdatesRulesAndSettingsAndRetriesHeldMail()
         {
             var rules = (JArray)Send(HttpMethod.Get, "api/administration/smtp/rules").Body;
-            Assert.Equal(new[] { "Drop spam", "Relay" }, rules.Select(r => (string)r["name"]));
+            Assert.Equal(new[] { "Drop spam", "Relay", "Scans" }, rules.Select(r => (string)r["name"]));
             Assert.Equal("delete", (string)rules[0]["action"]["type"]);
             Assert.Equal(_site.RelayPort, (int)rules[1]["action"]["port"]);
 
@@ -143,6 +143,37 @@ namespace WelroMex.Tests.Mail
             using (var alice = _site.SignedIn("alice"))
             using (var response = alice.GetAsync("api/administration/smtp/rules").GetAwaiter().GetResult())
                 Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+        }
+
+        [Fact]
+        public void IndexingRuleQueuesTheAttachmentsAndThePageManagerIsMailed()
+        {
+            var port = FreePort();
+            using (new SmtpReceiver(port, _folder).Start())
+            {
+                Send(HttpMethod.Post, "administration/notifications/smtp", new { smtpHostName = "127.0.0.1", smtpPort = port, smtpSecurity = "None", smtpFromAdddress = "site@example.org" });
+                using (var client = new SmtpClient("127.0.0.1", _site.SmtpPort))
+                using (var message = new MailMessage("scanner@example.org", "intake@example.org", "scan " + _tag, "Two pages"))
+                {
+                    message.Attachments.Add(new Attachment(new MemoryStream(Encoding.ASCII.GetBytes("first")), "one.txt"));
+                    message.Attachments.Add(new Attachment(new MemoryStream(Encoding.ASCII.GetBytes("second")), "two.txt"));
+                    client.Send(message);
+                }
+
+                // Without the page the action fails and the message is faulted; a retry once the page exists takes it.
+                var id = Guid.Parse(Path.GetFileNameWithoutExtension(WaitFor(() => Stored("scan " + _tag), "the stored message")));
+                WaitFor(() => _site.Log().Contains($"Processing message \"{id}\" failed") ? "faulted" : null, "the message to fault");
+                var type = Guid.NewGuid();
+                Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/administration/indexing/page", new { id = "mail-intake", name = "Mail intake",
+                    queues = new[] { new { type = "shared", id = type, name = "Inbox", @default = true } }, notifications = new { managerRemindersAddresses = "manager@example.org", enableAddedNotification = true } }).Status);
+                Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/administration/smtp/messages/{id:N}/retry").Status);
+                Assert.Contains(id + "\" processed: \"Processed\"", _site.Log());
+                WaitFor(() => (int?)Send(HttpMethod.Get, "api/indexing/queues").Body["queues"].FirstOrDefault(q => (Guid)q["type"]["id"] == type)?["count"] == 2 ? "queued" : null, "two items in the page's queue");
+
+                var notice = WaitFor(() => Directory.GetFiles(_folder).Select(File.ReadAllText).FirstOrDefault(), "the page manager's notice");
+                Assert.Contains("To: manager@example.org", notice);
+                Assert.Contains("Subject: Mail intake: 2 new item(s)", notice);
+            }
         }
 
         [Fact]

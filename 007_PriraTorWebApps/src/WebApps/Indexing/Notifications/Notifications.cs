@@ -50,9 +50,10 @@ namespace PriraTor.WebApps.Indexing.Notifications
     }
 
     /// <summary>
-    /// Mails the notification address of each indexing page with notifications on: how many items
-    /// were added to its queues since the last run, and, as reminders, how many have waited longer
-    /// than its reminder and manager days.
+    /// Mails the notification address of each indexing page: how many items were added to its
+    /// queues since the last run (when its added notification is on; pages stored before that flag
+    /// follow NotificationsEnabled, as the administration reads them), and, as reminders, how many
+    /// have waited longer than its reminder and manager days.
     /// </summary>
     public class NotificationsService : INotificationIssuer
     {
@@ -71,7 +72,7 @@ namespace PriraTor.WebApps.Indexing.Notifications
             var until = DateTimeOffset.UtcNow;
             var context = _contexts();
 
-            foreach (var (page, settings) in pages(context).Where(p => p.Settings.EnableAddedNotification != false))
+            foreach (var (page, settings) in pages(context).Where(p => p.Settings.EnableAddedNotification ?? p.Settings.NotificationsEnabled))
             {
                 var added = await count(context, page, i => i.Added > since && i.Added <= until);
                 if (added > 0)
@@ -111,7 +112,7 @@ namespace PriraTor.WebApps.Indexing.Notifications
                 .OfType<IIndexingPage>()
                 .Where(p => p.Enabled)
                 .Select(p => (Page: p, Settings: (p as LegacyPage)?.Page as RIAPage))
-                .Where(p => p.Settings != null && p.Settings.NotificationsEnabled && !string.IsNullOrWhiteSpace(p.Settings.ManagerNotificationAddress));
+                .Where(p => p.Settings != null && !string.IsNullOrWhiteSpace(p.Settings.ManagerNotificationAddress));
 
         private static Task<int> count(IndexingNotificationContext context, IIndexingPage page, System.Linq.Expressions.Expression<Func<ItemDto, bool>> filter)
         {
