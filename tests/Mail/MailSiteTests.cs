@@ -230,6 +230,7 @@ namespace WelroMex.Tests.Mail
             Assert.NotNull(paths["/administration/notifications/test"]["post"]);
             Assert.NotNull(paths["/api/administration/payment/instances/{instanceId}/enabled"]["delete"]);
             Assert.Equal("apiKey", (string)document["securityDefinitions"]["Key"]["type"]);
+            Assert.Equal("Lists all configured instances as summaries.", (string)paths["/api/administration/payment/instances"]["get"]["summary"]);
             // UpdateFileResponseType and MultiPart filters.
             Assert.Equal("file", (string)paths["/api/indexing/items/{itemId}/thumbnail"]["get"]["responses"]["200"]["schema"]["type"]);
             var upload = paths["/api/indexing/upload"]["post"];
