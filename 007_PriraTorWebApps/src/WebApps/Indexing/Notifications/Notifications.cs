@@ -68,9 +68,15 @@ namespace PriraTor.WebApps.Indexing.Notifications
 
         public async Task Dispatch()
         {
+            // The read model is projected after the items are added, so a run reaches up to the newest
+            // item it can see rather than up to now: an item projected late is counted by the next run.
             var since = _lastDispatch;
-            var until = DateTimeOffset.UtcNow;
             var context = _contexts();
+            var newest = await context.Read.Items.AsNoTracking().Where(i => i.Added > since)
+                .OrderByDescending(i => i.Added).Select(i => (DateTimeOffset?)i.Added).FirstOrDefaultAsync();
+            if (newest == null)
+                return;
+            var until = newest.Value;
 
             foreach (var (page, settings) in pages(context).Where(p => p.Settings.EnableAddedNotification ?? p.Settings.NotificationsEnabled))
             {
