@@ -139,7 +139,7 @@ namespace WelroMex.Tests.Mail
             }
 
             using (var response = _admin.GetAsync("Admin/Smtp").GetAwaiter().GetResult())
-                Assert.Contains("administration/notifications", response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
+                Assert.Contains("api/administration/smtp/rules", response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
             using (var alice = _site.SignedIn("alice"))
             using (var response = alice.GetAsync("api/administration/smtp/rules").GetAwaiter().GetResult())
                 Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
