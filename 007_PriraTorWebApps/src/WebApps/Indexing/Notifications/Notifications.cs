@@ -50,9 +50,10 @@ namespace PriraTor.WebApps.Indexing.Notifications
     }
 
     /// <summary>
-    /// Mails the notification address of each indexing page with notifications on: how many items
-    /// were added to its queues since the last run, and, as reminders, how many have waited longer
-    /// than its reminder and manager days.
+    /// Mails the notification address of each indexing page: how many items were added to its
+    /// queues since the last run (when its added notification is on; pages stored before that flag
+    /// follow NotificationsEnabled, as the administration reads them), and, as reminders, how many
+    /// have waited longer than its reminder and manager days.
     /// </summary>
     public class NotificationsService : INotificationIssuer
     {
@@ -67,11 +68,17 @@ namespace PriraTor.WebApps.Indexing.Notifications
 
         public async Task Dispatch()
         {
+            // The read model is projected after the items are added, so a run reaches up to the newest
+            // item it can see rather than up to now: an item projected late is counted by the next run.
             var since = _lastDispatch;
-            var until = DateTimeOffset.UtcNow;
             var context = _contexts();
+            var newest = await context.Read.Items.AsNoTracking().Where(i => i.Added > since)
+                .OrderByDescending(i => i.Added).Select(i => (DateTimeOffset?)i.Added).FirstOrDefaultAsync();
+            if (newest == null)
+                return;
+            var until = newest.Value;
 
-            foreach (var (page, settings) in pages(context).Where(p => p.Settings.EnableAddedNotification != false))
+            foreach (var (page, settings) in pages(context).Where(p => p.Settings.EnableAddedNotification ?? p.Settings.NotificationsEnabled))
             {
                 var added = await count(context, page, i => i.Added > since && i.Added <= until);
                 if (added > 0)
@@ -111,7 +118,7 @@ namespace PriraTor.WebApps.Indexing.Notifications
                 .OfType<IIndexingPage>()
                 .Where(p => p.Enabled)
                 .Select(p => (Page: p, Settings: (p as LegacyPage)?.Page as RIAPage))
-                .Where(p => p.Settings != null && p.Settings.NotificationsEnabled && !string.IsNullOrWhiteSpace(p.Settings.ManagerNotificationAddress));
+                .Where(p => p.Settings != null && !string.IsNullOrWhiteSpace(p.Settings.ManagerNotificationAddress));
 
         private static Task<int> count(IndexingNotificationContext context, IIndexingPage page, System.Linq.Expressions.Expression<Func<ItemDto, bool>> filter)
         {
