@@ -17,6 +17,9 @@ namespace WelroMex
 
             routes.MapRoute("MTFPage", "MTF/{action}/{urlname}/{folder}", new { controller = "MTF", action = "Index", urlname = UrlParameter.Optional});
 
+            // FAA - Routes
+            routes.MapRoute("FAAPage", "FAA/{action}/{urlname}/{folder}", new { controller = "FAA", action = "Index", urlname = UrlParameter.Optional, folder = UrlParameter.Optional });
+
             // BCG - Routes
             routes.MapRoute("BCGPage", "BCG/{action}/{urlname}", new { controller = "BCG", action = "Index" });
 

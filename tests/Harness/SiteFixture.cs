@@ -8,7 +8,9 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
 using System.Xml.Serialization;
+using PriraTor.WebApps.Administration.Fields;
 using PriraTor.WebApps.Administration.Infrastructure.Models;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
 using WelroMex.New_Core.Types;
 
 namespace WelroMex.Tests.Harness
@@ -87,6 +89,14 @@ namespace WelroMex.Tests.Harness
             settings.LocalUsersSettings.Groups.Add(new LocalGroup { Name = "clerks", Members = { "alice" } });
             // Monitoring pages may watch folders below the harness folder's "watch".
             settings.MTFAllowedPaths.Add(Path.Combine(Path.GetDirectoryName(path), "watch"));
+            // A file approval page whose folders are below the harness folder's "faa".
+            var faa = Path.Combine(Path.GetDirectoryName(path), "faa");
+            settings.AppPages.Add(new FAAPage
+            {
+                UrlName = "approvals", PageName = "Approvals", PendingDirectory = Path.Combine(faa, "pending"),
+                ApprovedDirectory = Path.Combine(faa, "approved"), RejectedDirectory = Path.Combine(faa, "rejected"),
+                Fields = { new CustomField { FieldName = "Invoice", DisplayName = "Invoice", ShowInSummary = true } }
+            });
             using (var file = File.Create(path))
                 serializer.Serialize(file, settings);
         }

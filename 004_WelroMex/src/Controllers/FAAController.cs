@@ -12,18 +12,19 @@ using WelroMex.Injection.Aggregated;
 using WelroMex.Models;
 using NLog;
 using WelroMex.Models.FAA;
-using WelroMex.Models.Shared.Filter;
-using WelroMex.Models.Settings.AppPages;
-using WelroMex.Models.Settings.Fields;
+using PriraTor.WebApps.Administration.Fields;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
+using WelroMex.MVC.Forms.Fields.Vue;
 using WelroMex.Notifications;
+using WelroMex.Pages.FAA;
 using WelroMex.Util.Filter.Configuration;
-using WelroMex.Types.Helpers;
+using Helpers = WelroMex.Pages.FAA.ApprovalFiles;
 using LanguageLibrary.Properties;
 using Microsoft.AspNet.Identity;
 
 namespace WelroMex.Controllers
 {
-    [AuthorizeUser]
+    [Authorize]
     public class FAAController : AppPageController<FAAPage>
     {
         readonly NotificationsManager _notifications;
@@ -82,7 +83,7 @@ namespace WelroMex.Controllers
                     thisRecord.History = Helpers.GetHistoryFromXmlFile(f.FullName);
                     approvalData.ApprovalList.Add(thisRecord);
                     var lastHistory = thisRecord.History.LastOrDefault();
-                    if (lastHistory != null && lastHistory.Action == "route")
+                    if (lastHistory != null && string.Equals(lastHistory.Action, "route", StringComparison.OrdinalIgnoreCase))
                     {
                         thisRecord.CurrentRedirect = lastHistory;
                     }
@@ -92,8 +93,8 @@ namespace WelroMex.Controllers
             if (Request.IsAuthenticated)
             {
                 if (PermissionHelper.PermissionForPage(selectedPage,
-                        AuthenticationService.GetAuthenticatedUser(User)) ==
-                    Models.Shared.PermissionLevel.Manager)
+                        AuthenticationService.MapAuthenticatedUser(User)) ==
+                    PermissionLevel.Manager)
                 {
                     approvalData.ShowOverviewLink = true;
                     approvalData.ShowSearchLink = true;
@@ -123,7 +124,7 @@ namespace WelroMex.Controllers
             ViewBag.Title = selectedPage.PageName;
             ViewBag.SubTitle = "Overview";
             overviewData.ApprovalsPageBase = selectedPage;
-            if (Request.IsAuthenticated && PermissionHelper.PermissionForPage(selectedPage, AuthenticationService.GetAuthenticatedUser(User)) != Models.Shared.PermissionLevel.Manager)
+            if (Request.IsAuthenticated && PermissionHelper.PermissionForPage(selectedPage, AuthenticationService.MapAuthenticatedUser(User)) != PermissionLevel.Manager)
             {
                 return RedirectToAction("Index", new{ urlname });
             }
@@ -163,7 +164,7 @@ namespace WelroMex.Controllers
             ViewBag.Title = selectedPage.PageName;
             ViewBag.SubTitle = "Search";
             approvalSearchData.ApprovalsPageBase = selectedPage;
-            if (Request.IsAuthenticated && PermissionHelper.PermissionForPage(selectedPage, AuthenticationService.GetAuthenticatedUser(User)) != Models.Shared.PermissionLevel.Manager)
+            if (Request.IsAuthenticated && PermissionHelper.PermissionForPage(selectedPage, AuthenticationService.MapAuthenticatedUser(User)) != PermissionLevel.Manager)
             {
                 return RedirectToAction("Index", new { urlname });
             }
@@ -238,7 +239,7 @@ namespace WelroMex.Controllers
                 //Check if last history is a redirect. Then make this item a redirected item.
                 model.ApprovalItem.History = Helpers.GetHistoryFromXmlFile(sourceFilePath);
                 var lastHistory = model.ApprovalItem.History.LastOrDefault();
-                if (lastHistory != null && lastHistory.Action == "route")
+                if (lastHistory != null && string.Equals(lastHistory.Action, "route", StringComparison.OrdinalIgnoreCase))
                 {
                     model.ApprovalItem.CurrentRedirect = lastHistory;
                 }
@@ -253,7 +254,7 @@ namespace WelroMex.Controllers
                     model.ApprovalItem.DisplayUrl = Url.Content("~/Content/pdfjs/web/viewer.html?file=" + System.Web.HttpUtility.UrlEncode(model.ApprovalItem.DisplayUrl));
                     model.ApprovalItem.FileMimeType = "";
                 }
-                if (Request.IsAuthenticated && PermissionHelper.PermissionForPage(selectedPage, AuthenticationService.GetAuthenticatedUser(User)) != Models.Shared.PermissionLevel.Manager)
+                if (Request.IsAuthenticated && PermissionHelper.PermissionForPage(selectedPage, AuthenticationService.MapAuthenticatedUser(User)) != PermissionLevel.Manager)
                 {
                     if (selectedPage.EnforceFolderSecurity &&
                         !Helpers.DoesUserHaveAccessToFolder(User.Identity.GetUserId(), EncodingHelper.FromBase64(folder)))

@@ -1,5 +1,6 @@
 using Autofac;
 using WelroMex.Injection.Aggregated;
+using WelroMex.Types;
 
 namespace WelroMex.Injection
 {
@@ -10,6 +11,8 @@ namespace WelroMex.Injection
             // One set of injected members per web request, shared by every controller that uses
             // them in that request.
             builder.RegisterType<AppPageControllerBaseInjectedMembers>().InstancePerRequest();
+            // The page permission levels they hand on, at the default page permission.
+            builder.RegisterType<PermissionHelper>().AsSelf().SingleInstance();
         }
     }
 }

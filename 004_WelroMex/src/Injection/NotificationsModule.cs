@@ -14,6 +14,7 @@ namespace WelroMex.Injection
         {
             // One shared NotificationsManager, given the NLog Logger registered under the name
             // "Notifications".
+            builder.Register(c => LogManager.GetLogger("Notifications")).Named<Logger>("Notifications");
             builder.RegisterType<NotificationsManager>()
                 .WithParameter(ResolvedParameter.ForNamed<Logger>("Notifications"))
                 .SingleInstance();

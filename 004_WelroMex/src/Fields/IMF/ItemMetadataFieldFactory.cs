@@ -80,6 +80,11 @@ namespace WelroMex.Fields.IMF
                         MaxFileSize = upload.MaxFileSize
                     };
                     break;
+                case MoveFileToField moveFileTo:
+                    imf.FieldType = FieldTypes.MoveFileTo;
+                    imf.ValidationMandatory = false;
+                    imf.Locations = moveFileTo.Locations;
+                    break;
                 case PaymentField _:
                     imf.FieldType = FieldTypes.Payment;
                     break;

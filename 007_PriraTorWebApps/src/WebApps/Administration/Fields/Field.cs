@@ -22,6 +22,7 @@ namespace PriraTor.WebApps.Administration.Fields
     [XmlInclude(typeof(BrowseField))]
     [XmlInclude(typeof(IntegrationFindField))]
     [XmlInclude(typeof(PaymentField))]
+    [XmlInclude(typeof(MoveFileToField))]
     public abstract class Field
     {
         protected Field()

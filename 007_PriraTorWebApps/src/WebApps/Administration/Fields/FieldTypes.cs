@@ -23,6 +23,7 @@ namespace PriraTor.WebApps.Administration.Fields
         Number,
         GridView,
         Connector,
-        DynamicConnector
+        DynamicConnector,
+        MoveFileTo
     }
 }

@@ -115,7 +115,7 @@ namespace WelroMex.API.Pages.Shared.Fields.Requests.Handlers
       }
     }
 
-    private static DataTable runLookupAndReturnValuesAsTable(LookupField lookupField, string searchValue, System.Collections.Generic.Dictionary<string, string> exisitingValues)
+    internal static DataTable runLookupAndReturnValuesAsTable(LookupField lookupField, string searchValue, System.Collections.Generic.Dictionary<string, string> exisitingValues)
     {
       DataTable itemsTable = new DataTable();
       SqlDataSource dataSource = new SqlDataSource();
