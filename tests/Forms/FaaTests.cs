@@ -105,7 +105,7 @@ namespace WelroMex.Tests.Forms
         }
 
         [Fact]
-        public void ProcessApprovesRejectsAndRoutesFiles()
+        public void ProcessApprovesRejectsRoutesAndMovesFiles()
         {
             var alice = _site.SignedIn("alice");
             var approved = pending("approve-" + Guid.NewGuid().ToString("N") + ".txt", "INV-43");
@@ -124,10 +124,25 @@ namespace WelroMex.Tests.Forms
             Assert.Equal("wrong amount", rejection.Root.Element("History").Element("Event").Element("Comments").Value);
 
             var routed = pending("route-" + Guid.NewGuid().ToString("N") + ".txt", "INV-45");
-            process(alice, routed, ("buttonAction", "route"), ("routeTargetUser", new EncodingHelper().ToBase64("bob@example.org")), ("routeComments", "for you"));
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+            using (var mail = new ManagementSiteTests.SmtpSink())
+            {
+                var smtp = new StringContent($"{{\"smtpHostName\":\"127.0.0.1\",\"smtpPort\":\"{mail.Port}\",\"smtpSecurity\":\"None\",\"smtpFromAdddress\":\"faa@example.org\"}}", System.Text.Encoding.UTF8, "application/json");
+                Assert.Equal(HttpStatusCode.OK, admin.PostAsync("administration/notifications/smtp", smtp).GetAwaiter().GetResult().StatusCode);
+                process(alice, routed, ("buttonAction", "route"), ("routeTargetUser", new EncodingHelper().ToBase64("bob@example.org")), ("routeComments", "for you"));
+                Assert.Equal("bob@example.org", mail.Recipients.Single());
+                // The notice names the file as it is now called in bob's folder.
+                var moved = Path.GetFileName(Directory.GetFiles(Path.Combine(_faa, "pending", "bob@example.org"), "*.txt").Single(f => File.ReadAllText(f) == "content of " + routed));
+                Assert.Contains($"The file {moved} was routed to you on Approvals.", mail.Messages.Single().Replace("=\r\n", "").Replace("=\n", ""));
+            }
             var route = Directory.GetFiles(Path.Combine(_faa, "pending", "bob@example.org"), "*.xml").Select(XDocument.Load)
                 .Single(x => x.Root.Element("FileInfo").Element("FileName").Value == routed).Root.Element("History").Element("Event");
             Assert.Equal(("route", "for you", "approvals"), (route.Attribute("action").Value, route.Element("Comments").Value, route.Element("RoutedFromPage").Value));
+
+            var held = pending("move-" + Guid.NewGuid().ToString("N") + ".txt", "INV-46");
+            var move = process(alice, held, ("buttonAction", "movefile"), ("moveFileField", "MoveTo"), ("MoveTo", "held"));
+            Assert.Equal($"/FAA/List/approvals/{Alice}", move.Headers.Location.OriginalString);
+            Assert.True(File.Exists(Path.Combine(_site.SiteDirectory, "App_Data", "FAA", "held", "alice@example.org", held)));
 
             // A file processed already sends the user back to the list with a warning.
             var again = process(alice, approved, ("buttonAction", "approve"));

@@ -218,7 +218,7 @@ namespace WelroMex.Tests.Forms
         /// <summary>
         /// An SMTP server on 127.0.0.1 that takes every message and keeps its recipients and text.
         /// </summary>
-        private sealed class SmtpSink : IDisposable
+        internal sealed class SmtpSink : IDisposable
         {
             private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
             public readonly List<string> Recipients = new List<string>();

@@ -95,7 +95,11 @@ namespace WelroMex.Tests.Harness
             {
                 UrlName = "approvals", PageName = "Approvals", PendingDirectory = Path.Combine(faa, "pending"),
                 ApprovedDirectory = Path.Combine(faa, "approved"), RejectedDirectory = Path.Combine(faa, "rejected"),
-                Fields = { new CustomField { FieldName = "Invoice", DisplayName = "Invoice", ShowInSummary = true } }
+                Fields =
+                {
+                    new CustomField { FieldName = "Invoice", DisplayName = "Invoice", ShowInSummary = true },
+                    new MoveFileToField { FieldName = "MoveTo", Locations = { new MoveFileLocation { Name = "held", DisplayName = "Held", Location = "~/App_Data/FAA/held" } } }
+                }
             });
             using (var file = File.Create(path))
                 serializer.Serialize(file, settings);

@@ -8,6 +8,7 @@ using MailKit.Security;
 using MimeKit;
 using NLog;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
+using PriraTor.WebApps.Util.Encoding;
 
 namespace WelroMex.Notifications
 {
@@ -28,35 +29,41 @@ namespace WelroMex.Notifications
         }
 
         /// <summary>
-        /// Mails the approver the routed file's notice, from the template RoutedTo.html of the
-        /// template directory when there is one ({{pageName}}, {{fileName}}, {{user}}). Without an
-        /// SMTP server or an address nothing is sent.
+        /// Mails the approver whose folder (its URL-token id, as the approval screens hand it on)
+        /// the file was routed to, from the template RoutedTo.html of the template directory when
+        /// there is one ({{pageName}}, {{fileName}}, {{user}}). Without an SMTP server nothing is
+        /// sent; a notice that fails is logged, as the file is routed already.
         /// </summary>
-        public void SendRoutedToEmail(FAAPage page, string emailAddress, string user, FileInfo file)
+        public void SendRoutedToEmail(FAAPage page, string folder, string user, FileInfo file)
         {
             var smtp = Startup.AppSetting.NotificationSettings;
-            if (string.IsNullOrWhiteSpace(smtp?.SmtpHostName) || string.IsNullOrWhiteSpace(emailAddress))
+            if (string.IsNullOrWhiteSpace(smtp?.SmtpHostName))
             {
-                _logger.Warn("No SMTP server or address for the routed file {0}; no notice sent", file.Name);
+                _logger.Warn("No SMTP server for the routed file {0}; no notice sent", file.Name);
                 return;
             }
 
-            var dictionary = new FAADictionary(page);
-            dictionary.Add("fileName", () => file.Name);
-            dictionary.Add("user", () => user);
-            var template = string.IsNullOrEmpty(smtp.TemplateDirectory) ? null : new FileInfo(Path.Combine(MapPath(smtp.TemplateDirectory), RoutedToTemplateName));
-            var body = template != null && template.Exists
-                ? NotificationTemplateParser.CreateParser(new FileNotificationTemplate(template)).Render(dictionary)
-                : $"The file {file.Name} was routed to you on {page.PageName}.";
-
-            var message = new MimeMessage();
-            message.From.Add(MailboxAddress.Parse(smtp.SmtpFromAdddress));
-            message.To.Add(MailboxAddress.Parse(emailAddress));
-            message.Subject = $"{page.PageName}: {file.Name} was routed to you";
-            message.Body = new TextPart(template != null && template.Exists ? "html" : "plain") { Text = body };
-
             try
             {
+                var encoding = new EncodingHelper();
+                var emailAddress = encoding.FromBase64(folder);
+                var dictionary = new FAADictionary(page);
+                dictionary.Add("fileName", () => file.Name);
+                dictionary.Add("user", () => encoding.FromBase64(user));
+                var template = string.IsNullOrEmpty(smtp.TemplateDirectory) ? null : new FileInfo(Path.Combine(MapPath(smtp.TemplateDirectory), RoutedToTemplateName));
+                var html = template != null && template.Exists;
+
+                var message = new MimeMessage();
+                message.From.Add(MailboxAddress.Parse(smtp.SmtpFromAdddress));
+                message.To.Add(MailboxAddress.Parse(emailAddress));
+                message.Subject = $"{page.PageName}: {file.Name} was routed to you";
+                message.Body = new TextPart(html ? "html" : "plain")
+                {
+                    Text = html
+                        ? NotificationTemplateParser.CreateParser(new FileNotificationTemplate(template)).Render(dictionary)
+                        : $"The file {file.Name} was routed to you on {page.PageName}."
+                };
+
                 using (var client = new SmtpClient())
                 {
                     client.Connect(smtp.SmtpHostName, int.TryParse(smtp.SmtpPort, out var port) ? port : 25, SecureSocketOptions.Auto, CancellationToken.None);
@@ -65,11 +72,12 @@ namespace WelroMex.Notifications
                     client.Send(message);
                     client.Disconnect(true);
                 }
+
+                _logger.Info("Sent the routed notice for {0} to {1}", file.Name, emailAddress);
             }
             catch (Exception e)
             {
-                // The file is routed already; a failed notice does not undo it.
-                _logger.Error(e, "Could not send the routed notice for {0} to {1}", file.Name, emailAddress);
+                _logger.Error(e, "Could not send the routed notice for {0} to {1}", file.Name, folder);
             }
         }
 
