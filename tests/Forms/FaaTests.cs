@@ -56,9 +56,12 @@ namespace WelroMex.Tests.Forms
                 fields.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2)))).GetAwaiter().GetResult();
 
         [Fact]
-        public void TheListOverviewAndSearchStopAtTheLicence()
+        public void TheIndexOpensTheUsersFolderAndTheListOverviewAndSearchStopAtTheLicence()
         {
+            // The index opens the folder of the user's e-mail address; a user without one stays on it.
             var alice = _site.SignedIn("alice");
+            Assert.Equal($"/FAA/List/approvals/{Alice}", get(alice, "FAA/Index/approvals").response.Headers.Location.OriginalString);
+            Assert.Contains("Sign in with an account that has an e-mail address", get(_site.SignedIn(SiteFixture.Administrator), "FAA/Index/approvals").body);
             foreach (var url in new[] { $"FAA/List/approvals/{Alice}", "FAA/Overview/approvals", "FAA/Search/approvals?searchDropDown=Invoice&searchTextBox=1" })
             {
                 var (status, _, response) = get(alice, url);
