@@ -8,11 +8,13 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
 using System.Xml.Serialization;
+using PriraTor.WebApps.Administration.Fields;
 using PriraTor.WebApps.Administration.Infrastructure.Models;
 using PriraTor.WebApps.Administration.Infrastructure.Models.SMTP;
 using PriraTor.WebApps.SMTP.Rules;
 using PriraTor.WebApps.SMTP.Rules.Actions;
 using PriraTor.WebApps.SMTP.Rules.Conditions;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
 using WelroMex.New_Core.Types;
 
 namespace WelroMex.Tests.Harness
@@ -110,6 +112,18 @@ namespace WelroMex.Tests.Harness
                 Conditions = { new ConditionDefinition { Property = ConditionProperty.ToAddress, Constraint = ConditionConstraint.EndsWith, Value = "@relay.example" } } });
             settings.SMTPRules.Add(new SmtpRule { Id = Guid.NewGuid(), Name = "Scans", Action = new IndexingActionDefinition { PageId = "mail-intake" },
                 Conditions = { new ConditionDefinition { Property = ConditionProperty.Subject, Constraint = ConditionConstraint.StartsWith, Value = "scan " } } });
+            // A file approval page whose folders are below the harness folder's "faa".
+            var faa = Path.Combine(Path.GetDirectoryName(path), "faa");
+            settings.AppPages.Add(new FAAPage
+            {
+                UrlName = "approvals", PageName = "Approvals", PendingDirectory = Path.Combine(faa, "pending"),
+                ApprovedDirectory = Path.Combine(faa, "approved"), RejectedDirectory = Path.Combine(faa, "rejected"),
+                Fields =
+                {
+                    new CustomField { FieldName = "Invoice", DisplayName = "Invoice", ShowInSummary = true },
+                    new MoveFileToField { FieldName = "MoveTo", Locations = { new MoveFileLocation { Name = "held", DisplayName = "Held", Location = "~/App_Data/FAA/held" } } }
+                }
+            });
             using (var file = File.Create(path))
                 serializer.Serialize(file, settings);
         }
