@@ -1,6 +1,7 @@
 // Starts the stand-ins of the outside servers and devices that the site talks to (stubs/), on 127.0.0.1, for
-// tools/start-site: the integration service, the PriraTor capture server and a ScanMate scanner. Their ports
-// come from the environment (INTEGRATIONS_PORT, PRIRATOR_PORT, SCANNER_PORT), their data from the folder
+// tools/start-site: the integration service, the PriraTor capture server, a ScanMate scanner and a mail server
+// that receives what the site sends. Their ports come from the environment (INTEGRATIONS_PORT, PRIRATOR_PORT,
+// SCANNER_PORT, SMTP_RECEIVER_PORT), their data from the folder
 // given as the first argument; it runs until it is stopped.
 using System;
 using System.IO;
@@ -28,6 +29,10 @@ namespace Stubs.Hosts
             var feeder = Directory.CreateDirectory(Path.Combine(data, "feeder")).FullName;
             var scanner = new ScanMateScanner(port("SCANNER_PORT", 5103), feeder).Start();
             Console.WriteLine($"ScanMate scanner: {scanner.Address} (feeder: {feeder})");
+
+            var mail = Path.Combine(data, "mail");
+            new SmtpReceiver.SmtpReceiver(port("SMTP_RECEIVER_PORT", 2525), mail).Start();
+            Console.WriteLine($"mail server: 127.0.0.1:{port("SMTP_RECEIVER_PORT", 2525)} (messages in {mail})");
 
             Thread.Sleep(Timeout.Infinite);
         }
