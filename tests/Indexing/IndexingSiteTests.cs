@@ -28,17 +28,17 @@ namespace WelroMex.Tests.Indexing
             _site = site;
         }
 
-        private static StringContent json(object value) =>
+        internal static StringContent json(object value) =>
             new StringContent(value is string s ? s : JToken.FromObject(value).ToString(), Encoding.UTF8, "application/json");
 
-        private static async Task<JToken> read(HttpResponseMessage response)
+        internal static async Task<JToken> read(HttpResponseMessage response)
         {
             var body = await response.Content.ReadAsStringAsync();
             Assert.True(response.IsSuccessStatusCode, $"{(int)response.StatusCode}: {body}");
             return body.Length == 0 ? null : JToken.Parse(body);
         }
 
-        private static async Task<T> until<T>(Func<Task<T>> get, Func<T, bool> done)
+        internal static async Task<T> until<T>(Func<Task<T>> get, Func<T, bool> done)
         {
             var value = await get();
             for (var i = 0; i < 100 && !done(value); i++)
@@ -56,7 +56,7 @@ namespace WelroMex.Tests.Indexing
         /// button exports an item's file and metadata into <paramref name="export"/>, and any
         /// pre-processing stages given.
         /// </summary>
-        private async Task<JToken> createPage(HttpClient admin, string export, string stages = "[]")
+        internal static async Task<JToken> createPage(HttpClient admin, string export, string stages = "[]")
         {
             var page = $"{{\"id\":\"p{Guid.NewGuid():N}\",\"name\":\"Invoices\",\"queues\":[{{\"type\":\"shared\",\"name\":\"Inbox\",\"default\":true}},{{\"type\":\"shared\",\"name\":\"Review\"}}]," +
                        $"\"preProcessing\":{{\"stages\":{stages}}},\"actions\":{{\"approve\":{{\"enabled\":true,\"buttonName\":\"Approve\",\"configuration\":{{\"type\":\"directory\",\"directory\":{Newtonsoft.Json.JsonConvert.ToString(export ?? "")},\"includeMetadata\":true}}}}," +
@@ -64,10 +64,10 @@ namespace WelroMex.Tests.Indexing
             return await read(await admin.PostAsync("api/administration/indexing/page", json(page)));
         }
 
-        private static async Task<JToken> createQueue(HttpClient client, JToken type, string name) =>
+        internal static async Task<JToken> createQueue(HttpClient client, JToken type, string name) =>
             await read(await client.PostAsync("api/indexing/queues", json(new { typeId = (Guid)type["id"], name })));
 
-        private static Task<HttpResponseMessage> upload(HttpClient client, string metadata, string name, byte[] data, string mime = "text/plain")
+        internal static Task<HttpResponseMessage> upload(HttpClient client, string metadata, string name, byte[] data, string mime = "text/plain")
         {
             var content = new MultipartFormDataContent();
             content.Add(new StringContent(metadata, Encoding.UTF8, "application/json"), "metadata", "metadata.json");
@@ -77,21 +77,21 @@ namespace WelroMex.Tests.Indexing
             return client.PostAsync("api/indexing/upload", content);
         }
 
-        private static async Task<JToken> uploadTo(HttpClient client, string target, string name, string text, string supplier = null) =>
+        internal static async Task<JToken> uploadTo(HttpClient client, string target, string name, string text, string supplier = null) =>
             await read(await upload(client,
                 $"{{\"filename\":\"{name}\",\"target\":{target}" + (supplier == null ? "}" : $",\"metadata\":[{{\"type\":\"single\",\"id\":\"supplier\",\"name\":\"Supplier\",\"value\":\"{supplier}\"}}]}}"),
                 name, Encoding.UTF8.GetBytes(text)));
 
-        private static Task<JArray> items(HttpClient client, JToken queue, string query = "") =>
+        internal static Task<JArray> items(HttpClient client, JToken queue, string query = "") =>
             client.GetStringAsync($"api/indexing/queues/{queue["id"]}/items{query}").ContinueWith(t => (JArray)JObject.Parse(t.Result)["items"]);
 
-        private static async Task<string[]> history(HttpClient client, JToken item) =>
+        internal static async Task<string[]> history(HttpClient client, JToken item) =>
             JObject.Parse(await client.GetStringAsync($"api/indexing/items/{item["id"]}/history"))["events"].Select(e => (string)e["type"]).ToArray();
 
-        private static async Task<JToken> process(HttpClient client, JToken queue, JToken item, string action, string extra = "") =>
+        internal static async Task<JToken> process(HttpClient client, JToken queue, JToken item, string action, string extra = "") =>
             (await read(await client.PostAsync($"api/indexing/queues/{queue["id"]}/process/bulk", json($"{{\"items\":[\"{item["id"]}\"],\"action\":{{\"id\":\"{action}\"{extra}}}}}"))))[(string)item["id"]];
 
-        private static byte[] pdf(int pages)
+        internal static byte[] pdf(int pages)
         {
             using (var document = new PdfSharp.Pdf.PdfDocument())
             using (var stream = new MemoryStream())

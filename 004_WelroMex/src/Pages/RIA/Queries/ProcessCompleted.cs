@@ -150,13 +150,13 @@ namespace WelroMex.Pages.RIA.Queries
                     if (autoItem != null)
                     {
                         // The item id uses format "D", the hyphenated 36-character Guid form.
-                        return _urlHelper.Action("Detail", "RIA", new {id = destPageId, q = destQueueId, itemId = autoItem.Id.ToString("D"), filter = message.Filter});
+                        return _urlHelper.Action("Detail", "RIA", new {pageId = destPageId, queueId = destQueueId, itemId = autoItem.Id.ToString("D"), filter = message.Filter});
                     }
                 }
 
                 // If auto-open is off or no item qualifies, the user lands on the queue list with
                 // the same filter.
-                return _urlHelper.Action("List", "RIA", new {id = destPageId, q = destQueueId ?? null, filter = message.Filter ?? null});
+                return _urlHelper.Action("List", "RIA", new {pageId = destPageId, queueId = destQueueId ?? null, filter = message.Filter ?? null});
             }
         }
     }

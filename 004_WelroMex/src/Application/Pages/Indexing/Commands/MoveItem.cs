@@ -120,9 +120,8 @@ namespace WelroMex.Application.Pages.Indexing.Commands {
 
                 await policy.ExecuteAsync(async ct => {
                     while (!ct.IsCancellationRequested) {
-                        var readItem = await _readModel.Items.Include(i => i.Queue)
+                        var readItem = await _readModel.Items.AsNoTracking().Include(i => i.Queue)
                             .FirstAsync(dto => dto.Id == item.Id, cancellationToken);
-                        await _readModel.Entry(readItem).ReloadAsync(ct);
 
                         if (readItem.Queue.Id == targetQueue) {
                             break;

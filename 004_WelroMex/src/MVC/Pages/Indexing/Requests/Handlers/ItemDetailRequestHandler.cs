@@ -337,13 +337,13 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
                     switch (stage)
                     {
                         case UploadProcessorStage upload:
-                            if (upload.Selected.OutputFormat == DirectoryOutputFormat.Disabled)
+                            if (upload.Selected?.OutputFormat == DirectoryOutputFormat.Disabled)
                             {
                                 return true;
                             }
                             break;
                         case ExportFileProcessorStage export:
-                            if (export.Selected.OutputFormat == DirectoryOutputFormat.Disabled)
+                            if (export.Selected?.OutputFormat == DirectoryOutputFormat.Disabled)
                             {
                                 return true;
                             }

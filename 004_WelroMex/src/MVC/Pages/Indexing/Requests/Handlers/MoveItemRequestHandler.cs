@@ -77,7 +77,7 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
 
             return _urlHelper.Action("Detail", "RIA", new
             {
-                collectionId = page.Id,
+                pageId = page.Id,
                 queueId = item.Queue.Id,
                 itemId = item.Id,
                 sourceQueueId = message.SourceQueueId

@@ -178,10 +178,10 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
                 // The list URL keeps the request's filter.
                 if (nextItem != null)
                 {
-                    return _urlHelper.Action("Detail", "RIA", new { id = srcQueueId, queueId = dstQueueId, itemId = nextItem.Id.ToString("D") });
+                    return _urlHelper.Action("Detail", "RIA", new { pageId = srcQueueId, queueId = dstQueueId, itemId = nextItem.Id.ToString("D") });
                 }
             }
-            return _urlHelper.Action("List", "RIA", new { id = srcQueueId, queueId = dstQueueId, filter = message.Filter });
+            return _urlHelper.Action("List", "RIA", new { pageId = srcQueueId, queueId = dstQueueId, filter = message.Filter });
         }
     }
 }

@@ -109,9 +109,9 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
             // filter.
             return _urlHelper.Action("Detail", "RIA", new
             {
-                page = page.Id,
-                resultgroup = itemDto.Queue.Id,
-                id = itemDto.Id.ToString("D"),
+                pageId = page.Id,
+                queueId = itemDto.Queue.Id,
+                itemId = itemDto.Id.ToString("D"),
                 filter = request.Filter
             });
         }
