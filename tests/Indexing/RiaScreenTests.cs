@@ -8,8 +8,8 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
-using Autofac;
 using System.Net.Http;
+using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.EntityFrameworkCore;
 using WelroMex.API.Pages.Indexing.Requests;
@@ -151,9 +151,16 @@ namespace WelroMex.Tests.Indexing
                 {
                     while (true)
                     {
-                        container.Resolve<ProjectionStreamer>().Project(CancellationToken.None).GetAwaiter().GetResult();
-                        container.Resolve<ProcessManagerStreamer>().Project(CancellationToken.None).GetAwaiter().GetResult();
-                        container.Resolve<CachedFilesUpdater>().Run(CancellationToken.None).GetAwaiter().GetResult();
+                        try
+                        {
+                            container.Resolve<ProjectionStreamer>().Project(CancellationToken.None).GetAwaiter().GetResult();
+                            container.Resolve<ProcessManagerStreamer>().Project(CancellationToken.None).GetAwaiter().GetResult();
+                            container.Resolve<CachedFilesUpdater>().Run(CancellationToken.None).GetAwaiter().GetResult();
+                        }
+                        catch (Exception e)
+                        {
+                            Serilog.Log.Error(e, "Indexing jobs of the screens' tests failed");
+                        }
                         Thread.Sleep(200);
                     }
                 }) { IsBackground = true }.Start();
@@ -371,6 +378,10 @@ namespace WelroMex.Tests.Indexing
             var failed = summary.Items.Single();
             Assert.Equal(("failing.txt", world.Processor, true), (failed.Name, failed.Id, summary.CanManage));
             Assert.Empty(model<ProcessingSummary>(await screen(world).Processing(page, queue)).Items);
+            var job = failed.Stages.Single().Jobs.Single().Id.ToString();
+            var log = Assert.IsType<FileStreamResult>(await screen(world).PreProcessingJobDetails(job));
+            Assert.Equal($"job-{job}.log", log.FileDownloadName);
+            Assert.NotEmpty(new StreamReader(log.FileStream).ReadToEnd());
 
             void back(ActionResult result)
             {
