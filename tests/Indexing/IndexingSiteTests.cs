@@ -317,8 +317,9 @@ namespace WelroMex.Tests.Indexing
                 var item = await read(await upload(admin, $"{{\"filename\":\"scan.png\",\"target\":{{\"pageId\":\"{page["id"]}\"}}}}", "scan.png", png(), "image/png"));
                 var queue = JObject.Parse(await admin.GetStringAsync("api/indexing/queues?limit=1000"))["queues"].Single(q => (string)q["type"]["id"] == (string)page["queues"][0]["id"]);
 
-                var listed = await until(() => items(admin, queue), l => l.Count == 1 && (string)l[0]["file"]["name"] == "scan.pdf");
-                Assert.Equal("complete", (string)listed[0]["preProcessing"]["processors"][0]["status"]);
+                // The converted name and the processor's completion reach the read model one after the other.
+                var listed = await until(() => items(admin, queue), l => l.Count == 1 && (string)l[0]["file"]["name"] == "scan.pdf"
+                    && (string)l[0]["preProcessing"]["processors"][0]["status"] == "complete");
                 Assert.Equal("succeeded", (string)listed[0]["preProcessing"]["processors"][0]["stages"][0]["jobs"][0]["status"]);
                 // No thumbnail is made before the thumbnail job runs for the page.
                 Assert.Equal(HttpStatusCode.NotFound, (await admin.GetAsync($"api/indexing/items/{item["id"]}/thumbnail")).StatusCode);
