@@ -1,14 +1,17 @@
 // Stand-in for System.DirectoryServices.AccountManagement, a framework assembly that Mono does not ship:
 // the principal context, user and group lookups and credential checks that the site's directory sign-in
-// calls, done over LDAP with Mono's System.DirectoryServices. Built with Mono's mcs by
+// calls, done over LDAP with Novell.Directory.Ldap (under Mono's System.DirectoryServices). Built with Mono's mcs by
 // Directory.Build.targets under the framework assembly's name, version and public key, so that the site's
 // references find it in bin. Own code, written from the site's calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.DirectoryServices;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using Novell.Directory.Ldap;
 
 [assembly: AssemblyVersion("4.0.0.0")]
 
@@ -63,20 +66,31 @@ namespace System.DirectoryServices.AccountManagement
 
         public string UserName { get; }
 
-        internal string Path => "LDAP://" + Name + (string.IsNullOrEmpty(Container) ? "" : "/" + Container);
-
-        internal DirectoryEntry Root() => new DirectoryEntry(Path, UserName, _password);
-
         /// <summary>
-        /// The entry of the distinguished name, read with the context's account on a connection of its own
-        /// (Mono's search results share the searcher's connection, which ends with the searcher).
+        /// The entry of the distinguished name with its attributes, read with the context's account; its
+        /// connection is ended before it is handed out, so that no finalizer ends it later.
         /// </summary>
-        internal DirectoryEntry Entry(string distinguishedName) => new DirectoryEntry("LDAP://" + Name + "/" + distinguishedName, UserName, _password);
-
-        internal IEnumerable<SearchResult> Search(string filter)
+        internal DirectoryEntry Entry(string distinguishedName)
         {
-            using (var searcher = new DirectorySearcher(Root(), filter))
-                return searcher.FindAll().Cast<SearchResult>().ToList();
+            using (var connection = new Connection(Name, UserName, _password))
+            {
+                var entry = (DirectoryEntry)Activator.CreateInstance(typeof(DirectoryEntry), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { connection.Ldap }, null);
+                entry.Path = "LDAP://" + Name + "/" + distinguishedName;
+                entry.RefreshCache();
+                return entry;
+            }
+        }
+
+        internal IEnumerable<LdapEntry> Search(string filter)
+        {
+            using (var connection = new Connection(Name, UserName, _password))
+            {
+                var results = connection.Ldap.Search(Container ?? "", LdapConnection.SCOPE_SUB, filter, null, false);
+                var entries = new List<LdapEntry>();
+                while (results.hasMore())
+                    entries.Add(results.next());
+                return entries;
+            }
         }
 
         /// <summary>
@@ -94,11 +108,8 @@ namespace System.DirectoryServices.AccountManagement
                 var name = (userName ?? "").Contains("=") ? userName : UserPrincipal.FindByIdentity(this, userName)?.DistinguishedName;
                 if (name == null)
                     return false;
-                using (var entry = new DirectoryEntry(Path, name, password))
-                {
-                    entry.RefreshCache();
+                using (new Connection(Name, name, password))
                     return true;
-                }
             }
             catch (Exception)
             {
@@ -115,6 +126,49 @@ namespace System.DirectoryServices.AccountManagement
     {
         public PrincipalServerDownException(string message, Exception innerException) : base(message, innerException)
         {
+        }
+    }
+
+    /// <summary>
+    /// A connection to the directory server bound with an account. Novell's Disconnect (and its finalizer)
+    /// closes the socket under the connection's reader thread: a reader between two replies then dies of
+    /// an ObjectDisposedException, which ends the process, or the closing fails on the reader that just
+    /// ended. So the server is asked to end the connection (unbind) and the reader ends at the end of the
+    /// stream, after which neither has anything left to close.
+    /// </summary>
+    internal sealed class Connection : IDisposable
+    {
+        internal readonly LdapConnection Ldap = new LdapConnection();
+
+        internal Connection(string server, string userName, string password)
+        {
+            var address = server.Split('/')[0].Split(':');
+            try
+            {
+                Ldap.Connect(address[0], address.Length > 1 ? int.Parse(address[1]) : 389);
+                Ldap.Bind(userName, password);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!Ldap.Connected)
+                return;
+            try
+            {
+                Ldap.SendRequest(new LdapUnbindRequest(null), null);
+            }
+            catch (LdapException)
+            {
+                return;
+            }
+            for (var waited = Stopwatch.StartNew(); Ldap.Connected && waited.ElapsedMilliseconds < 10000;)
+                Thread.Sleep(1);
         }
     }
 
@@ -137,28 +191,26 @@ namespace System.DirectoryServices.AccountManagement
 
         internal abstract string ObjectClass { get; }
 
-        internal static T From<T>(T principal, SearchResult result) where T : Principal
+        internal static T From<T>(T principal, LdapEntry result) where T : Principal
         {
             principal.Name = first(result, "cn") ?? first(result, "name");
-            // A directory without the distinguishedName attribute gives the name in the result's path.
-            principal.DistinguishedName = first(result, "distinguishedName") ?? result.Path.Substring(result.Path.IndexOf('/', "LDAP://".Length) + 1);
-            principal._entry = principal.Context.Entry(principal.DistinguishedName);
-            var classes = result.Properties["objectClass"];
-            principal.StructuralObjectClass = classes.Count > 0 ? classes[classes.Count - 1]?.ToString() : principal.ObjectClass;
+            // A directory without the distinguishedName attribute gives the name of the entry.
+            principal.DistinguishedName = first(result, "distinguishedName") ?? result.DN;
+            var classes = result.getAttribute("objectClass")?.StringValueArray;
+            principal.StructuralObjectClass = classes?.Length > 0 ? classes[classes.Length - 1] : principal.ObjectClass;
             return principal;
         }
 
-        private static string first(SearchResult result, string property)
+        private static string first(LdapEntry result, string property)
         {
-            // Mono's result holds no collection for an attribute the entry lacks.
-            var values = result.Properties[property];
-            return values?.Count > 0 ? values[0]?.ToString() : null;
+            var values = result.getAttribute(property)?.StringValueArray;
+            return values?.Length > 0 ? values[0] : null;
         }
 
         /// <summary>
-        /// The directory entry the principal was read from.
+        /// The directory entry the principal was read from, read when first asked for.
         /// </summary>
-        public object GetUnderlyingObject() => _entry;
+        public object GetUnderlyingObject() => _entry ?? (_entry = Context.Entry(DistinguishedName));
 
         public void Dispose() => _entry?.Dispose();
     }
