@@ -1,8 +1,8 @@
 // Stand-in for System.DirectoryServices.AccountManagement, a framework assembly that Mono does not ship:
 // the principal context, user and group lookups and credential checks that the site's directory sign-in
-// calls, done over LDAP with Novell.Directory.Ldap (under Mono's System.DirectoryServices). Built with Mono's mcs by
-// Directory.Build.targets under the framework assembly's name, version and public key, so that the site's
-// references find it in bin. Own code, written from the site's calls.
+// calls, done over LDAP with Novell.Directory.Ldap, the library under Mono's System.DirectoryServices.
+// Built with Mono's mcs by Directory.Build.targets under the framework assembly's name, version and public
+// key, so that the site's references find it in bin. Own code, written from the site's calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -74,6 +74,7 @@ namespace System.DirectoryServices.AccountManagement
         {
             using (var connection = new Connection(Name, UserName, _password))
             {
+                // Mono's DirectoryEntry reads over a given connection only through its internal constructor.
                 var entry = (DirectoryEntry)Activator.CreateInstance(typeof(DirectoryEntry), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { connection.Ldap }, null);
                 entry.Path = "LDAP://" + Name + "/" + distinguishedName;
                 entry.RefreshCache();
