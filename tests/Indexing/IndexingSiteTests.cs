@@ -237,6 +237,20 @@ namespace WelroMex.Tests.Indexing
         }
 
         [Fact]
+        public async Task TheHistoryScreenShowsTheEventsOfAnItemsFile()
+        {
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+            using (var alice = _site.SignedIn("alice"))
+            {
+                var page = await createPage(admin, null);
+                var item = await uploadTo(admin, $"{{\"pageId\":\"{page["id"]}\"}}", "history.txt", "history");
+                var screen = await until(async () => await alice.GetAsync($"File/History?fileId={item["file"]["id"]}"), r => r.StatusCode == HttpStatusCode.OK);
+                Assert.Contains("<td>ItemCreated</td>", await screen.Content.ReadAsStringAsync());
+                Assert.Equal(HttpStatusCode.NotFound, (await alice.GetAsync($"File/History?fileId={Guid.NewGuid()}")).StatusCode);
+            }
+        }
+
+        [Fact]
         public async Task AnItemIsClaimedByOneUserAtATime()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
