@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -28,7 +27,7 @@ namespace WelroMex.Tests.Capture
     {
         private readonly SiteFixture _site;
         private readonly string _id = Guid.NewGuid().ToString("N").Substring(0, 8);
-        private readonly ScanMateScanner _scanner = new ScanMateScanner(freePort()).Start();
+        private readonly ScanMateScanner _scanner = new ScanMateScanner(SiteFixture.freePort()).Start();
         private readonly HttpClient _alice;
 
         public ScanningTests(SiteFixture site)
@@ -155,7 +154,7 @@ namespace WelroMex.Tests.Capture
                 Instances = new[]
                 {
                     new WebScannerInstance { Id = Scanner, TypeId = "scanmate", Address = _scanner.Address, Username = "desk", Settings = new[] { new WebScannerInstanceSetting { Key = "DPI", Value = "200" }, new WebScannerInstanceSetting { Key = "SkipBlankPages", Value = "true" } } },
-                    new WebScannerInstance { Id = "away-" + _id, TypeId = "scanmate", Address = $"http://127.0.0.1:{freePort()}/" }
+                    new WebScannerInstance { Id = "away-" + _id, TypeId = "scanmate", Address = $"http://127.0.0.1:{SiteFixture.freePort()}/" }
                 }
             });
             var file = new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(bundle, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All })));
@@ -208,15 +207,6 @@ namespace WelroMex.Tests.Capture
                 Assert.True(response.StatusCode == expected, $"{(int)response.StatusCode}: {content}");
                 return JObject.Parse(content);
             }
-        }
-
-        private static int freePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         public void Dispose()

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Microsoft.Data.Sqlite;
@@ -35,10 +34,10 @@ namespace WelroMex.Tests.Integrations
         public IntegrationsSiteTests(SiteFixture site)
         {
             _site = site;
-            _eis = new IntegrationServicesStandIn(freePort(), Path.Combine(_data, "eis"), "key-" + _id);
+            _eis = new IntegrationServicesStandIn(SiteFixture.freePort(), Path.Combine(_data, "eis"), "key-" + _id);
             _eis.Users["clerk"] = "secret";
             _eis.Start();
-            _server = new PriraTorServerStandIn(freePort(), Path.Combine(_data, "server"));
+            _server = new PriraTorServerStandIn(SiteFixture.freePort(), Path.Combine(_data, "server"));
             _server.AddRoute("Invoices", "Completed");
             _server.AddRoute("Letters", "Letters");
             _server.Start();
@@ -156,7 +155,7 @@ namespace WelroMex.Tests.Integrations
         public void PriraTorServerInstancesAreTestedKeptAndAskedForRoutes()
         {
             const string prirator = "api/administration/prirator";
-            var away = $"http://127.0.0.1:{freePort()}/";
+            var away = $"http://127.0.0.1:{SiteFixture.freePort()}/";
             Assert.True((bool)send(HttpMethod.Post, prirator + "/test", new { address = _server.BaseUrl.AbsoluteUri }).body["isSuccess"]);
             Assert.False((bool)send(HttpMethod.Post, prirator + "/test", new { address = away }).body["isSuccess"]);
             Assert.Equal("Target address is not valid", (string)send(HttpMethod.Post, prirator + "/test", new { address = "" }).body["reason"]);
@@ -289,15 +288,6 @@ namespace WelroMex.Tests.Integrations
 
                 return (response.StatusCode, parsed);
             }
-        }
-
-        private static int freePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         public void Dispose()

@@ -4,12 +4,12 @@ using System.IO;
 using System.IO.Abstractions;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using PriraTor.WebApps.Integrations.PriraTor;
 using Stubs.PriraTorServer;
 using WelroMex.PriraTorServer;
+using WelroMex.Tests.Harness;
 using Xunit;
 
 namespace WelroMex.Tests.Integrations
@@ -25,7 +25,7 @@ namespace WelroMex.Tests.Integrations
 
         public PriraTorServerFacadeTests()
         {
-            _server = new PriraTorServerStandIn(freePort(), Path.Combine(_data, "server"));
+            _server = new PriraTorServerStandIn(SiteFixture.freePort(), Path.Combine(_data, "server"));
             _server.AddRoute("Letters", "Letters");
             _server.Start();
         }
@@ -45,7 +45,7 @@ namespace WelroMex.Tests.Integrations
         public async Task APoolUploadsThroughItsFirstReachableMemberAndFilesComeBackFromTheFirstFolderHoldingThem()
         {
             var settings = new Settings();
-            var away = new Instance { Id = Guid.NewGuid(), Name = "away", Endpoint = $"http://127.0.0.1:{freePort()}/" };
+            var away = new Instance { Id = Guid.NewGuid(), Name = "away", Endpoint = $"http://127.0.0.1:{SiteFixture.freePort()}/" };
             var off = new Instance { Id = Guid.NewGuid(), Name = "off", Endpoint = "http://127.0.0.1:1/", Disabled = true };
             var server = new Instance { Id = Guid.NewGuid(), Name = "server", Endpoint = _server.BaseUrl.AbsoluteUri };
             foreach (var instance in new[] { away, off, server })
@@ -69,15 +69,6 @@ namespace WelroMex.Tests.Integrations
             await Assert.ThrowsAsync<AggregateException>(() => new PriraTorServerUploadFacade(service).Upload(pool.Id, new TargetRoute { Name = "Invoices" }, new IFileInfo[0], CancellationToken.None));
             await Assert.ThrowsAsync<InvalidOperationException>(() => new PriraTorServerUploadFacade(service).Upload(off.Id, new TargetRoute { Name = "Letters" }, new IFileInfo[0], CancellationToken.None));
             await Assert.ThrowsAsync<InvalidOperationException>(() => new PriraTorServerUploadFacade(service).Upload(Guid.NewGuid(), new TargetRoute { Name = "Letters" }, new IFileInfo[0], CancellationToken.None));
-        }
-
-        private static int freePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         public void Dispose()
