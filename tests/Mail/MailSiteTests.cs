@@ -170,7 +170,7 @@ namespace WelroMex.Tests.Mail
                 Assert.Contains(id + "\" processed: \"Processed\"", _site.Log());
                 WaitFor(() => (int?)Send(HttpMethod.Get, "api/indexing/queues").Body["queues"].FirstOrDefault(q => (Guid)q["type"]["id"] == type)?["count"] == 2 ? "queued" : null, "two items in the page's queue");
 
-                var notice = WaitFor(() => Directory.GetFiles(_folder).Select(File.ReadAllText).FirstOrDefault(), "the page manager's notice");
+                var notice = WaitFor(() => Directory.GetFiles(_folder).Select(File.ReadAllText).FirstOrDefault(m => m.Contains("Subject: Mail intake")), "the page manager's notice");
                 Assert.Contains("To: manager@example.org", notice);
                 Assert.Contains("Subject: Mail intake: 2 new item(s)", notice);
             }
