@@ -178,6 +178,18 @@ namespace WelroMex.Tests.Forms
                 Assert.Equal($"Saved for Mia: {token}", (string)message["content"]);
                 Assert.Contains("Unknown token", await alice.GetStringAsync($"DFA/TokenError/{id}?token=NOSUCHTOKEN"));
                 Assert.Equal("Unknown token", (string)JObject.Parse(await alice.GetStringAsync($"api/page/{id}/messages/tokenerror?token=NOSUCHTOKEN"))["content"]);
+
+                // The saved form is listed to its user alone, and only she may remove it.
+                var savedId = saved.Split('=').Last();
+                var listed = JArray.Parse(await alice.GetStringAsync($"api/page/forms/{id}/saved")).Single();
+                Assert.Equal((savedId, token), ((string)listed["id"], (string)listed["name"]));
+                using (var bob = _site.SignedIn("bob"))
+                {
+                    Assert.Equal("[]", await bob.GetStringAsync($"api/page/forms/{id}/saved"));
+                    Assert.Equal(HttpStatusCode.NotFound, (await bob.DeleteAsync($"api/page/forms/saved/{savedId}")).StatusCode);
+                }
+                Assert.Equal(HttpStatusCode.NoContent, (await alice.DeleteAsync($"api/page/forms/saved/{savedId}")).StatusCode);
+                Assert.Equal("[]", await alice.GetStringAsync($"api/page/forms/{id}/saved"));
             }
         }
 

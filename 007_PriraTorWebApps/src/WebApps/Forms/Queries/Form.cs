@@ -4,9 +4,9 @@ using PriraTor.WebApps.Forms.Domain.Entities;
 namespace PriraTor.WebApps.Forms.Queries
 {
     /// <summary>
-    /// A form as the read model holds it.
+    /// A form as the read model holds it; listed to its user as a saved form under its token.
     /// </summary>
-    public class Form
+    public class Form : Sessions.IForm
     {
         public Guid Id { get; set; }
         public string PageId { get; set; }
@@ -35,6 +35,10 @@ namespace PriraTor.WebApps.Forms.Queries
         public Guid? SubmissionId { get; set; }
         public DateTimeOffset Created { get; set; }
         public DateTimeOffset Modified { get; set; }
+
+        DateTimeOffset Sessions.IForm.LastAccessed => Modified;
+
+        string Sessions.IForm.Name => Token;
     }
 
     public enum FormStatus

@@ -5,12 +5,15 @@ using MediatR;
 using NodaTime;
 using Serilog;
 using System;
+using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
 using WelroMex.API.Pages.Forms.Models;
 using WelroMex.API.Pages.Models;
 using PriraTor.WebApps.Forms.Submissions.Queries;
+using PriraTor.WebApps.Forms.Queries;
+using Microsoft.AspNet.Identity;
 
 namespace WelroMex.API.Pages.Forms.Requests.Handlers
 {
@@ -20,14 +23,20 @@ namespace WelroMex.API.Pages.Forms.Requests.Handlers
 
         private readonly ISessionService _sessionService;
         private readonly IPermissionsService _authz;
+        private readonly IMediator _mediator;
+        private readonly IPrincipal _user;
         private readonly ILogger _logger = Log.ForContext<GetSavedFormsRequestHandler>();
 
         public GetSavedFormsRequestHandler(
             ISessionService sessionService,
-            IPermissionsService authz)
+            IPermissionsService authz,
+            IMediator mediator,
+            IPrincipal user)
         {
             _sessionService = sessionService;
             _authz = authz;
+            _mediator = mediator;
+            _user = user;
         }
 
         private static IMapper createMapper()
@@ -42,7 +51,18 @@ namespace WelroMex.API.Pages.Forms.Requests.Handlers
 
         public async Task<FormSummary[]> Handle(GetSavedFormsRequest message, CancellationToken cancellationToken)
         {
-            return Array.Empty<FormSummary>();
+            // An anonymous user has no saved forms: forms are theirs by user name.
+            if (!_user.Identity.IsAuthenticated)
+                return Array.Empty<FormSummary>();
+
+            var saved = await _mediator.Send(new FormsQuery(message.PageId)
+            {
+                Username = _user.Identity.GetUserId(),
+                Status = new[] { FormStatus.IncompleteForm },
+                Limit = int.MaxValue
+            }, cancellationToken);
+
+            return _mapper.Map<IForm[], FormSummary[]>(saved.Forms);
         }
     }
 }
