@@ -159,6 +159,34 @@ namespace WelroMex.Tests.Forms
         }
 
         [Fact]
+        public async Task AnEmailOutputMailsTheSubmissionsFilesToItsAddress()
+        {
+            var id = unique("mailed");
+            quota(true);
+            var json = JObject.FromObject(page(id, null));
+            json["output"]["destinations"] = JArray.FromObject(new[] { new { typeId = "PriraTor.OutputConfiguration.Email", toAddress = "clerk@example.org", fromAddress = "forms@example.org",
+                subject = "Claim of {{fields[\"FullName\"]}}", items = new[] { new { typeId = "PriraTor.OutputItem.Metadata" } } } });
+            using (var mail = new ManagementSiteTests.SmtpSink())
+            {
+                using (var admin = _site.SignedIn(SiteFixture.Administrator))
+                {
+                    Assert.Equal(HttpStatusCode.OK, post(admin, "administration/notifications/smtp", new { smtpHostName = "127.0.0.1", smtpPort = mail.Port, smtpSecurity = "None", smtpFromAdddress = "site@example.org" }));
+                    Assert.Equal(HttpStatusCode.OK, post(admin, "api/administration/forms/page", json));
+                }
+
+                using (var alice = _site.SignedIn("alice"))
+                {
+                    var submitted = await act(alice, id, (await open(alice, $"DFA/Generate/{id}")).session, "submit", ("FullName", "Cy Young"), ("Receipts", "[]"));
+                    Assert.Contains("has been submitted", await alice.GetStringAsync(submitted.location));
+                }
+
+                Assert.Equal(new[] { "clerk@example.org" }, mail.Recipients);
+                Assert.Contains("Subject: Claim of Cy Young", mail.Messages.Single());
+                Assert.Contains("metadata.xml", mail.Messages.Single());
+            }
+        }
+
+        [Fact]
         public async Task SavedAndTokenErrorPagesShowThePagesOwnMessages()
         {
             var id = unique("messages");

@@ -190,8 +190,16 @@ namespace PriraTor.WebApps.Forms.Process_Managers
 
         private async Task deliver(IFormsPage page, Guid formId, Guid submissionId, CancellationToken cancellationToken)
         {
-            var form = (await _mediator().Send(new FormQuery(formId), cancellationToken)).Form
-                       ?? throw new InvalidOperationException($"Form {formId} is not in the read model");
+            // The read model takes a new form from the bus, which may not have brought it yet.
+            var form = (await _mediator().Send(new FormQuery(formId), cancellationToken)).Form;
+            for (var attempt = 0; form == null && attempt < 150; attempt++)
+            {
+                await Task.Delay(200, cancellationToken);
+                form = (await _mediator().Send(new FormQuery(formId), cancellationToken)).Form;
+            }
+
+            if (form == null)
+                throw new InvalidOperationException($"Form {formId} is not in the read model");
             var storage = _formStorage();
             var stored = await storage.GetForm(formId, cancellationToken)
                          ?? throw new InvalidOperationException($"Form {formId} has no stored data");
