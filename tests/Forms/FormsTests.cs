@@ -142,8 +142,10 @@ namespace WelroMex.Tests.Forms
         public async Task ATemplateEditedOnTheFormKeepsItsValues()
         {
             var id = unique("letters");
+            var json = JObject.FromObject(page(id, "~/App_Data/forms-output/" + id));
+            json["sharing"]["links"] = JArray.FromObject(new[] { new { id = Guid.NewGuid(), name = "Shared letters", enabled = true, @public = true } });
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
-                Assert.Equal(HttpStatusCode.OK, post(admin, "api/administration/forms/page", page(id, "~/App_Data/forms-output/" + id)));
+                Assert.Equal(HttpStatusCode.OK, post(admin, "api/administration/forms/page", json));
 
             using (var alice = _site.SignedIn("alice"))
             {
@@ -154,6 +156,12 @@ namespace WelroMex.Tests.Forms
                     Assert.Contains($"name=\"ewa.templateId\" value=\"{template}\"", editing);
                     await act(alice, id, session, "save", ("ewa.templateId", template), ("FullName", "Usual Name"), ("Receipts", "[]"));
                     Assert.Contains("value=\"Usual Name\"", (await open(alice, $"DFA/Generate/{id}?editing={template}")).html);
+
+                    Assert.Equal(id, (string)JObject.Parse(await alice.GetStringAsync($"api/page/forms/{id}"))["name"]);
+                    Assert.Equal("Shared letters", (string)JArray.Parse(await alice.GetStringAsync($"api/page/forms/{id}/links")).Single()["name"]);
+                    Assert.Equal("Usual", (string)JArray.Parse(await alice.GetStringAsync($"api/page/forms/{id}/templates")).Single()["name"]);
+                    Assert.Equal(HttpStatusCode.NoContent, (await alice.DeleteAsync($"api/page/forms/templates/{template}?pageId={id}")).StatusCode);
+                    Assert.Equal("[]", await alice.GetStringAsync($"api/page/forms/{id}/templates"));
                 }
             }
         }
