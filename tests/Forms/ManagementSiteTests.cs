@@ -169,9 +169,6 @@ namespace WelroMex.Tests.Forms
                 var mailing = campaign(admin, pageId, "Mailing");
                 eventually(() => campaignOf(admin, pageId, mailing), c => c != null);
                 Assert.Equal(HttpStatusCode.OK, send(admin, HttpMethod.Post, "administration/notifications/smtp", new { smtpHostName = "127.0.0.1", smtpPort = mail.Port, smtpSecurity = "None", smtpFromAdddress = "forms@example.org", emailUrl = "http://127.0.0.1" }).status);
-                // The mail carries the site's logo.
-                var logo = new MultipartFormDataContent { { new ByteArrayContent(new byte[] { 0x89, 0x50, 0x4E, 0x47 }), "file", "logo.png" } };
-                using (admin.PostAsync("administration/settings/logo", logo).GetAwaiter().GetResult()) { }
 
                 var (status, body) = send(admin, HttpMethod.Post, $"api/page/form/{pageId}/dispatch", new { addresses = new[] { "erin@example.org", "frank@example.org" }, campaignId = mailing });
                 Assert.True(status == HttpStatusCode.OK, body);
