@@ -30,14 +30,21 @@ namespace WelroMex.Tests.Harness
         private readonly string _repository = findRepository();
         private readonly Process _process;
 
-        public SiteFixture()
+        public SiteFixture() : this(null)
+        {
+        }
+
+        /// <summary>
+        /// A site whose settings <paramref name="tweak"/> changes before it starts.
+        /// </summary>
+        internal SiteFixture(Action<SettingsModel> tweak)
         {
             SiteDirectory = Path.Combine(_root, "site");
             Directory.CreateDirectory(_root);
             var settings = Path.Combine(_root, "settings.xml");
             SmtpPort = freePort();
             RelayPort = freePort();
-            writeSettings(settings, SmtpPort, RelayPort);
+            writeSettings(settings, SmtpPort, RelayPort, tweak);
 
             var port = freePort();
             BaseAddress = new Uri($"http://127.0.0.1:{port}/");
@@ -90,7 +97,7 @@ namespace WelroMex.Tests.Harness
             return client;
         }
 
-        private static void writeSettings(string path, int smtpPort, int relayPort)
+        private static void writeSettings(string path, int smtpPort, int relayPort, Action<SettingsModel> tweak)
         {
             var serializer = new XmlSerializer(typeof(SettingsModel));
             SettingsModel settings;
@@ -124,6 +131,7 @@ namespace WelroMex.Tests.Harness
                     new MoveFileToField { FieldName = "MoveTo", Locations = { new MoveFileLocation { Name = "held", DisplayName = "Held", Location = "~/App_Data/FAA/held" } } }
                 }
             });
+            tweak?.Invoke(settings);
             using (var file = File.Create(path))
                 serializer.Serialize(file, settings);
         }

@@ -7,9 +7,12 @@ using System.Net.Mail;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Microsoft.Data.Sqlite;
 using Newtonsoft.Json.Linq;
+using NodaTime;
 using Stubs.SmtpReceiver;
 using WelroMex.Tests.Harness;
+using WelroMex.Tests.Indexing;
 using Xunit;
 
 namespace WelroMex.Tests.Mail
@@ -196,6 +199,48 @@ namespace WelroMex.Tests.Mail
             // The scheduler's reminder job runs at the start, its notification job 40 s later.
             Assert.Contains("Indexing reminder dispatcher finished executing", _site.Log());
             WaitFor(() => _site.Log().Contains("Invoking indexing notifications") ? "run" : null, "the notification job");
+        }
+
+        [Fact]
+        public void ReminderMailCountsTheItemsWaitingLongerThanThePageAllows()
+        {
+            // The reminder job plans its next run once, at the site's start: a second site, set to remind every day
+            // (a misspelt day is dropped) at a local time shortly after it has started.
+            var port = FreePort();
+            var remindAt = DateTime.Now.AddSeconds(90);
+            using (var site = new SiteFixture(s =>
+            {
+                s.NotificationSettings.SmtpPort = port.ToString();
+                s.NotificationSettings.SmtpFromAdddress = "site@example.org";
+                s.NotificationSettings.RemindDays = Enum.GetNames(typeof(DayOfWeek)).Append("Funday").ToArray();
+                s.NotificationSettings.RemindTime = LocalDateTime.FromDateTime(remindAt).TimeOfDay;
+            }))
+            using (var admin = site.SignedIn(SiteFixture.Administrator))
+            using (new SmtpReceiver(port, _folder).Start())
+            {
+                using (var page = admin.PostAsync("api/administration/indexing/page", IndexingSiteTests.json(new { id = "late", name = "Late", queues = new[] { new { type = "shared", name = "Inbox", @default = true } },
+                    notifications = new { managerRemindersAddresses = "manager@example.org", userRemindersDays = 2 } })).GetAwaiter().GetResult())
+                    Assert.Equal(HttpStatusCode.OK, page.StatusCode);
+                var old = IndexingSiteTests.uploadTo(admin, "{\"pageId\":\"late\"}", "old.txt", "old").GetAwaiter().GetResult();
+                IndexingSiteTests.uploadTo(admin, "{\"pageId\":\"late\"}", "new.txt", "new").GetAwaiter().GetResult();
+
+                // Items are added now: the old one is moved three days back in the read model, once it is active there.
+                using (var read = new SqliteConnection("Data Source=" + Path.Combine(site.SiteDirectory, "App_Data", "_internal", "indexing", "read-320.db3")))
+                {
+                    read.Open();
+                    var backdate = read.CreateCommand();
+                    backdate.CommandText = "UPDATE Items SET Added = Added - @ticks WHERE Id = @id AND Status = 1";
+                    backdate.Parameters.AddWithValue("@ticks", TimeSpan.FromDays(3).Ticks);
+                    backdate.Parameters.AddWithValue("@id", ((Guid)old["id"]).ToString().ToUpperInvariant());
+                    WaitFor(() => backdate.ExecuteNonQuery() == 1 ? "moved" : null, "the old item in the read model");
+                }
+                Assert.True(DateTime.Now < remindAt, "The reminder time passed before the items were in place");
+                Thread.Sleep(remindAt - DateTime.Now);
+
+                var reminder = WaitFor(() => Directory.GetFiles(_folder).Select(File.ReadAllText).FirstOrDefault(m => m.Contains("Subject: Late")), "the reminder");
+                Assert.Contains("To: manager@example.org", reminder);
+                Assert.Contains("Subject: Late: 1 item(s) waiting more than 2 day(s)", reminder);
+            }
         }
 
         [Fact]
