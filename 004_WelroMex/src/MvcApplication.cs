@@ -93,6 +93,17 @@ namespace WelroMex
         protected void Application_AuthenticateRequest(Object sender, EventArgs e)
         {
         }
+
+        /// <summary>
+        /// Web API requests get the session state too (see SessionStateControllerHandler).
+        /// </summary>
+        protected void Application_PostMapRequestHandler()
+        {
+            if (Context.Handler is System.Web.Http.WebHost.HttpControllerHandler)
+            {
+                Context.Handler = new SessionStateControllerHandler(Request.RequestContext.RouteData);
+            }
+        }
     }
 
 

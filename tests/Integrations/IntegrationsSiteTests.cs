@@ -132,14 +132,56 @@ namespace WelroMex.Tests.Integrations
         }
 
         [Fact]
-        public void IntegrationSignInNeedsASessionAndAnOAuthStateOfOurs()
+        public void AuthorisationParamsLeadToAnOAuthSignInThatTheSessionsSearchesUse()
+        {
+            store("Letters", "Letter-5", "L-5");
+            var callback = new Uri(_site.BaseAddress, "api/integrations/oAuthCallback").AbsoluteUri;
+            var oauth = (string)send(HttpMethod.Post, "administration/integrations/settings/instance", new
+            {
+                id = "records-oauth",
+                name = "OAuth " + _id,
+                connectionSettings = new[] { new { id = "Library", value = Library }, new { id = "ClientId", value = "site-" + _id }, new { id = "ClientSecret", value = "s-" + _id }, new { id = "RedirectUri", value = callback }, new { id = "Scope", value = "records" } }
+            }).body["id"];
+            var search = $"api/pages/{formsPage(oauth)}/fields/doc/integration/search";
+            var letters = new { type = "document", mode = "And", constraints = new object[0], fields = new { } };
+            Assert.Equal(HttpStatusCode.Unauthorized, send(HttpMethod.Post, search, letters).status);
+
+            var parameters = send(HttpMethod.Get, $"api/integrations/{oauth}/authorisationParams").body;
+            Assert.Equal(new[] { "oAuth", callback }, new[] { (string)parameters["type"], (string)parameters["redirectUrl"] });
+            // The stand-in consents at once and sends the browser back to the site with a code.
+            using (var provider = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+            using (var consent = provider.GetAsync((string)parameters["authorisationUrl"]).Result)
+            using (var signedIn = _admin.GetAsync(consent.Headers.Location).Result)
+                Assert.Contains("Signed in.", signedIn.Content.ReadAsStringAsync().Result);
+            Assert.Equal(new[] { "Letter-5" }, send(HttpMethod.Post, search, letters).body["data"].Select(d => (string)d["name"]));
+            Assert.Equal("Integration not configured", (string)send(HttpMethod.Get, $"api/integrations/{Guid.NewGuid()}/authorisationParams").body["message"]);
+        }
+
+        [Fact]
+        public void CredentialsPutForAnInstanceServeTheSessionsSearchLookupAndBrowse()
+        {
+            store("Inbox/2024", "Invoice-17", "R-17");
+            var main = createInstance("Credentials", "wrong");
+            var fields = $"api/pages/{formsPage(main)}/fields";
+            var invoices = new { type = "document", mode = "And", constraints = new object[0], fields = new { } };
+            Assert.Equal(HttpStatusCode.Unauthorized, send(HttpMethod.Post, fields + "/doc/integration/search", invoices).status);
+
+            Assert.Equal(HttpStatusCode.OK, send(HttpMethod.Put, $"api/integrations/{main}/credentials", new { username = "clerk", password = "secret" }).status);
+            Assert.Equal(new[] { "Invoice-17" }, send(HttpMethod.Post, fields + "/doc/integration/search", invoices).body["data"].Select(d => (string)d["name"]));
+            Assert.Equal(new[] { "R-17" }, send(HttpMethod.Post, fields + "/ref/integration/lookup", new { fields = new { } }).body["values"].Select(v => (string)v["key"]));
+            Assert.Equal("Inbox", (string)send(HttpMethod.Post, fields + "/doc/integration/browse", new { fields = new { } }).body["children"].Single()["name"]);
+            // The credentials belong to the session: the same user signed in anew has none.
+            using (var again = _site.SignedIn(SiteFixture.Administrator))
+                Assert.Equal(HttpStatusCode.Unauthorized, send(HttpMethod.Post, fields + "/doc/integration/search", invoices, again).status);
+
+            Assert.Equal("Model is invalid", (string)send(HttpMethod.Put, $"api/integrations/{main}/credentials").body["message"]);
+            Assert.Equal(HttpStatusCode.InternalServerError, send(HttpMethod.Put, "api/integrations/unknown/credentials", new { username = "clerk", password = "secret" }).status);
+        }
+
+        [Fact]
+        public void OAuthCallbackNeedsAStateOfOurs()
         {
             var main = createInstance("Sign-in");
-            var refused = send(HttpMethod.Get, $"api/integrations/{main}/authorisationParams");
-            Assert.Equal(HttpStatusCode.InternalServerError, refused.status);
-            Assert.Equal("Session Id must be provided with request", (string)refused.body["message"]);
-            Assert.Equal(HttpStatusCode.InternalServerError, send(HttpMethod.Put, $"api/integrations/{main}/credentials", new { username = "clerk", password = "secret" }).status);
-
             var state = Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { SessionId = "unknown", IntegrationId = main })));
             using (var callback = _admin.GetAsync($"api/integrations/oAuthCallback?code=abc&state={Uri.EscapeDataString(state)}").Result)
             {

@@ -4,9 +4,9 @@ namespace WelroMex.Session
 {
     /// <summary>
     /// The token of the current request's session: kept in the ASP.NET session state under
-    /// "ewa-session-id" (where MvcApplication.Session_End reads it to invalidate the session), and
-    /// otherwise read from the request's "x-ewa-session" header (Web API requests carry no session
-    /// state).
+    /// "ewa-session-id" (where MvcApplication.Session_End reads it to invalidate the session; Web
+    /// API requests get the session state through SessionStateControllerHandler), and otherwise
+    /// read from the request's "x-ewa-session" header.
     /// </summary>
     public static class Session
     {

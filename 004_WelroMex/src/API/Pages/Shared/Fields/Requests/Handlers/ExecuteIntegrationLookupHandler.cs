@@ -41,11 +41,13 @@ namespace WelroMex.API.Pages.Shared.Fields.Requests.Handlers
     public async Task<IntegrationLookupResponse> Handle(ExecuteIntegrationLookup request, CancellationToken cancellationToken)
     {
       var field = _fieldLocator.GetField<ConnectorLookupField>(request.PageId, request.FieldId);
+      // The session is read before the first await, past which the request's context may be gone.
+      var session = getSession(out var s) ? s : null;
       // The instance is fetched without the request's cancellation token, so a cancelled request
       // still waits for this call.
       var integration = await getIntegration(field);
 
-      var lookupResult = await executeLookup(cancellationToken, request, integration, field.IntegrationAction, field);
+      var lookupResult = await executeLookup(cancellationToken, request, integration, field.IntegrationAction, field, session);
 
       return buildResponse(lookupResult);
     }
@@ -67,11 +69,10 @@ namespace WelroMex.API.Pages.Shared.Fields.Requests.Handlers
       return await _integrationService.GetInstance(field.ConnectorSource, CancellationToken.None);
     }
 
-    private async Task<IntegrationLookupResponse> executeLookup(CancellationToken ct, ExecuteIntegrationLookup request, IIntegrationInstance integration, string actionId, ConnectorLookupField field)
+    private async Task<IntegrationLookupResponse> executeLookup(CancellationToken ct, ExecuteIntegrationLookup request, IIntegrationInstance integration, string actionId, ConnectorLookupField field, ISession session)
     {
       // A missing session id and a failed session lookup both leave session null, so the lookup
       // runs with no overrides and no client authorisation.
-      var session = getSession(out var s) ? s : null;
       var overrides = getOverrides(session, integration.Id);
       var fields = await getFields(request.PageId, request.Request.Fields, ct);
       var filter = createFilter(session, fields);

@@ -39,11 +39,13 @@ namespace WelroMex.API.Pages.Shared.Fields.Requests.Handlers
     public async Task<IntegrationSearchResults> Handle(ExecuteIntegrationSearch request, CancellationToken cancellationToken)
     {
       var field = _fieldLocator.GetField<IntegrationFindField>(request.PageId, request.FieldId);
+      // The session is read before the first await, past which the request's context may be gone.
+      var session = getSession(out var s) ? s : null;
       // The request's cancellation token is not passed here, so cancelling does not stop this
       // call.
       var integration = await getIntegration(field);
 
-      var searchResult = await executeSearch(cancellationToken, request.Payload, integration, field.Search.ActionId, field, request.PageId);
+      var searchResult = await executeSearch(cancellationToken, request.Payload, integration, field.Search.ActionId, field, request.PageId, session);
 
       return buildResponse(searchResult);
     }
@@ -58,11 +60,10 @@ namespace WelroMex.API.Pages.Shared.Fields.Requests.Handlers
       return await _integrationService.GetInstance(field.IntegrationId, CancellationToken.None);
     }
 
-    private async Task<SearchResponse> executeSearch(CancellationToken ct, IntegrationSearchPayload payload, IIntegrationInstance integration, string actionId, IntegrationFindField field, string pageId)
+    private async Task<SearchResponse> executeSearch(CancellationToken ct, IntegrationSearchPayload payload, IIntegrationInstance integration, string actionId, IntegrationFindField field, string pageId, ISession session)
     {
       // As in the lookup handler, a missing or unknown session gives a null session, which means
       // no overrides and no client authorisation.
-      var session = getSession(out var s) ? s : null;
       var overrides = getOverrides(session, integration.Id);
       var fields = await getFields(pageId, payload.Fields, ct);
       var filter = createFilter(session, fields);

@@ -42,19 +42,20 @@ namespace WelroMex.API.Pages.Shared.Fields.Requests.Handlers {
 
         public async Task<IntegrationBrowseResults> Handle(GetBrowseNode getBrowseNode, CancellationToken cancellationToken) {
             var field = _fieldLocator.GetField<IntegrationFindField>(getBrowseNode.PageId, getBrowseNode.FieldId);
+            // A missing session is treated as null rather than an error, so overrides, credentials
+            // and client authorisation are simply left empty. It is read before the first await,
+            // past which the request's context may be gone.
+            var session = getSession(out var retrieved)
+                              ? retrieved
+                              : null;
 
             var integration = await getIntegration(field);
             // The payload's node id may be null; browseNode then falls back to the field's
             // configured default container.
-            return await browseNode(cancellationToken, integration, field.Browse.ActionId, field, getBrowseNode.Payload.NodeId, getBrowseNode.PageId, getBrowseNode.Payload);
+            return await browseNode(cancellationToken, integration, field.Browse.ActionId, field, getBrowseNode.Payload.NodeId, getBrowseNode.PageId, getBrowseNode.Payload, session);
         }
 
-        private async Task<IntegrationBrowseResults> browseNode(CancellationToken cancellationToken, IIntegrationInstance integration, string actionId, IntegrationFindField field, string nodeId, string pageId, IntegrationBrowsePayload payload) {
-            // A missing session is treated as null rather than an error, so overrides, credentials
-            // and client authorisation are simply left empty.
-            var session = getSession(out var retrieved)
-                              ? retrieved
-                              : null;
+        private async Task<IntegrationBrowseResults> browseNode(CancellationToken cancellationToken, IIntegrationInstance integration, string actionId, IntegrationFindField field, string nodeId, string pageId, IntegrationBrowsePayload payload, ISession session) {
             IDictionary<string, string> overrides = getOverrides(session, integration.Id);
             var fields = await getFields(pageId, payload.Fields, cancellationToken);
             // The filter is built before settings are mapped because SettingMapper resolves filter
