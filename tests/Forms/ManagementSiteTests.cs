@@ -4,11 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using Stubs.SmtpReceiver;
 using WelroMex.Tests.Harness;
 using Xunit;
 
@@ -213,54 +212,33 @@ namespace WelroMex.Tests.Forms
         }
 
         /// <summary>
-        /// An SMTP server on 127.0.0.1 that takes every message and keeps its recipients and text.
+        /// The SMTP receiver stand-in on a free port of 127.0.0.1, in a folder of its own: the texts of the messages
+        /// it took, in order, and their recipients.
         /// </summary>
         internal sealed class SmtpSink : IDisposable
         {
-            private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
-            public readonly List<string> Recipients = new List<string>();
-            public readonly List<string> Messages = new List<string>();
+            private readonly SmtpReceiver _receiver;
 
             public SmtpSink()
             {
-                _listener.Start();
-                Task.Run(() =>
-                {
-                    while (true)
-                        using (var client = _listener.AcceptTcpClient())
-                            serve(client.GetStream());
-                });
+                Port = SiteFixture.freePort();
+                _receiver = new SmtpReceiver(Port, Path.Combine(Path.GetTempPath(), "welromex-sink-" + Guid.NewGuid().ToString("N"))).Start();
             }
 
-            public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+            public int Port { get; }
 
-            private void serve(Stream stream)
+            public List<string> Messages => Directory.GetFiles(_receiver.Folder, "*.eml")
+                .OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f))).Select(File.ReadAllText).ToList();
+
+            public List<string> Recipients => Messages
+                .SelectMany(m => m.Split(new[] { "\r\n" }, StringSplitOptions.None).Where(l => l.StartsWith("To: ")).SelectMany(l => l.Substring(4).Split(',')))
+                .Select(a => a.Contains("<") ? a.Substring(a.IndexOf('<') + 1).TrimEnd('>', ' ') : a.Trim()).ToList();
+
+            public void Dispose()
             {
-                var reader = new StreamReader(stream, Encoding.ASCII);
-                var writer = new StreamWriter(stream, Encoding.ASCII) { AutoFlush = true, NewLine = "\r\n" };
-                writer.WriteLine("220 sink");
-                string line;
-                while ((line = reader.ReadLine()) != null)
-                {
-                    var verb = line.Split(' ')[0].ToUpperInvariant();
-                    if (verb == "RCPT")
-                        lock (Recipients) Recipients.Add(line.Substring(line.IndexOf('<') + 1).TrimEnd('>'));
-                    if (verb == "DATA")
-                    {
-                        writer.WriteLine("354 go on");
-                        var text = new StringBuilder();
-                        while ((line = reader.ReadLine()) != null && line != ".")
-                            text.AppendLine(line);
-                        lock (Messages) Messages.Add(text.ToString());
-                    }
-
-                    writer.WriteLine(verb == "QUIT" ? "221 bye" : "250 ok");
-                    if (verb == "QUIT")
-                        return;
-                }
+                _receiver.Dispose();
+                Directory.Delete(_receiver.Folder, true);
             }
-
-            public void Dispose() => _listener.Stop();
         }
     }
 }

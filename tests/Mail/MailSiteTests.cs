@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Mail;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Microsoft.Data.Sqlite;
@@ -76,15 +75,6 @@ namespace WelroMex.Tests.Mail
             return Directory.Exists(folder) ? Directory.GetFiles(folder, "*.eml").FirstOrDefault(f => File.ReadAllText(f).Contains("Subject: " + subject)) : null;
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void SmtpServerStoresReceivedMailAndItsRulesDeleteRelayOrHold()
         {
@@ -151,7 +141,7 @@ namespace WelroMex.Tests.Mail
         [Fact]
         public void IndexingRuleQueuesTheAttachmentsAndThePageManagerIsMailed()
         {
-            var port = FreePort();
+            var port = SiteFixture.freePort();
             using (new SmtpReceiver(port, _folder).Start())
             {
                 Send(HttpMethod.Post, "administration/notifications/smtp", new { smtpHostName = "127.0.0.1", smtpPort = port, smtpSecurity = "None", smtpFromAdddress = "site@example.org" });
@@ -206,7 +196,7 @@ namespace WelroMex.Tests.Mail
         {
             // The reminder job plans its next run once, at the site's start: a second site, set to remind every day
             // (a misspelt day is dropped) at a local time shortly after it has started.
-            var port = FreePort();
+            var port = SiteFixture.freePort();
             var remindAt = DateTime.Now.AddSeconds(90);
             using (var site = new SiteFixture(s =>
             {
@@ -246,7 +236,7 @@ namespace WelroMex.Tests.Mail
         [Fact]
         public void TestNotificationArrivesAtTheMailServerItNames()
         {
-            var port = FreePort();
+            var port = SiteFixture.freePort();
             var saved = Send(HttpMethod.Get, "administration/notifications").Body;
             using (new SmtpReceiver(port, _folder).Start())
             {
