@@ -133,6 +133,18 @@ namespace WelroMex.Tests.Administration
         }
 
         [Fact]
+        public void AnUnlicensedScreenLeadsToTheLicenceStatusWithTheModulesMessage()
+        {
+            string location;
+            using (var response = _admin.GetAsync("QLA/Index/" + CreatePage("unlicensed")).GetAwaiter().GetResult())
+                location = response.Headers.Location.OriginalString;
+            var (status, body) = Send(HttpMethod.Get, location);
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Contains("It appears you are not licensed to run the QLA module.", (string)body);
+            Assert.Contains($"<p class=\"license-status\">{Get("administration/license")["error"]}</p>", (string)body);
+        }
+
+        [Fact]
         public void PageIsExportedAndImported()
         {
             var id = CreatePage("exported");

@@ -411,7 +411,7 @@ namespace WelroMex.Tests.Indexing
                 var page = await createPage(admin, null);
                 // No licence is shipped, so the RIA module's screens refuse every user.
                 foreach (var screen in new[] { $"indexing/pages/{page["id"]}", $"indexing/pages/{page["id"]}/queues", "indexing/searchall" })
-                    Assert.Equal(HttpStatusCode.Forbidden, (await admin.GetAsync(screen)).StatusCode);
+                    Assert.StartsWith("/License/Status?message=", (await admin.GetAsync(screen)).Headers.Location?.OriginalString);
             }
         }
     }

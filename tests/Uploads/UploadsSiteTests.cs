@@ -14,7 +14,7 @@ namespace WelroMex.Tests.Uploads
     /// <summary>
     /// The administration of upload, barcode, custom barcode, quick link and monitoring pages, and the
     /// monitoring API over a watched folder, through the running site. The pages' own screens (FUA, BCG,
-    /// CBG, MTF) are licensed modules: without a licence they answer 403 (their jobs: UploadsRuleTests).
+    /// CBG, MTF) are licensed modules: without a licence they lead to the licence status screen (their jobs: UploadsRuleTests).
     /// </summary>
     [Collection("site")]
     public class UploadsSiteTests : IDisposable
@@ -175,7 +175,7 @@ namespace WelroMex.Tests.Uploads
         {
             using (var alice = _site.SignedIn("alice"))
                 foreach (var screen in new[] { "FUA/Index/up", "BCG/Fields/bcg", "CBG/Index/cbg", "MTF/Index/mtf" })
-                    Assert.Equal(HttpStatusCode.Forbidden, alice.GetAsync(screen).GetAwaiter().GetResult().StatusCode);
+                    Assert.StartsWith("/License/Status?message=", alice.GetAsync(screen).GetAwaiter().GetResult().Headers.Location?.OriginalString);
         }
     }
 }
