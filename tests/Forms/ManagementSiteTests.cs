@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Stubs.SmtpReceiver;
@@ -60,7 +61,7 @@ namespace WelroMex.Tests.Forms
         private static string page(HttpClient admin)
         {
             var id = "mf" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            Assert.Equal(HttpStatusCode.OK, send(admin, HttpMethod.Post, "api/administration/forms/page", new { id, name = "Orders " + id, fields = new object[0], sharing = new { links = new object[0] }, permissions = new { requiresAuthentication = true, users = new object[0], managers = new object[0] } }).status);
+            Assert.Equal(HttpStatusCode.OK, send(admin, HttpMethod.Post, "api/administration/forms/page", new { id, name = "Orders " + id, fields = new object[] { new { type = "custom", id = "OrderNumber", name = "Order number" } }, sharing = new { links = new object[0] }, permissions = new { requiresAuthentication = true, users = new object[0], managers = new object[0] } }).status);
             return id;
         }
 
@@ -167,13 +168,20 @@ namespace WelroMex.Tests.Forms
                 var pageId = page(admin);
                 var mailing = campaign(admin, pageId, "Mailing");
                 eventually(() => campaignOf(admin, pageId, mailing), c => c != null);
-                Assert.Equal(HttpStatusCode.OK, send(admin, HttpMethod.Post, "administration/notifications/smtp", new { smtpHostName = "127.0.0.1", smtpPort = mail.Port, smtpSecurity = "None", smtpFromAdddress = "forms@example.org", emailUrl = "http://127.0.0.1" }).status);
+                Assert.Equal(HttpStatusCode.OK, send(admin, HttpMethod.Post, "administration/notifications/smtp", new { smtpHostName = "127.0.0.1", smtpPort = mail.Port, smtpSecurity = "None", smtpFromAdddress = "forms@example.org", emailUrl = _site.BaseAddress.ToString().TrimEnd('/') }).status);
 
                 var (status, body) = send(admin, HttpMethod.Post, $"api/page/form/{pageId}/dispatch", new { addresses = new[] { "erin@example.org", "frank@example.org" }, campaignId = mailing });
                 Assert.True(status == HttpStatusCode.OK, body);
                 Assert.Equal(new[] { "erin@example.org", "frank@example.org" }, mail.Recipients.OrderBy(r => r));
                 Assert.Contains("Subject: Orders " + pageId, mail.Messages[0]);
-                eventually(() => (int)get(admin, $"api/page/forms/{pageId}/management/forms?campaignId={mailing}")["total"], n => n == 2);
+                var forms = eventually(() => get(admin, $"api/page/forms/{pageId}/management/forms?campaignId={mailing}"), f => (int)f["total"] == 2);
+
+                // The mail's link opens its dispatched form.
+                var link = Regex.Match(mail.Messages[0].Replace("=\r\n", "").Replace("=3D", "="), "href=\"([^\"]+)\"").Groups[1].Value;
+                Assert.Contains(forms["forms"], f => link == $"{_site.BaseAddress}DFA/Generate/{pageId}?formId={f["id"]}");
+                var opened = send(admin, HttpMethod.Get, link);
+                Assert.Equal(HttpStatusCode.OK, opened.status);
+                Assert.Contains("name=\"OrderNumber\"", opened.body);
 
                 // Only administrators dispatch.
                 using (var bob = _site.SignedIn("bob"))

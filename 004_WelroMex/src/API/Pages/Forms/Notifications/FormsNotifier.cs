@@ -361,7 +361,7 @@ namespace WelroMex.API.Pages.Forms.Notifications
 
         private string getUrl(string pageId, Guid formId)
         {
-            return $"{_settings.Cached.NotificationSettings.EmailUrl}/forms/{pageId}?id={formId}";
+            return $"{_settings.Cached.NotificationSettings.EmailUrl}/DFA/Generate/{pageId}?formId={formId}";
         }
 
         /// <summary>
