@@ -167,6 +167,19 @@ namespace WelroMex.Tests.Forms
         }
 
         [Fact]
+        public async Task AFormsPageWithAFindFieldOpens()
+        {
+            var id = unique("find");
+            var find = new { type = "integration-find", id = "Doc", name = "Document", integrationId = "records", search = new { enabled = true, actionId = "records", settings = new object[0] },
+                browse = new { enabled = true, actionId = "folders", settings = new object[0] }, value = new { type = "simple", simple = new { keyProperty = "Reference", nameProperty = "Title" } } };
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+                Assert.Equal(HttpStatusCode.OK, post(admin, "api/administration/forms/page", page(id, "~/App_Data/forms-output/" + id, fields: new object[] { find })));
+
+            using (var alice = _site.SignedIn("alice"))
+                Assert.Contains("<input type=\"hidden\" name=\"Doc\" value=\"{&quot;display&quot;:null,&quot;value&quot;:null}\" />", (await open(alice, $"DFA/Generate/{id}")).html);
+        }
+
+        [Fact]
         public async Task AnEmailOutputMailsTheSubmissionsFilesToItsAddress()
         {
             var id = unique("mailed");
