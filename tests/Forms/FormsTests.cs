@@ -48,7 +48,7 @@ namespace WelroMex.Tests.Forms
                 new { type = "custom", id = "FullName", name = "Full name", mandatory = true },
                 new { type = "custom", id = "Amount", name = "Amount", mandatory = false },
                 new { type = "upload", id = "Receipts", name = "Receipts", maximumFiles = 3, multiple = true },
-                new { type = "signature", id = "Sign", name = "Signature" }
+                new { type = "signature", id = "Sign", name = "Signature", mandatory = true }
             },
             output = new
             {
@@ -111,7 +111,9 @@ namespace WelroMex.Tests.Forms
 
             using (var alice = _site.SignedIn("alice"))
             {
-                var (_, session) = await open(alice, $"DFA/Generate/{id}");
+                var (form, session) = await open(alice, $"DFA/Generate/{id}");
+                Assert.Contains("<canvas data-signature=\"Sign\"", form);
+                Assert.Contains("<input type=\"hidden\" name=\"Sign\" data-required=\"required\" />", form);
                 var first = await upload(alice, session, "receipt-1.txt", "first receipt");
                 var second = await upload(alice, session, "receipt-2.txt", "second receipt");
                 Assert.Equal("first receipt", await alice.GetStringAsync($"DFA/DownloadFile?sessionId={session}&attachmentId={first}"));

@@ -106,7 +106,7 @@ namespace WelroMex.Fields.IMF
                     imf.FieldValue = filterContext == null ? null : process("{{" + FilterContextBuilderExtensions.UserMember + "[\"" + userInfo.InfoType + "\"]}}", filterContext);
                     break;
                 case SignatureField signature:
-                    imf.FieldType = FieldTypes.ReadOnly;
+                    imf.FieldType = FieldTypes.Signature;
                     imf.ValidationMandatory = signature.Required;
                     imf.HelpText = signature.HelpText;
                     break;

@@ -24,6 +24,7 @@ namespace PriraTor.WebApps.Administration.Fields
         GridView,
         Connector,
         DynamicConnector,
-        MoveFileTo
+        MoveFileTo,
+        Signature
     }
 }
