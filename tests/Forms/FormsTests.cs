@@ -169,6 +169,22 @@ namespace WelroMex.Tests.Forms
         }
 
         [Fact]
+        public async Task ATemplateMadeThroughTheAccountIsListedAndOpensOnTheForm()
+        {
+            var id = unique("account");
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+                Assert.Equal(HttpStatusCode.OK, post(admin, "api/administration/forms/page", page(id, "~/App_Data/forms-output/" + id)));
+
+            using (var alice = _site.SignedIn("alice"))
+            using (var created = await alice.PostAsync("api/account/templates", new StringContent(JObject.FromObject(new { pageId = id, name = "Mine" }).ToString(), Encoding.UTF8, "application/json")))
+            {
+                var template = (string)JObject.Parse(await created.Content.ReadAsStringAsync())["id"];
+                Assert.Equal(template, (string)JArray.Parse(await alice.GetStringAsync($"api/page/forms/{id}/templates")).Single()["id"]);
+                Assert.Contains($"name=\"ewa.templateId\" value=\"{template}\"", (await open(alice, $"DFA/Generate/{id}?editing={template}")).html);
+            }
+        }
+
+        [Fact]
         public async Task AFormsPageWithAFindFieldOpens()
         {
             var id = unique("find");

@@ -49,13 +49,14 @@ namespace PriraTor.WebApps.Forms.Templates
             return Task.FromResult<ITemplate>(_filesystem.File.Exists(file) ? read(file) : null);
         }
 
-        public Task<Guid> Create(string pageId, string name, CancellationToken cancellationToken)
+        public Task<Guid> Create(string pageId, string name, string user, CancellationToken cancellationToken)
         {
             var template = new TemplateInfo
             {
                 Id = Guid.NewGuid(),
                 PageId = pageId,
                 Name = name,
+                User = user,
                 SavedMetadata = new XmlMetadataProxy(new MetadataCollection())
             };
             write(template);

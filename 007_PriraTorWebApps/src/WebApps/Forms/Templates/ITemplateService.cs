@@ -18,6 +18,11 @@ namespace PriraTor.WebApps.Forms.Templates
 
         string Name { get; }
 
+        /// <summary>
+        /// The user who made the template through the account templates; null for a template of the page.
+        /// </summary>
+        string User { get; }
+
         IMetadataCollection Metadata { get; }
     }
 
@@ -31,9 +36,9 @@ namespace PriraTor.WebApps.Forms.Templates
         Task<ITemplate> Get(string pageId, Guid templateId, CancellationToken cancellationToken);
 
         /// <summary>
-        /// A new template without values; the result is its id.
+        /// A new template without values, of the user or (null) of the page; the result is its id.
         /// </summary>
-        Task<Guid> Create(string pageId, string name, CancellationToken cancellationToken);
+        Task<Guid> Create(string pageId, string name, string user, CancellationToken cancellationToken);
 
         Task Update(string pageId, Guid templateId, IMetadataCollection metadata, CancellationToken cancellationToken);
 
@@ -51,6 +56,8 @@ namespace PriraTor.WebApps.Forms.Templates
         public string PageId { get; set; }
 
         public string Name { get; set; }
+
+        public string User { get; set; }
 
         [XmlElement("Metadata")]
         public XmlMetadataProxy SavedMetadata { get; set; }

@@ -3,14 +3,10 @@ using System.Linq;
 using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
-using PriraTor.WebApps.Core.Metadata;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Forms;
-using WelroMex.New_Business.Commands.Artifacts;
-using WelroMex.New_Business.Commands.Form.Templates;
-using WelroMex.New_Business.Metadata;
+using PriraTor.WebApps.Forms.Templates;
 using WelroMex.New_Business.Services;
-using WelroMex.New_Business.Types.Form.Template;
 using WelroMex.WebAPI.Models.Account.Templates;
 using MediatR;
 using Serilog;
@@ -19,15 +15,13 @@ namespace WelroMex.WebAPI.Commands.Account.Templates {
   public class CreatePageTemplateRequestHandler : IRequestHandler<CreatePageTemplateRequestModel, CreatePageTemplateResponseModel> {
     readonly ILogger _logger;
     readonly IPrincipal _user;
-    readonly IMediator _mediator;
-    readonly MetadataXmlSerializerProxy.Factory _metadataFactory;
+    readonly ITemplateService _templates;
     readonly WelroMex.Pages.IPageService _pageService;
 
-    public CreatePageTemplateRequestHandler(ILogger logger, IPrincipal user, MetadataXmlSerializerProxy.Factory metadataFactory, IMediator mediator, WelroMex.Pages.IPageService pageService) {
+    public CreatePageTemplateRequestHandler(ILogger logger, IPrincipal user, ITemplateService templates, WelroMex.Pages.IPageService pageService) {
       _logger = logger;
       _user = user;
-      _metadataFactory = metadataFactory;
-      _mediator = mediator;
+      _templates = templates;
       _pageService = pageService;
     }
 
@@ -35,28 +29,12 @@ namespace WelroMex.WebAPI.Commands.Account.Templates {
       _logger.Debug("Request to create template {Name} on {PageId}", message.Name, message.PageId);
       var page = _pageService.GetPages().GetPage<IDFAPage>(message.PageId)
                  ?? throw new AppPageNotFoundException(message.PageId);
-      var result = await CreateEmptyTemplate(page, message);
+      var id = await _templates.Create(page.Id, message.Name, _user.Identity.Name, cancellationToken);
 
       return new CreatePageTemplateResponseModel {
-        PageId = result.PageId,
-        Id = result.Id
-      };
-    }
-
-    async Task<FormTemplate> CreateEmptyTemplate(IDFAPage page, CreatePageTemplateRequestModel message) {
-      var template = new FormTemplate {
         PageId = page.Id,
-        Name = message.Name,
-        User = _user.Identity.Name,
-        Metadata = _metadataFactory(CreateMetadataForPage())
+        Id = id.ToString()
       };
-
-      return await _mediator.Send(new SaveFormTemplateCommand(template));
-    }
-
-    IMetadataCollection CreateMetadataForPage() {
-      var newMetadata = new MetadataCollection(null);
-      return newMetadata;
     }
   }
 

@@ -1,46 +1,39 @@
 using System;
-using System.IO;
+using System.Linq;
 using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Web.Hosting;
-using System.Xml.Serialization;
-using WelroMex.New_Business.Types.Form.Template;
+using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Forms;
+using PriraTor.WebApps.Forms.Templates;
+using WelroMex.Pages;
 using MediatR;
 
 namespace WelroMex.WebAPI.Commands.Account.Templates {
   public class DeleteTemplateCommandHandler : AsyncRequestHandler<DeleteTemplateCommand> {
     readonly IPrincipal _user;
+    readonly ITemplateService _templates;
+    readonly IPageService _pageService;
 
-    public DeleteTemplateCommandHandler(IPrincipal user) {
+    public DeleteTemplateCommandHandler(IPrincipal user, ITemplateService templates, IPageService pageService) {
       _user = user;
+      _templates = templates;
+      _pageService = pageService;
     }
 
-    protected override Task Handle(DeleteTemplateCommand message, CancellationToken cancellationToken) {
-      var templateDirectory = Path.GetFullPath(HostingEnvironment.MapPath("~/App_Data/DFA/Templates"))
-        .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-      var templatePath = Path.GetFullPath(
-        Path.ChangeExtension(
-          Path.Combine(templateDirectory, message.TemplateId, "template"),
-          "xml"
-        )
-      );
-
-      if (!templatePath.StartsWith(templateDirectory, StringComparison.OrdinalIgnoreCase))
+    protected override async Task Handle(DeleteTemplateCommand message, CancellationToken cancellationToken) {
+      if (!Guid.TryParse(message.TemplateId, out var templateId))
         throw new TemplateNotFoundException(message.TemplateId);
 
-      var template = new FileInfo(templatePath);
+      foreach (var page in _pageService.GetPages().OfType<IDFAPage>()) {
+        var template = await _templates.Get(page.UrlName, templateId, cancellationToken);
+        if (template == null) continue;
+        if (template.User != _user.Identity.Name) throw new System.Security.SecurityException();
 
-      if (!template.Exists) throw new TemplateNotFoundException(message.TemplateId);
-
-      using (var fileStream = template.OpenRead()) {
-        var serializer = new XmlSerializer(typeof(FormTemplate));
-        var t = (FormTemplate) serializer.Deserialize(fileStream);
-        if (t.User != _user.Identity.Name) throw new System.Security.SecurityException();
+        await _templates.Delete(page.UrlName, templateId, cancellationToken);
+        return;
       }
 
-      template.Delete();
-      return Unit.Task;
+      throw new TemplateNotFoundException(message.TemplateId);
     }
   }
 

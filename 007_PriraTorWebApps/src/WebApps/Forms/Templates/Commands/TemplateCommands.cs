@@ -65,7 +65,7 @@ namespace PriraTor.WebApps.Forms.Templates.Commands
         }
 
         public Task<Guid> Handle(CreateEmptyTemplate request, CancellationToken cancellationToken) =>
-            _templates.Create(request.PageId, request.Name, cancellationToken);
+            _templates.Create(request.PageId, request.Name, null, cancellationToken);
 
         public async Task<Unit> Handle(UpdateTemplate request, CancellationToken cancellationToken)
         {
