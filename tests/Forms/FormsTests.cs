@@ -48,7 +48,7 @@ namespace WelroMex.Tests.Forms
                 new { type = "custom", id = "FullName", name = "Full name", mandatory = true },
                 new { type = "custom", id = "Amount", name = "Amount", mandatory = false },
                 new { type = "upload", id = "Receipts", name = "Receipts", maximumFiles = 3, multiple = true },
-                new { type = "signature", id = "Sign", name = "Signature" }
+                new { type = "signature", id = "Sign", name = "Signature", mandatory = true }
             },
             output = new
             {
@@ -111,7 +111,9 @@ namespace WelroMex.Tests.Forms
 
             using (var alice = _site.SignedIn("alice"))
             {
-                var (_, session) = await open(alice, $"DFA/Generate/{id}");
+                var (form, session) = await open(alice, $"DFA/Generate/{id}");
+                Assert.Contains("<canvas data-signature=\"Sign\"", form);
+                Assert.Contains("<input type=\"hidden\" name=\"Sign\" data-required=\"required\" />", form);
                 var first = await upload(alice, session, "receipt-1.txt", "first receipt");
                 var second = await upload(alice, session, "receipt-2.txt", "second receipt");
                 Assert.Equal("first receipt", await alice.GetStringAsync($"DFA/DownloadFile?sessionId={session}&attachmentId={first}"));
@@ -164,6 +166,35 @@ namespace WelroMex.Tests.Forms
                     Assert.Equal("[]", await alice.GetStringAsync($"api/page/forms/{id}/templates"));
                 }
             }
+        }
+
+        [Fact]
+        public async Task ATemplateMadeThroughTheAccountIsListedAndOpensOnTheForm()
+        {
+            var id = unique("account");
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+                Assert.Equal(HttpStatusCode.OK, post(admin, "api/administration/forms/page", page(id, "~/App_Data/forms-output/" + id)));
+
+            using (var alice = _site.SignedIn("alice"))
+            using (var created = await alice.PostAsync("api/account/templates", new StringContent(JObject.FromObject(new { pageId = id, name = "Mine" }).ToString(), Encoding.UTF8, "application/json")))
+            {
+                var template = (string)JObject.Parse(await created.Content.ReadAsStringAsync())["id"];
+                Assert.Equal(template, (string)JArray.Parse(await alice.GetStringAsync($"api/page/forms/{id}/templates")).Single()["id"]);
+                Assert.Contains($"name=\"ewa.templateId\" value=\"{template}\"", (await open(alice, $"DFA/Generate/{id}?editing={template}")).html);
+            }
+        }
+
+        [Fact]
+        public async Task AFormsPageWithAFindFieldOpens()
+        {
+            var id = unique("find");
+            var find = new { type = "integration-find", id = "Doc", name = "Document", integrationId = "records", search = new { enabled = true, actionId = "records", settings = new object[0] },
+                browse = new { enabled = true, actionId = "folders", settings = new object[0] }, value = new { type = "simple", simple = new { keyProperty = "Reference", nameProperty = "Title" } } };
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+                Assert.Equal(HttpStatusCode.OK, post(admin, "api/administration/forms/page", page(id, "~/App_Data/forms-output/" + id, fields: new object[] { find })));
+
+            using (var alice = _site.SignedIn("alice"))
+                Assert.Contains("<input type=\"hidden\" name=\"Doc\" value=\"{&quot;display&quot;:null,&quot;value&quot;:null}\" />", (await open(alice, $"DFA/Generate/{id}")).html);
         }
 
         [Fact]
