@@ -8,6 +8,8 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using Autofac;
 using Microsoft.EntityFrameworkCore;
+using PriraTor.Libraries.Testing.Serilog.XunitSink;
+using PriraTor.Libraries.Testing.Shared;
 using PriraTor.WebApps.Administration.Infrastructure.Models;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Monitoring;
@@ -25,6 +27,7 @@ using WelroMex.Authentication.Capture;
 using WelroMex.Authorization;
 using WelroMex.Session;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace WelroMex.Tests.Accounts
 {
@@ -32,8 +35,14 @@ namespace WelroMex.Tests.Accounts
     /// The rules behind the accounts jobs, from behind the site: sessions, capture device tokens (whose
     /// devices need a licence that is not shipped) and the page permissions the administration sets.
     /// </summary>
-    public class AccountsRuleTests
+    // In one collection with the other LoggerTest classes, so the global logger is the running test's.
+    [Collection("site")]
+    public class AccountsRuleTests : LoggerTest
     {
+        public AccountsRuleTests(ITestOutputHelper output) : base(output)
+        {
+        }
+
         private static ClaimsPrincipal user(string name, params string[] roles) =>
             new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.Name, name), new Claim(ClaimTypes.NameIdentifier, name) }
                 .Concat(roles.Select(r => new Claim(ClaimTypes.Role, r))), "local"));
@@ -88,7 +97,7 @@ namespace WelroMex.Tests.Accounts
             public Task<PriraTor.WebApps.FileManagement.FileId> Capture(DeviceId device, string name, System.IO.Stream stream, string user, PriraTor.WebApps.Metadata.IMetadataCollection metadata) => throw new NotSupportedException();
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task CaptureTokensAreIssuedOncePerRegisteredDeviceWithQuota()
         {
             var registry = new Registry();

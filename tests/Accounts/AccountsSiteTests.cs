@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
+using PriraTor.Libraries.Testing.Shared;
 using WelroMex.Tests.Harness;
 using Xunit;
 
@@ -41,7 +42,7 @@ namespace WelroMex.Tests.Accounts
         private static void createFormsPage(HttpClient admin, string id, object[] users = null, object[] managers = null) =>
             Assert.Equal(HttpStatusCode.OK, send(admin, HttpMethod.Post, "api/administration/forms/page", new { id, name = id, fields = new object[0], sharing = new { links = new object[0] }, permissions = new { requiresAuthentication = true, users = users ?? new object[0], managers = managers ?? new object[0] } }).status);
 
-        [Fact]
+        [Fact, HappyPath]
         public void SignInShowsTheAccountAndSignOutEndsIt()
         {
             var wrong = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("Username", "alice"), new System.Collections.Generic.KeyValuePair<string, string>("Password", "wrong") });
@@ -65,7 +66,7 @@ namespace WelroMex.Tests.Accounts
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void ApplicationKeysSignInToTheApiUntilDeleted()
         {
             using (var bob = _site.SignedIn("bob"))
@@ -90,7 +91,7 @@ namespace WelroMex.Tests.Accounts
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void TemplatesAreListedPerPageForTheirOwnerOnly()
         {
             var pageId = unique("form");
@@ -113,7 +114,7 @@ namespace WelroMex.Tests.Accounts
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void LocalUsersAreAdministeredAndSignIn()
         {
             var name = unique("user");
@@ -138,7 +139,7 @@ namespace WelroMex.Tests.Accounts
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void AuthenticationSettingsGiveServiceKeysAndPasswordRules()
         {
             var key = unique("service");
@@ -172,7 +173,7 @@ namespace WelroMex.Tests.Accounts
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void PermissionQueriesAndUserSearchesFindUsersAndRoles()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
@@ -213,7 +214,7 @@ namespace WelroMex.Tests.Accounts
                 Assert.Equal(HttpStatusCode.Unauthorized, get(_site.Client, "api/account", header).status);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void FormsPagesFollowThePermissionsTheAdministrationSets()
         {
             var managed = unique("managed");

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
+using PriraTor.Libraries.Testing.Shared;
 using WelroMex.Tests.Harness;
 using Xunit;
 
@@ -54,7 +55,7 @@ namespace WelroMex.Tests.Accounts
                 }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void DirectoryUsersSignInWithTheirGroups() => withDirectory(admin =>
         {
             using (var carol = _site.SignedIn("carol"))
@@ -77,7 +78,7 @@ namespace WelroMex.Tests.Accounts
             Assert.Throws<InvalidOperationException>(() => _site.SignedIn("alice"));
         });
 
-        [Fact]
+        [Fact, HappyPath]
         public void DirectoryGroupsGrantPagePermissions() => withDirectory(admin =>
         {
             var page = "directory" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -95,7 +96,7 @@ namespace WelroMex.Tests.Accounts
             Assert.Equal("role:scanners", string.Join(",", roles.Select(e => e["type"] + ":" + e["id"])));
         });
 
-        [Fact]
+        [Fact, HappyPath]
         public void UserSearchFindsDirectoryUsers() => withDirectory(admin =>
         {
             string search(object filter) => string.Join(",", JObject.Parse(post(admin, "api/users/search", filter).body)["users"].Select(u => (string)u["id"]));
@@ -109,7 +110,7 @@ namespace WelroMex.Tests.Accounts
             Assert.Equal("Carol Jones|scanners,managers", carol["name"] + "|" + string.Join(",", carol["roles"]));
         });
 
-        [Fact]
+        [Fact, HappyPath]
         public void TheProviderTestBindsWithTheGivenAccount() => withDirectory(admin =>
         {
             const string test = "administration/authentication/settings/provider/test";

@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
+using PriraTor.Libraries.Testing.Serilog.XunitSink;
 using PriraTor.Migrations.Runners;
 using PriraTor.WebApps.Administration.Infrastructure.Legacy.Migrations;
 using PriraTor.WebApps.Administration.Infrastructure.Legacy.Migrations.Runners;
@@ -12,18 +13,21 @@ using Serilog;
 using Serilog.Core;
 using Serilog.Events;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace WelroMex.Tests.Administration
 {
     /// <summary>
     /// The administration version kept in App_Data/settings.xml and the migrator that runs the chain up to it.
     /// </summary>
-    public class AdministrationMigrationTests : IDisposable, IPathResolverHelper
+    // In one collection with the other LoggerTest classes, so the global logger is the running test's.
+    [Collection("site")]
+    public class AdministrationMigrationTests : LoggerTest, IDisposable, IPathResolverHelper
     {
         private readonly string _root = Path.Combine(Path.GetTempPath(), "migration-tests-" + Guid.NewGuid().ToString("N"));
         private readonly AdministrationVersionResolver _resolver;
 
-        public AdministrationMigrationTests()
+        public AdministrationMigrationTests(ITestOutputHelper output) : base(output)
         {
             Directory.CreateDirectory(Path.Combine(_root, "App_Data"));
             _resolver = new AdministrationVersionResolver(this);

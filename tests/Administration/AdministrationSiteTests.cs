@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
+using PriraTor.Libraries.Testing.Shared;
 using WelroMex.Tests.Harness;
 using Xunit;
 
@@ -61,7 +62,7 @@ namespace WelroMex.Tests.Administration
 
         private JToken Page(string id) => Get("administration/apps/pages").SingleOrDefault(p => (string)p["id"] == id);
 
-        [Fact]
+        [Fact, HappyPath]
         public void GeneralSettingsAndLogo()
         {
             var other = "carol-" + _tag;
@@ -86,7 +87,7 @@ namespace WelroMex.Tests.Administration
             Assert.Equal(false, (bool)Send(HttpMethod.Delete, "administration/settings/logo").Body);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void AppPagesAreDisabledClonedOrderedGroupedAndDeleted()
         {
             var ids = new[] { CreatePage("first"), CreatePage("second"), CreatePage("third") };
@@ -123,7 +124,7 @@ namespace WelroMex.Tests.Administration
             Assert.DoesNotContain(Get("administration/apps/pageGroups")["groups"].SelectMany(g => g["pages"]), p => (string)p["identifier"] == ids[0]);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void ModulesShowTheirLicenceState()
         {
             var modules = Get("administration/apps/modules");
@@ -132,7 +133,7 @@ namespace WelroMex.Tests.Administration
             Assert.All(modules, m => Assert.False((bool)m["license"]["creatable"]));
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void PageIsExportedAndImported()
         {
             var id = CreatePage("exported");
@@ -179,7 +180,7 @@ namespace WelroMex.Tests.Administration
             Assert.Empty(Get("api/administration/quota/forms"));
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void LogsAreListedAndDownloaded()
         {
             var logs = Get("administration/logs/local");
@@ -193,7 +194,7 @@ namespace WelroMex.Tests.Administration
             Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, "Admin/DownloadLog?logName=nosuch.log").Status);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void ReportAndQuotaAnswer()
         {
             var report = Get("administration/reporting/report");
@@ -204,7 +205,7 @@ namespace WelroMex.Tests.Administration
             Assert.IsType<JArray>(Get("api/administration/quota/forms?skip=1"));
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void ScreensShowWithTheLayout()
         {
             foreach (var screen in new[] { "", "Home/About", "spa", "Admin", "Admin/General", "Admin/AppPages", "Admin/AppPageGroups", "Admin/ImportPage", "Admin/License",

@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json.Linq;
+using PriraTor.Libraries.Testing.Shared;
 using WelroMex.Tests.Harness;
 using Xunit;
 
@@ -26,7 +27,7 @@ namespace WelroMex.Tests.Capture
             _site = site;
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task ScanProfilesSavedByTheAdministratorAreOfferedToUsers()
         {
             var colour = Guid.NewGuid();
@@ -50,7 +51,7 @@ namespace WelroMex.Tests.Capture
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task PoolsAndDevicesAreListedForTheAdministrator()
         {
             var pools = new[] { Guid.NewGuid(), Guid.NewGuid() };

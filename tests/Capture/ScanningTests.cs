@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PdfSharp.Pdf.IO;
+using PriraTor.Libraries.Testing.Shared;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner;
 using Stubs.ScanMate;
@@ -39,7 +40,7 @@ namespace WelroMex.Tests.Capture
 
         private string Scanner => "desk-" + _id;
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task AScanSessionCollectsTheFedPagesWithThumbnails()
         {
             Assert.Contains("DPI", (await json(_alice.GetAsync($"api/scanners/{Scanner}/settings")))["options"].Select(o => (string)o["id"]));
@@ -83,7 +84,7 @@ namespace WelroMex.Tests.Capture
             Assert.True((bool)(await json(post($"api/scanners/{Scanner}/sessions/create", "{}"), HttpStatusCode.RequestTimeout))["Waking"]);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task SubmittingAScanDeliversItsPagesAsOnePdfToTheTargetPage()
         {
             var session = (string)(await json(post($"api/scanners/{Scanner}/sessions/create", "{}")))["session"]["id"];
@@ -104,7 +105,7 @@ namespace WelroMex.Tests.Capture
             Assert.Equal(HttpStatusCode.NotFound, (await _alice.PostAsync($"api/pages/wsa/unknown-{_id}/submit", body(new { sessionId = session }))).StatusCode);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task CancellingAScanReleasesItsSessionAndDeliversNothing()
         {
             var session = (string)(await json(post($"api/scanners/{Scanner}/sessions/create", "{}")))["session"]["id"];

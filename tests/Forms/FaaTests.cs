@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Mvc;
 using System.Xml.Linq;
+using PriraTor.Libraries.Testing.Shared;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
 using PriraTor.WebApps.Util.Encoding;
 using WelroMex.Pages.FAA;
@@ -55,7 +56,7 @@ namespace WelroMex.Tests.Forms
             client.PostAsync($"FAA/Process/approvals/{Alice}?fileId={fileId}", new FormUrlEncodedContent(
                 fields.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2)))).GetAwaiter().GetResult();
 
-        [Fact]
+        [Fact, HappyPath]
         public void TheIndexOpensTheUsersFolderAndTheListOverviewAndSearchStopAtTheLicence()
         {
             // The index opens the folder of the user's e-mail address; a user without one stays on it.
@@ -70,7 +71,7 @@ namespace WelroMex.Tests.Forms
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void TheDetailShowsAFileWithItsFields()
         {
             var file = pending("detail-" + Guid.NewGuid().ToString("N") + ".txt", "INV-41");
@@ -85,7 +86,7 @@ namespace WelroMex.Tests.Forms
             Assert.Equal($"/FAA/List/approvals/{Alice}", response.Headers.Location.OriginalString);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void TheFilesAreShownAndDownloaded()
         {
             var file = pending("show-" + Guid.NewGuid().ToString("N") + ".txt", "INV-42");
@@ -107,7 +108,7 @@ namespace WelroMex.Tests.Forms
                 Assert.Equal(HttpStatusCode.NotFound, get(alice, url).status);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void ProcessApprovesRejectsRoutesAndMovesFiles()
         {
             var alice = _site.SignedIn("alice");

@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json.Linq;
+using PriraTor.Libraries.Testing.Shared;
 using WelroMex.Tests.Harness;
 using Xunit;
 
@@ -101,7 +102,7 @@ namespace WelroMex.Tests.Forms
                 return (response.StatusCode, response.Headers.Location?.OriginalString);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task AFormIsFilledSavedResumedAndSubmittedToItsOutputFolder()
         {
             var id = unique("claims");
@@ -138,7 +139,7 @@ namespace WelroMex.Tests.Forms
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task ATemplateEditedOnTheFormKeepsItsValues()
         {
             var id = unique("letters");
@@ -166,7 +167,7 @@ namespace WelroMex.Tests.Forms
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task AnEmailOutputMailsTheSubmissionsFilesToItsAddress()
         {
             var id = unique("mailed");
@@ -194,7 +195,7 @@ namespace WelroMex.Tests.Forms
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task SavedAndTokenErrorPagesShowThePagesOwnMessages()
         {
             var id = unique("messages");
@@ -229,7 +230,7 @@ namespace WelroMex.Tests.Forms
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task APaymentThatIsDeclinedFailsTheSubmissionAndOnePaidDeliversIt()
         {
             var id = unique("fees");

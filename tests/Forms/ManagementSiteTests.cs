@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
+using PriraTor.Libraries.Testing.Shared;
 using Stubs.SmtpReceiver;
 using WelroMex.Tests.Harness;
 using Xunit;
@@ -81,7 +82,7 @@ namespace WelroMex.Tests.Forms
         private static JObject campaignOf(HttpClient admin, string pageId, Guid id) =>
             (JObject)get(admin, $"api/page/forms/{pageId}/management/campaigns")["campaigns"].FirstOrDefault(c => (Guid)c["id"] == id);
 
-        [Fact]
+        [Fact, HappyPath]
         public void CampaignsAreCreatedRenamedClosedOpenedAndExpire()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
@@ -105,7 +106,7 @@ namespace WelroMex.Tests.Forms
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void FormsAreCreatedListedAssignedAndGivenContacts()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
@@ -134,7 +135,7 @@ namespace WelroMex.Tests.Forms
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void ReviewDeletesAFormAndRefusesToApproveOneNotSubmitted()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
@@ -158,7 +159,7 @@ namespace WelroMex.Tests.Forms
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void DispatchCreatesAFormPerAddressAndMailsIt()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))

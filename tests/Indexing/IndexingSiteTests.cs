@@ -7,6 +7,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using PriraTor.Libraries.Testing.Shared;
 using WelroMex.Tests.Harness;
 using Xunit;
 
@@ -119,7 +120,7 @@ namespace WelroMex.Tests.Indexing
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task TheAdministratorCreatesAndUpdatesAnIndexingPage()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
@@ -148,7 +149,7 @@ namespace WelroMex.Tests.Indexing
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task QueuesAreOpenedSuspendedResumedAndClosed()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
@@ -177,7 +178,7 @@ namespace WelroMex.Tests.Indexing
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task AnUploadedItemIsApprovedIntoTheFolderThePageNames()
         {
             var export = Path.Combine(Path.GetTempPath(), "indexing-export-" + Guid.NewGuid().ToString("N"));
@@ -236,7 +237,7 @@ namespace WelroMex.Tests.Indexing
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task TheHistoryScreenShowsTheEventsOfAnItemsFile()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
@@ -250,7 +251,7 @@ namespace WelroMex.Tests.Indexing
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task AnItemIsClaimedByOneUserAtATime()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
@@ -276,7 +277,7 @@ namespace WelroMex.Tests.Indexing
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task AnItemIsRoutedToAnotherQueue()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
@@ -298,7 +299,7 @@ namespace WelroMex.Tests.Indexing
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task PdfItemsAreMergedIntoOne()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
@@ -322,7 +323,7 @@ namespace WelroMex.Tests.Indexing
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task AnImageIsConvertedToPdfBeforeItWaitsInItsQueue()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
@@ -355,7 +356,7 @@ namespace WelroMex.Tests.Indexing
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task ItemsAreSearchedByFileAndHistory()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
@@ -382,7 +383,7 @@ namespace WelroMex.Tests.Indexing
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task AFileIsUploadedInTwoSteps()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))

@@ -12,6 +12,8 @@ using System.Net.Http;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.EntityFrameworkCore;
+using PriraTor.Libraries.Testing.Serilog.XunitSink;
+using PriraTor.Libraries.Testing.Shared;
 using WelroMex.API.Pages.Indexing.Requests;
 using WelroMex.Models.RIA;
 using WelroMex.MVC.Models.Indexing;
@@ -30,6 +32,7 @@ using WelroMex.Controllers;
 using WelroMex.Injection;
 using WelroMex.Tests.Harness;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace WelroMex.Tests.Indexing
 {
@@ -40,11 +43,11 @@ namespace WelroMex.Tests.Indexing
     /// actions in this process.
     /// </summary>
     [Collection("site")]
-    public class RiaScreenTests
+    public class RiaScreenTests : LoggerTest
     {
         private readonly SiteFixture _site;
 
-        public RiaScreenTests(SiteFixture site)
+        public RiaScreenTests(SiteFixture site, ITestOutputHelper output) : base(output)
         {
             _site = site;
         }
@@ -253,7 +256,7 @@ namespace WelroMex.Tests.Indexing
             return form;
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task ThePageOpensOnTheListOfItsQueue()
         {
             var world = await made();
@@ -266,7 +269,7 @@ namespace WelroMex.Tests.Indexing
             Assert.Equal((Guid)world.Inbox["id"], model<ListModel>(await screen(world).List(id(world.Claims), CancellationToken.None, id(world.Inbox))).QueueId);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task TheOverviewCountsTheItemsOfEachQueue()
         {
             var world = await made();
@@ -276,7 +279,7 @@ namespace WelroMex.Tests.Indexing
             Assert.IsType<HttpNotFoundResult>(await screen(world).Overview("unknown", CancellationToken.None));
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task TheSearchScreensCarryTheirPageAndTerm()
         {
             var world = await made();
@@ -285,7 +288,7 @@ namespace WelroMex.Tests.Indexing
             Assert.Equal("detail", model<SearchAllModel>(await screen(world).SearchAll("detail")).Term);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task AnItemsDetailShowsItsFileActionsAndHistory()
         {
             var world = await made();
@@ -304,7 +307,7 @@ namespace WelroMex.Tests.Indexing
             await Assert.ThrowsAsync<InvalidOperationException>(() => screen(world).Detail(Guid.NewGuid().ToString(), id(world.Inbox), id(world.Claims), CancellationToken.None));
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task SavingAnItemKeepsTheFormsValuesAndReturnsToTheList()
         {
             var world = await made();
@@ -315,7 +318,7 @@ namespace WelroMex.Tests.Indexing
             Assert.Equal("call the client", ((PriraTor.WebApps.Metadata.Values.SingleMetadataItem)file.Metadata.Single(m => m.Id == "route.comments")).Value);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task ProcessingAnItemRunsTheActionOfItsButton()
         {
             var world = await made();
@@ -334,7 +337,7 @@ namespace WelroMex.Tests.Indexing
             Assert.Equal(402, (await Assert.ThrowsAsync<HttpException>(() => screen(world).Process(form(), id(world.Claims), id(world.Inbox), id(world.Items["submit.txt"]), "submit", id(world.Inbox), CancellationToken.None))).GetHttpCode());
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task AnItemIsMovedToAnotherPage()
         {
             var world = await made();
@@ -347,7 +350,7 @@ namespace WelroMex.Tests.Indexing
             await Assert.ThrowsAsync<InvalidOperationException>(() => screen(world).MoveItem(id(item), form(("moveTo.target", "unknown")), null, CancellationToken.None));
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task APdfIsSplitIntoANewItemFromThePageChosen()
         {
             var world = await made();
@@ -369,7 +372,7 @@ namespace WelroMex.Tests.Indexing
             await Assert.ThrowsAsync<InvalidOperationException>(() => screen(world).SplitDocument((Guid)item["id"], split("1"), CancellationToken.None));
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task AFailedPreProcessorIsRetriedAndSkipped()
         {
             var world = await made();

@@ -8,6 +8,7 @@ using System.Threading;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using PriraTor.Libraries.Testing.Shared;
 using Stubs.IntegrationServices;
 using Stubs.PriraTorServer;
 using WelroMex.Tests.Harness;
@@ -47,7 +48,7 @@ namespace WelroMex.Tests.Integrations
 
         private string Library => "L-" + _id;
 
-        [Fact]
+        [Fact, HappyPath]
         public void ConnectorSettingsAndInstancesAreKeptBySite()
         {
             var configuration = send(HttpMethod.Get, "administration/integrations/settings").body;
@@ -70,7 +71,7 @@ namespace WelroMex.Tests.Integrations
             Assert.Equal(HttpStatusCode.InternalServerError, send(HttpMethod.Delete, $"administration/integrations/settings/instance/{archive}").status);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void InstancesOfferTheirTemplatesActionsAndUploadSettings()
         {
             var main = createInstance("Templates");
@@ -92,7 +93,7 @@ namespace WelroMex.Tests.Integrations
                 Assert.Equal(HttpStatusCode.Unauthorized, send(HttpMethod.Get, "api/administration/uploadIntegrations", client: alice).status);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void FieldsOfAFormsPageBrowseSearchAndLookUpTheIntegration()
         {
             store("Inbox/2024", "Invoice-17", "R-17");
@@ -131,7 +132,7 @@ namespace WelroMex.Tests.Integrations
             Assert.Equal(HttpStatusCode.InternalServerError, send(HttpMethod.Post, $"api/pages/{good}/fields/doc/integration/browse", new { nodeId = "unknown", fields = new { } }).status);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void AuthorisationParamsLeadToAnOAuthSignInThatTheSessionsSearchesUse()
         {
             store("Letters", "Letter-5", "L-5");
@@ -157,7 +158,7 @@ namespace WelroMex.Tests.Integrations
             Assert.Equal("Integration not configured", (string)send(HttpMethod.Get, $"api/integrations/{Guid.NewGuid()}/authorisationParams").body["message"]);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void CredentialsPutForAnInstanceServeTheSessionsSearchLookupAndBrowse()
         {
             store("Inbox/2024", "Invoice-17", "R-17");
@@ -193,7 +194,7 @@ namespace WelroMex.Tests.Integrations
                 Assert.Contains("The sign-in was refused: access_denied", denied.Content.ReadAsStringAsync().Result);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void PriraTorServerInstancesAreTestedKeptAndAskedForRoutes()
         {
             const string prirator = "api/administration/prirator";
@@ -213,7 +214,7 @@ namespace WelroMex.Tests.Integrations
             Assert.Equal(_server.BaseUrl.AbsoluteUri, (string)send(HttpMethod.Get, $"{prirator}/instances/{server}").body["endpoint"]);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void PriraTorServerPoolsKeepTheirEnabledStateAndOfferTheirMembersRoutes()
         {
             const string pools = "api/administration/prirator/pools";

@@ -6,11 +6,13 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
+using PriraTor.Libraries.Testing.Serilog.XunitSink;
 using PriraTor.WebApps.Integrations.PriraTor;
 using Stubs.PriraTorServer;
 using WelroMex.PriraTorServer;
 using WelroMex.Tests.Harness;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace WelroMex.Tests.Integrations
 {
@@ -18,12 +20,14 @@ namespace WelroMex.Tests.Integrations
     /// The upload and download facades the indexing stages use, on a PriraTor server stand-in with the route
     /// Letters: a pool's members stand in for each other in order, disabled and unreachable ones are passed over.
     /// </summary>
-    public class PriraTorServerFacadeTests : IDisposable
+    // In one collection with the other LoggerTest classes, so the global logger is the running test's.
+    [Collection("site")]
+    public class PriraTorServerFacadeTests : LoggerTest, IDisposable
     {
         private readonly string _data = Path.Combine(Path.GetTempPath(), "prirator-" + Guid.NewGuid().ToString("N"));
         private readonly PriraTorServerStandIn _server;
 
-        public PriraTorServerFacadeTests()
+        public PriraTorServerFacadeTests(ITestOutputHelper output) : base(output)
         {
             _server = new PriraTorServerStandIn(SiteFixture.freePort(), Path.Combine(_data, "server"));
             _server.AddRoute("Letters", "Letters");

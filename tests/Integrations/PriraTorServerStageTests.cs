@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using PriraTor.Libraries.Testing.Shared;
 using Stubs.PriraTorServer;
 using WelroMex.Tests.Harness;
 using Xunit;
@@ -26,7 +27,7 @@ namespace WelroMex.Tests.Integrations
             _site = site;
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task AnApprovedItemIsSentToTheServerAndComesBackThroughPreProcessing()
         {
             var data = Path.Combine(_site.SiteDirectory, "..", "prirator-" + Guid.NewGuid().ToString("N"));

@@ -9,6 +9,7 @@ using System.Threading;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using NodaTime;
+using PriraTor.Libraries.Testing.Shared;
 using Stubs.SmtpReceiver;
 using WelroMex.Tests.Harness;
 using WelroMex.Tests.Indexing;
@@ -75,7 +76,7 @@ namespace WelroMex.Tests.Mail
             return Directory.Exists(folder) ? Directory.GetFiles(folder, "*.eml").FirstOrDefault(f => File.ReadAllText(f).Contains("Subject: " + subject)) : null;
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void SmtpServerStoresReceivedMailAndItsRulesDeleteRelayOrHold()
         {
             using (new SmtpReceiver(_site.RelayPort, _folder).Start())
@@ -93,7 +94,7 @@ namespace WelroMex.Tests.Mail
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void SmtpAdministrationUpdatesRulesAndSettingsAndRetriesHeldMail()
         {
             var rules = (JArray)Send(HttpMethod.Get, "api/administration/smtp/rules").Body;
@@ -138,7 +139,7 @@ namespace WelroMex.Tests.Mail
                 Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void IndexingRuleQueuesTheAttachmentsAndThePageManagerIsMailed()
         {
             var port = SiteFixture.freePort();
@@ -169,7 +170,7 @@ namespace WelroMex.Tests.Mail
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void NotificationSettingsAreSavedSmtpAndRemindersApart()
         {
             var smtp = Send(HttpMethod.Post, "administration/notifications/smtp", new { smtpHostName = "127.0.0.1", smtpPort = 2525, smtpSecurity = "None", smtpUsername = "notifier", smtpPassword = "pw", smtpFromAdddress = "site@example.org", emailUrl = "http://127.0.0.1/", reminderDays = new[] { "Friday" } }).Body;
@@ -191,7 +192,7 @@ namespace WelroMex.Tests.Mail
             WaitFor(() => _site.Log().Contains("Invoking indexing notifications") ? "run" : null, "the notification job");
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void ReminderMailCountsTheItemsWaitingLongerThanThePageAllows()
         {
             // The reminder job plans its next run once, at the site's start: a second site, set to remind every day
@@ -233,7 +234,7 @@ namespace WelroMex.Tests.Mail
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void TestNotificationArrivesAtTheMailServerItNames()
         {
             var port = SiteFixture.freePort();
@@ -254,7 +255,7 @@ namespace WelroMex.Tests.Mail
             Assert.Equal(saved.ToString(), Send(HttpMethod.Get, "administration/notifications").Body.ToString());
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void SwaggerDocumentHoldsTheRoutesWithTheFiltersApplied()
         {
             JObject document;
@@ -285,7 +286,7 @@ namespace WelroMex.Tests.Mail
                 Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void EachWebApiRequestIsLoggedWithItsAnswer()
         {
             Send(HttpMethod.Get, "api/administration/smtp/rules?tag=" + _tag);

@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
+using PriraTor.Libraries.Testing.Shared;
 using WelroMex.Tests.Harness;
 using Xunit;
 
@@ -40,7 +41,7 @@ namespace WelroMex.Tests.Payments
 
         private static object Setting(string id, string value) => new { id, value = new[] { value } };
 
-        [Fact]
+        [Fact, HappyPath]
         public void ProviderInstancesAreCreatedUpdatedSwitchedAndRemoved()
         {
             var test = Send(HttpMethod.Post, "instances", new { name = "Counter " + _tag, description = "front desk", providerId = "prirator-test", settings = new object[0] }).Body;
@@ -67,7 +68,7 @@ namespace WelroMex.Tests.Payments
             Assert.NotNull(Instance(id));
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void ProviderTypesGiveTheirSettingsAndCapabilities()
         {
             var providers = (JArray)Send(HttpMethod.Get, "providers").Body;
@@ -82,7 +83,7 @@ namespace WelroMex.Tests.Payments
             Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, "providers/unknown/template").Status);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void TransactionsAreListedAndAnUnknownOneFails()
         {
             var list = Send(HttpMethod.Get, "transactions?skip=0&take=10").Body;

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Net;
+using PriraTor.Libraries.Testing.Shared;
 using WelroMex.Tests.Harness;
 using Xunit;
 
@@ -23,7 +24,7 @@ namespace WelroMex.Tests.Site
             _site = site;
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void StartCompletesWithItsDatabases()
         {
             Assert.Contains("Application Started", _site.Log());
@@ -33,7 +34,7 @@ namespace WelroMex.Tests.Site
             Assert.Contains("<Migration>000000000000</Migration>", File.ReadAllText(Path.Combine(_site.SiteDirectory, "App_Data", "settings.xml")));
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void HomeAnswersAndTheApiRefusesAnonymousCallers()
         {
             using (var home = _site.Client.GetAsync("").GetAwaiter().GetResult())

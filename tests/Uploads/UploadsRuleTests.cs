@@ -9,6 +9,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using PdfSharp.Pdf.IO;
+using PriraTor.Libraries.Testing.Serilog.XunitSink;
+using PriraTor.Libraries.Testing.Shared;
 using PriraTor.WebApps.Administration.Fields;
 using PriraTor.WebApps.Administration.Infrastructure.Models;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.BarcodeCoversheet;
@@ -41,6 +43,7 @@ using WelroMex.Controllers;
 using WelroMex.Models.MTF;
 using WelroMex.Pages.Monitoring;
 using Xunit;
+using Xunit.Abstractions;
 using ZXing;
 
 namespace WelroMex.Tests.Uploads
@@ -49,12 +52,14 @@ namespace WelroMex.Tests.Uploads
     /// The jobs of the licensed upload, barcode cover sheet and custom barcode screens, from behind their
     /// licence check: the requests' handlers and services the screens send to, on pages held in memory.
     /// </summary>
-    public class UploadsRuleTests : IDisposable
+    // In one collection with the other LoggerTest classes, so the global logger is the running test's.
+    [Collection("site")]
+    public class UploadsRuleTests : LoggerTest, IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "uploads-rules-" + Guid.NewGuid().ToString("N"));
         private readonly SettingsModel _settings = new SettingsModel();
 
-        public UploadsRuleTests()
+        public UploadsRuleTests(ITestOutputHelper output) : base(output)
         {
             Directory.CreateDirectory(_folder);
             _settings.AppPages.Add(new BCGPage { UrlName = "sheets", PageName = "Sheets", BarcodeType = "QR", Fields = { new CustomField { FieldName = "Client" }, new CustomField { FieldName = "Matter" } } });
@@ -79,7 +84,7 @@ namespace WelroMex.Tests.Uploads
 
         private static NameValueCollection Form(string query) => HttpUtility.ParseQueryString(query);
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task UploadedFilesAreDeliveredToThePagesTargetFolder()
         {
             var manager = await Settings();
@@ -117,7 +122,7 @@ namespace WelroMex.Tests.Uploads
             await Assert.ThrowsAsync<InvalidOperationException>(() => uploads.CommitSession("nowhere", session.Id, null, CancellationToken.None));
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task ACoverSheetPdfIsMadeFromTheEnteredValues()
         {
             using (var pdf = new MemoryStream())
@@ -129,7 +134,7 @@ namespace WelroMex.Tests.Uploads
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task ThePrintPageShowsTheBarcodeImageOfTheValues()
         {
             var print = await new GetPrintPageRequestHandler(new LegacyPageManagementService(() => _settings), null, Coversheets(), new EncodingHelper())
@@ -138,7 +143,7 @@ namespace WelroMex.Tests.Uploads
             Assert.Equal("Client=ACME&Matter=42", Decode(Convert.FromBase64String(print.Barcode)));
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task ACustomBarcodeImageHoldsItsText()
         {
             using (var image = new MemoryStream())
@@ -200,7 +205,7 @@ namespace WelroMex.Tests.Uploads
         /// The monitoring screens (MTF/{action}/{urlname}/{folder}): a page's folders, one folder's folders and
         /// files without the excluded extensions, and a file's download; a user the page does not allow is not found.
         /// </summary>
-        [Fact]
+        [Fact, HappyPath]
         public async Task TheMonitoringScreensBrowseAWatchedFolder()
         {
             var watched = Path.Combine(_folder, "watch");

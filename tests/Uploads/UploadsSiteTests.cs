@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Text;
 using System.Web;
 using Newtonsoft.Json.Linq;
+using PriraTor.Libraries.Testing.Shared;
 using WelroMex.Tests.Harness;
 using Xunit;
 
@@ -59,7 +60,7 @@ namespace WelroMex.Tests.Uploads
 
         private static object Grant(string type, string id) => new { grant = true, principal = new { type, id, name = id } };
 
-        [Fact]
+        [Fact, HappyPath]
         public void UploadPagesAreCreatedAndUpdatedByTheAdministrator()
         {
             var page = JObject.FromObject(new
@@ -75,7 +76,7 @@ namespace WelroMex.Tests.Uploads
                 Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Get, "api/administration/uploads/page/up-" + _tag, client: alice).Status);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void BarcodePagesKeepTheirFieldsAndSettings()
         {
             var page = JObject.FromObject(new
@@ -93,7 +94,7 @@ namespace WelroMex.Tests.Uploads
             Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, "api/administration/barcodes/page/unknown-" + _tag).Status);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void CustomBarcodePagesListTheirSymbologies()
         {
             var page = JObject.FromObject(new { id = "cbg-" + _tag, name = "Codes", permissions = new { users = new object[0] }, settings = new { supportedBarcodeTypes = new[] { "QR", "Code128" } } });
@@ -102,7 +103,7 @@ namespace WelroMex.Tests.Uploads
             Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, "api/administration/custombarcodes/page/unknown-" + _tag).Status);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void QuickLinksAreShownInTheMenuOfTheUsersTheyAreGranted()
         {
             var page = JObject.FromObject(new { id = "ql-" + _tag, name = "Docs " + _tag, address = "http://127.0.0.1/docs", permissions = new { users = new[] { Grant("user", "alice") } } });
@@ -115,7 +116,7 @@ namespace WelroMex.Tests.Uploads
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void AMonitoredFolderIsBrowsedAndItsFilesDownloaded()
         {
             var watch = Path.Combine(Path.GetDirectoryName(_site.SiteDirectory), "watch", _tag);

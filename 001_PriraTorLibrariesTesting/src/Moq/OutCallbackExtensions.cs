@@ -1,4 +1,4 @@
-using System.Reflection;
+using System;
 using Moq;
 using Moq.Language;
 using Moq.Language.Flow;
@@ -33,18 +33,9 @@ namespace Prirator.Libraries.Testing.Moq
             object action)
             where TMock : class
         {
-            var mockAssembly = ((IFluentInterface) mock).GetType().Assembly;
-
-            // Reaches a non-public Moq method by reflection, so this depends on Moq keeping the
-            // type name "Moq.MethodCall" and that method; if either changes, GetType or GetMethod
-            // returns null and the call below throws.
-            var methodInfo = mockAssembly.GetType("Moq.MethodCall").GetMethod("SetCallbackWithArguments",
-                BindingFlags.NonPublic | BindingFlags.Instance);
-
-            methodInfo.Invoke(mock, new object[] {action});
-            // Returns the same setup object so Returns or Throws can be chained after the
-            // callback.
-            return mock as IReturnsThrows<TMock, TReturn>;
+            // Moq's Callback(Delegate) takes a delegate with out parameters (the internal
+            // SetCallbackWithArguments this reached by reflection is gone from Moq 4.16).
+            return mock.Callback((Delegate) action);
         }
     }
 }
