@@ -140,6 +140,21 @@ namespace WelroMex.Tests.Accounts
         }
 
         [Fact, HappyPath]
+        public void ALocalUserRenamedWhileGivenAPasswordSignsInUnderTheNewName()
+        {
+            var name = unique("user");
+            var renamed = unique("renamed");
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+            {
+                Assert.Equal(HttpStatusCode.OK, send(admin, HttpMethod.Post, "administration/localusers", new { userName = name, password = name + "-pass" }).status);
+                Assert.Equal(HttpStatusCode.OK, send(admin, HttpMethod.Put, "administration/localusers/" + name, new { userName = renamed, password = renamed + "-pass" }).status);
+                using (var user = _site.SignedIn(renamed))
+                    Assert.Equal(renamed, (string)JObject.Parse(get(user, "api/account").body)["id"]);
+                Assert.DoesNotContain(name, get(admin, "administration/localusers").body);
+            }
+        }
+
+        [Fact, HappyPath]
         public void AuthenticationSettingsGiveServiceKeysAndPasswordRules()
         {
             var key = unique("service");
@@ -185,6 +200,8 @@ namespace WelroMex.Tests.Accounts
                 Assert.Equal("user:alice", string.Join(",", users.Select(e => e["type"] + ":" + e["id"])));
                 Assert.Equal(HttpStatusCode.Unauthorized, send(alice, HttpMethod.Post, "api/administration/permissions/query", new { }).status);
 
+                // A user without an e-mail address is no match for an e-mail search.
+                send(admin, HttpMethod.Post, "administration/localusers", new { userName = unique("nomail"), password = "x" });
                 string search(object filter) => string.Join(",", JObject.Parse(send(admin, HttpMethod.Post, "api/users/search", filter).body)["users"].Select(u => (string)u["id"]));
                 Assert.Equal("alice", search(new { role = "clerks" }));
                 Assert.Equal("bob", search(new { email = "bob@example.org" }));

@@ -137,7 +137,7 @@ namespace WelroMex.Authentication.Providers
                                         continue;
                                 }
 
-                                if (!filter.Email.IsNullOrWhiteSpace() && user.EmailAddress != null && user.EmailAddress != filter.Email)
+                                if (!filter.Email.IsNullOrWhiteSpace() && user.EmailAddress != filter.Email)
                                 {
                                         continue;
                                 }

@@ -53,13 +53,8 @@ namespace WelroMex.API.Administration.LocalUsers.Requests
                 {
                     userToUpdate.Password = this.UpdateLocalUserPassword(userToUpdate, request.UpdateUser.Password);
                 }
-                else
-                {
-                    // The user name only changes when no password is given, so a rename that also
-                    // sets a password keeps the old name.
-                    userToUpdate.UserName = request.UpdateUser.UserName;
-                }
 
+                userToUpdate.UserName = request.UpdateUser.UserName;
                 userToUpdate.EmailAddress = request.UpdateUser.EmailAddress;
 
                 await _settingsManager.Save();
