@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
+using PriraTor.Libraries.Testing.Shared;
 using WelroMex.Tests.Harness;
 using Xunit;
 
@@ -41,7 +42,7 @@ namespace WelroMex.Tests.Accounts
         private static void createFormsPage(HttpClient admin, string id, object[] users = null, object[] managers = null) =>
             Assert.Equal(HttpStatusCode.OK, send(admin, HttpMethod.Post, "api/administration/forms/page", new { id, name = id, fields = new object[0], sharing = new { links = new object[0] }, permissions = new { requiresAuthentication = true, users = users ?? new object[0], managers = managers ?? new object[0] } }).status);
 
-        [Fact]
+        [Fact, HappyPath]
         public void SignInShowsTheAccountAndSignOutEndsIt()
         {
             var wrong = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("Username", "alice"), new System.Collections.Generic.KeyValuePair<string, string>("Password", "wrong") });
@@ -65,7 +66,7 @@ namespace WelroMex.Tests.Accounts
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void ApplicationKeysSignInToTheApiUntilDeleted()
         {
             using (var bob = _site.SignedIn("bob"))
@@ -90,7 +91,7 @@ namespace WelroMex.Tests.Accounts
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void TemplatesAreListedPerPageForTheirOwnerOnly()
         {
             var pageId = unique("form");
@@ -113,7 +114,7 @@ namespace WelroMex.Tests.Accounts
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void LocalUsersAreAdministeredAndSignIn()
         {
             var name = unique("user");
@@ -138,7 +139,22 @@ namespace WelroMex.Tests.Accounts
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
+        public void ALocalUserRenamedWhileGivenAPasswordSignsInUnderTheNewName()
+        {
+            var name = unique("user");
+            var renamed = unique("renamed");
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+            {
+                Assert.Equal(HttpStatusCode.OK, send(admin, HttpMethod.Post, "administration/localusers", new { userName = name, password = name + "-pass" }).status);
+                Assert.Equal(HttpStatusCode.OK, send(admin, HttpMethod.Put, "administration/localusers/" + name, new { userName = renamed, password = renamed + "-pass" }).status);
+                using (var user = _site.SignedIn(renamed))
+                    Assert.Equal(renamed, (string)JObject.Parse(get(user, "api/account").body)["id"]);
+                Assert.DoesNotContain(name, get(admin, "administration/localusers").body);
+            }
+        }
+
+        [Fact, HappyPath]
         public void AuthenticationSettingsGiveServiceKeysAndPasswordRules()
         {
             var key = unique("service");
@@ -172,7 +188,7 @@ namespace WelroMex.Tests.Accounts
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void PermissionQueriesAndUserSearchesFindUsersAndRoles()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
@@ -184,6 +200,8 @@ namespace WelroMex.Tests.Accounts
                 Assert.Equal("user:alice", string.Join(",", users.Select(e => e["type"] + ":" + e["id"])));
                 Assert.Equal(HttpStatusCode.Unauthorized, send(alice, HttpMethod.Post, "api/administration/permissions/query", new { }).status);
 
+                // A user without an e-mail address is no match for an e-mail search.
+                send(admin, HttpMethod.Post, "administration/localusers", new { userName = unique("nomail"), password = "x" });
                 string search(object filter) => string.Join(",", JObject.Parse(send(admin, HttpMethod.Post, "api/users/search", filter).body)["users"].Select(u => (string)u["id"]));
                 Assert.Equal("alice", search(new { role = "clerks" }));
                 Assert.Equal("bob", search(new { email = "bob@example.org" }));
@@ -213,7 +231,7 @@ namespace WelroMex.Tests.Accounts
                 Assert.Equal(HttpStatusCode.Unauthorized, get(_site.Client, "api/account", header).status);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void FormsPagesFollowThePermissionsTheAdministrationSets()
         {
             var managed = unique("managed");

@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json.Linq;
+using PriraTor.Libraries.Testing.Shared;
 using WelroMex.Tests.Harness;
 using Xunit;
 
@@ -101,7 +102,7 @@ namespace WelroMex.Tests.Forms
                 return (response.StatusCode, response.Headers.Location?.OriginalString);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task AFormIsFilledSavedResumedAndSubmittedToItsOutputFolder()
         {
             var id = unique("claims");
@@ -140,7 +141,7 @@ namespace WelroMex.Tests.Forms
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task ATemplateEditedOnTheFormKeepsItsValues()
         {
             var id = unique("letters");
@@ -168,7 +169,7 @@ namespace WelroMex.Tests.Forms
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task ATemplateMadeThroughTheAccountIsListedAndOpensOnTheForm()
         {
             var id = unique("account");
@@ -184,7 +185,7 @@ namespace WelroMex.Tests.Forms
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task AFormsPageWithAFindFieldOpens()
         {
             var id = unique("find");
@@ -197,7 +198,7 @@ namespace WelroMex.Tests.Forms
                 Assert.Contains("<input type=\"hidden\" name=\"Doc\" value=\"{&quot;display&quot;:null,&quot;value&quot;:null}\" />", (await open(alice, $"DFA/Generate/{id}")).html);
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task AnEmailOutputMailsTheSubmissionsFilesToItsAddress()
         {
             var id = unique("mailed");
@@ -225,7 +226,7 @@ namespace WelroMex.Tests.Forms
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task SavedAndTokenErrorPagesShowThePagesOwnMessages()
         {
             var id = unique("messages");
@@ -260,7 +261,7 @@ namespace WelroMex.Tests.Forms
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public async Task APaymentThatIsDeclinedFailsTheSubmissionAndOnePaidDeliversIt()
         {
             var id = unique("fees");

@@ -8,6 +8,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json.Linq;
+using PriraTor.Libraries.Testing.Shared;
 using Stubs.SmtpReceiver;
 using WelroMex.Tests.Harness;
 using Xunit;
@@ -82,7 +83,7 @@ namespace WelroMex.Tests.Forms
         private static JObject campaignOf(HttpClient admin, string pageId, Guid id) =>
             (JObject)get(admin, $"api/page/forms/{pageId}/management/campaigns")["campaigns"].FirstOrDefault(c => (Guid)c["id"] == id);
 
-        [Fact]
+        [Fact, HappyPath]
         public void CampaignsAreCreatedRenamedClosedOpenedAndExpire()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
@@ -106,7 +107,7 @@ namespace WelroMex.Tests.Forms
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void FormsAreCreatedListedAssignedAndGivenContacts()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
@@ -135,7 +136,7 @@ namespace WelroMex.Tests.Forms
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void ReviewDeletesAFormAndRefusesToApproveOneNotSubmitted()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
@@ -159,7 +160,7 @@ namespace WelroMex.Tests.Forms
             }
         }
 
-        [Fact]
+        [Fact, HappyPath]
         public void DispatchCreatesAFormPerAddressAndMailsIt()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
