@@ -377,7 +377,8 @@ namespace WelroMex.Tests.Indexing
         {
             var world = await made();
             var (page, queue) = (id(world.Failing), id(world.FailingQueue));
-            var summary = model<PreProcessingSummary>(await screen(world).PreProcessing(page, queue));
+            // The read model may list the item before its file's name.
+            var summary = await IndexingSiteTests.until(async () => model<PreProcessingSummary>(await screen(world).PreProcessing(page, queue)), s => s.Items.Single().Name == "failing.txt");
             var failed = summary.Items.Single();
             Assert.Equal(("failing.txt", world.Processor, true), (failed.Name, failed.Id, summary.CanManage));
             Assert.Empty(model<ProcessingSummary>(await screen(world).Processing(page, queue)).Items);
