@@ -218,6 +218,32 @@ namespace WelroMex.Tests.Indexing
         }
 
         [Fact]
+        public async Task FieldsChangedOnAnItemAreSavedAndSubmitted()
+        {
+            var export = Path.Combine(Path.GetTempPath(), "indexing-fields-" + Guid.NewGuid().ToString("N"));
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+            {
+                var created = await createPage(admin, export);
+                var page = JObject.Parse(await admin.GetStringAsync($"api/administration/indexing/page/{created["id"]}"));
+                page["actions"]["save"] = JObject.FromObject(new { enabled = true, buttonName = "Save" });
+                await read(await admin.PutAsync($"api/administration/indexing/page/{created["id"]}", json(page)));
+                var queue = await createQueue(admin, created["queues"][0], "Fields");
+                var item = await uploadTo(admin, $"{{\"queueId\":\"{queue["id"]}\"}}", "fields.txt", "fields", "Acme");
+                string supplier(string value) => $",\"metadata\":[{{\"type\":\"single\",\"id\":\"supplier\",\"name\":\"Supplier\",\"value\":\"{value}\"}}]";
+
+                await until(() => items(admin, queue), l => l.Count(i => (string)i["status"] == "active") == 1);
+                await process(admin, queue, item, "save", supplier("Bolt"));
+                await until(() => items(admin, queue, "?includeMetadata=true"), l => (string)l.Single()["file"]["metadata"][0]["value"] == "Bolt");
+                var processor = await process(admin, queue, item, "submit", supplier("Crane"));
+                await until(async () => (string)JObject.Parse(await (await admin.PostAsync("api/indexing/processors/status", json($"[\"{processor}\"]"))).Content.ReadAsStringAsync()).SelectToken($"['{processor}'].processor.status"),
+                    s => s == "completed");
+                Assert.Contains(">Crane<", File.ReadAllText(Path.Combine(export, "fields.xml")));
+            }
+
+            Directory.Delete(export, true);
+        }
+
+        [Fact]
         public async Task UploadsNeedMetadataAFileAndATarget()
         {
             using (var alice = _site.SignedIn("alice"))

@@ -9,6 +9,7 @@ using PriraTor.WebApps.Administration.Pages.Indexing;
 using PriraTor.WebApps.Administration.Pages.Indexing.Processing;
 using PriraTor.WebApps.Common.Domain;
 using PriraTor.WebApps.Common.Infrastructure.EventStore;
+using PriraTor.WebApps.FileManagement;
 using PriraTor.WebApps.Indexing.Domain.Processor;
 using PriraTor.WebApps.Indexing.Processing.PreProcessing;
 using PriraTor.WebApps.Indexing.Processing.Processing;
@@ -37,6 +38,10 @@ namespace PriraTor.WebApps.Indexing.Domain.Commands.Processor
         public ProcessPayload Payload { get; }
     }
 
+    /// <summary>
+    /// Starts a processor; the index fields its action carries (save, submit, route, exception) are
+    /// written into the item's file before the action's stages run.
+    /// </summary>
     public class StartProcessorCommand : IRequest
     {
         public StartProcessorCommand(Guid processorId)
@@ -114,16 +119,20 @@ namespace PriraTor.WebApps.Indexing.Domain.Commands.Processor
         IRequestHandler<CompleteProcessorCommand>,
         IRequestHandler<FailProcessorCommand>
     {
+        private static readonly string[] FieldActions = { "save", "submit", "route", "exception" };
+
         private readonly IRepository<IDomainEvent> _repository;
         private readonly IPageManagementService _pageManagement;
         private readonly LocalExecutionCoordinator _coordinator;
+        private readonly IFileStorageRepository _files;
         private readonly ILogger _logger = Log.ForContext<ProcessorCommandHandlers>();
 
-        public ProcessorCommandHandlers(IRepository<IDomainEvent> repository, IPageManagementService pageManagement, LocalExecutionCoordinator coordinator)
+        public ProcessorCommandHandlers(IRepository<IDomainEvent> repository, IPageManagementService pageManagement, LocalExecutionCoordinator coordinator, IFileStorageRepository files)
         {
             _repository = repository;
             _pageManagement = pageManagement;
             _coordinator = coordinator;
+            _files = files;
         }
 
         public async Task<Guid> Handle(ProcessItemCommand request, CancellationToken cancellationToken)
@@ -147,6 +156,14 @@ namespace PriraTor.WebApps.Indexing.Domain.Commands.Processor
             var item = _repository.Get<DomainItem>(processor.ItemId);
             processor.Start();
             item?.StartProcessing(processor.Id);
+
+            var file = item != null && processor.Payload?.Metadata != null && FieldActions.Contains(processor.ActionId) ? _files.Get(item.FileId) : null;
+            if (file != null)
+            {
+                file.Metadata.Merge(processor.Payload.Metadata);
+                await _files.Commit();
+            }
+
             await _repository.UnitOfWork.Commit(cancellationToken);
             return Unit.Value;
         }
