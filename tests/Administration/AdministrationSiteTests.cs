@@ -3,9 +3,11 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using WelroMex.Tests.Harness;
 using Xunit;
+using static WelroMex.Tests.Indexing.IndexingSiteTests;
 
 namespace WelroMex.Tests.Administration
 {
@@ -194,12 +196,20 @@ namespace WelroMex.Tests.Administration
         }
 
         [Fact]
-        public void ReportAndQuotaAnswer()
+        public async Task ReportAndQuotaAnswer()
         {
-            var report = Get("administration/reporting/report");
-            var times = report["items"].Select(i => (DateTimeOffset)i["timestamp"]).ToArray();
-            Assert.Equal(100, times.Length);
-            Assert.Equal(times.OrderByDescending(t => t), times);
+            var export = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "report-" + _tag);
+            var page = await createPage(_admin, export);
+            var queue = await createQueue(_admin, page["queues"][0], "Report");
+            var first = await uploadTo(_admin, $"{{\"queueId\":\"{queue["id"]}\"}}", "report-1.txt", "one");
+            var second = await uploadTo(_admin, $"{{\"queueId\":\"{queue["id"]}\"}}", "report-2.txt", "two");
+            await until(() => items(_admin, queue), l => l.Count(i => (string)i["status"] == "active") == 2);
+            await process(_admin, queue, second, "submit");
+
+            string events(string range = "") => string.Join(", ", Get($"administration/reporting/report?filter={queue["id"]}{range}")["items"].Select(i => $"{i["itemId"]} {i["eventValue"]}"));
+            await until(() => Task.FromResult(events()), e => e == $"{second["id"]} ItemCompleted, {second["id"]} ItemCreated, {first["id"]} ItemCreated");
+            Assert.Equal("", events("&fromDate=2020-01-01&toDate=2020-02-01"));
+            System.IO.Directory.Delete(export, true);
             Assert.IsType<JArray>(Get("api/administration/quota/indexing?expired=true&take=5"));
             Assert.IsType<JArray>(Get("api/administration/quota/forms?skip=1"));
         }

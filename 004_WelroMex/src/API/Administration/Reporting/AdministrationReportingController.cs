@@ -39,9 +39,10 @@ namespace WelroMex.API.Administration.Reporting
             [FromUri] Guid? filter = null,
             CancellationToken cancellationToken = default(CancellationToken))
         {
-            // The query parameters are accepted but not passed on; the Request is sent with none
-            // of them, so every call gets the same report.
-            var model = await _mediator.Send(new Request(), cancellationToken);
+            var model = await _mediator.Send(new Request
+            {
+                FromDate = fromDate, ToDate = toDate, Skip = skip, Take = take, Ascending = ascending, OrderBy = orderBy, Filter = filter
+            }, cancellationToken);
             return Ok(model);
         }
     }

@@ -12,7 +12,7 @@ namespace WelroMex.API.Administration.Reporting.Models
         public string EventType { get; set; }
         public string EventValue { get; set; }
 
-        public Guid PageId { get; set; }
+        public string PageId { get; set; }
         public string PageName { get; set; }
 
         public Guid QueueId { get; set; }
