@@ -71,6 +71,15 @@ namespace WelroMex.Tests.Integrations
         }
 
         [Fact]
+        public void AnInstanceIsReadBackById()
+        {
+            var main = createInstance("Single");
+            var read = send(HttpMethod.Get, $"api/administration/integrations/instances/{main}").body;
+            Assert.Equal(new[] { main, "Single " + _id, "records" }, new[] { (string)read["id"], (string)read["name"], (string)read["type"]["id"] });
+            Assert.Equal(HttpStatusCode.NotFound, send(HttpMethod.Get, "api/administration/integrations/instances/unknown").status);
+        }
+
+        [Fact]
         public void InstancesOfferTheirTemplatesActionsAndUploadSettings()
         {
             var main = createInstance("Templates");

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
@@ -52,11 +53,12 @@ namespace WelroMex.API.Administration.Integrations.Controllers
 		 */
         [HttpGet]
         [Route("instances/{instanceId}")]
-        [SwaggerResponse(HttpStatusCode.NotImplemented)]
-        public IHttpActionResult GetIntegration(string instanceId)
+        [SwaggerResponse(HttpStatusCode.OK, "Successfully retrieved integration instance", typeof(IntegrationInstance))]
+        [SwaggerResponse(HttpStatusCode.NotFound, "Instance could not be found")]
+        public async Task<IHttpActionResult> GetIntegration(string instanceId)
         {
-            // Always answers 501 whatever the id; instanceId is never read.
-            return StatusCode(HttpStatusCode.NotImplemented);
+            var instance = (await _mediator.Send(new GetIntegrationsQuery())).FirstOrDefault(i => i.Id == instanceId);
+            return instance == null ? (IHttpActionResult)NotFound() : Ok(instance);
         }
 
         /**
