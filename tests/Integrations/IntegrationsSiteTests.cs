@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -12,6 +13,7 @@ using Stubs.IntegrationServices;
 using Stubs.PriraTorServer;
 using WelroMex.Tests.Harness;
 using Xunit;
+using static WelroMex.Tests.Indexing.IndexingSiteTests;
 
 namespace WelroMex.Tests.Integrations
 {
@@ -77,6 +79,30 @@ namespace WelroMex.Tests.Integrations
             var read = send(HttpMethod.Get, $"api/administration/integrations/instances/{main}").body;
             Assert.Equal(new[] { main, "Single " + _id, "records" }, new[] { (string)read["id"], (string)read["name"], (string)read["type"]["id"] });
             Assert.Equal(HttpStatusCode.NotFound, send(HttpMethod.Get, "api/administration/integrations/instances/unknown").status);
+        }
+
+        [Fact]
+        public async Task AnItemIsDoneWhenTheIntegrationStoresItsUploadAndStaysWhenItFails()
+        {
+            var main = createInstance("Uploads");
+            var created = await createPage(_admin, null);
+            var page = JObject.Parse(await _admin.GetStringAsync($"api/administration/indexing/page/{created["id"]}"));
+            JObject upload(string title) => JObject.FromObject(new { type = "upload", integration = new { instanceId = main, actionId = "document", builtIn = new[] { new { id = "Title", value = title } }, upload = new object[0], custom = new object[0], naming = new { } } });
+            page["actions"]["approve"]["configuration"] = upload("Invoice 7");
+            page["actions"]["exception"] = JObject.FromObject(new { enabled = true, buttonName = "Exception", configuration = upload("") });
+            await read(await _admin.PutAsync($"api/administration/indexing/page/{created["id"]}", json(page)));
+            var queue = await createQueue(_admin, created["queues"][0], "Uploads");
+            var good = await uploadTo(_admin, $"{{\"queueId\":\"{queue["id"]}\"}}", "good.txt", "good");
+            var bad = await uploadTo(_admin, $"{{\"queueId\":\"{queue["id"]}\"}}", "bad.txt", "bad");
+            await until(() => items(_admin, queue), l => l.Count(i => (string)i["status"] == "active") == 2);
+
+            async Task<string> status(JToken processor) => (string)JObject.Parse(await (await _admin.PostAsync("api/indexing/processors/status", json($"[\"{processor}\"]"))).Content.ReadAsStringAsync()).SelectToken($"['{processor}'].processor.status");
+            var stored = await process(_admin, queue, good, "submit");
+            var refused = await process(_admin, queue, bad, "exception");
+            await until(() => status(stored), s => s == "completed");
+            await until(() => status(refused), s => s == "failed");
+            Assert.Equal((string)bad["id"], (string)(await until(() => items(_admin, queue), l => l.Count == 1)).Single()["id"]);
+            Assert.Contains($"processor \"{refused}\" failed\nSystem.InvalidOperationException: Field Title is mandatory", _site.Log());
         }
 
         [Fact]

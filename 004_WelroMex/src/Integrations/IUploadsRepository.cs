@@ -4,7 +4,7 @@ using System.Threading;
 
 namespace WelroMex.Integrations
 {
-    interface IUploadsRepository
+    public interface IUploadsRepository
     {
         /// <summary>
         /// The callbacks are passed in, so they run whenever the watched upload task succeeds or

@@ -30,12 +30,14 @@ namespace WelroMex.Integrations
         private readonly ILogger _logger = Log.ForContext<IntegrationService>();
         private readonly ClientFactory _clientFactory;
         private readonly SettingsManager _settings;
+        private readonly IUploadsRepository _uploads;
 
-        public IntegrationService(IntegrationsRepository repository, ClientFactory clientFactory, Func<Endpoint> endpoint, SettingsManager settings)
+        public IntegrationService(IntegrationsRepository repository, ClientFactory clientFactory, Func<Endpoint> endpoint, SettingsManager settings, IUploadsRepository uploads)
         {
             _repository = repository;
             _clientFactory = clientFactory;
             _settings = settings;
+            _uploads = uploads;
         }
         /// <summary>
         /// Returns whatever the repository gives, without a null check. Callers that dereference
@@ -223,6 +225,18 @@ namespace WelroMex.Integrations
 
         public async Task BeginUploadTask(UploadTask uploadTask, CancellationToken ct)
             => await _repository.BeginUploadTask(uploadTask, ct);
+
+        /// <summary>
+        /// The upload watcher (IntegrationUploadWatcher) calls the task's callbacks when it sees the
+        /// task completed or failed.
+        /// </summary>
+        public Task WatchUploadTask(UploadTask uploadTask, string pageId, string userId, string documentName)
+        {
+            var outcome = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            _uploads.AddWatchTask(uploadTask.Id.ToString(), pageId, userId, () => outcome.TrySetResult(true),
+                task => outcome.TrySetException(new InvalidOperationException(task.StatusMessage)), documentName);
+            return outcome.Task;
+        }
 
         public async Task<UploadDefaultPropertiesTemplate> GetUploadDefaultPropertiesTemplate(string instanceId, IFilterContext filter, ClientAuthorisation clientAuthorisation, string actionId, CancellationToken cancellationToken, IDictionary<string, string> overrides = null, bool cached = false)
         {

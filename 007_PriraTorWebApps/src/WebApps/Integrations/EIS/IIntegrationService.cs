@@ -37,6 +37,12 @@ namespace PriraTor.WebApps.Integrations.EIS
 
         Task BeginUploadTask(UploadTask uploadTask, CancellationToken ct);
 
+        /// <summary>
+        /// Ends when the integration service reports the upload task completed; fails with the
+        /// service's message when it reports the task failed.
+        /// </summary>
+        Task WatchUploadTask(UploadTask uploadTask, string pageId, string userId, string documentName);
+
         Task<LookupTemplate> GetLookupTemplate(string instanceId, string actionId, CancellationToken cancellationToken);
 
         Task<IEnumerable<ActionInfo>> GetLookupActions(string instanceId, CancellationToken cancellationToken);

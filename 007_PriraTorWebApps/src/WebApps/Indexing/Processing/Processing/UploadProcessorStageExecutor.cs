@@ -20,7 +20,9 @@ namespace PriraTor.WebApps.Indexing.Processing.Processing
     /// Uploads the item's files through an integration action: the upload task takes the action's
     /// built-in fields and settings with the stage's values (placeholders filled from the item's
     /// metadata), the stage's own fields, and the files the stage's selection names (the subject
-    /// when there is no selection), and is begun once the files are in.
+    /// when there is no selection), and is begun once the files are in. The stage ends as the
+    /// integration service ends the task: it succeeds when the task completes, and fails with the
+    /// service's message when the task fails.
     /// </summary>
     public class UploadProcessorStageExecutor : IProcessorStageExecutor<UploadProcessorStage>
     {
@@ -74,8 +76,10 @@ namespace PriraTor.WebApps.Indexing.Processing.Processing
                 }
             }
 
+            var outcome = _integrations.WatchUploadTask(task, context.PageId, context.Payload?.User, contents.First().Name);
             await _integrations.BeginUploadTask(task, ct);
             _logger.Debug("Upload task {taskId} of item {itemId} begun with {count} file(s)", task.Id, item.Id, contents.Count);
+            await outcome;
             return new ProcessorStageResult { Id = stage.Id, State = StageStatus.Succeeded };
         }
 
