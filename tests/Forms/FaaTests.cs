@@ -143,6 +143,9 @@ namespace WelroMex.Tests.Forms
                 .Single(x => x.Root.Element("FileInfo").Element("FileName").Value == routed).Root.Element("History").Element("Event");
             Assert.Equal(("route", "for you", "approvals"), (route.Attribute("action").Value, route.Element("Comments").Value, route.Element("RoutedFromPage").Value));
 
+            // An indexing page without an import folder is passed over when the moved file's page is looked for.
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+                Indexing.IndexingSiteTests.createPage(admin, null).GetAwaiter().GetResult();
             var held = pending("move-" + Guid.NewGuid().ToString("N") + ".txt", "INV-46");
             var move = process(alice, held, ("buttonAction", "movefile"), ("moveFileField", "MoveTo"), ("MoveTo", "held"));
             Assert.Equal($"/FAA/List/approvals/{Alice}", move.Headers.Location.OriginalString);

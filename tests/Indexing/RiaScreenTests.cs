@@ -358,7 +358,8 @@ namespace WelroMex.Tests.Indexing
             FormCollection split(string page) => new FormCollection { ["data.viewer"] = "{\"include\":[]}", ["splitPageNumber"] = page, ["copyMetadata"] = "false", ["newDocumentName"] = "rest" };
             var result = Assert.IsType<RedirectResult>(await screen(world).SplitDocument((Guid)item["id"], split("2"), CancellationToken.None));
             Assert.Equal($"/indexing/pages/{id(world.Claims)}/queues/{id(world.Inbox)}/items/{id(item)}", result.Url);
-            Assert.Contains("ItemSplit", await history(world, item));
+            // The history is written when the bus delivers the split.
+            await IndexingSiteTests.until(() => history(world, item), h => h.Contains("ItemSplit"));
             using (var scope = world.Container.BeginLifetimeScope())
             {
                 var rest = await IndexingSiteTests.until(() => scope.Resolve<IndexingReadContext>().Items.Include(i => i.File).Where(i => i.File.Name == "rest.pdf").ToListAsync(), l => l.Count == 1);

@@ -486,7 +486,7 @@ namespace WelroMex.Controllers
                 }
                 foreach (var ria in Startup.AppSetting.AppPages.OfType<RIAPage>())
                 {
-                    if (destMoveFileLocation.Location.Contains(ria.PendingDirectory))
+                    if (ria.PendingDirectory != null && destMoveFileLocation.Location.Contains(ria.PendingDirectory))
                     {
                         return RedirectToAction("Detail", "RIA", new { urlname = ria.UrlName, folder, fileId, returnUrl});
                     }
