@@ -228,13 +228,15 @@ namespace WelroMex.Integrations
 
         /// <summary>
         /// The upload watcher (IntegrationUploadWatcher) calls the task's callbacks when it sees the
-        /// task completed or failed.
+        /// task completed or failed. Processors upload side by side, and the repository's list takes
+        /// one adder at a time.
         /// </summary>
         public Task WatchUploadTask(UploadTask uploadTask, string pageId, string userId, string documentName)
         {
             var outcome = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            _uploads.AddWatchTask(uploadTask.Id.ToString(), pageId, userId, () => outcome.TrySetResult(true),
-                task => outcome.TrySetException(new InvalidOperationException(task.StatusMessage)), documentName);
+            lock (_uploads)
+                _uploads.AddWatchTask(uploadTask.Id.ToString(), pageId, userId, () => outcome.TrySetResult(true),
+                    task => outcome.TrySetException(new InvalidOperationException(task.StatusMessage)), documentName);
             return outcome.Task;
         }
 
