@@ -9,7 +9,9 @@ using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using PriraTor.Libraries.Testing.Shared;
+using Stubs.IntegrationServices;
 using WelroMex.Tests.Harness;
+using WelroMex.Tests.Integrations;
 using Xunit;
 
 namespace WelroMex.Tests.Forms
@@ -196,6 +198,46 @@ namespace WelroMex.Tests.Forms
 
             using (var alice = _site.SignedIn("alice"))
                 Assert.Contains("<input type=\"hidden\" name=\"Doc\" value=\"{&quot;display&quot;:null,&quot;value&quot;:null}\" />", (await open(alice, $"DFA/Generate/{id}")).html);
+        }
+
+        [Fact, HappyPath]
+        public async Task AnIntegrationLookupFieldOffersItsValuesAndKeepsTheChosenEntry()
+        {
+            var id = unique("lookup");
+            quota(true);
+            using (var eis = new IntegrationServicesStandIn(SiteFixture.freePort(), Path.Combine(_site.SiteDirectory, id), "key-" + id))
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+            using (var alice = _site.SignedIn("alice"))
+            {
+                eis.Users["clerk"] = "secret";
+                eis.Start();
+                IntegrationsSiteTests.store(eis, "key-" + id, "L-" + id, "Inbox", "Invoice-1", "R-1");
+                Assert.Equal(HttpStatusCode.OK, post(admin, "administration/integrations/settings", new { endpoint = eis.BaseUrl.AbsoluteUri, serviceApiKey = "key-" + id }));
+                var settings = new[] { new { id = "Library", value = "L-" + id }, new { id = "Username", value = "clerk" }, new { id = "Password", value = "secret" } };
+                using (var created = await admin.PostAsync("administration/integrations/settings/instance", new StringContent(JObject.FromObject(new { id = "records", name = id, connectionSettings = settings }).ToString(), Encoding.UTF8, "application/json")))
+                {
+                    var instanceId = (string)JObject.Parse(await created.Content.ReadAsStringAsync())["id"];
+                    var lookup = new { type = "integration-lookup", id = "Ref", name = "Reference", integration = new { instanceId, actionId = "values", settings = new[] { new { id = "Property", value = "Reference" } } }, display = new { type = "dropdown" } };
+                    Assert.Equal(HttpStatusCode.OK, post(admin, "api/administration/forms/page", page(id, "~/App_Data/forms-output/" + id, fields: new object[] { lookup })));
+                }
+
+                var (form, session) = await open(alice, $"DFA/Generate/{id}");
+                var select = Regex.Match(form, "<select id=\"Ref\" name=\"Ref\" data-lookup=\"([^\"]+)\"[^>]* required=\"required\">");
+                Assert.True(select.Success, form);
+                // The page's script asks the fields API for the values and posts the chosen one as {"key","value"}.
+                using (var offered = await alice.PostAsync(select.Groups[1].Value, new StringContent("{\"fields\":{}}", Encoding.UTF8, "application/json")))
+                    Assert.Equal("R-1", (string)JObject.Parse(await offered.Content.ReadAsStringAsync())["values"].Single()["key"]);
+                var entry = "{\"key\":\"R-1\",\"value\":\"R-1\"}";
+                var saved = await act(alice, id, session, "save", ("Ref", entry));
+                var token = Regex.Match(await alice.GetStringAsync(saved.location), "token=([A-Z0-9]+)").Groups[1].Value;
+
+                var (resumed, next) = await open(alice, $"DFA/Generate/{id}?token={token}");
+                var kept = WebUtility.HtmlDecode(Regex.Match(resumed, "<option value=\"([^\"]+)\" selected>R-1</option>").Groups[1].Value);
+                Assert.Equal(entry, kept);
+                var submitted = await act(alice, id, next, "submit", ("Ref", kept));
+                var folder = Path.Combine(_site.SiteDirectory, "App_Data", "forms-output", id, Regex.Match(submitted.location ?? "", "submissionId=(.+)$").Groups[1].Value);
+                Assert.Contains(">R-1</Ref>", File.ReadAllText(Path.Combine(folder, "metadata.xml")));
+            }
         }
 
         [Fact, HappyPath]

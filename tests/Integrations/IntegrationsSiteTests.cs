@@ -325,15 +325,17 @@ namespace WelroMex.Tests.Integrations
         /// Stores a document in the stand-in's library the way an outside client would: an upload with its
         /// file, begun and waited for.
         /// </summary>
-        private void store(string folder, string title, string reference)
+        private void store(string folder, string title, string reference) => store(_eis, "key-" + _id, Library, folder, title, reference);
+
+        internal static void store(IntegrationServicesStandIn eis, string key, string library, string folder, string title, string reference)
         {
-            using (var client = new HttpClient { BaseAddress = _eis.BaseUrl })
+            using (var client = new HttpClient { BaseAddress = eis.BaseUrl })
             {
-                client.DefaultRequestHeaders.Add("X-Api-Key", "key-" + _id);
+                client.DefaultRequestHeaders.Add("X-Api-Key", key);
                 var upload = new
                 {
                     integrationId = "records",
-                    connectionSettings = new[] { new { id = "Library", value = Library }, new { id = "Username", value = "clerk" }, new { id = "Password", value = "secret" } },
+                    connectionSettings = new[] { new { id = "Library", value = library }, new { id = "Username", value = "clerk" }, new { id = "Password", value = "secret" } },
                     uploadSettings = new[] { new { id = "Folder", value = folder } },
                     builtinFields = new[] { new { id = "Title", fieldName = "Title", value = title }, new { id = "Reference", fieldName = "Reference", value = reference } },
                     files = new[] { new { fileName = title + ".pdf" } }

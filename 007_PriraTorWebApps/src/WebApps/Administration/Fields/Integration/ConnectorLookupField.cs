@@ -7,7 +7,12 @@ namespace PriraTor.WebApps.Administration.Fields.Integration
     {
         public string IntegrationAction { get; set; }
         public ConnectorLookupFieldType Type { get; set; }
-        public bool Required { get; set; }
+
+        /// <summary>
+        /// The field's ValidationMandatory, which the administration converter sets.
+        /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
+        public bool Required { get => ValidationMandatory; set => ValidationMandatory = value; }
     }
 
     public enum ConnectorLookupFieldType
