@@ -402,7 +402,8 @@ namespace WelroMex.Tests.Indexing
                     .SelectTokens("pages[*].queues[*].items[*].id").Select(t => (string)t).ToArray();
                 await until(() => search("name", "file", name), found => found.Length == 2);
                 Assert.Equal(new[] { (string)second["id"] }, await until(() => search("user", "history", "alice"), found => found.Length == 1));
-                Assert.Equal(2, (await read(await admin.PostAsync("api/indexing/riasearch", json($"\"{name}\"")))).Count());
+                // The file search finds items of any status; this one only active items, which an upload becomes after processing.
+                await until(async () => (await read(await admin.PostAsync("api/indexing/riasearch", json($"\"{name}\"")))).Count(), n => n == 2);
 
                 // Searching a page needs the page's search permission.
                 Assert.Equal(HttpStatusCode.Forbidden, (await alice.GetAsync($"api/indexing/search?pageId={page["id"]}")).StatusCode);

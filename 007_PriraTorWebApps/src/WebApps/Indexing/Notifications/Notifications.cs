@@ -70,6 +70,8 @@ namespace PriraTor.WebApps.Indexing.Notifications
         {
             // The read model is projected after the items are added, so a run reaches up to the newest
             // item it can see rather than up to now: an item projected late is counted by the next run.
+            // An item still being prepared (created, not yet in its queue) counts as added, since it may
+            // become active only after this run.
             var since = _lastDispatch;
             var context = _contexts();
             var newest = await context.Read.Items.AsNoTracking().Where(i => i.Added > since)
@@ -80,7 +82,7 @@ namespace PriraTor.WebApps.Indexing.Notifications
 
             foreach (var (page, settings) in pages(context).Where(p => p.Settings.EnableAddedNotification ?? p.Settings.NotificationsEnabled))
             {
-                var added = await count(context, page, i => i.Added > since && i.Added <= until);
+                var added = await count(context, page, i => (i.Status == ItemStatus.Created || i.Status == ItemStatus.Active) && i.Added > since && i.Added <= until);
                 if (added > 0)
                 {
                     await send(context.Settings.NotificationSettings, settings.ManagerNotificationAddress,
@@ -102,7 +104,7 @@ namespace PriraTor.WebApps.Indexing.Notifications
                 foreach (var days in new[] { settings.ReminderNotificationDays, settings.ManagerNotificationDays }.Where(d => d > 0).Distinct())
                 {
                     var before = now.AddDays(-days);
-                    var waiting = await count(context, page, i => i.Added < before);
+                    var waiting = await count(context, page, i => i.Status == ItemStatus.Active && i.Added < before);
                     if (waiting > 0)
                     {
                         await send(context.Settings.NotificationSettings, settings.ManagerNotificationAddress,
@@ -124,7 +126,7 @@ namespace PriraTor.WebApps.Indexing.Notifications
         {
             var types = page.QueueTypes.Select(t => t.Id).ToList();
             return context.Read.Items.AsNoTracking()
-                .Where(i => i.Status == ItemStatus.Active && types.Contains(i.Queue.TypeId))
+                .Where(i => types.Contains(i.Queue.TypeId))
                 .Where(filter)
                 .CountAsync();
         }
