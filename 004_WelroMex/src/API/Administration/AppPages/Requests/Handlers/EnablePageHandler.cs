@@ -25,6 +25,10 @@ namespace WelroMex.API.Administration.AppPages.Requests.Handlers
             public async Task<AppPageModel> Handle(EnablePageRequest request, CancellationToken cancellationToken)
             {
                 IAppPage appPage = _pageService.GetPages().FirstOrDefault(p => p.Id == request.PageId);
+                if (appPage == null)
+                {
+                    return null;
+                }
                 appPage.Enabled = true;
                 // The changed flag is kept only once UpdatePage writes the page back.
                 _pageService.UpdatePage(appPage);
