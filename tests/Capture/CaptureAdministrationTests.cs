@@ -68,7 +68,8 @@ namespace WelroMex.Tests.Capture
 
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
             {
-                var listed = JObject.Parse(await admin.GetStringAsync("administration/capture/throughput/pools"))["pools"].Where(p => pools.Contains((Guid)p["id"])).ToArray();
+                Assert.DoesNotContain(JObject.Parse(await admin.GetStringAsync("administration/capture/throughput/pools"))["pools"], p => pools.Contains((Guid)p["id"]));
+                var listed = JObject.Parse(await admin.GetStringAsync("administration/capture/throughput/pools?expired=true"))["pools"].Where(p => pools.Contains((Guid)p["id"])).ToArray();
                 Assert.Equal(new[] { 500, 1000 }, listed.Select(p => (int)p["quota"]));
                 Assert.Equal(120, (int)listed[0]["used"]);
                 Assert.All(listed, pool => Assert.True((bool)pool["expired"]));

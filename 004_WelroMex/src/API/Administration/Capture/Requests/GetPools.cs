@@ -43,10 +43,11 @@ namespace WelroMex.API.Administration.Capture.Requests
             {
                 var pools = new CapturePools()
                 {
-                    IncludesExpired = false
+                    IncludesExpired = request.Expired
                 };
 
-                pools.Pools = await getPools();
+                var all = await getPools();
+                pools.Pools = request.Expired ? all : all.Where(p => !p.Expired).ToArray();
                 
                 return pools;
             }
