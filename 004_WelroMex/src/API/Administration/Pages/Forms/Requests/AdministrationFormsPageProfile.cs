@@ -255,13 +255,13 @@ namespace WelroMex.API.Administration.Pages.Forms.Requests
 
         private void mapDisplay()
         {
-            CreateMap<DFAPage, Display>(MemberList.Destination)
+            var displayMap = CreateMap<DFAPage, Display>(MemberList.Destination)
                 .ForMember(display => display.Generate, expression =>
                 {
                     expression.MapFrom(page => page);
                 });
 
-            CreateMap<Display, DFAPage>(MemberList.Source)
+            var displayReverseMap = CreateMap<Display, DFAPage>(MemberList.Source)
                 .AfterMap((display, page, ctx) => { ctx.Mapper.Map(display.Generate, page); });
 
             CreateMap<Generate, DFAPage>(MemberList.Source)
@@ -277,16 +277,16 @@ namespace WelroMex.API.Administration.Pages.Forms.Requests
                 });
 
 
-            // A second Display/DFAPage pair is registered for Styling, alongside the one for
-            // Generate above. Both the Generate and Styling members need a rule in the maps that
+            // The Styling rules are added to the same Display/DFAPage maps that hold the
+            // Generate rules above. Both the Generate and Styling members need a rule in the maps that
             // actually take effect, so a change to one pair must be checked against the other.
-            CreateMap<DFAPage, Display>(MemberList.Destination)
+            displayMap
                 .ForMember(display => display.Styling, expression =>
                 {
                     expression.MapFrom(page => page);
                 });
 
-            CreateMap<Display, DFAPage>(MemberList.Source)
+            displayReverseMap
                 .AfterMap((display, page, ctx) => { ctx.Mapper.Map(display.Styling, page); });
             
             // CustomCss is stored Base64-encoded and is decoded again on read through
