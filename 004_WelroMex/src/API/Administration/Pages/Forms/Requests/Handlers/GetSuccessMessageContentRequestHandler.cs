@@ -28,7 +28,7 @@ namespace WelroMex.API.Administration.Pages.Forms.Requests.Handlers
         {
             // The path is built from the page id. For example, page "abc" reads
             // ~/App_Data/Templates/Forms/abc/success.html.
-            var path = "~/App_Data/Templates/Forms/" + request.PageId + "/success.html";
+            var path = _filesystem.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data/Templates/Forms/" + request.PageId + "/success.html");
 
             var file = _filesystem.FileInfo.FromFileName(path);
             if (!file.Exists) return null;
