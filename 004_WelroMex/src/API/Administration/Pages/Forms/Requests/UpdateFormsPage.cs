@@ -1,3 +1,4 @@
+using System.Web;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -44,9 +45,12 @@ namespace WelroMex.API.Administration.Pages.Forms.Requests
 
             public async Task<Unit> Handle(Request request, CancellationToken cancellationToken)
             {
-                // If no forms page has this id, getPage returns null and the mapping step receives
-                // a null destination.
-                await updatePage(getPage(request.Id), request.Page);
+                // If no forms page has this id, getPage returns null and the request is rejected as
+                // not found.
+                var page = getPage(request.Id);
+                if (page == null)
+                    throw new HttpException(404, $"Forms page '{request.Id}' was not found.");
+                await updatePage(page, request.Page);
                 await _settingsManager.Save();
 
                 return Unit.Value;
