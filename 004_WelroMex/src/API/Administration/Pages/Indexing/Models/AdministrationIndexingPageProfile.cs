@@ -331,12 +331,12 @@ namespace WelroMex.API.Administration.Pages.Indexing.Models
         page.ListContentEnabled = display.List?.Content?.Enabled ?? false;
         page.ShowSummaryByDefault = display.List?.Content?.DefaultShowMetadata ?? false;
         page.ListShowHistory = display.List?.Content?.ListShowHistory ?? false;
-        page.CustomMetaDataSelection = display.List.Content.CustomMetaDataSelection;
-        page.HiddenFields = display.List.Content.HiddenFields;
+        page.CustomMetaDataSelection = display.List?.Content?.CustomMetaDataSelection ?? false;
+        page.HiddenFields = display.List?.Content?.HiddenFields;
         page.EnableSummary = display.List?.Content?.EnableMetadata ?? false;
         // A missing thumbnail size maps from the enum default value.
         page.ListContentThumbnailSize = ctx.Mapper.Map<ListDetailThumbnailSize>(display.List?.Content?.ThumbnailSize ?? default);
-        page.ListShowHistory = display.List.Content?.ListShowHistory ?? false;
+        page.ListShowHistory = display.List?.Content?.ListShowHistory ?? false;
 
         page.ListDetailEnabled = display.List?.Detail?.Enabled ?? false;
         // A missing column list maps to an empty list rather than null.
@@ -349,9 +349,9 @@ namespace WelroMex.API.Administration.Pages.Indexing.Models
 
         page.ShowPageBadges = display.General?.ShowBadges ?? false;
         // Zoom falls back to "auto" and the sidebar to "thumbs" when not set.
-        page.PdfViewerZoom = display.General.PdfViewerZoom ?? "auto";
-        page.PdfSidebar = display.General.PdfSidebar ?? "thumbs";
-        page.SplitEnabled = display.General.SplitEnabled;
+        page.PdfViewerZoom = display.General?.PdfViewerZoom ?? "auto";
+        page.PdfSidebar = display.General?.PdfSidebar ?? "thumbs";
+        if (display.General != null) page.SplitEnabled = display.General.SplitEnabled;
 
         // Bulk actions stay null when not supplied, rather than becoming an empty configuration.
         page.BulkActions = display.List?.Detail?.BulkActions == null
