@@ -51,9 +51,6 @@ namespace WelroMex.API.Administration.Pages.WebScanner.Requests
                 .ForMember(page => page.OpenTarget, cfg => cfg.MapFrom(setting => setting.OpenTarget))
                 .ForMember(page => page.TargetPageId, cfg => cfg.MapFrom(setting => setting.TargetPageId))
                 .ForMember(page => page.TempPath, cfg => cfg.MapFrom(setting => setting.TempPath));
-
-            // This runs mapPermissions a second time, so the permission maps are registered twice.
-            mapPermissions();
         }
 
         private void mapPermissions()
