@@ -1,3 +1,4 @@
+using System.Web;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -40,9 +41,12 @@ namespace WelroMex.API.Administration.Pages.WebScanner.Requests
 
             public async Task<Unit> Handle(Request request, CancellationToken cancellationToken)
             {
-                // getPage returns null for an unknown id or a page of another kind, and that null
-                // goes straight into the mapping.
-                await updatePage(getPage(request.Id), request.Page);
+                // getPage returns null for an unknown id or a page of another kind, and then nothing
+                // is mapped or saved.
+                var page = getPage(request.Id);
+                if (page == null)
+                    throw new HttpException(404, $"No web-scanner page with id '{request.Id}'.");
+                await updatePage(page, request.Page);
                 await _settingsManager.Save();
                 return Unit.Value;
             }
