@@ -184,7 +184,7 @@ namespace WelroMex.API.Administration.Payments
                 Take = take,
                 Ascending = ascending,
                 OrderBy = orderBy,
-                Filter = null
+                Filter = filter
             });
 
             return Ok(result);
