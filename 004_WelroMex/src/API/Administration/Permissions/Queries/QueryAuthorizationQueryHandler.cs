@@ -78,7 +78,7 @@ namespace WelroMex.API.Administration.Permissions.Queries
                 return _authorizationService.GetGroups()
                     .Where(
                         summary => summary.Name.ToLower()
-                            .Contains(request.Model.Terms?.FirstOrDefault()?.Term.ToLower() ?? "")
+                            .Contains(request.Model.Terms?.FirstOrDefault()?.Term?.ToLower() ?? "")
                     );
             }
 
