@@ -18,7 +18,7 @@ namespace WelroMex.API.Administration.Shared.Fields.Models
 
 		public string IntegrationId { get; set; }
 
-		public bool Disabled { get; set; }
+		public new bool Disabled { get => base.Disabled; set => base.Disabled = value; }
 
 		public string DefaultView { get; set; }
 
