@@ -30,7 +30,7 @@ namespace WelroMex.API.Pages.Forms.Requests.Handlers
 
             if (page is ILinkedFormsPage _)
             {
-                return null;
+                return Task.FromResult<FormsPage>(null);
             }
 
             return generateModel(page);
