@@ -80,7 +80,7 @@ namespace WelroMex.API.Pages.Indexing.Models
                 {
                     // Any missing link in the parent chain yields null, so top-level
                     // pre-processors get no Parent.
-                    var parentPreProcessor = dto.Parent?.Stage.PreProcessor.Item;
+                    var parentPreProcessor = dto.Parent?.Stage?.PreProcessor?.Item;
 
                     if (parentPreProcessor == null)
                         return null;
