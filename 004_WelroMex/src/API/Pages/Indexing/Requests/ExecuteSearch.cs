@@ -212,9 +212,11 @@ namespace WelroMex.API.Pages.Indexing.Requests
                     cancellationToken))
                     .ToDictionary(f => f.Id, f => f);
                 
-                // An item whose file was not returned is paired with a null file, and any of the
-                // filters below that dereference File would throw for it.
-                var itemsWithFiles = items.Select(item => new ResultPair(item, getFileForItem(item,files))).ToList();
+                // An item whose file was not returned is left out, since the filters below
+                // dereference File.
+                var itemsWithFiles = items.Select(item => new ResultPair(item, getFileForItem(item,files)))
+                    .Where(p => p.File != null)
+                    .ToList();
 
                 switch (constraint.Type)
                 {
