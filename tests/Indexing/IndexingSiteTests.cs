@@ -344,7 +344,7 @@ namespace WelroMex.Tests.Indexing
                 Assert.Equal(3, pageCount(merged));
 
                 // Sources must stand in one queue: unknown ones stop the merge before anything changes.
-                (await admin.PostAsync($"api/indexing/items/{target["id"]}/merge", json(new { sources = new[] { Guid.NewGuid() } }))).EnsureSuccessStatusCode();
+                Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync($"api/indexing/items/{target["id"]}/merge", json(new { sources = new[] { Guid.NewGuid() } }))).StatusCode);
                 Assert.Single(await items(admin, queue));
             }
         }
