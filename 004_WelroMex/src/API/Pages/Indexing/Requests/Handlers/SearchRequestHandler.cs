@@ -176,7 +176,9 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
             if (fileList.Any())
             {
                 var file = fileList.FirstOrDefault(f => f.Id == item.File.Id);
-                itemResult.Thumbnail = getThumbnail(item.Id, file);
+                itemResult.Thumbnail = file != null
+                    ? getThumbnail(item.Id, file)
+                    : new MimeThumbnail(WelroMex.Shared.Thumbnail.MimeThumbnail.FromFilename(item.File.Name));
             }
             else
             {
