@@ -78,6 +78,11 @@ namespace WelroMex.API.Pages.Indexing.Requests
                     .OfType<IIndexingPage>()
                     .FirstOrDefault(p => p.Id == id);
 
+                if (page == null)
+                {
+                    return Array.Empty<SearchSubject>();
+                }
+
                 return new[] {buildPageSubject(page)};
             }
 
