@@ -11,7 +11,8 @@ namespace WelroMex.API.Pages.Indexing.Requests.Validators
             
             // At least one source is required; an empty collection fails validation.
             RuleFor(items => items.Payload.Sources)
-                .NotEmpty();
+                .NotEmpty()
+                .When(items => items.Payload != null);
         }
     }
 }
