@@ -138,7 +138,7 @@ namespace WelroMex.Application.Pages.Indexing.Commands {
 
                 guardCanMoveItem(itemId);
                 guardTargetPageExists(moveToPage);
-                guardTargetPageAuthorized(Thread.CurrentPrincipal, moveToPage);
+                guardTargetPageAuthorized(message.User, moveToPage);
             }
 
 
