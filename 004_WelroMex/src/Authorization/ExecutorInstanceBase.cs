@@ -28,16 +28,16 @@ namespace WelroMex.Authorization
 				    {
 					    // authenticated
 					    case AuthenticatedAgent _:
-						    // Authenticated and global permissions admit every listed user,
-						    // whatever their Grant value.
-						    authorized = true;
+						    // Authenticated and global permissions admit every listed user
+						    // when they grant.
+						    authorized = permission.Grant;
 						    break;
 					    // claims
 					    case ClaimsAgent _:
 						    continue;
 					    // global
 					    case GlobalAgent _:
-						    authorized = true;
+						    authorized = permission.Grant;
 						    break;
 					    // role
 					    case RoleAgent role:
