@@ -111,13 +111,13 @@ namespace WelroMex.Authorization.Impl.Legacy.Indexing
                 "http://webapps.prirator.com/authorization/operations/indexing/queue#upload",
                 true);
 
-            // With no listed upload users, everyone may upload, even when AllowUploads is off.
+            // With no listed upload users, everyone may upload when AllowUploads is on.
             if (!page.UploadUsers.Any())
                 yield return Permission.Create(
                         new GlobalAgent(),
                         resource,
                         "http://webapps.prirator.com/authorization/operations/indexing/queue#upload",
-                        true);
+                        page.AllowUploads);
 
             yield return Permission.Create(
                 new RoleAgent("http://ewa.prirator.com.au/security/roles/administrator"),
