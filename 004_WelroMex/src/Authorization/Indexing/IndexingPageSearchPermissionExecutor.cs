@@ -126,7 +126,7 @@ namespace WelroMex.Authorization.Indexing
 
             private bool guard(string resource, string operation)
             {
-                return operation == "http://webapps.prirator.com/authorization/operations/indexing/page#search" ||
+                return operation == "http://webapps.prirator.com/authorization/operations/indexing/page#search" &&
                        GetPageId(resource) != null;
             }
 
@@ -136,7 +136,7 @@ namespace WelroMex.Authorization.Indexing
                 // For "…/indexing/page#42" it is "42".
                 var matched = Regex.Match(resource,
                     @"http:\/\/webapps\.prirator\.com\/resource\/indexing\/page#(.+)$");
-                return matched.Groups.Count == 2 ? matched.Groups[1].Value : null;
+                return matched.Success ? matched.Groups[1].Value : null;
             }
         }
     }
