@@ -83,8 +83,6 @@ namespace WelroMex.Controllers
 
                 ModelState.AddModelError( "", "Incorrect username and password. Please try again." );
 
-                _mediator.Send( new CreateQueuesForUserCommand( User ) );
-
 
                 return View( model );
             }
