@@ -274,6 +274,7 @@ namespace WelroMex.Controllers
 
         public async Task<ActionResult> DisplayFile(string urlname, string folder, string fileId)
         {
+            if (IsFolderDenied(GetCurrentPage(), folder)) return HttpNotFound();
             var pendingPath = await Helpers.GetEwaFolderPath(GetCurrentPage(), Helpers.PathTypes.Pending, folder: folder);
             var thisFilePath = Path.Combine(pendingPath, fileId);
 
@@ -288,6 +289,7 @@ namespace WelroMex.Controllers
         }
         public async Task<ActionResult> DownloadFile(string urlname, string folder, string fileId)
         {
+            if (IsFolderDenied(GetCurrentPage(), folder)) return HttpNotFound();
             var pendingPath = await Helpers.GetEwaFolderPath(GetCurrentPage(), Helpers.PathTypes.Pending, folder: folder);
             var thisFilePath = Path.Combine(pendingPath, fileId);
             if (IsInsideFolder(pendingPath, thisFilePath) && System.IO.File.Exists(thisFilePath))
@@ -300,7 +302,9 @@ namespace WelroMex.Controllers
         }
         public async Task<ActionResult> DownloadArchivedFile(string urlname, string folder, string fileId)
         {
-            var exceptionedPath = await Helpers.GetEwaFolderPath(Startup.AppSetting.AppPages.OfType<FAAPage>().First(page => page.UrlName == urlname), Helpers.PathTypes.ExceptionedArchive, folder: folder);
+            var archivePage = Startup.AppSetting.AppPages.OfType<FAAPage>().First(page => page.UrlName == urlname);
+            if (!UserCanAccess(archivePage) || IsFolderDenied(archivePage, folder)) return HttpNotFound();
+            var exceptionedPath = await Helpers.GetEwaFolderPath(archivePage, Helpers.PathTypes.ExceptionedArchive, folder: folder);
             var thisFilePath = Path.Combine(exceptionedPath, fileId);
             if (IsInsideFolder(exceptionedPath, thisFilePath) && System.IO.File.Exists(thisFilePath))
             {
@@ -312,6 +316,13 @@ namespace WelroMex.Controllers
         }
 
         private enum ApprovalAction { Approve, Reject, Route, MoveFile }
+
+        private bool IsFolderDenied(FAAPage page, string folder)
+        {
+            return Request.IsAuthenticated && page.EnforceFolderSecurity
+                && PermissionHelper.PermissionForPage(page, AuthenticationService.MapAuthenticatedUser(User)) != PermissionLevel.Manager
+                && !Helpers.DoesUserHaveAccessToFolder(User.Identity.GetUserId(), EncodingHelper.FromBase64(folder));
+        }
 
         private static bool IsInsideFolder(string baseFolder, string filePath)
         {
@@ -330,6 +341,7 @@ namespace WelroMex.Controllers
 
             var selectedPage = GetCurrentPage();
             if (!UserCanAccess(selectedPage)) return new HttpNotFoundResult("Could not find page");
+            if (IsFolderDenied(selectedPage, folder)) return RedirectToAction("Index", new {urlname});
 
             var sourcePendingPath = await Helpers.GetEwaFolderPath(selectedPage, Helpers.PathTypes.Pending, folder: folder);
             var sourceFilePath = Path.Combine(sourcePendingPath, fileId);
@@ -496,7 +508,7 @@ namespace WelroMex.Controllers
                 
             }
 
-            if (!string.IsNullOrEmpty(returnUrl))
+            if (!string.IsNullOrEmpty(returnUrl) && Url.IsLocalUrl(returnUrl))
             {
                 return Redirect(returnUrl);
             }
