@@ -30,10 +30,11 @@ namespace WelroMex.Controllers
                 // unmerged.
                 if (items.Count != 2) break;
 
-                // Single throws unless the pair is exactly one ConnectorSearchField and one
-                // BrowseField.
-                var search = items.OfType<ConnectorSearchField>().Single();
-                var browse = items.OfType<BrowseField>().Single();
+                // Unless the pair is exactly one ConnectorSearchField and one BrowseField,
+                // one of these is null and the loop ends.
+                var search = items.OfType<ConnectorSearchField>().FirstOrDefault();
+                var browse = items.OfType<BrowseField>().FirstOrDefault();
+                if (search == null || browse == null) break;
 
                 // Pairs from different connector sources also end the loop.
                 if (search.ConnectorSource != browse.ConnectorSource) break;
