@@ -11,42 +11,58 @@ namespace WelroMex.Controllers
 	class MemoryPageTaskRepository : IPageTaskRepository
 	{
 		private readonly List<PageTask> _tasks = new List<PageTask>();
+		private readonly object _sync = new object();
 
 		public void AddWatchTask(string uploadId, string pageId, string userId, Action onSuccess, Action<PageTask> onFailure, string documentName)
 		{
 
-			_tasks.Add(new PageTask(uploadId, pageId, userId, documentName)
+			lock (_sync)
 			{
-				OnSuccess = onSuccess,
-				OnFailure = onFailure
-			});
+				_tasks.Add(new PageTask(uploadId, pageId, userId, documentName)
+				{
+					OnSuccess = onSuccess,
+					OnFailure = onFailure
+				});
+			}
 		}
 
 		public IEnumerable<PageTask> GetActiveTasks()
 		{
 			// Active means checked in, check-out failed, or received from client.
-			return _tasks.Where(t =>
-				t.Status == UploadTaskStatusCode.CheckedIn
-				|| t.Status == UploadTaskStatusCode.CheckOutFailed
-				|| t.Status == UploadTaskStatusCode.ReceivedFromClient
-				);
+			lock (_sync)
+			{
+				return _tasks.Where(t =>
+					t.Status == UploadTaskStatusCode.CheckedIn
+					|| t.Status == UploadTaskStatusCode.CheckOutFailed
+					|| t.Status == UploadTaskStatusCode.ReceivedFromClient
+					).ToList();
+			}
 		}
 
 		public PageTask GetTask(string id)
 		{
 			// When an upload id was added twice, the first entry wins.
-			return _tasks.FirstOrDefault(t => t.UploadId == id);
+			lock (_sync)
+			{
+				return _tasks.FirstOrDefault(t => t.UploadId == id);
+			}
 		}
 
 		public void CleanOlderThan(TimeSpan fromDays)
 		{
 			// Only tasks strictly older than the span are removed. One exactly at the limit stays.
-			_tasks.RemoveAll(t => DateTime.UtcNow - t.LastUpdated > fromDays);
+			lock (_sync)
+			{
+				_tasks.RemoveAll(t => DateTime.UtcNow - t.LastUpdated > fromDays);
+			}
 		}
 
 		public IQueryable<PageTask> GetTasks()
 		{
-			return _tasks.AsQueryable();
+			lock (_sync)
+			{
+				return _tasks.ToList().AsQueryable();
+			}
 		}
 	}
 }
