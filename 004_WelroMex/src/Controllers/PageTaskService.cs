@@ -45,31 +45,37 @@ namespace WelroMex.Controllers
 
 						foreach (var modifiedTask in tasks)
 						{
-							var dbTask = _repository.GetTask(modifiedTask.Id.ToString());
-							if (dbTask == null)
-								continue;
-							// Unchanged statuses are skipped so callbacks fire once per status
-							// change, not once per poll.
-							if (dbTask.Status == modifiedTask.StatusCode)
-								continue;
-							dbTask.StatusMessage = modifiedTask.StatusMessage;
-							// Throws if the incoming status is null while the stored one is not.
-							// The catch below then drops the rest of this batch.
-							dbTask.Status = modifiedTask.StatusCode.Value;
-							switch (modifiedTask.StatusCode)
+							try
 							{
-								case UploadTaskStatusCode.Completed:
-									dbTask.OnSuccess();
+								var dbTask = _repository.GetTask(modifiedTask.Id.ToString());
+								if (dbTask == null)
 									continue;
-								case UploadTaskStatusCode.Failed:
-									dbTask.OnFailure(dbTask);
+								// Unchanged statuses are skipped so callbacks fire once per status
+								// change, not once per poll.
+								if (dbTask.Status == modifiedTask.StatusCode)
 									continue;
-								default:
-									continue;
+								dbTask.StatusMessage = modifiedTask.StatusMessage;
+								// Throws if the incoming status is null while the stored one is not.
+								// The catch below then skips only this task.
+								dbTask.Status = modifiedTask.StatusCode.Value;
+								switch (modifiedTask.StatusCode)
+								{
+									case UploadTaskStatusCode.Completed:
+										dbTask.OnSuccess();
+										continue;
+									case UploadTaskStatusCode.Failed:
+										dbTask.OnFailure(dbTask);
+										continue;
+									default:
+										continue;
+								}
+							}
+							catch
+							{
+								// One task going wrong must not stop the rest of the batch
 							}
 						}
-						// Runs only after every callback in the pass returns. A callback that
-						// throws also skips cleanup for that pass.
+						// Runs only after every callback in the pass returns.
 						_repository.CleanOlderThan(TimeSpan.FromDays(7));
 					}
 					catch
