@@ -134,7 +134,7 @@ namespace WelroMex
             var data = HttpServerUtility.UrlTokenDecode(str);
             // if returned null (bad base64 string), return original string
             if (data == null) return str;
-            return Encoding.Default.GetString(data);
+            return Encoding.UTF8.GetString(data);
         }
 
         /// <summary>
