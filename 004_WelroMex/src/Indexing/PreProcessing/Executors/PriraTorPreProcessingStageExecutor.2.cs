@@ -170,8 +170,13 @@ namespace WelroMex.Indexing.PreProcessing.Executors
         xDocument.Root.Add(new XElement("Indexing-Pipeline", new XElement("JobId", jobId), new XElement("EwaUrl", _settingsManager?.Cached?.NotificationSettings?.EmailUrl)));
       }
       var fileName = _filesystem.Path.Combine(dir.FullName, _filesystem.Path.ChangeExtension(outputName, "xml"));
+      if (string.Equals(_filesystem.Path.GetExtension(outputName), ".xml", System.StringComparison.OrdinalIgnoreCase))
+      {
+        fileName = _filesystem.Path.Combine(dir.FullName, _filesystem.Path.ChangeExtension(outputName, "metadata.xml"));
+      }
       // CreateNew throws if the file already exists. The folder is a fresh GUID directory, so a
-      // clash is only possible if the subject's extension is itself "xml".
+      // clash is only possible if the subject's extension is itself "xml", and that case gets a
+      // distinct metadata name.
       using (var stream = _filesystem.FileStream.Create(fileName, FileMode.CreateNew))
       {
         xDocument.Save(stream);
