@@ -222,7 +222,7 @@ namespace WelroMex.Indexing.PreProcessing.Executors
                 context,
                 metadataFile
             );
-            _fileManagement.Save(file);
+            await _fileManagement.Save(file);
         }
 
         private IFile retrieveFile(Guid fileId, ILogger logger)
