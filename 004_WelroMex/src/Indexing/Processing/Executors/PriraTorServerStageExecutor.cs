@@ -145,9 +145,12 @@ namespace WelroMex.Indexing.Processing.Executors
             }
 
             _logger.Debug("Outputting metadata to temp directory");
+            var metadataName = _filesystem.Path.ChangeExtension(file.Subject.Name, "xml");
+            if (string.Equals(metadataName, file.Subject.Name, StringComparison.OrdinalIgnoreCase))
+                metadataName = file.Subject.Name + ".xml";
             using (var outputStream =
                          _filesystem.FileStream.Create(
-                             _filesystem.Path.Combine(dir.FullName, _filesystem.Path.ChangeExtension(file.Subject.Name, "xml")),
+                             _filesystem.Path.Combine(dir.FullName, metadataName),
                              System.IO.FileMode.CreateNew))
             {
                 _metadataExportStrategy.Write(file, page, context, outputStream);
