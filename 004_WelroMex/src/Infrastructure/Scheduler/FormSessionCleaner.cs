@@ -54,7 +54,10 @@ namespace WelroMex.Infrastructure.Scheduler
 
                     // Assigned, not added, so the logged count covers only the last page that
                     // truncated.
-                    expired = (await _sessionService.Truncate(timestamp.ToDateTimeOffset(), null, context.CancellationToken)).Length;
+                    expired = (await _sessionService.Truncate(timestamp.ToDateTimeOffset(), page.Id, context.CancellationToken)).Length;
+                    // Sessions opened through a form link are kept under the link's id.
+                    foreach (var link in page.Links)
+                        expired += (await _sessionService.Truncate(timestamp.ToDateTimeOffset(), link.Id.ToString("D"), context.CancellationToken)).Length;
                 }
             }
 
