@@ -113,7 +113,7 @@ namespace WelroMex.Infrastructure.Scheduler
                 // A null status code is stored as Undefined and lands in the no-action case below.
                 task.Status = upload.StatusCode ?? UploadTaskStatusCode.Undefined;
 
-                switch (upload.StatusCode)
+                switch (task.Status)
                 {
                     case UploadTaskStatusCode.Completed:
                         _logger.Debug("Upload has succeeded. Invoking callback");
