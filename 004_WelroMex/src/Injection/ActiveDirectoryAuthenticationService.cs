@@ -149,15 +149,18 @@ namespace WelroMex.Injection
 
                 // Search by partial match of cn, mail or sAMAccountName
                 // Can also add additional criteria to filter by user account type etc
-                var search = new DirectorySearcher(new DirectoryEntry("LDAP://" + Startup.AppSetting.AuthenticationSettings.ServerAddress, Startup.AppSetting.AuthenticationSettings.BindingUsername, _encrHelper.Decrypt(Startup.AppSetting.AuthenticationSettings.BindingPassword)))
+                using (var directoryEntry = new DirectoryEntry("LDAP://" + Startup.AppSetting.AuthenticationSettings.ServerAddress, Startup.AppSetting.AuthenticationSettings.BindingUsername, _encrHelper.Decrypt(Startup.AppSetting.AuthenticationSettings.BindingPassword)))
+                using (var search = new DirectorySearcher(directoryEntry)
                 {
                     SizeLimit = 25,
                     Filter = "(&(objectCategory=person)(objectClass=user)(!userAccountControl:1.2.840.113556.1.4.803:=2)(|(cn=" + searchTerm + ")(mail=" + searchTerm + ")(sAMAccountName=" + searchTerm + ")))"
-                };
-
+                })
+                {
                 search.PropertiesToLoad.AddRange(new[] { "cn", "mail", "sAMAccountName" });
                 // Make sure mail exists as well in the filter 
-                return search.FindAll().Cast<SearchResult>().Where(r => r.Properties.Contains("mail")).ToArray()
+                using (var results = search.FindAll())
+                {
+                return results.Cast<SearchResult>().Where(r => r.Properties.Contains("mail")).ToArray()
                    .Select(r => new UserSearchResult
                    {
                        Email = r.Properties.Contains("mail") ? r.Properties["mail"]?[0]?.ToString() : null,
@@ -169,7 +172,9 @@ namespace WelroMex.Injection
                        Email = u.Email,
                        Id = u.UserName,
                        ServiceType = "http://ewa.prirator.com.au/security/authenticationTypes/activeDirectory"
-                   });
+                   }).ToArray();
+                }
+                }
             }
             catch (Exception)
             {
@@ -252,7 +257,7 @@ namespace WelroMex.Injection
                                      entry.Properties["mail"].Value?.ToString() ?? string.Empty),
                                  new Claim(
                                      ClaimTypes.Name,
-                                     entry.Properties["displayName"].Value.ToString()),
+                                     entry.Properties["displayName"].Value?.ToString() ?? string.Empty),
                                  new Claim(
                                      "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier",
                                      entry.Properties["sAMAccountName"].Value.ToString())
