@@ -31,32 +31,35 @@ namespace WelroMex.Injection
             // Events without a Guid request id all share the empty-string context.
             var contextId = GetContextIdentifier(logEvent) ?? string.Empty;
 
-            // Not thread-safe (i.e: FIFO) but should rarely matter. Just have to be careful during export
-            if (Events.ContainsKey(contextId))
+            // Emits are serialized so the shared lists and the store are only changed by one thread at a time.
+            lock (Events)
             {
-                var ctxEvents = Events[contextId];
-                // Newest event goes at the head, so the tail holds the oldest and is what gets
-                // dropped past 20.
-                ctxEvents.AddFirst(logEvent);
+                if (Events.ContainsKey(contextId))
+                {
+                    var ctxEvents = Events[contextId];
+                    // Newest event goes at the head, so the tail holds the oldest and is what gets
+                    // dropped past 20.
+                    ctxEvents.AddFirst(logEvent);
 
-                // Keep under 20
-                if (ctxEvents.Count > 20)
-                    ctxEvents.RemoveLast();
+                    // Keep under 20
+                    if (ctxEvents.Count > 20)
+                        ctxEvents.RemoveLast();
+                }
+                else
+                {
+                    var newCtx = new LinkedList<LogEvent>();
+                    newCtx.AddFirst(logEvent);
+
+                    Events.Add(contextId, newCtx);
+                }
+
+                _lastCleaned++;
+                if (ShouldClean()) Clean();
+
+                // Checked after every event, so a snapshot is written as soon as the event just stored
+                // is Error or Fatal.
+                LogCritical(contextId);
             }
-            else
-            {
-                var newCtx = new LinkedList<LogEvent>();
-                newCtx.AddFirst(logEvent);
-
-                Events.Add(contextId, newCtx);
-            }
-
-            _lastCleaned++;
-            if (ShouldClean()) Clean();
-
-            // Checked after every event, so a snapshot is written as soon as the event just stored
-            // is Error or Fatal.
-            LogCritical(contextId);
         }
 
         /// <summary>
