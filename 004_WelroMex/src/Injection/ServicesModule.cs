@@ -120,13 +120,14 @@ namespace WelroMex.Injection
             // IPageServiceActions<IAppPage>, resolving each one by its concrete type.
             builder.Register<IEnumerable<IPageServiceActions<IAppPage>>>(c =>
             {
+                var ctx = c.Resolve<IComponentContext>();
                 var registrations = c.ComponentRegistry.Registrations
                     .Where(r => r.Activator.LimitType.IsAssignableTo<IPageServiceActions<IAppPage>>())
                     .Select(a => a.Activator.LimitType);
 
                 // The sequence is lazy, so each enumeration resolves the actions again from the
                 // captured context.
-                return registrations.Select(r => (IPageServiceActions<IAppPage>) c.Resolve(r));
+                return registrations.Select(r => (IPageServiceActions<IAppPage>) ctx.Resolve(r));
             }).SingleInstance();
         }
     }
