@@ -14,6 +14,8 @@ namespace WelroMex
 
         private Dictionary<string, DateTime> _cache = new Dictionary<string, DateTime>();
 
+        private readonly object _cacheLock = new object();
+
         private int _seconds = 300;
 
         private readonly ILogger _logger = Log.ForContext<LegacyQueueCreationFacade>();
@@ -26,13 +28,15 @@ namespace WelroMex
         public void Clear()
         {
             _logger.Debug("Clearing queue creation cache.");
-            _cache.Clear();
+            lock (_cacheLock) { _cache.Clear(); }
         }
 
         private DateTime? GetLastRun(string userId)
         {
             DateTime lastRun;
-            if (_cache.TryGetValue(userId, out lastRun))
+            bool found;
+            lock (_cacheLock) { found = _cache.TryGetValue(userId, out lastRun); }
+            if (found)
             {
                 _logger.Debug($"Last run for user {userId} was {lastRun}.");
                 return lastRun;
@@ -47,7 +51,7 @@ namespace WelroMex
         private void SetLastRun(string userId, DateTime dateTime)
         {
             _logger.Debug($"Settings last run for user {userId} to {dateTime}.");
-            _cache[userId] = dateTime;
+            lock (_cacheLock) { _cache[userId] = dateTime; }
         }
 
         private bool ShouldRun(string userId)
