@@ -69,15 +69,17 @@ namespace WelroMex.MVC.Administration.Helpers
                 groupNames = form.GetValues("groupName") ?? new string[]{},
                 groupPermissions = form.GetValues("groupPermission") ?? new string[]{};
 
-            // ToDictionary runs before the empty-name filter, so a repeated name, including a
-            // repeated blank row, throws ArgumentException.
+            // Blank user and group rows are dropped before grouping; for a repeated name the last
+            // row wins.
             var users = userNames.Select((s, i) => new KeyValuePair<string, PermissionLevel>(s, (PermissionLevel) Enum.Parse(typeof(PermissionLevel), userPermissions[i])))
-                .ToDictionary(kvp => kvp.Key, kvp => kvp.Value)
-                .Where(e => !string.IsNullOrEmpty(e.Key));
+                .Where(e => !string.IsNullOrEmpty(e.Key))
+                .GroupBy(kvp => kvp.Key)
+                .ToDictionary(g => g.Key, g => g.Last().Value);
                 
             var groups = groupNames.Select((s, i) => new KeyValuePair<string, PermissionLevel>(s, (PermissionLevel) Enum.Parse(typeof(PermissionLevel), groupPermissions[i])))
-                .ToDictionary(kvp => kvp.Key, kvp => kvp.Value)
-                .Where(e => !string.IsNullOrEmpty(e.Key));
+                .Where(e => !string.IsNullOrEmpty(e.Key))
+                .GroupBy(kvp => kvp.Key)
+                .ToDictionary(g => g.Key, g => g.Last().Value);
             
             return new PermissionModel
             {
