@@ -69,7 +69,7 @@ namespace WelroMex.MVC.Commands.DFA
         {
             _page = await GetPage(message.FormId, ct);
 
-            var submission = GetSubmission(message);
+            var submission = GetSubmission(message) ?? throw new SubmissionNotFoundException();
 
             return CreateModel(message, submission);
         }
