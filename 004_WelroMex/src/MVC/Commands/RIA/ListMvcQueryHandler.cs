@@ -151,7 +151,7 @@ namespace WelroMex.MVC.Commands.RIA
             switch (message.OrderBy)
             {
                 case ListMvcQuery.ListOrderBy.Name:
-                    orderBy = !ascending
+                    orderBy = ascending
                         ? items.OrderBy(item => item.Name)
                         : items.OrderByDescending(item => item.Name);
                     break;
@@ -164,7 +164,7 @@ namespace WelroMex.MVC.Commands.RIA
                 case ListMvcQuery.ListOrderBy.Size:
                     _logger.Verbose("Ordering by File Size");
 
-                    orderBy = !ascending
+                    orderBy = ascending
                         ? items.OrderBy(item => item.Size)
                         : items.OrderByDescending(item => item.Size);
                     break;
