@@ -27,7 +27,7 @@ namespace WelroMex.MVC.Forms.Fields.Vue
 			// Without a selection list, FieldValue is split on ';' and each part becomes both name
 			// and value, e.g. "a;b" gives two options. Items with no value fall back to their
 			// name.
-			SelectionValues = field.SelectionValues?.Select(value => new SelectionValue() {Name = value.Name, Value = value.Value ?? value.Name})?.ToArray() ??
+			SelectionValues = (field.SelectionValues?.Any() ?? false ? field.SelectionValues.Select(value => new SelectionValue() {Name = value.Name, Value = value.Value ?? value.Name}).ToArray() : null) ??
 							  this.Values?.Split(';')?.Select(s => new SelectionValue() { Name = s, Value = s })
 			                      ?.ToArray();
 
