@@ -69,8 +69,8 @@ namespace WelroMex.MVC.Pages.Barcodes.Requests.Handlers
                     {
                         if (((CustomField)field).FieldType == FieldTypes.Array)
                         {
-                            var existingValue = JsonConvert.DeserializeObject<string[]>(request.Form[key]);
-                            customFields[field.DisplayName] = string.Join(",", existingValue);
+                            var existingValue = string.IsNullOrEmpty(request.Form[key]) ? null : JsonConvert.DeserializeObject<string[]>(request.Form[key]);
+                            customFields[field.DisplayName] = existingValue != null ? string.Join(",", existingValue) : string.Empty;
                         }
                         else
                         {
@@ -81,8 +81,8 @@ namespace WelroMex.MVC.Pages.Barcodes.Requests.Handlers
                     {
                         if (((LookupField)field).FieldType == LookupField.LookupType.MultipleSelect)
                         {
-                            var multiSelectValue = JsonConvert.DeserializeObject<string[]>(request.Form[key]);
-                            customFields[field.DisplayName] = string.Join(",", multiSelectValue);
+                            var multiSelectValue = string.IsNullOrEmpty(request.Form[key]) ? null : JsonConvert.DeserializeObject<string[]>(request.Form[key]);
+                            customFields[field.DisplayName] = multiSelectValue != null ? string.Join(",", multiSelectValue) : string.Empty;
                         }
                         else
                         {
