@@ -116,7 +116,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
 	        var page = _pageLocator.GetPage(pageId);
 
 	        if (!page.Enabled)
-		        return null;
+		        throw new HttpException(404, "Page not found");
 
 	        if (isPublicLinked(page, out var _))
 		        return page;
