@@ -44,6 +44,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
 	        catch (Exception e)
 	        {
 		        _logger.Error(e, "Failed to add attachment to session {sessionId}", message.SessionId);
+		        throw;
 	        }
 
 	        _logger.Debug("Successfully uploaded attachment {attachmentId} to session {sessionId}", attachmentId, message.SessionId);
