@@ -56,6 +56,8 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
             var newFile = _fileRepository.Create();
             await newFile.Subject.Create(masterFile.Subject.Name);
             List<Stream> sourceStreams = new List<Stream>();
+            try
+            {
             foreach (var itemToMergeId in request.ItemIds)
             {
                 var itemToMerge = _repository.Get<Item>(itemToMergeId);
@@ -78,6 +80,14 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
                 // Pages are joined in the order of request.ItemIds. The source item is included
                 // only if its id is in that list.
                 pdfEditor.Concatenate(sourceStreams.ToArray(), destinationStream);
+            }
+            }
+            finally
+            {
+                foreach (var sourceStream in sourceStreams)
+                {
+                    sourceStream.Dispose();
+                }
             }
             
             // The new file gets a separate deep copy of the source metadata, the same way the
