@@ -86,6 +86,7 @@ namespace WelroMex.MVC.Pages.Indexing.Requests
                     .SelectMany(s => s.Stages)
                     .Include(pp => pp.PreProcessor)
                     .Where(s => s.Status == PreProcessorStageStatus.Failed || s.Status == PreProcessorStageStatus.Completed)
+                    .OrderBy(s => s.Status == PreProcessorStageStatus.Failed ? 0 : 1)
                     .FirstOrDefaultAsync(ct);
 
                 if (failedStage == null)
