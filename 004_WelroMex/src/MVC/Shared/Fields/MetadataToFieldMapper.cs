@@ -74,7 +74,7 @@ namespace WelroMex.MVC.Shared.Fields
             if (metadata != null)
             {
                 // apply to local IMF
-                applyMetadata(upgrade(metadata), imf, field);
+                applyMetadata(upgrade(metadata), imf, field, filter);
 
                 _logger.Debug("Applied existing metadata for field {fieldId}", imf.FieldName);
             }
