@@ -19,6 +19,8 @@ namespace WelroMex.Models.Settings.Fields
             {
                 DisplayName = DisplayName,
                 FieldName = FieldName,
+                DisplayOrder = DisplayOrder,
+                ShowInSummary = ShowInSummary,
                 FieldType = Helpers.FieldTypes.HtmlHelp,
                 FieldValue = Value,
                 IsHtml = IsHtml
