@@ -23,6 +23,7 @@ namespace WelroMex.Models.Shared.Fields
         /// <summary>
         /// Parameterless construction is kept internal and is used by FromForm.
         /// </summary>
+        [JsonConstructor]
         internal ImageFieldModel() { }
 
         public override Field ToDataObject()
