@@ -10,7 +10,6 @@ namespace WelroMex.New_Business.Contexts.Pages.DFA
         public ProcessCommandContext(IAppPageContext pageContext)
         {
             _pageContext = pageContext;
-            _pageContext = new AppPageContext();
         }
 
         /// <summary>
