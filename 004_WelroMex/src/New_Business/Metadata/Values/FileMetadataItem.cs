@@ -12,7 +12,7 @@ namespace WelroMex.New_Business.Metadata.Values
 
         public string Name { get; set; }
 
-        public ICollection<IMetaDataItemAttribute> Attributes { get; }
+        public ICollection<IMetaDataItemAttribute> Attributes { get; } = new List<IMetaDataItemAttribute>();
 
         public IEnumerable<IMetadataFile> Files { get; set; }
     }
