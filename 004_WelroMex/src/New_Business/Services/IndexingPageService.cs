@@ -175,9 +175,8 @@ namespace WelroMex.New_Business.Services
                 _logger.Debug("[NIE] upload configuration not yet implemented. Default behaviour is to append current time in ticks to file");
                 // UTC ticks go between the base name and the extension, so "scan.pdf" becomes
                 // "scan_638000000000000000.pdf" (ticks value for illustration).
-                filename = Path.ChangeExtension(
-                    $"{Path.GetFileNameWithoutExtension(filename)}_{DateTime.UtcNow.Ticks}",
-                    Path.GetExtension(filename)?.TrimStart('.'));
+                filename =
+                    $"{Path.GetFileNameWithoutExtension(filename)}_{DateTime.UtcNow.Ticks}{Path.GetExtension(filename)}";
             }
 
             // create the file definition
