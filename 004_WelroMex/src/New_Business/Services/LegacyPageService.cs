@@ -160,6 +160,10 @@ namespace WelroMex.New_Business.Services
             {
                 var page = pages[sourceIndex];
                 pages.RemoveAt(sourceIndex);
+                if (sourceIndex < destinationIndex)
+                {
+                    destinationIndex--;
+                }
                 if (moveAfter)
                 {
                     pages.Insert(destinationIndex + 1, page);
