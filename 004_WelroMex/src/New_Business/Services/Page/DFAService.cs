@@ -80,23 +80,21 @@ namespace WelroMex.New_Business.Services.Page
                 return null;
             }
 
-            SessionInfoModel sessionInfo;
-
             using (var fileStream = metaFile.OpenRead())
             {
-                sessionInfo = _serializerService.GetSessionInfoModel(fileStream);
-            }
+                var sessionInfo = _serializerService.GetSessionInfoModel(fileStream);
 
-            // The session Id is the directory name. The other values come from session.xml.
-            var info = new DFASession
-            {
-                Id = directory.Name,
-                Created = sessionInfo.Created,
-                LastAccessed = sessionInfo.LastAccessed,
-                Metadata = sessionInfo.SavedMetadata,
-                Username = sessionInfo.Username
-            };
-            return info;
+                // The session Id is the directory name. The other values come from session.xml.
+                var info = new DFASession
+                {
+                    Id = directory.Name,
+                    Created = sessionInfo.Created,
+                    LastAccessed = sessionInfo.LastAccessed,
+                    Metadata = sessionInfo.SavedMetadata,
+                    Username = sessionInfo.Username
+                };
+                return info;
+            }
         }
     }
 }
