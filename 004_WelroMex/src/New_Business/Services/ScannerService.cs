@@ -243,8 +243,6 @@ namespace WelroMex.New_Business.Services
                     var rect = new Rectangle(0, 0, p.PageInfo.Width, p.PageInfo.Height);
                     p.AddImage(page.Location.FullName, rect);
                 }
-
-                p.Paragraphs.Add(image);
 	        }
 
 	        // The whole document is built and saved synchronously; the returned task is already
