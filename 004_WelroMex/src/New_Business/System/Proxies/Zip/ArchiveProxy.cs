@@ -55,7 +55,8 @@ namespace WelroMex.New_Business.System.Proxies.Zip
 
         public IArchiveEntryProxy GetEntry(string entryName)
         {
-            return new ArchiveEntryProxy(this._archive.GetEntry(entryName), this);
+            var entry = this._archive.GetEntry(entryName);
+            return entry == null ? null : new ArchiveEntryProxy(entry, this);
         }
 
         /// <summary>
