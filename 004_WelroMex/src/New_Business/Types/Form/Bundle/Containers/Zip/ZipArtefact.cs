@@ -14,6 +14,7 @@ namespace WelroMex.New_Business.Types.Form.Bundle.Containers.Zip
         {
             _indexItem = indexItem;
             _zip = zip;
+            Info = indexItem;
         }
 
         public string Name => _indexItem.Name;
