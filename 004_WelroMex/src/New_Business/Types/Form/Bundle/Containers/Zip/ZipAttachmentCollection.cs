@@ -93,6 +93,6 @@ namespace WelroMex.New_Business.Types.Form.Bundle.Containers.Zip
             return GetEnumerator();
         }
 
-        public int Count { get; }
+        public int Count => _cache.Count;
     }
 }
