@@ -334,7 +334,7 @@ namespace WelroMex.New_Core.Types.Helpers
                     // A saved value with a matching id wins. A missing entry or a null saved value
                     // falls back to the template default. Required is always false for these
                     // settings.
-                    uploadTemplate.Upload = settingsTemplate.UploadSettings.Select(s => new ControllerUploadSetting
+                    uploadTemplate.Upload = settingsTemplate?.UploadSettings.Select(s => new ControllerUploadSetting
                     {
                         Id = s.Id,
                         Name = s.DisplayName,
