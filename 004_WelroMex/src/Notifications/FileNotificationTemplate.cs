@@ -12,12 +12,12 @@ namespace WelroMex.Notifications
         }
 
         /// <summary>
-        /// Opens the file read-write with the default share mode, so it throws if the file is
+        /// Opens the file read-only, shared for reading, so it throws if the file is
         /// missing.
         /// </summary>
         public Stream GetStream()
         {
-            return _file.Open(FileMode.Open);
+            return _file.Open(FileMode.Open, FileAccess.Read, FileShare.Read);
         }
     }
 }
