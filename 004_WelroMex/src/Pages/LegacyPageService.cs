@@ -57,6 +57,14 @@ namespace WelroMex.Pages
 			// Group entries that still carry existingId are rewritten to the page's Id; with no
 			// existingId only entries without an identifier match.
 			UpdatePageIdInAnyGroups(page, existingId);
+			lock (_settings)
+			{
+				var index = _settings.Cached.AppPages.FindIndex(p => p.Id == (existingId ?? page.Id));
+				if (index >= 0 && page is AppPage castPage)
+				{
+					_settings.Cached.AppPages[index] = castPage;
+				}
+			}
 			// Saves synchronously by blocking on the async Save.
 			_settings.Save().ConfigureAwait(false).GetAwaiter().GetResult();
 			return page;
@@ -159,9 +167,12 @@ namespace WelroMex.Pages
 			{
 				var item = pages[fromIndex];
 				// Removing first shifts later indices, so toIndex, found before the removal,
-				// points one past the destination when the source came earlier. For example, with
-				// ids [a,b,c], moving a before c gives [b,a,c] rather than [b,c,a].
+				// is stepped back by one when the source came earlier.
 				pages.RemoveAt(fromIndex);
+				if (fromIndex < toIndex)
+				{
+					toIndex--;
+				}
 
 				if (moveAfter)
 				{
@@ -184,8 +195,8 @@ namespace WelroMex.Pages
 			var ordered = new System.Collections.Generic.List<IAppPage>();
 			var pages = this.GetPages().ToList();
 
-			// Ids that match no page are skipped, and pages left out of orderedIds are dropped
-			// from the saved list.
+			// Ids that match no page are skipped, and pages left out of orderedIds are kept
+			// after the ordered ones.
 			foreach (var id in orderedIds)
 			{
 				// Matches on Id, unlike TryGetPage and DeletePage, which match on UrlName.
@@ -196,6 +207,7 @@ namespace WelroMex.Pages
 				}
 			}
 
+			ordered.AddRange(pages.Except(ordered));
 			_settings.Cached.AppPages = ordered.Cast<AppPage>().ToList();
 			_settings.Save().ConfigureAwait(false).GetAwaiter().GetResult();
 			return true;
