@@ -69,6 +69,7 @@ namespace WelroMex.Pages.Shared.Output
 
 					// The message and its attachments are never disposed here, so the in-memory
 					// attachment streams stay open.
+					_stream.Position = 0;
 					await smtp.SendMailAsync(message);
 				}
 			}
@@ -81,7 +82,7 @@ namespace WelroMex.Pages.Shared.Output
 			// output type.
 			if (outputs.OfType<BundleOutputItem>().SingleOrDefault() != null)
 			{
-				// The raw input stream is attached as is; its position is not reset before
+				// The raw input stream is attached as is; its position is reset before
 				// sending.
 				var attachment = new Attachment(_stream, bundle.Info.Id + ".ewb");
 				attachment.ContentDisposition.DispositionType = System.Net.Mime.MediaTypeNames.Application.Octet;
