@@ -28,7 +28,7 @@ namespace WelroMex.Types.Helpers
             // A null result from decoding is replaced by an empty byte array.
             byte[] data = (HttpServerUtility.UrlTokenDecode(input) ?? new byte[]{});
 
-            return Encoding.Default.GetString(data);
+            return Encoding.UTF8.GetString(data);
         }
     }
 }
