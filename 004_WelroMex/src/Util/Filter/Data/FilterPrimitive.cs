@@ -15,7 +15,7 @@ namespace WelroMex.Util.Filter.Data
         public override string ToString()
         {
             // Text form comes from the value alone, without the name.
-            return Value.ToString();
+            return Value?.ToString() ?? string.Empty;
         }
 
         public string Name { get; }
