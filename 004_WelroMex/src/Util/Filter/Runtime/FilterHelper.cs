@@ -166,13 +166,14 @@ namespace WelroMex.Util.Filter.Runtime
                     // Empty entries are dropped. Each argument is tried as an int, then a bool,
                     // then a quoted string with the quotes removed, and is otherwise kept as raw
                     // text. The names are random GUIDs, so only position matters.
-                    var parameters = mainPart.Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries).Select((v,index) =>
+                    var parameters = SplitArguments(mainPart).Select((v,index) =>
                     {
                         int intResult;
                         if (int.TryParse(v, out intResult)) return new FilterPrimitive<object>(Guid.NewGuid().ToString(), intResult);
                         bool boolResult;
                         if (bool.TryParse(v, out boolResult)) return new FilterPrimitive<object>(Guid.NewGuid().ToString(), boolResult);
-                        if (v.StartsWith("\"") && v.EndsWith("\"")) return new FilterPrimitive<object>(Guid.NewGuid().ToString(), v.Substring(1, v.Length - 2));
+                        var quoted = v.Trim(' ');
+                        if (quoted.StartsWith("\"") && quoted.EndsWith("\"")) return new FilterPrimitive<object>(Guid.NewGuid().ToString(), quoted.Substring(1, quoted.Length - 2));
                         return new FilterPrimitive<object>(Guid.NewGuid().ToString(), v);
                     });
                     return new MethodFilterNode(memberName, parameters);
@@ -203,6 +204,26 @@ namespace WelroMex.Util.Filter.Runtime
                 default:
                     throw new ArgumentOutOfRangeException(nameof(startParentheses));
             }
+        }
+
+        private static List<string> SplitArguments(string s)
+        {
+            var parts = new List<string>();
+            var current = new StringBuilder();
+            var inQuotes = false;
+            foreach (var c in s)
+            {
+                if (c == '"') inQuotes = !inQuotes;
+                if (c == ',' && !inQuotes)
+                {
+                    if (current.Length > 0) parts.Add(current.ToString());
+                    current.Clear();
+                    continue;
+                }
+                current.Append(c);
+            }
+            if (current.Length > 0) parts.Add(current.ToString());
+            return parts;
         }
 
         /// <summary>
