@@ -134,7 +134,8 @@ namespace WelroMex.WebAPI.Actions.Page
         {
             // Overrides are only built when this session holds credentials for this integration,
             // otherwise they stay null and the integration's own settings apply.
-            if (GetSession().TryGetIntegration(_integrationInstance.Id, out var integrationSessionModel))
+            var session = GetSession();
+            if (session != null && session.TryGetIntegration(_integrationInstance.Id, out var integrationSessionModel))
             {
                 if (integrationSessionModel.Credentials != null)
                 {
@@ -149,7 +150,8 @@ namespace WelroMex.WebAPI.Actions.Page
 
         protected Task<HttpResponseMessage> GetClientAuthorisation(CancellationToken ct)
         {
-            if (GetSession()
+            var session = GetSession();
+            if (session != null && session
                 .TryGetIntegration(_integrationInstance.Id, out var integrationSessionModel))
             {
                 // Left null when the session has no entry for this integration.
