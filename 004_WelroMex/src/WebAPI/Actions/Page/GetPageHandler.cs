@@ -12,6 +12,7 @@ using System.Linq;
 using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Web;
 
 namespace WelroMex.WebAPI.Actions.Page
 {
@@ -28,9 +29,13 @@ namespace WelroMex.WebAPI.Actions.Page
 
         public Task<PageDetail> Handle(GetPage request, CancellationToken ct)
         {
-            // Matches on URL name; when none matches, page is null and guardPage will dereference
-            // it.
+            // Matches on URL name; when none matches, page is null and the request answers not found.
             var page = _pageService.GetPages().FirstOrDefault(p => p.UrlName == request.Id);
+
+            if (page is null)
+            {
+                throw new HttpException(404, "Page not found");
+            }
 
             guardPage(page, request.User);
 
