@@ -14,6 +14,6 @@ namespace WelroMex.WebAPI.Commands.Shared
 
     public class ApiResponseBase<TModel>: ApiResponseBase
     {
-        public PageTemplateModel[] Model { get; set; }
+        public TModel Model { get; set; }
     }
 }
