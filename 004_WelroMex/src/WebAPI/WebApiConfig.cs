@@ -1,5 +1,6 @@
 using System.Net.Http.Formatting;
 using System.Web.Http;
+using WelroMex.New_Core.Interfaces.Services;
 using WelroMex.WebAPI.Filters;
 using WelroMex.WebAPI.MediaTypeFormatters;
 using Newtonsoft.Json.Converters;
@@ -39,8 +40,9 @@ namespace WelroMex.WebAPI
             // Enable Swagger
             SwaggerConfig.Register();
 
-            // Add custom serialization
+            // Add custom serialization; a type named in a request may only be one of the site's or the platform's own
             config.Formatters.JsonFormatter.SerializerSettings.TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Objects;
+            config.Formatters.JsonFormatter.SerializerSettings.SerializationBinder = new JsonExportService.OwnTypesBinder();
         }
     }
 }
