@@ -56,6 +56,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
             if (!Guid.TryParse(request.SubmissionId, out submissionId)) return null;
 
             var submission = await getSubmission(page, submissionId, cancellationToken);
+            if (submission == null) return null;
             var model = new SubmittedResponse
             {
                 Token = submission.Form.Token,
@@ -73,7 +74,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
 
         private async Task buildSuccessMessage(IFormsPage page, ISubmission submission, SubmittedResponse model, CancellationToken cancellationToken)
         {
-            var templateFile = _filesystem.FileInfo.FromFileName($@"~/App_Data/Templates/Forms/{page.GetBasePage().Id}/success.html");
+            var templateFile = _filesystem.FileInfo.FromFileName(_filesystem.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, $"App_Data/Templates/Forms/{page.GetBasePage().Id}/success.html"));
             if (!templateFile.Exists)
             {
                 model.HasTemplate = false;
