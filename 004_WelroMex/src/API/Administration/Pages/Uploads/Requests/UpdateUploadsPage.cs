@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Web;
 using WelroMex.API.Administration.Pages.Uploads.Models;
 using WelroMex.API.Administration.Shared.Fields;
 using WelroMex.Administration;
@@ -44,7 +45,7 @@ namespace WelroMex.API.Administration.Pages.Uploads.Requests
             {
                 // The cached page object itself is changed, so the cache reflects the update even
                 // before the save completes.
-                await updatePage(getPage(request.Id), request.Page);
+                await updatePage(getPage(request.Id) ?? throw new HttpException(404, $"page {request.Id} could not be found"), request.Page);
                 await _settingsManager.Save();
                 return Unit.Value;
             }
