@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Web;
 using AutoMapper;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.BarcodeCoversheet;
 using WelroMex.API.Administration.Pages.Barcodes.Models;
@@ -28,9 +29,8 @@ namespace WelroMex.API.Administration.Pages.Barcodes.Requests.Handlers
 
         public async Task<Unit> Handle(UpdateBarcodePageRequest request, CancellationToken cancellationToken)
         {
-            // getPage returns null when no BCGPage has this Id, and that null is passed on to
-            // updatePage as is.
-            var existingPage = getPage(request.Id);
+            // getPage returns null when no BCGPage has this Id, and the request answers not found.
+            var existingPage = getPage(request.Id) ?? throw new HttpException(404, $"page {request.Id} could not be found");
             await updatePage(existingPage, request.Page);
             await _settingsManager.Save();
 
