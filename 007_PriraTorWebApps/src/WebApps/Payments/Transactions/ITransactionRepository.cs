@@ -14,9 +14,9 @@ namespace PriraTor.WebApps.Payments.Transactions
         Task<Transaction> Get(Guid id);
 
         /// <summary>
-        /// One page of transactions, newest first.
+        /// One page of transactions, newest first; of one provider instance where it is given.
         /// </summary>
-        Task<IEnumerable<Transaction>> List(int skip, int take);
+        Task<IEnumerable<Transaction>> List(int skip, int take, Guid? instanceId);
 
         Task<long> Count();
     }

@@ -41,11 +41,12 @@ namespace PriraTor.WebApps.Payments.Transactions
             }
         }
 
-        public async Task<IEnumerable<Transaction>> List(int skip, int take)
+        public async Task<IEnumerable<Transaction>> List(int skip, int take, Guid? instanceId)
         {
             using (var context = new TransactionsContext(_connectionString))
             {
                 var records = await context.Transactions.AsNoTracking()
+                    .Where(t => instanceId == null || t.InstanceId == instanceId)
                     .OrderByDescending(t => t.Timestamp)
                     .Skip(skip)
                     .Take(take)

@@ -31,7 +31,7 @@ namespace PriraTor.WebApps.Payments.Transactions.Query
         }
 
         public Task<IEnumerable<Transaction>> Handle(GetTransactionsQuery request, CancellationToken cancellationToken) =>
-            _repository.List(request.Skip, request.Take);
+            _repository.List(request.Skip, request.Take, request.InstanceId);
     }
 
     public class GetTotalTransactionsQueryHandler : IRequestHandler<GetTotalTransactionsQuery, long>

@@ -64,7 +64,8 @@ namespace WelroMex.API.Administration.Payments.Requests.Handlers
             var query = new GetTransactionsQuery
             {
                 Skip = request.Skip ?? 0,
-                Take = request.Take ?? 100
+                Take = request.Take ?? 100,
+                InstanceId = request.Filter
             };
 
             return (await _mediator.Send(query))
