@@ -224,6 +224,10 @@ namespace WelroMex.Authentication.Providers
             // Users without a mail attribute are dropped, so the final count can be below the raw
             // search count.
             var results = allResults.Cast<SearchResult>().Where(r => r.Properties.Contains("mail")).ToArray();
+            // The results are read, so the search's directory handles are released.
+            allResults.Dispose();
+            searcher.Dispose();
+            searcher.SearchRoot.Dispose();
             _logger.Debug($"Found {results.Length} results with email addresses");
 
             var retList = results.Select<SearchResult, UserSearchResult>(r =>
@@ -352,14 +356,14 @@ namespace WelroMex.Authentication.Providers
                 return false;
             }
 
-            // Raw attributes are read from the underlying entry. displayName and sAMAccountName
-            // must be present, while a missing mail becomes an empty claim.
+            // Raw attributes are read from the underlying entry. sAMAccountName must be present,
+            // while a missing displayName or mail becomes an empty claim.
             var underlyingObject = (DirectoryEntry)user.GetUnderlyingObject();
 
             var claims = new List<Claim>
             {
                 new Claim(ClaimTypes.Email, underlyingObject.Properties["mail"].Value?.ToString() ?? string.Empty),
-                new Claim(ClaimTypes.Name, underlyingObject.Properties["displayName"].Value.ToString()),
+                new Claim(ClaimTypes.Name, underlyingObject.Properties["displayName"].Value?.ToString() ?? string.Empty),
                 new Claim(ClaimTypes.NameIdentifier, underlyingObject.Properties["sAMAccountName"].Value.ToString()),
             };
 
