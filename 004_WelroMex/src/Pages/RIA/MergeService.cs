@@ -85,11 +85,16 @@ namespace WelroMex.Pages.RIA
             {
                 // Every source stream is opened before the target file is recreated, so the
                 // target's old content is read before it is overwritten.
-                pdfEditor.Concatenate(pdfList.ToArray(), targetStream);
-
-                foreach (var pdf in pdfList)
+                try
                 {
-                    pdf.Dispose();
+                    pdfEditor.Concatenate(pdfList.ToArray(), targetStream);
+                }
+                finally
+                {
+                    foreach (var pdf in pdfList)
+                    {
+                        pdf.Dispose();
+                    }
                 }
 
                 targetStream.Position = 0;
