@@ -53,6 +53,11 @@ namespace WelroMex.New_Business.Services
             // Group entries whose Identifier equals existingId are repointed to page.Id. When
             // existingId is null, only entries with a null Identifier change.
             UpdatePageIdInAnyGroups(page, existingId);
+            var index = _settings.AppPages.FindIndex(p => p.Id == (existingId ?? page.Id));
+            if (index >= 0 && page is AppPage castPage)
+            {
+                _settings.AppPages[index] = castPage;
+            }
             // UpdateGroups has already saved once, so this saves the settings a second time.
             _settings.SaveSettings();
             return page;
