@@ -21,6 +21,7 @@ namespace WelroMex.Models.Shared.Fields
             HelpText = uploadField.HelpText;
         }
 
+        [Newtonsoft.Json.JsonConstructor]
         internal UploadFieldModel() { }
 
         public override Settings.Fields.Field ToDataObject()
