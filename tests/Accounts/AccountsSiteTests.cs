@@ -196,6 +196,7 @@ namespace WelroMex.Tests.Accounts
             {
                 var roles = JArray.Parse(send(admin, HttpMethod.Post, "api/administration/permissions/query", new { types = new[] { "role" }, terms = new[] { new { term = "CLER" } } }).body);
                 Assert.Equal("role:clerks", string.Join(",", roles.Select(e => e["type"] + ":" + e["id"])));
+                Assert.Equal(HttpStatusCode.OK, send(admin, HttpMethod.Post, "api/administration/permissions/query", new { types = new[] { "role" }, terms = new[] { new { term = (string)null } } }).status);
                 var users = JArray.Parse(send(admin, HttpMethod.Post, "api/administration/permissions/query", new { terms = new[] { new { term = "ali" } } }).body);
                 Assert.Equal("user:alice", string.Join(",", users.Select(e => e["type"] + ":" + e["id"])));
                 Assert.Equal(HttpStatusCode.Unauthorized, send(alice, HttpMethod.Post, "api/administration/permissions/query", new { }).status);

@@ -98,6 +98,7 @@ namespace WelroMex.Tests.Administration
             Assert.False((bool)Send(HttpMethod.Put, $"administration/apps/pages/{ids[1]}/disabled").Body["enabled"]);
             Assert.False((bool)Page(ids[1])["enabled"]);
             Assert.True((bool)Send(HttpMethod.Delete, $"administration/apps/pages/{ids[1]}/disabled").Body["enabled"]);
+            Assert.Equal(JTokenType.Null, Send(HttpMethod.Put, "administration/apps/pages/nosuch-" + _tag + "/disabled").Body.Type);
 
             var clone = Send(HttpMethod.Post, $"administration/apps/pages/{ids[0]}/clone").Body;
             Assert.Equal(ids[0] + " (cloned)", (string)clone["name"]);
@@ -108,6 +109,9 @@ namespace WelroMex.Tests.Administration
             var order = Get("administration/apps/pages").Select(p => (string)p["id"]).Except(ids).Concat(Enumerable.Reverse(ids)).ToArray();
             Send(HttpMethod.Put, "administration/apps/pages/order", order.Select(id => new { id }).ToArray());
             Assert.Equal(order, Get("administration/apps/pages").Select(p => (string)p["id"]).ToArray());
+            // Pages left out of an order are kept after the ordered ones.
+            Send(HttpMethod.Put, "administration/apps/pages/order", ids.Select(id => new { id }).ToArray());
+            Assert.Equal(ids.Concat(order.Except(ids)), Get("administration/apps/pages").Select(p => (string)p["id"]).ToArray());
 
             var groups = (JArray)Get("administration/apps/pageGroups")["groups"];
             groups.Add(JObject.FromObject(new { groupName = "group-" + _tag, enableMoveItems = true, moveItemsName = "Move", pages = new[] { new { identifier = ids[0] }, new { identifier = ids[2] } } }));

@@ -67,6 +67,7 @@ namespace WelroMex.Tests.Capture
         public async Task ScannerAndSessionMistakesAnswerTheirOwnCodes()
         {
             Assert.Equal(HttpStatusCode.NotFound, (await _alice.GetAsync($"api/scanners/unknown-{_id}/settings")).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await _alice.GetAsync($"api/pages/unknown-{_id}")).StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, (await post($"api/scanners/unknown-{_id}/sessions/create", "{}")).StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, (await post($"api/scanners/away-{_id}/sessions/create", "{}")).StatusCode);
             foreach (var call in new[] { "", "/scanActions/start", "/scanActions/stop", "/pages/1/thumbnail" })

@@ -275,9 +275,11 @@ namespace WelroMex.Tests.Forms
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
             {
                 Assert.Equal(HttpStatusCode.OK, post(admin, "api/administration/forms/page", page(id, "~/App_Data/forms-output/" + id)));
-                foreach (var (kind, text) in new[] { ("save", "Saved for {{fields[\"FullName\"]}}: {{saveToken}}"), ("tokenerror", "Unknown token") })
+                foreach (var (kind, text) in new[] { ("save", "Saved for {{fields[\"FullName\"]}}: {{saveToken}}"), ("tokenerror", "Unknown token"), ("success", "Thank you") })
                     using (var stored = await admin.PostAsync($"api/administration/forms/page/{id}/messages/{kind}", new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(text), Encoding.UTF8, "application/json")))
                         Assert.Equal(text, (string)JObject.Parse(await stored.Content.ReadAsStringAsync())["content"]);
+                Assert.Equal("Thank you", (string)JObject.Parse(await admin.GetStringAsync($"api/administration/forms/page/{id}/messages/success"))["content"]);
+                Assert.Equal(HttpStatusCode.NotFound, post(admin, $"api/administration/forms/page/nosuch-{id}", page(id, "~/App_Data/forms-output/" + id), HttpMethod.Put));
             }
 
             using (var alice = _site.SignedIn("alice"))
@@ -288,6 +290,9 @@ namespace WelroMex.Tests.Forms
                 Assert.Equal($"Saved for Mia: {token}", (string)message["content"]);
                 Assert.Contains("Unknown token", await alice.GetStringAsync($"DFA/TokenError/{id}?token=NOSUCHTOKEN"));
                 Assert.Equal("Unknown token", (string)JObject.Parse(await alice.GetStringAsync($"api/page/{id}/messages/tokenerror?token=NOSUCHTOKEN"))["content"]);
+                var submitted = (await act(alice, id, (await open(alice, $"DFA/Generate/{id}")).session, "submit", ("FullName", "Mia"), ("Receipts", "[]"))).location;
+                Assert.Contains("Thank you", await alice.GetStringAsync(submitted));
+                Assert.Equal(HttpStatusCode.NotFound, (await alice.GetAsync(submitted.Split('=')[0] + "=" + Guid.NewGuid())).StatusCode);
 
                 // The saved form is listed to its user alone, and only she may remove it.
                 var savedId = saved.Split('=').Last();
@@ -385,6 +390,12 @@ namespace WelroMex.Tests.Forms
 
                 Assert.Equal($"/DFA/Generate/{id}", (await act(alice, id, session, "cancel")).location);
                 Assert.Equal(HttpStatusCode.InternalServerError, (await act(alice, id, session, "submit", ("FullName", "x"), ("Receipts", "[]"))).status);
+                using (var late = await alice.PostAsync($"DFA/UploadFile?sessionId={session}", new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes("late")), "file", "late.txt" } }))
+                    Assert.Equal(HttpStatusCode.InternalServerError, late.StatusCode);
+
+                using (var admin = _site.SignedIn(SiteFixture.Administrator))
+                    Assert.Equal(HttpStatusCode.OK, (await admin.PutAsync($"administration/apps/pages/{id}/disabled", null)).StatusCode);
+                Assert.Equal(HttpStatusCode.NotFound, (await act(alice, id, session, "submit", ("FullName", "x"), ("Receipts", "[]"))).status);
             }
         }
     }

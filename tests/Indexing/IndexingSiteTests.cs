@@ -345,6 +345,7 @@ namespace WelroMex.Tests.Indexing
 
                 // Sources must stand in one queue: unknown ones stop the merge before anything changes.
                 Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync($"api/indexing/items/{target["id"]}/merge", json(new { sources = new[] { Guid.NewGuid() } }))).StatusCode);
+                Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync($"api/indexing/items/{target["id"]}/merge", json("null"))).StatusCode);
                 Assert.Single(await items(admin, queue));
             }
         }

@@ -52,6 +52,14 @@ namespace WelroMex.Tests.Integrations
                 var delivered = Path.Combine(data, "folders", "Completed", "scan-17.txt");
                 Assert.Equal("Invoice 17", File.ReadAllText(delivered));
 
+                // A subject that is itself an XML file keeps apart from the metadata sent beside it.
+                var order = await uploadTo(admin, $"{{\"pageId\":\"{sending["id"]}\"}}", "order-18.xml", "<order>18</order>");
+                await until(() => items(admin, queue), l => l.Any(i => (string)i["id"] == (string)order["id"] && (string)i["file"]["name"] != null));
+                var sent = await process(admin, queue, order, "submit");
+                await until(async () => (string)JObject.Parse(await (await admin.PostAsync("api/indexing/processors/status", json($"[\"{sent}\"]"))).Content.ReadAsStringAsync()).SelectToken($"['{sent}'].processor.status"),
+                    s => s == "completed");
+                Assert.Equal("<order>18</order>", File.ReadAllText(Path.Combine(data, "folders", "Completed", "order-18.xml")));
+
                 // The same name uploaded to a page that pre-processes through the server gets the server's copy.
                 File.WriteAllText(delivered, "Invoice 17, processed");
                 var receiving = await createPage(admin, null, $"[{{\"id\":\"{Guid.NewGuid()}\",\"name\":\"Server\",\"processor\":{{\"type\":\"priraTor\",\"targetId\":\"{instance}\",\"completedPath\":\"Completed\"}}}}]");
