@@ -101,7 +101,7 @@ namespace WelroMex.Tests.Harness
         {
             var serializer = new XmlSerializer(typeof(SettingsModel));
             SettingsModel settings;
-            using (var defaults = File.OpenRead(Path.Combine(findRepository(), "004_WelroMex", "App_Data", "default-settings.xml")))
+            using (var defaults = File.OpenRead(Path.Combine(findRepository(), "WelroMex", "App_Data", "default-settings.xml")))
                 settings = (SettingsModel)serializer.Deserialize(defaults);
             var encryption = new LegacyEncryptionHelper();
             settings.GeneralSettings.AdminPassword = encryption.Encrypt(Administrator + "-pass");

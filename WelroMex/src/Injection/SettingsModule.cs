@@ -35,7 +35,7 @@ namespace WelroMex.Injection
                 .As<SettingsModel>()
                 .InstancePerDependency();
 
-            // The administration migrations of part 002, run by Startup up to the version it names; the
+            // The administration migrations of PriraTor.WebApps.Administration.Infrastructure, run by Startup up to the version it names; the
             // version is kept in settings.xml.
             builder.RegisterType<AdministrationVersionResolver>()
                 .Named<IMigrationVersionResolver>("administration");
