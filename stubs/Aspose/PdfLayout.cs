@@ -197,8 +197,8 @@ namespace Aspose.Pdf
                 {
                     using (var picture = XImage.FromFile(image.Key))
                     {
-                        var r = image.Value;
-                        _gfx.DrawImage(picture, r.LLX, Info.Height - r.URY, r.URX - r.LLX, r.URY - r.LLY);
+                        var rectangle = image.Value;
+                        _gfx.DrawImage(picture, rectangle.LLX, Info.Height - rectangle.URY, rectangle.URX - rectangle.LLX, rectangle.URY - rectangle.LLY);
                     }
                 }
 

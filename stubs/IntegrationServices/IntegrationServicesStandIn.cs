@@ -674,16 +674,16 @@ namespace Stubs.IntegrationServices
             }
         }
 
-        private object browseNode(Record r) => new
+        private object browseNode(Record record) => new
         {
-            id = r.Id,
-            name = r.Name,
-            canSelect = !r.IsContainer,
-            isContainer = r.IsContainer,
-            hasChildren = _store.Records.Any(c => c.ParentId == r.Id),
-            parentId = r.ParentId,
-            parentName = _store.Records.FirstOrDefault(p => p.Id == r.ParentId)?.Name,
-            properties = r.Properties
+            id = record.Id,
+            name = record.Name,
+            canSelect = !record.IsContainer,
+            isContainer = record.IsContainer,
+            hasChildren = _store.Records.Any(c => c.ParentId == record.Id),
+            parentId = record.ParentId,
+            parentName = _store.Records.FirstOrDefault(p => p.Id == record.ParentId)?.Name,
+            properties = record.Properties
         };
 
         private static object nameProperty() => new { id = "Name", displayName = "Name", type = "String" };

@@ -49,7 +49,7 @@ namespace System.DirectoryServices.AccountManagement
                 {
                     var server = name.Split('/')[0].Split(':');
                     using (var client = new System.Net.Sockets.TcpClient())
-                        if (!client.ConnectAsync(server[0], server.Length > 1 ? int.Parse(server[1]) : 389).Wait(5000))
+                        if (!client.ConnectAsync(server[0], server.Length > 1 ? int.Parse(server[1]) : LdapConnection.DEFAULT_PORT).Wait(5000))
                             throw new TimeoutException();
                 }
                 catch (Exception e)
@@ -146,7 +146,7 @@ namespace System.DirectoryServices.AccountManagement
             var address = server.Split('/')[0].Split(':');
             try
             {
-                Ldap.Connect(address[0], address.Length > 1 ? int.Parse(address[1]) : 389);
+                Ldap.Connect(address[0], address.Length > 1 ? int.Parse(address[1]) : LdapConnection.DEFAULT_PORT);
                 Ldap.Bind(userName, password);
             }
             catch

@@ -23,7 +23,7 @@ namespace WelroMex.Tests.Forms
     [Collection("site")]
     public class FaaTests
     {
-        private static readonly string Alice = new EncodingHelper().ToBase64("alice@example.org");
+        private static readonly string AliceFolder = new EncodingHelper().ToBase64("alice@example.org");
         private readonly SiteFixture _site;
         private readonly string _faa;
 
@@ -53,7 +53,7 @@ namespace WelroMex.Tests.Forms
         }
 
         private static HttpResponseMessage process(HttpClient client, string fileId, params (string, string)[] fields) =>
-            client.PostAsync($"FAA/Process/approvals/{Alice}?fileId={fileId}", new FormUrlEncodedContent(
+            client.PostAsync($"FAA/Process/approvals/{AliceFolder}?fileId={fileId}", new FormUrlEncodedContent(
                 fields.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2)))).GetAwaiter().GetResult();
 
         [Fact, HappyPath]
@@ -61,9 +61,9 @@ namespace WelroMex.Tests.Forms
         {
             // The index opens the folder of the user's e-mail address; a user without one stays on it.
             var alice = _site.SignedIn("alice");
-            Assert.Equal($"/FAA/List/approvals/{Alice}", get(alice, "FAA/Index/approvals").response.Headers.Location.OriginalString);
+            Assert.Equal($"/FAA/List/approvals/{AliceFolder}", get(alice, "FAA/Index/approvals").response.Headers.Location.OriginalString);
             Assert.Contains("Sign in with an account that has an e-mail address", get(_site.SignedIn(SiteFixture.Administrator), "FAA/Index/approvals").body);
-            foreach (var url in new[] { $"FAA/List/approvals/{Alice}", "FAA/Overview/approvals", "FAA/Search/approvals?searchDropDown=Invoice&searchTextBox=1" })
+            foreach (var url in new[] { $"FAA/List/approvals/{AliceFolder}", "FAA/Overview/approvals", "FAA/Search/approvals?searchDropDown=Invoice&searchTextBox=1" })
             {
                 var (status, _, response) = get(alice, url);
                 Assert.Equal(HttpStatusCode.Redirect, status);
@@ -75,15 +75,15 @@ namespace WelroMex.Tests.Forms
         public void TheDetailShowsAFileWithItsFields()
         {
             var file = pending("detail-" + Guid.NewGuid().ToString("N") + ".txt", "INV-41");
-            var (status, body, _) = get(_site.SignedIn("alice"), $"FAA/Detail/approvals/{Alice}?fileId={file}");
+            var (status, body, _) = get(_site.SignedIn("alice"), $"FAA/Detail/approvals/{AliceFolder}?fileId={file}");
             Assert.Equal(HttpStatusCode.OK, status);
             Assert.Contains(file, body);
             Assert.Contains("value=\"INV-41\"", body);
-            Assert.Contains($"/FAA/DownloadFile/approvals/{Alice}?fileId={file}", body);
+            Assert.Contains($"/FAA/DownloadFile/approvals/{AliceFolder}?fileId={file}", body);
 
-            var (missing, _, response) = get(_site.SignedIn("alice"), $"FAA/Detail/approvals/{Alice}?fileId=none.txt");
+            var (missing, _, response) = get(_site.SignedIn("alice"), $"FAA/Detail/approvals/{AliceFolder}?fileId=none.txt");
             Assert.Equal(HttpStatusCode.Redirect, missing);
-            Assert.Equal($"/FAA/List/approvals/{Alice}", response.Headers.Location.OriginalString);
+            Assert.Equal($"/FAA/List/approvals/{AliceFolder}", response.Headers.Location.OriginalString);
         }
 
         [Fact, HappyPath]
@@ -91,20 +91,20 @@ namespace WelroMex.Tests.Forms
         {
             var file = pending("show-" + Guid.NewGuid().ToString("N") + ".txt", "INV-42");
             var alice = _site.SignedIn("alice");
-            var (status, body, _) = get(alice, $"FAA/DisplayFile/approvals/{Alice}?fileId={file}");
+            var (status, body, _) = get(alice, $"FAA/DisplayFile/approvals/{AliceFolder}?fileId={file}");
             Assert.Equal((HttpStatusCode.OK, "content of " + file), (status, body));
-            var (_, downloaded, response) = get(alice, $"FAA/DownloadFile/approvals/{Alice}?fileId={file}");
+            var (_, downloaded, response) = get(alice, $"FAA/DownloadFile/approvals/{AliceFolder}?fileId={file}");
             Assert.Equal("content of " + file, downloaded);
             Assert.Equal(file, response.Content.Headers.ContentDisposition.FileName.Trim('"'));
 
             var archive = Path.Combine(_faa, "rejected", "EWA-ExceptionArchive", "alice@example.org");
             Directory.CreateDirectory(archive);
             File.WriteAllText(Path.Combine(archive, "old.txt"), "archived");
-            Assert.Equal("archived", get(alice, $"FAA/DownloadArchivedFile/approvals/{Alice}?fileId=old.txt").body);
+            Assert.Equal("archived", get(alice, $"FAA/DownloadArchivedFile/approvals/{AliceFolder}?fileId=old.txt").body);
 
             // Unknown files and names leading out of the folder are not found.
-            foreach (var url in new[] { $"FAA/DownloadFile/approvals/{Alice}?fileId=none.txt", $"FAA/DisplayFile/approvals/{Alice}?fileId=..%2F..%2Fapproved%2Fx.txt",
-                         $"FAA/DownloadArchivedFile/approvals/{Alice}?fileId=none.txt" })
+            foreach (var url in new[] { $"FAA/DownloadFile/approvals/{AliceFolder}?fileId=none.txt", $"FAA/DisplayFile/approvals/{AliceFolder}?fileId=..%2F..%2Fapproved%2Fx.txt",
+                         $"FAA/DownloadArchivedFile/approvals/{AliceFolder}?fileId=none.txt" })
                 Assert.Equal(HttpStatusCode.NotFound, get(alice, url).status);
         }
 
@@ -114,7 +114,7 @@ namespace WelroMex.Tests.Forms
             var alice = _site.SignedIn("alice");
             var approved = pending("approve-" + Guid.NewGuid().ToString("N") + ".txt", "INV-43");
             var response = process(alice, approved, ("buttonAction", "approve"), ("Invoice", "INV-43b"));
-            Assert.Equal($"/FAA/List/approvals/{Alice}?openNextFile=False", response.Headers.Location.OriginalString);
+            Assert.Equal($"/FAA/List/approvals/{AliceFolder}?openNextFile=False", response.Headers.Location.OriginalString);
             var output = Directory.GetFiles(Path.Combine(_faa, "approved", "alice@example.org"), "*.xml").Select(XDocument.Load)
                 .Single(x => x.Root.Element("FileInfo").Element("FileName").Value == approved);
             Assert.Equal(new[] { "Invoice:INV-43b", "ProcessedBy:alice", "ProcessedByEmail:alice@example.org" }, output.Root.Element("MetaData").Elements().Select(e => e.Name + ":" + e.Value));
@@ -148,12 +148,12 @@ namespace WelroMex.Tests.Forms
                 Indexing.IndexingSiteTests.createPage(admin, null).GetAwaiter().GetResult();
             var held = pending("move-" + Guid.NewGuid().ToString("N") + ".txt", "INV-46");
             var move = process(alice, held, ("buttonAction", "movefile"), ("moveFileField", "MoveTo"), ("MoveTo", "held"));
-            Assert.Equal($"/FAA/List/approvals/{Alice}", move.Headers.Location.OriginalString);
+            Assert.Equal($"/FAA/List/approvals/{AliceFolder}", move.Headers.Location.OriginalString);
             Assert.True(File.Exists(Path.Combine(_site.SiteDirectory, "App_Data", "FAA", "held", "alice@example.org", held)));
 
             // A file processed already sends the user back to the list with a warning.
             var again = process(alice, approved, ("buttonAction", "approve"));
-            Assert.Equal($"/FAA/List/approvals/{Alice}", again.Headers.Location.OriginalString);
+            Assert.Equal($"/FAA/List/approvals/{AliceFolder}", again.Headers.Location.OriginalString);
         }
     }
 

@@ -202,21 +202,21 @@ namespace WelroMex.Tests.Forms
                 eventually(() => campaignOf(admin, pageId, spring), c => c != null);
                 var id = (Guid)form(admin, pageId, new { })["savedId"];
                 var unknown = Guid.NewGuid();
-                var m = $"api/page/forms/{pageId}/management";
+                var management = $"api/page/forms/{pageId}/management";
 
-                Assert.Equal(HttpStatusCode.BadRequest, send(admin, HttpMethod.Post, $"{m}/campaigns", new { name = "" }).status);
-                Assert.Equal(HttpStatusCode.Conflict, send(admin, HttpMethod.Post, $"{m}/campaigns", new { name = "Spring" }).status);
-                Assert.Equal(HttpStatusCode.NotFound, send(admin, HttpMethod.Put, $"{m}/campaigns/{unknown}/close").status);
-                Assert.Equal(HttpStatusCode.NotFound, send(admin, HttpMethod.Put, $"{m}/campaigns/{unknown}", new { name = "x" }).status);
+                Assert.Equal(HttpStatusCode.BadRequest, send(admin, HttpMethod.Post, $"{management}/campaigns", new { name = "" }).status);
+                Assert.Equal(HttpStatusCode.Conflict, send(admin, HttpMethod.Post, $"{management}/campaigns", new { name = "Spring" }).status);
+                Assert.Equal(HttpStatusCode.NotFound, send(admin, HttpMethod.Put, $"{management}/campaigns/{unknown}/close").status);
+                Assert.Equal(HttpStatusCode.NotFound, send(admin, HttpMethod.Put, $"{management}/campaigns/{unknown}", new { name = "x" }).status);
                 Assert.Equal(HttpStatusCode.BadRequest, send(admin, HttpMethod.Post, $"api/page/forms/{other}/management/forms", new { campaignId = spring }).status);
-                Assert.Equal(HttpStatusCode.NotFound, send(admin, HttpMethod.Get, $"{m}/forms/{unknown}").status);
-                Assert.Equal(HttpStatusCode.NotFound, send(admin, HttpMethod.Put, $"{m}/forms/{id}/campaign/{unknown}").status);
-                Assert.Equal(HttpStatusCode.BadRequest, send(admin, HttpMethod.Post, $"{m}/forms/{id}/contact", new { email = "not-an-address" }).status);
+                Assert.Equal(HttpStatusCode.NotFound, send(admin, HttpMethod.Get, $"{management}/forms/{unknown}").status);
+                Assert.Equal(HttpStatusCode.NotFound, send(admin, HttpMethod.Put, $"{management}/forms/{id}/campaign/{unknown}").status);
+                Assert.Equal(HttpStatusCode.BadRequest, send(admin, HttpMethod.Post, $"{management}/forms/{id}/contact", new { email = "not-an-address" }).status);
 
                 // Managing forms is the administrators'; others get no forms, campaigns or new forms.
-                Assert.Equal(HttpStatusCode.Forbidden, send(bob, HttpMethod.Get, $"{m}/forms").status);
-                Assert.Equal(HttpStatusCode.Forbidden, send(bob, HttpMethod.Post, $"{m}/campaigns", new { name = "Bob's" }).status);
-                Assert.Equal(HttpStatusCode.Unauthorized, send(bob, HttpMethod.Post, $"{m}/forms", new { }).status);
+                Assert.Equal(HttpStatusCode.Forbidden, send(bob, HttpMethod.Get, $"{management}/forms").status);
+                Assert.Equal(HttpStatusCode.Forbidden, send(bob, HttpMethod.Post, $"{management}/campaigns", new { name = "Bob's" }).status);
+                Assert.Equal(HttpStatusCode.Unauthorized, send(bob, HttpMethod.Post, $"{management}/forms", new { }).status);
             }
         }
 

@@ -141,13 +141,13 @@ namespace WelroMex.Tests.Uploads
             {
                 var observees = (JArray)Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees", client: alice).Body;
                 Assert.Equal(new[] { "Folder A:3", "Folder B:0" }, observees.Select(o => $"{o["name"]}:{o["count"]}"));
-                var a = (string)stored["observee"][0]["id"];
-                var top = Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees/{a}", client: alice).Body;
+                var folderA = (string)stored["observee"][0]["id"];
+                var top = Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees/{folderA}", client: alice).Body;
                 Assert.Equal(new[] { "directory:sub", "file:one.txt", "file:two.pdf" }, top["children"].Select(c => $"{c["subType"]}:{c["name"]}"));
-                var sub = Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees/{a}?nodeId={top["children"][0]["id"]}", client: alice).Body;
+                var sub = Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees/{folderA}?nodeId={top["children"][0]["id"]}", client: alice).Body;
                 Assert.Equal("Folder A", (string)sub["parents"][0]["name"]);
                 var file = (string)sub["children"][0]["id"];
-                using (var download = alice.GetAsync($"api/monitoring/pages/{id}/observees/{a}/download?fileId={file}").GetAwaiter().GetResult())
+                using (var download = alice.GetAsync($"api/monitoring/pages/{id}/observees/{folderA}/download?fileId={file}").GetAwaiter().GetResult())
                 {
                     Assert.Equal("three.txt", download.Content.Headers.ContentDisposition.FileName);
                     Assert.Equal("three", download.Content.ReadAsStringAsync().GetAwaiter().GetResult());
@@ -155,16 +155,16 @@ namespace WelroMex.Tests.Uploads
 
                 // A path leading out of the watched folder is refused; without a file id no download answers.
                 var outside = HttpServerUtility.UrlTokenEncode(Encoding.UTF8.GetBytes("../b"));
-                Assert.Equal(HttpStatusCode.Forbidden, Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees/{a}?nodeId={outside}", client: alice).Status);
-                Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees/{a}/download", client: alice).Status);
+                Assert.Equal(HttpStatusCode.Forbidden, Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees/{folderA}?nodeId={outside}", client: alice).Status);
+                Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees/{folderA}/download", client: alice).Status);
 
                 // Once the page no longer allows downloads, its files are not handed out.
                 page["id"] = id;
                 page["observee"] = stored["observee"];
                 page["allowDownloadingFiles"] = false;
                 Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Put, $"api/administration/monitor/page/{id}", page).Status);
-                Assert.False((bool)Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees/{a}", client: alice).Body["allowDownloadingFiles"]);
-                Assert.Equal(HttpStatusCode.InternalServerError, Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees/{a}/download?fileId={file}", client: alice).Status);
+                Assert.False((bool)Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees/{folderA}", client: alice).Body["allowDownloadingFiles"]);
+                Assert.Equal(HttpStatusCode.InternalServerError, Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees/{folderA}/download?fileId={file}", client: alice).Status);
             }
 
             using (var bob = _site.SignedIn("bob"))
