@@ -51,9 +51,9 @@ namespace PriraTor.WebApps.Indexing.ProcessManagers.Processing.Requests.Handlers
             return Unit.Value;
         }
 
-        private async Task consumeQuota(Guid requestProcessorId, CancellationToken cancellationQuota)
+        private async Task consumeQuota(Guid requestProcessorId, CancellationToken cancellationToken)
         {
-            await _quotaService.Process(requestProcessorId, cancellationQuota);
+            await _quotaService.Process(requestProcessorId, cancellationToken);
         }
 
         private Task<bool> consumesQuota(IEnumerable<ProcessorStageDto> stages)

@@ -11,11 +11,11 @@ namespace WelroMex.Controllers
     /// Maps each stored file matching the search term to its id and the subject name of the bundle
     /// it belongs to.
     /// </summary>
-    class FIleSearchQueryHandler : IRequestHandler<FileSearchQuery, FileSearchResult[]>
+    class FileSearchQueryHandler : IRequestHandler<FileSearchQuery, FileSearchResult[]>
     {
         private readonly IFileStorageRepository _repository;
 
-        public FIleSearchQueryHandler(IFileStorageRepository repository)
+        public FileSearchQueryHandler(IFileStorageRepository repository)
         {
             _repository = repository;
         }

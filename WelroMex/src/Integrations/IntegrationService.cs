@@ -149,7 +149,7 @@ namespace WelroMex.Integrations
         }
 
         public async Task<SearchResponse> ExecuteSearch(IIntegrationInstance instance, IDictionary<string, string> searchSettings,
-            CancellationToken ct, IEnumerable<SearchConstraint> contraints, SearchQueryOperator logicalOperator, string typeId, IFilterContext filter, string parentId,
+            CancellationToken ct, IEnumerable<SearchConstraint> constraints, SearchQueryOperator logicalOperator, string typeId, IFilterContext filter, string parentId,
             IDictionary<string, string> overrides, ClientAuthorisation clientAuthorisation, string actionId)
         {
             var connectionSettings = getInjectedSettings(instance, filter);
@@ -158,7 +158,7 @@ namespace WelroMex.Integrations
             // when Select is called.
             var searchQuery = new SearchQuery
             {
-                Filters = contraints.Select(c => new SearchFilter
+                Filters = constraints.Select(c => new SearchFilter
                 {
                     FieldId = c.FieldId,
                     Operator = c.Operator,

@@ -8,11 +8,11 @@ namespace PriraTor.Libraries.Testing.Serilog.XunitSink
 {
     public class XUnitSink : ILogEventSink
     {
-        private readonly ITestOutputHelper _messageSink;
+        private readonly ITestOutputHelper _output;
 
-        public XUnitSink(ITestOutputHelper messageSink)
+        public XUnitSink(ITestOutputHelper output)
         {
-            _messageSink = messageSink;
+            _output = output;
         }
 
         /// <summary>
@@ -20,7 +20,7 @@ namespace PriraTor.Libraries.Testing.Serilog.XunitSink
         /// </summary>
         public void Emit(LogEvent logEvent)
         {
-            _messageSink.WriteLine(
+            _output.WriteLine(
                 $"{DateTime.Now:O} [{logEvent.Level:G}] {logEvent.RenderMessage()}");
         }
 

@@ -30,7 +30,7 @@ namespace WelroMex.Interfaces.Services
         Task<IEnumerable<SearchType>> GetIntegrationSerarchTypes(IIntegrationInstance instance, IDictionary<string, string> searchSettings, CancellationToken ct, IntegrationPlaceholderInjector injector, IDictionary<string, string> overrides, ClientAuthorisation clientAuthorisation, string actionId = null);
         Task<SearchResponse> PostExecuteSearch(IIntegrationInstance instance,
             IDictionary<string, string> searchSettings,
-            CancellationToken ct, IEnumerable<SearchConstraint> contraints, SearchQueryOperator logicalOperator,
+            CancellationToken ct, IEnumerable<SearchConstraint> constraints, SearchQueryOperator logicalOperator,
             string typeId, IntegrationPlaceholderInjector injector, string parentId, IDictionary<string, string> overrides, ClientAuthorisation clientAuthorisation, string actionId = null);
         Task<IEnumerable<IIntegrationInstance>> GetIntegrationInstances(CancellationToken ct);
         /// <summary>

@@ -20,7 +20,7 @@ namespace PriraTor.WebApps.Integrations.EIS
         Task<IEnumerable<SearchType>> GetSearchTypes(string instanceId, IDictionary<string, string> searchSettings, string actionId, CancellationToken cancellationToken, IntegrationOptions integrationOptions = null);
 
         Task<SearchResponse> ExecuteSearch(IIntegrationInstance instance, IDictionary<string, string> searchSettings,
-            CancellationToken ct, IEnumerable<SearchConstraint> contraints, SearchQueryOperator logicalOperator, string typeId, IFilterContext filter, string parentId,
+            CancellationToken ct, IEnumerable<SearchConstraint> constraints, SearchQueryOperator logicalOperator, string typeId, IFilterContext filter, string parentId,
             IDictionary<string, string> overrides, ClientAuthorisation clientAuthorisation, string actionId);
 
         Task<UploadTask> CreateUploadTask(string instanceId, UploadDefaultPropertiesTemplate configuration,
