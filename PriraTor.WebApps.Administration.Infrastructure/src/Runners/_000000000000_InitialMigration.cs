@@ -8,7 +8,7 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Legacy.Migrations.Runne
     /// <summary>
     /// The null second argument marks this as the first migration, with no predecessor.
     /// </summary>
-    [Migration("000000000000", null, "Initial migration")]
+    [Migration(Migrations._000000000000_InitialMigration, null, "Initial migration")]
     public class _000000000000_InitialMigration : MigrationRunnerBase
     {
         private readonly ILogger _logger;

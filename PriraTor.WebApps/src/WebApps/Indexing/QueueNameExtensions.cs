@@ -15,9 +15,9 @@ namespace PriraTor.WebApps.Indexing
             switch (type)
             {
                 case PersonalQueueType _:
-                    return "personal";
+                    return PersonalQueueType.Type;
                 case SharedQueueType _:
-                    return "shared";
+                    return SharedQueueType.Type;
                 default:
                     return "unknown";
             }
@@ -34,7 +34,7 @@ namespace PriraTor.WebApps.Indexing
             {
                 case PersonalQueueType _:
                     return queue.Name ?? "";
-                case SharedQueueType shared when queue.Name == "default":
+                case SharedQueueType shared when queue.Name == Services.QueueService.DefaultQueueName:
                     return shared.Name ?? "";
                 case SharedQueueType shared:
                     return $"{shared.Name} - {queue.Name}";

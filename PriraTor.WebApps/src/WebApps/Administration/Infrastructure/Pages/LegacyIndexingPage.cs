@@ -43,7 +43,7 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Pages
                     ListShowHistory = page.ListShowHistory,
                     CustomMetaDataSelection = page.CustomMetaDataSelection,
                     HiddenFields = page.HiddenFields ?? new string[0],
-                    ThumbnailSize = (ThumbnailSize)(int)page.ListContentThumbnailSize
+                    ThumbnailSize = (ThumbnailSize)page.ListContentThumbnailSize
                 };
                 display.List.Detail = new ListDetailDisplay
                 {

@@ -10,6 +10,7 @@ using PriraTor.WebApps.Administration.Pages.Indexing.Processing;
 using PriraTor.WebApps.Indexing.Domain.Commands.Item;
 using PriraTor.WebApps.Indexing.Domain.Processor;
 using PriraTor.WebApps.Indexing.ReadModel;
+using PriraTor.WebApps.Indexing.Services;
 
 namespace PriraTor.WebApps.Indexing.Processing.Processing
 {
@@ -58,9 +59,8 @@ namespace PriraTor.WebApps.Indexing.Processing.Processing
                 typeId = type.Id;
             }
 
-            var name = string.IsNullOrWhiteSpace(stage.QueueName) ? "default" : stage.QueueName;
-            var queue = await _read.Queues.Where(q => q.TypeId == typeId && q.Name == name && q.Status != QueueStatus.Closed).Select(q => (Guid?)q.Id).FirstOrDefaultAsync(ct);
-            return queue;
+            var name = string.IsNullOrWhiteSpace(stage.QueueName) ? QueueService.DefaultQueueName : stage.QueueName;
+            return await _read.Queues.Where(q => q.TypeId == typeId && q.Name == name && q.Status != QueueStatus.Closed).Select(q => (Guid?)q.Id).FirstOrDefaultAsync(ct);
         }
     }
 }

@@ -11,6 +11,7 @@ using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.QuickLinks;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Upload;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner;
 using PriraTor.WebApps.Administration.Infrastructure.Pages;
+using PriraTor.WebApps.Authentication;
 
 namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages
 {
@@ -77,7 +78,7 @@ namespace PriraTor.WebApps.Administration.Infrastructure.Models.Pages
             if (user.Identity.AuthenticationType == "http://ewa.prirator.com.au/security/authenticationTypes/none")
                 return true;
 
-            if (user.IsInRole("http://ewa.prirator.com.au/security/roles/administrator"))
+            if (user.IsInRole(Constants.ClaimTypes.Roles.Administrator))
                 return true;
 
             // Users match on user id, falling back to user name; groups match by role name.
