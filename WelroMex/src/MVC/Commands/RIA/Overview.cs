@@ -109,8 +109,8 @@ namespace WelroMex.MVC.Commands.RIA
 
                 guard(page);
 
-                var pageTypes = page.QueueTypes.Select(t => t.Id).ToList();
-                var queueInformation = await _indexingReadModel.Queues.Where(q => pageTypes.Contains(q.TypeId) && q.Status != QueueStatus.Closed)
+                var queueTypeIds = page.QueueTypes.Select(t => t.Id).ToList();
+                var queueInformation = await _indexingReadModel.Queues.Where(q => queueTypeIds.Contains(q.TypeId) && q.Status != QueueStatus.Closed)
                     .Select(q => new { Queue = q, Items = q.Items.Where(item => item.Status != ItemStatus.Deleted)})
                     .Select(q => new
                     {

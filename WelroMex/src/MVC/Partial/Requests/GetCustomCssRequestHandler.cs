@@ -27,13 +27,11 @@ namespace WelroMex.MVC.Partial.Requests
         {
             if (_filesystem.File.Exists(CustomPath))
             {
-                var result = new GetCustomCssResponse
+                return new GetCustomCssResponse
                 {
                     Data = _filesystem.FileStream.Create(CustomPath, FileMode.Open, FileAccess.Read),
                     ContentType = "text/css"
                 };
-
-                return result;
             }
 
             // When the stylesheet is missing the response has no Data and Exists is false.

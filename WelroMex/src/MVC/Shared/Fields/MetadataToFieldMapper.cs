@@ -116,10 +116,10 @@ namespace WelroMex.MVC.Shared.Fields
         /// Copies the value onto the IMF according to the field type. A value of the wrong shape is
         /// only logged and leaves the IMF unchanged. Unlisted field types are ignored.
         /// </summary>
-        private void applyMetadata(IMetaDataItem value, ItemMetaDataField metadata, Field field, IFilterContext filter = null)
+        private void applyMetadata(IMetaDataItem metadata, ItemMetaDataField imf, Field field, IFilterContext filter = null)
         {
             // pull strong type to use
-            switch (metadata.FieldType)
+            switch (imf.FieldType)
             {
                 case FieldTypes.TextBox:
                 case FieldTypes.DropDown:
@@ -132,9 +132,9 @@ namespace WelroMex.MVC.Shared.Fields
                 case FieldTypes.Alert:
                 case FieldTypes.Number:
                 {
-                    if (!(value is SingleMetadataItem item))
+                    if (!(metadata is SingleMetadataItem item))
                     {
-                        typeGuardMessage<SingleMetadataItem>(metadata, field);
+                        typeGuardMessage<SingleMetadataItem>(imf, field);
 
                         break;
                     }
@@ -145,32 +145,32 @@ namespace WelroMex.MVC.Shared.Fields
                         break;
                     }
 
-                    metadata.SelectedValue = item.Value;
+                    imf.SelectedValue = item.Value;
                 }
                     break;
 
                 case FieldTypes.MultiSelect:
                 case FieldTypes.Checkbox:
                 {
-                    if (!(value is CollectionMetadataItem collection))
+                    if (!(metadata is CollectionMetadataItem collection))
                     {
-                        typeGuardMessage<CollectionMetadataItem>(metadata, field);
+                        typeGuardMessage<CollectionMetadataItem>(imf, field);
 
                         break;
                     }
 
                     // Multiple selections are joined with ";". For example, values "a","b" give
                     // "a;b". Entries that are not single items are dropped.
-                    metadata.SelectedValue = string.Join(";",
+                    imf.SelectedValue = string.Join(";",
                         collection.OfType<SingleMetadataItem>().Select(v => v.Value));
                 }
                     break;
 
                 case FieldTypes.GridView:
                 {
-                    if (!(value is CollectionMetadataItem collection))
+                    if (!(metadata is CollectionMetadataItem collection))
                     {
-                        typeGuardMessage<CollectionMetadataItem>(metadata, field);
+                        typeGuardMessage<CollectionMetadataItem>(imf, field);
 
                         break;
                     }
@@ -184,16 +184,16 @@ namespace WelroMex.MVC.Shared.Fields
 
                     // Each ObjectMetadataItem becomes one row of translated column IMFs, and other
                     // items are skipped.
-                    metadata.GridRows = collection.OfType<ObjectMetadataItem>()
+                    imf.GridRows = collection.OfType<ObjectMetadataItem>()
                         .Select(r => mapRow(gridField, r, filter).ToArray()).ToArray();
                 }
                     break;
 
                 case FieldTypes.Upload:
                 {
-                    if (!(value is CollectionMetadataItem collection))
+                    if (!(metadata is CollectionMetadataItem collection))
                     {
-                        typeGuardMessage<CollectionMetadataItem>(metadata, field);
+                        typeGuardMessage<CollectionMetadataItem>(imf, field);
 
                         break;
                     }
@@ -207,7 +207,7 @@ namespace WelroMex.MVC.Shared.Fields
                         return new UploadedFile(v.Value, filename?.Value);
                     });
 
-                    metadata.Files = files.ToArray();
+                    imf.Files = files.ToArray();
                 }
 
                     break;
@@ -215,19 +215,19 @@ namespace WelroMex.MVC.Shared.Fields
                 case FieldTypes.Connector:
                 case FieldTypes.DynamicConnector:
                 {
-                    if (!(value is SingleMetadataItem item))
+                    if (!(metadata is SingleMetadataItem item))
                     {
-                        typeGuardMessage<SingleMetadataItem>(metadata, field);
+                        typeGuardMessage<SingleMetadataItem>(imf, field);
 
                         break;
                     }
 
-                    metadata.ConnectorExistingValueId = item.Value;
+                    imf.ConnectorExistingValueId = item.Value;
                     // Falls back to the stored id as the display name when there are no attributes
                     // or no "display" attribute.
-                    metadata.ConnectorExistingValueName = item.Attributes
+                    imf.ConnectorExistingValueName = item.Attributes
                         ?.FirstOrDefault(f => f.Key == "display")
-                        ?.Value ?? metadata.ConnectorExistingValueId;
+                        ?.Value ?? imf.ConnectorExistingValueId;
                 }
 
                     break;
@@ -238,12 +238,12 @@ namespace WelroMex.MVC.Shared.Fields
         }
 
 
-        private void typeGuardMessage<TExpected>(ItemMetaDataField metadata, Field field)
+        private void typeGuardMessage<TExpected>(ItemMetaDataField imf, Field field)
         {
             // The logged type is the IMF's type, not the type of the metadata value that was
             // found.
             _logger.Debug("field {fieldName} does not have appropriate metadata type. Found type {metadataType}, but expected {expectedType}",
-                field.FieldName, metadata.GetType(), typeof(TExpected));
+                field.FieldName, imf.GetType(), typeof(TExpected));
         }
 
 

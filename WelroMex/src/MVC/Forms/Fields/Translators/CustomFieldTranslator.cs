@@ -70,15 +70,15 @@ namespace WelroMex.MVC.Forms.Fields.Translators
                         Values = values
                     };
                 case FieldTypes.MultiSelect:
-                    var raw_arr = values.SingleOrDefault();
+                    var rawValue = values.SingleOrDefault();
                     var resultList = new System.Collections.Generic.List<string>();
-                    if (!raw_arr.IsNullOrWhitespace())
+                    if (!rawValue.IsNullOrWhitespace())
                     {
                         _logger.Verbose("Converting Json Object");
-                        var jArr = JArray.Parse(raw_arr);
-                        foreach (var tok in jArr)
+                        var jsonArray = JArray.Parse(rawValue);
+                        foreach (var token in jsonArray)
                         {
-                            resultList.Add(tok.ToString());
+                            resultList.Add(token.ToString());
                         }
                     }
                     return new MultiSelectFieldResult(field)

@@ -21,12 +21,12 @@ namespace WelroMex.MVC.Forms.Fields.Translators
         /// The translator for each column is found through this delegate at call time, so nested
         /// field types resolve through the same lookup.
         /// </summary>
-        private readonly Locate _translator;
+        private readonly Locate _locate;
 
-        public GridFieldTranslator(ILogger logger, Locate translator)
+        public GridFieldTranslator(ILogger logger, Locate locate)
         {
             _logger = logger;
-            _translator = translator;
+            _locate = locate;
         }
 
         protected override IFieldResult<GridField> Translate(string[] values, GridField field)
@@ -119,13 +119,13 @@ namespace WelroMex.MVC.Forms.Fields.Translators
                     // An array-valued cell is passed as several values, as when the column is
                     // posted on its own.
                     var values = (columnValue as JArray)?.Values<string>() ?? Enumerable.Empty<string>();
-                    yield return _translator(column).Translate(values.ToArray(), column);
+                    yield return _locate(column).Translate(values.ToArray(), column);
                     continue;
                 }
 
                 // A scalar cell goes through the single-string overload, and a nested object here
                 // makes Value<string> throw.
-                yield return _translator(column).Translate(columnValue.Value<string>(), column);
+                yield return _locate(column).Translate(columnValue.Value<string>(), column);
             }
         }
     }

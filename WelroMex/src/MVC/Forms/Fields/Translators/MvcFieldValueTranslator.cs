@@ -66,9 +66,9 @@ namespace WelroMex.MVC.Forms.Fields.Translators
         /// Method signature of quantity required to delay location of the correct translator type
         /// in sub calls.
         /// </summary>
-        /// <param name="type">The field type.</param>
+        /// <param name="field">The field type.</param>
         /// <returns></returns>
-        public delegate MvcFieldValueTranslator Locate(Field type);
+        public delegate MvcFieldValueTranslator Locate(Field field);
 
         #endregion
 

@@ -94,8 +94,8 @@ namespace WelroMex.MVC.Forms.Fields.Translators
             string key = field.FieldName;
             _logger.Verbose("Iteration for field: {fieldName}",
                 key);
-            MvcFieldValueTranslator locator = _locator(field);
-            _logger.Verbose("Found and instantiated locator {valueTranslator} for {type}", locator, field.GetType());
+            MvcFieldValueTranslator translator = _locator(field);
+            _logger.Verbose("Found and instantiated locator {valueTranslator} for {type}", translator, field.GetType());
 
             var value = _formCollection.GetValues(key) ?? new string[0];
 
@@ -106,7 +106,7 @@ namespace WelroMex.MVC.Forms.Fields.Translators
 
             _logger.Verbose("Created value {raw} for {fieldName}. Yielding result", value, key);
 
-            return locator.Translate(value, field);
+            return translator.Translate(value, field);
         }
 
         public IEnumerator<IFieldResult> GetEnumerator()

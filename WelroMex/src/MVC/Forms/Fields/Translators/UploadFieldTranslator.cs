@@ -23,14 +23,14 @@ namespace WelroMex.MVC.Forms.Fields.Translators
         protected override IFieldResult<UploadField> Translate(string[] values, UploadField field)
         {
             _logger.Verbose("Getting first value");
-            var fields = values.Single();
+            var json = values.Single();
 
             _logger.Verbose("Parsing recovered value from JSON Array");
             // Blank input gives an empty file list. JArray.Parse throws on invalid input before
             // the null check is reached.
-            var jsonArray = string.IsNullOrWhiteSpace(fields)
+            var jsonArray = string.IsNullOrWhiteSpace(json)
                 ? new JArray()
-                : (JArray.Parse(fields) ?? throw new ArgumentException("Value was not a valid JSON array", nameof(values)));
+                : (JArray.Parse(json) ?? throw new ArgumentException("Value was not a valid JSON array", nameof(values)));
 
             return new UploadFieldResult(field)
             {

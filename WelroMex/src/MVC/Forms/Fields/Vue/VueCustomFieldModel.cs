@@ -15,7 +15,7 @@ namespace WelroMex.MVC.Forms.Fields.Vue
 		{
 			Type = "custom";
 			Required = field.ValidationMandatory;
-			VadiationRegex = field.ValidationRegex;
+			ValidationRegex = field.ValidationRegex;
 			DefaultValue = field.DefaultValue;
 			OverwriteExistingWithDefault = field.OverwriteExistingWithDefault;
 			DisplayInline = field.DisplayInline;
@@ -63,7 +63,7 @@ namespace WelroMex.MVC.Forms.Fields.Vue
 		public string ValidationMessage { get; private set; }
 
 		[DataMember(Name = "validationRegex")]
-		public string VadiationRegex { get; private set; }
+		public string ValidationRegex { get; private set; }
 
 		[DataMember(Name = "validationRegexMessage")]
 		public string ValidationRegexMessage { get; private set; }

@@ -19,7 +19,7 @@ namespace WelroMex.MVC.Forms.Fields.Vue
         {
             Required = field.ValidationMandatory;
             ValidationMessage = field.ValidationMessage;
-            VadiationRegex = field.ValidationRegex;
+            ValidationRegex = field.ValidationRegex;
             DefaultValue = field.DefaultValue;
             Format = field.Format;
             ValidationRegexMessage = field.ValidationRegexMessage;
@@ -46,7 +46,7 @@ namespace WelroMex.MVC.Forms.Fields.Vue
         public string ValidationMessage { get; private set; }
         
         [DataMember(Name = "validationRegex")]
-        public string VadiationRegex { get; private set; }
+        public string ValidationRegex { get; private set; }
         
         [DataMember(Name = "validationRegexMessage")]
         public string ValidationRegexMessage { get; private set; }

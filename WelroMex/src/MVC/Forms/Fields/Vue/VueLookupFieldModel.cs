@@ -22,7 +22,7 @@ namespace WelroMex.MVC.Forms.Fields.Vue
 			ExcludeExistingValueOnRefresh = field.ExcludeExistingValueOnRefresh;
 			DisplayInline = field.DisplayInline;
 
-			VadiationRegex = field.ValidationRegex;
+			ValidationRegex = field.ValidationRegex;
 			ValidationRegexMessage = field.ValidationRegexMessage;
 			// The query's placeholders are joined with ';' for the client, e.g. two names give
 			// "x;y".
@@ -64,7 +64,7 @@ namespace WelroMex.MVC.Forms.Fields.Vue
 		public bool AutoRefresh { get; private set; }
 
 		[DataMember(Name = "validationRegex")]
-		public string VadiationRegex { get; private set; }
+		public string ValidationRegex { get; private set; }
 
 		[DataMember(Name = "validationRegexMessage")]
 		public string ValidationRegexMessage { get; private set; }

@@ -38,34 +38,34 @@ namespace WelroMex.MVC.Home.Requests.Handlers
         {
             // ToList is needed because the loop changes the items and Populate must see those same
             // instances.
-            var pages = _pageService.GetPages().AsEnumerable()
+            var menuItems = _pageService.GetPages().AsEnumerable()
                 .Where(canView)
                 .Where(p => p.Enabled)
                 .Select(page => _menuItemFactory.Build(page))
                 .Where(item => item != null && !item.MenuItemHidden)
                 .ToList();
 
-            foreach (var page in pages)
+            foreach (var menuItem in menuItems)
             {
                 // Only RIA and DFA pages get an Overview check; other page types keep the
                 // factory's value.
-                if (page.Page == MenuItemModel.PageType.RIA)
+                if (menuItem.Page == MenuItemModel.PageType.RIA)
                 {
-                    page.Overview = _authz.Authorize(_user, IndexingResource.ForPage(page.Id),
+                    menuItem.Overview = _authz.Authorize(_user, IndexingResource.ForPage(menuItem.Id),
                         "http://webapps.prirator.com/authorization/operations/indexing/page#overview");
                 }
 
-                if (page.Page == MenuItemModel.PageType.DFA)
+                if (menuItem.Page == MenuItemModel.PageType.DFA)
                 {
-                    page.Overview = _authz.Authorize(_user, FormsResource.ForPage(page.Id),
+                    menuItem.Overview = _authz.Authorize(_user, FormsResource.ForPage(menuItem.Id),
                         "http://webapps.prirator.com/authorization/operations/forms/page#overview");
                 }
             }
 
             // Runs after the authorization loop, over the already filtered list.
-            _indexCountStrategy.Populate(pages);
+            _indexCountStrategy.Populate(menuItems);
 
-            return pages;
+            return menuItems;
         }
         private readonly PagePermissionFacade _viewPermissionFacade;
         private readonly MenuItemFactory _menuItemFactory;

@@ -21,15 +21,13 @@ namespace WelroMex.MVC.Pages.CustomBarcode.Requests
         {
             var page = getPage(request.PageId);
 
-            var result = new CustomBarcodeModel()
+            return new CustomBarcodeModel()
             {
                 BarcodeText = request.BarcodeText,
                 BarcodeType = request.BarcodeType,
                 SupportedBarcodes = getSupportedBarcodes(page),
                 Title = page.Name
             };
-
-            return result;
         }
 
         private NameValueCollection getSupportedBarcodes(ICustomBarcodePage page)

@@ -6,15 +6,15 @@ namespace WelroMex.MVC.Pages.Forms.Requests
 {
     public class SubmittedRequest : IRequest<SubmittedResponse>
     {
-        public string FormId { get; }
+        public string PageId { get; }
 
         public string SubmissionId { get; }
 
         public IPrincipal User { get; }
 
-        public SubmittedRequest(string formId, string submissionId, IPrincipal user)
+        public SubmittedRequest(string pageId, string submissionId, IPrincipal user)
         {
-            FormId = formId;
+            PageId = pageId;
             SubmissionId = submissionId;
             User = user;
         }

@@ -12,10 +12,10 @@ namespace WelroMex.MVC.Pages.Forms.Requests
 
         public IPrincipal User { get; }
 
-        public TokenErrorRequest(string formId, string savedId, IPrincipal user)
+        public TokenErrorRequest(string formId, string token, IPrincipal user)
         {
             FormId = formId;
-            Token = savedId;
+            Token = token;
             User = user;
         }
     }

@@ -165,14 +165,14 @@ namespace WelroMex.MVC.Pages.Indexing.Queries
                         .ToArray()
                 };
                 
-                var ctx = new VueListConfiguration
+                var listConfiguration = new VueListConfiguration
                 {
                     QueueId = queueId.Value.ToString(),
                     Filter = request.Filter,
                     DefaultView = page.Display.List.DefaultView
                 };
                 
-                ctx.Content = new VueListContentConfiguration
+                listConfiguration.Content = new VueListContentConfiguration
                 {
                     EnableMetadata = page.Display.List.Content?.EnableMetadata ?? false,
                     ShowMetadata = page.Display.List.Content?.ShowMetadata ?? false,
@@ -184,7 +184,7 @@ namespace WelroMex.MVC.Pages.Indexing.Queries
                     Enabled = page.Display.List.Content?.Enabled ?? false,
                 };
 
-                ctx.Detail = new VueListDetailConfiguration
+                listConfiguration.Detail = new VueListDetailConfiguration
                 {
                     Enabled = page.Display.List.Detail?.Enabled ?? false,
                     ShowThumbnails = page.Display.List.Detail?.ShowThumbnails ?? false,
@@ -196,18 +196,18 @@ namespace WelroMex.MVC.Pages.Indexing.Queries
                     BulkActions = getBulkActions(page, request.User, queueId.Value, page.Id).ToArray()
                 };
                 
-                ctx.EnableUpload = page.Display.General.AllowUploads &&
+                listConfiguration.EnableUpload = page.Display.General.AllowUploads &&
                                    _permissions.Authorize(
                                        Thread.CurrentPrincipal, IndexingResource.ForQueue(queueId.Value),
                                        "http://webapps.prirator.com/authorization/operations/indexing/queue#upload");
 
-                ctx.AutoRefresh = new VueAutoRefreshConfiguration
+                listConfiguration.AutoRefresh = new VueAutoRefreshConfiguration
                 {
                     Enabled = page.Display.List.AutoRefresh.Enabled,
                     Timeout = page.Display.List.AutoRefresh.Timeout
                 };
 
-                model.Vue = ctx;
+                model.Vue = listConfiguration;
 
                 return model;
             }
@@ -286,13 +286,13 @@ namespace WelroMex.MVC.Pages.Indexing.Queries
                 return false;
             }
 
-            private Task guardQueue(Guid? request)
+            private Task guardQueue(Guid? queueId)
             {
                 // An unauthorised queue is reported as not found, hiding whether it exists.
-                if (!_permissions.Authorize(Thread.CurrentPrincipal, IndexingResource.ForQueue(request.Value),
+                if (!_permissions.Authorize(Thread.CurrentPrincipal, IndexingResource.ForQueue(queueId.Value),
                     "http://webapps.prirator.com/authorization/operations/indexing/queue#view"))
                 {
-                    return Task.FromException(new QueueNotFoundException(request));
+                    return Task.FromException(new QueueNotFoundException(queueId));
                 }
                 
                     return Task.CompletedTask;

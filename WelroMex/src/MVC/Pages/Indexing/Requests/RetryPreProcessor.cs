@@ -69,11 +69,11 @@ namespace WelroMex.MVC.Pages.Indexing.Requests
                     throw new InvalidOperationException();
                 }
 
-                var failedStages = preProcessors
+                var hasRetryableStage = preProcessors
                     .SelectMany(pp => pp.Stages)
                     .Any(dto => dto.Status == PreProcessorStageStatus.Completed || dto.Status == PreProcessorStageStatus.Failed);
 
-                if (!failedStages)
+                if (!hasRetryableStage)
                 {
                     throw new InvalidOperationException();
                 }

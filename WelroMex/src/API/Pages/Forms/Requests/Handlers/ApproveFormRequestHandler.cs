@@ -166,7 +166,7 @@ namespace WelroMex.API.Pages.Forms.Requests.Handlers
 
         private static string getFormAction(ApproveFormRequest message)
         {
-            return message.Form["ewa.action"];
+            return message.Form[ApproveFormRequest.ActionKey];
         }
 
         private async Task<Form> getForm(Guid formId, CancellationToken cancellationToken)

@@ -52,7 +52,7 @@ namespace WelroMex.MVC.Pages.Barcodes.Requests.Handlers
             var metadata = getMetadata(request.Data);
             var fields = getFields(coversheetPage, metadata).ToList();
 
-            var barcodeFieldsModel = new BCGFieldsModel()
+            return new BCGFieldsModel()
             {
                 BarcodeType = coversheetPage.BarcodeType,
                 GeneratedBy = getGeneratedBy(coversheetPage),
@@ -63,17 +63,14 @@ namespace WelroMex.MVC.Pages.Barcodes.Requests.Handlers
                 VueFields = _vueHelper.AddFieldsToDictionary(coversheetPage.Fields, fields),
                 Name = coversheetPage.Name
             };
-            return barcodeFieldsModel;
         }
 
         private IDictionary<string, string> getAdditionalValues(IEnumerable<Field> fields, IMetadataCollection metadata)
         {
-            var additionalValues = metadata
+            return metadata
                 .Where(item => fields.All(f => f.FieldName != item.Id))
                 .SelectMany(item => item.Flatten())
                 .ToDictionary(item => item.Id, item => item.Value);
-
-            return additionalValues;
         }
 
         private string getGeneratedBy(IBarcodeCoversheetPage coversheetPage)
@@ -93,27 +90,23 @@ namespace WelroMex.MVC.Pages.Barcodes.Requests.Handlers
 
         private IEnumerable<ItemMetaDataField> getFields(IBarcodeCoversheetPage page, IMetadataCollection metadata)
         {
-            var fields = _metadataMapper.Translate(page.Fields, buildFilter(metadata), metadata);
-            return fields;
+            return _metadataMapper.Translate(page.Fields, buildFilter(metadata), metadata);
         }
 
         private IFilterContext buildFilter(IReadOnlyMetadataCollection metadata)
         {
-            var filter = new FilterContextBuilderFactory()
+            return new FilterContextBuilderFactory()
                 .Default()
                 .AddUser(_user)
                 .AddMetadata(metadata)
                 .Build();
-
-            return filter;
         }
 
         private IMetadataCollection getMetadata(System.Collections.Specialized.NameValueCollection data)
         {
             if (data != null)
             {
-                var translated = NameValueMetadataParser.Parse(data);
-                return translated;
+                return NameValueMetadataParser.Parse(data);
             }
 
             return MetadataCollection.Empty;

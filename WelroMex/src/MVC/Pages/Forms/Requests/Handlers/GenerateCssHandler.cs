@@ -44,9 +44,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
                 throw new InvalidOperationException();
             }
 
-            var model = await buildModel(page, cancellationToken);
-
-            return model;
+            return await buildModel(page, cancellationToken);
         }
 
         private IFormsPage guardPage(GenerateCss request, System.Security.Principal.IPrincipal user)
@@ -88,13 +86,11 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
         {
             var linked = page as ILinkedFormsPage;
 
-            var model = new CssModel()
+            return new CssModel()
                         {
                             PageCustomCss = _encodingHelper.FromBase64(page.CustomCss),
                             LinkCustomCss = _encodingHelper.FromBase64(linked?.Link.CustomCss)
                         };
-
-            return model;
         }
     }
 }

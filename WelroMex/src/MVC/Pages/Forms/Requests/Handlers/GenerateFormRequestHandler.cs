@@ -187,9 +187,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
             if(form == null)
                 return null;
 
-            var formSessionId = await openForm(form.Id, cancellationToken);
-
-            return formSessionId;
+            return await openForm(form.Id, cancellationToken);
         }
 
         private async Task<Guid> openForm(Guid formId, CancellationToken cancellationToken)
@@ -204,9 +202,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
 
             await guardCampaign(result.Form);
 
-            var sessionId = await _sessionStorage.CreateFromForm(formId, cancellationToken);
-
-            return sessionId;
+            return await _sessionStorage.CreateFromForm(formId, cancellationToken);
         }
 
         private async Task guardCampaign(Form form)

@@ -50,14 +50,14 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
                 CssUrl = _urlHelper.Action(nameof(DFAController.GenerateCss), "DFA", new {id = page.Id}),
             };
 
-            var getSaveMessage = await _mediator.Send(new GetSaveMessageRequest(
+            var saveMessage = await _mediator.Send(new GetSaveMessageRequest(
                 page.GetBasePage().Id,
                 token:token,
                 saveId:savedId
             ), cancellationToken);
 
-            if (getSaveMessage.HasMessage) saved.HasTemplate = getSaveMessage.HasMessage;
-            saved.TemplateContent = getSaveMessage.Content;
+            if (saveMessage.HasMessage) saved.HasTemplate = saveMessage.HasMessage;
+            saved.TemplateContent = saveMessage.Content;
             return saved;
         }
 

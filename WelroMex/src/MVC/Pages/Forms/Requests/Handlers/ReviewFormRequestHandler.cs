@@ -110,11 +110,11 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
 
         private async Task<SessionModel> buildSession(Form form, IFormsPage page, CancellationToken cancellationToken)
         {
-            var formId = await _sessionService.CreateFromForm(form.Id, cancellationToken);
-            var session = await _sessionService.GetSession(formId, cancellationToken);
+            var sessionId = await _sessionService.CreateFromForm(form.Id, cancellationToken);
+            var session = await _sessionService.GetSession(sessionId, cancellationToken);
             var fields = itemMetadataFields(session, page, page.Fields).ToArray();
 
-            var model = new SessionModel
+            return new SessionModel
             {
                 Id = page.Id,
                 Name = page.Name,
@@ -130,18 +130,16 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
                     .NonNull()
                     .ToArray(),
             };
-
-            return model;
         }
 
-        private IEnumerable<SectionModel> getSections(IEnumerable<Field> pageFields, IFormSession form, IFormsPage page)
+        private IEnumerable<SectionModel> getSections(IEnumerable<Field> pageFields, IFormSession session, IFormsPage page)
         {
             var fields = pageFields.ToArray();
             if (!fields.OfType<PageSeperator>().Any()) return null;
 
             return fields.OfType<PageSeperator>().Select(f =>
             {
-                var metadataFields = itemMetadataFields(form, page, f.Fields).ToArray();
+                var metadataFields = itemMetadataFields(session, page, f.Fields).ToArray();
 
                 return new SectionModel
                 {
@@ -220,15 +218,15 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
             };
         }
 
-        private IEnumerable<ItemMetaDataField> itemMetadataFields(IFormSession form, IFormsPage page,
+        private IEnumerable<ItemMetaDataField> itemMetadataFields(IFormSession session, IFormsPage page,
             IEnumerable<Field> fields)
         {
             var context = new FilterContextBuilderFactory().Default().Build();
-            var metadataFields = _imfMapper.Translate(fields, context, form.Metadata).ToList();
+            var metadataFields = _imfMapper.Translate(fields, context, session.Metadata).ToList();
             var uploads = metadataFields.Where(i => i.FieldType == FieldTypes.Upload);
             foreach (var upload in uploads)
             {
-                prepareUploadField(form, upload);
+                prepareUploadField(session, upload);
             }
 
             preparePaymentField(page, metadataFields);

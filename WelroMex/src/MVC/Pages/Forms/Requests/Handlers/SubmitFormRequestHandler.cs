@@ -71,9 +71,9 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
 
 	    public async Task<SubmitResultModel> Handle(SubmitFormRequest message, CancellationToken ct)
 	    {
-		    var formId = message.PageId;
+		    var pageId = message.PageId;
 
-		    var page = guardPage(formId, message.User).GetBasePage();
+		    var page = guardPage(pageId, message.User).GetBasePage();
 
 		    var actionString = getFormAction(message);
 		    var templateId = getTemplateId(message);
@@ -82,16 +82,16 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
 
             switch (actionString, templateId)
             {
-                case ("save", null):
+                case (SubmitFormRequest.Actions.Save, null):
                     _logger.Debug("Save form requested for page {pageId} and session {sessionId}", page.Id, message.SessionId);
                     return await saveForm(message, ct, page);
-                case ("submit", _):
+                case (SubmitFormRequest.Actions.Submit, _):
                     _logger.Debug("Submit form requested for page {pageId} and session {sessionId}", page.Id, message.SessionId);
                     return await submitForm(message, ct, page);
-                case ("cancel", _):
+                case (SubmitFormRequest.Actions.Cancel, _):
                     _logger.Debug("Cancel form requested for page {pageId} and session {sessionId}", page.Id, message.SessionId);
                     return await cancelForm(message, ct);
-                case ("save", var template) when template != null:
+                case (SubmitFormRequest.Actions.Save, var template) when template != null:
                     _logger.Debug("Save template requested for template {templateId} and session {sessionId}", templateId, message.SessionId);
                     return await saveTemplate(message, ct, page, template!.Value);
             }
@@ -157,14 +157,14 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
 
 		    _logger.Information("Form successfully submitted with submission {submissionId}", submissionId);
 
-		    var submission = await waitForSubmission(submissionId, cancellationToken);
+		    var result = await waitForSubmission(submissionId, cancellationToken);
 
-		    if (submission.Error.IsNullOrWhitespace())
+		    if (result.Error.IsNullOrWhitespace())
 		    {
 			    await removeSession(sessionId, cancellationToken);
 		    }
 
-		    return submission;
+		    return result;
 	    }
 
 	    private async Task<SubmitResultModel> waitForSubmission(Guid submissionId, CancellationToken cancellationToken)
@@ -447,7 +447,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
 
         private static string? getFormAction(SubmitFormRequest message)
 	    {
-		    return message.Form["ewa.action"];
+		    return message.Form[SubmitFormRequest.ActionKey];
 	    }
     }
 }

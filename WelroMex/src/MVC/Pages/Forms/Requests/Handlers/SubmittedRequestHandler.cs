@@ -37,7 +37,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
 
         public async Task<SubmittedResponse> Handle(SubmittedRequest request, CancellationToken cancellationToken)
         {
-            var page = _pageLocator.GetPage(request.FormId);
+            var page = _pageLocator.GetPage(request.PageId);
             if (page == null) return null;
 
             if (request.SubmissionId == null)

@@ -202,7 +202,7 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
             // GetFields loads _file, which the mapping, buildClientModel and buildFilter below all
             // read, so it has to run before them.
             var (fields, vue) = GetFields();
-            var @return = new DetailModel
+            var model = new DetailModel
             {
                 Page = Mapper.Map<PageModel>(_page),
                 Fields = fields,
@@ -220,13 +220,13 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
             // Runs after the ItemDto mapping so the IFile map overlays history and files onto the
             // same ItemModel; the IFile map ignores Id, so the id from the item read model is
             // kept.
-            Mapper.Map(_file, @return.Item);
+            Mapper.Map(_file, model.Item);
 
-            buildMoveGroups(@return.Page);
+            buildMoveGroups(model.Page);
 
-            buildClientModel(@return, _item, _file);
+            buildClientModel(model, _item, _file);
 
-            return @return;
+            return model;
         }
 
         private async Task claim(Guid itemId, IPrincipal user, CancellationToken cancellationToken)
@@ -253,14 +253,14 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
         }
 
         // ReSharper disable once UnusedMethodReturnValue.Local
-        private Task guardQueue(Guid queueType)
+        private Task guardQueue(Guid queueId)
         {
             if (!_permissions.Authorize(Thread.CurrentPrincipal,
-                    IndexingResource.ForQueue(queueType),
+                    IndexingResource.ForQueue(queueId),
                     "http://webapps.prirator.com/authorization/operations/indexing/queue#view")
                 )
             {
-                return Task.FromException(new QueueNotFoundException(queueType));
+                return Task.FromException(new QueueNotFoundException(queueId));
             }
 
             return Task.CompletedTask;
@@ -288,19 +288,19 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
             };
         }
 
-        private void buildClientModel(DetailModel @return, ItemDto item, IFile file)
+        private void buildClientModel(DetailModel model, ItemDto item, IFile file)
         {
-            @return.ClientModel = new DetailClientModel
+            model.ClientModel = new DetailClientModel
             {
-                PageId = @return.Page.Id,
-                QueueId = @return.Queue.Id,
+                PageId = model.Page.Id,
+                QueueId = model.Queue.Id,
                 Item = new DetailItemModel
                 {
-                    Id = @return.Item.Id,
-                    Name = @return.Item.Files
+                    Id = model.Item.Id,
+                    Name = model.Item.Files
                                        .FirstOrDefault(t => t.Type == "subject")
-                                       ?.Name ?? @return.Item.Id,
-                    Files = @return.Item.Files
+                                       ?.Name ?? model.Item.Id,
+                    Files = model.Item.Files
                                        .Select(f => new DetailItemFileModel
                                        {
                                            Id = f.Id,

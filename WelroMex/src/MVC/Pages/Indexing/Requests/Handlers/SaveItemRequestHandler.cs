@@ -110,20 +110,20 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
 
         private async Task<string> redirectToNextItemOrItemList(ItemDto item, string pageId, string queueId, SaveItemRequest message, CancellationToken cancellationToken)
         {
-            var srcQueueId = pageId;
-            var dstQueueId = queueId;
+            var targetPageId = pageId;
+            var targetQueueId = queueId;
             var userId = message.User.Identity.Name;
 
             // When a source queue is given, both the page id and the queue id come from that queue
             // instead of from the saved item's own queue.
             if (message.SourceQueueId != null)
             {
-                var destQueue = await _readModel.Queues.Where(q => q.Id == message.SourceQueueId).FirstOrDefaultAsync(cancellationToken);
-                srcQueueId = _pageManagement.GetPages().OfType<IIndexingPage>().First(p => p.QueueTypes.Any(t => t.Id == destQueue.TypeId)).Id;
-                dstQueueId = destQueue.Id.ToString();
+                var sourceQueue = await _readModel.Queues.Where(q => q.Id == message.SourceQueueId).FirstOrDefaultAsync(cancellationToken);
+                targetPageId = _pageManagement.GetPages().OfType<IIndexingPage>().First(p => p.QueueTypes.Any(t => t.Id == sourceQueue.TypeId)).Id;
+                targetQueueId = sourceQueue.Id.ToString();
             }
 
-            var page = _pageManagement.GetPages().GetPage<IIndexingPage>(srcQueueId);
+            var page = _pageManagement.GetPages().GetPage<IIndexingPage>(targetPageId);
 
             // Look for the next item if auto open is enabled
             if (page.Display.Process.AutoOpenType != AutoOpenType.None)
@@ -131,7 +131,7 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
                 // Find any item in the source queue type that is pending
                 IQueryable<ItemDto> items = from queue in _readModel.Queues.AsNoTracking().Include(dto => dto.Items).ThenInclude(dto => dto.File)
                                             from i in queue.Items
-                                            where queue.Id == new Guid(dstQueueId)
+                                            where queue.Id == new Guid(targetQueueId)
                                                 && i.Status == ItemStatus.Active && (i.Claimed == null || i.Claimed.UserId == userId)
                                             select i;
 
@@ -140,34 +140,34 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
                 switch (page.Display.Process.AutoOpenType)
                 {
                     case AutoOpenType.AddedDateTime:
-                        var currentItems = (page.Display.Process.AutoOpenOrder == AutoOpenOrder.Ascending ? items.OrderBy(dto => dto.Added) : items.OrderByDescending(dto => dto.Added)).ToList();
+                        var itemsByAdded = (page.Display.Process.AutoOpenOrder == AutoOpenOrder.Ascending ? items.OrderBy(dto => dto.Added) : items.OrderByDescending(dto => dto.Added)).ToList();
                         // The next item is the one ranked just after the saved item. For example,
                         // if the saved item is at index 2 of 5, the next index is 3. If it is the
                         // last one, at index 4, the next index is 5, which is out of range, so the
                         // list URL is returned. First throws if the saved item is not among the
                         // pending items.
-                        nextItemIndex = currentItems.IndexOf(currentItems.First(i => i.Id == item.Id)) + 1;
+                        nextItemIndex = itemsByAdded.IndexOf(itemsByAdded.First(i => i.Id == item.Id)) + 1;
                         // ToArray runs the query a second time to get the count used for the
                         // bounds check.
                         if (nextItemIndex != -1 && nextItemIndex <= items.ToArray().Length - 1)
                         {
-                            nextItem = currentItems[nextItemIndex];
+                            nextItem = itemsByAdded[nextItemIndex];
                         }
                         break;
                     case AutoOpenType.FileSize:
-                        var currentItems2 = (page.Display.Process.AutoOpenOrder == AutoOpenOrder.Ascending ? items.OrderBy(dto => dto.File.Size) : items.OrderByDescending(dto => dto.File.Size)).ToList();
-                        nextItemIndex = currentItems2.IndexOf(currentItems2.First(i => i.Id == item.Id)) + 1;
+                        var itemsBySize = (page.Display.Process.AutoOpenOrder == AutoOpenOrder.Ascending ? items.OrderBy(dto => dto.File.Size) : items.OrderByDescending(dto => dto.File.Size)).ToList();
+                        nextItemIndex = itemsBySize.IndexOf(itemsBySize.First(i => i.Id == item.Id)) + 1;
                         if (nextItemIndex != -1 && nextItemIndex <= items.ToArray().Length - 1)
                         {
-                            nextItem = currentItems2[nextItemIndex];
+                            nextItem = itemsBySize[nextItemIndex];
                         }
                         break;
                     case AutoOpenType.Filename:
-                        var currentItems3 = (page.Display.Process.AutoOpenOrder == AutoOpenOrder.Ascending ? items.OrderBy(dto => dto.File.Name) : items.OrderByDescending(dto => dto.File.Name)).ToList();
-                        nextItemIndex = currentItems3.IndexOf(currentItems3.First(i => i.Id == item.Id)) + 1;
+                        var itemsByName = (page.Display.Process.AutoOpenOrder == AutoOpenOrder.Ascending ? items.OrderBy(dto => dto.File.Name) : items.OrderByDescending(dto => dto.File.Name)).ToList();
+                        nextItemIndex = itemsByName.IndexOf(itemsByName.First(i => i.Id == item.Id)) + 1;
                         if (nextItemIndex != -1 && nextItemIndex <= items.ToArray().Length - 1)
                         {
-                            nextItem = currentItems3[nextItemIndex];
+                            nextItem = itemsByName[nextItemIndex];
                         }
                         break;
                 }
@@ -178,10 +178,10 @@ namespace WelroMex.MVC.Pages.Indexing.Requests.Handlers
                 // The list URL keeps the request's filter.
                 if (nextItem != null)
                 {
-                    return _urlHelper.Action("Detail", "RIA", new { pageId = srcQueueId, queueId = dstQueueId, itemId = nextItem.Id.ToString("D") });
+                    return _urlHelper.Action("Detail", "RIA", new { pageId = targetPageId, queueId = targetQueueId, itemId = nextItem.Id.ToString("D") });
                 }
             }
-            return _urlHelper.Action("List", "RIA", new { pageId = srcQueueId, queueId = dstQueueId, filter = message.Filter });
+            return _urlHelper.Action("List", "RIA", new { pageId = targetPageId, queueId = targetQueueId, filter = message.Filter });
         }
     }
 }

@@ -51,7 +51,7 @@ namespace WelroMex.MVC.Pages.Upload.Requests.Handlers
             var fields = page.Fields.ToList();
             var imFields = fields.Select(f => _imfFactory.Create(f, filterContext)).ToList();
 
-            var response = new WelroMex.Models.FUA.MainUploadModel
+            return new WelroMex.Models.FUA.MainUploadModel
             {
                 Id = page.Id,
                 Name = page.Name,
@@ -61,8 +61,6 @@ namespace WelroMex.MVC.Pages.Upload.Requests.Handlers
                 Session = session,
                 VueFields = _vueHelper.AddFieldsToDictionary(fields, imFields)
             };
-
-            return response;
         }
 
         private void guard(IUploadPage page)
