@@ -38,11 +38,11 @@ namespace WelroMex.Pages
 			_logger.Debug("Creating new queue types, and applying updated Id's where required");
 
 			// Create a table of original id -> new id for every queue type
-			var allQueueTypes = cloned.Queues.ToDictionary(q => q.Id, q => System.Guid.NewGuid());
+			var newIdsByOldId = cloned.Queues.ToDictionary(q => q.Id, q => System.Guid.NewGuid());
 			foreach (var queueType in cloned.Queues)
 			{
-				_logger.Verbose("Queue Type {sourceId} becoming {targetId}", queueType.Id, allQueueTypes[queueType.Id]);
-				queueType.Id = allQueueTypes[queueType.Id];
+				_logger.Verbose("Queue Type {sourceId} becoming {targetId}", queueType.Id, newIdsByOldId[queueType.Id]);
+				queueType.Id = newIdsByOldId[queueType.Id];
 			}
 		}
 

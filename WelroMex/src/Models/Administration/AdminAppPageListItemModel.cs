@@ -11,14 +11,14 @@ namespace WelroMex.Models.Administration
         /// Takes Id from UrlName and Name from PageName, unlike the group page model, which uses Id
         /// and Name.
         /// </summary>
-        public AdminAppPageListItemModel(IAppPage p)
+        public AdminAppPageListItemModel(IAppPage page)
         {
-            this.Name = p.PageName;
-            this.Id = p.UrlName;
-            this.Description = p.Description;
+            this.Name = page.PageName;
+            this.Id = page.UrlName;
+            this.Description = page.Description;
             // Enum name of the page type, or null for an undefined value.
-            this.Type = System.Enum.GetName(typeof(PageType), p.PageType);
-            this.Enabled = p.Enabled;
+            this.Type = System.Enum.GetName(typeof(PageType), page.PageType);
+            this.Enabled = page.Enabled;
         }
 
         public string Id { get; set; }

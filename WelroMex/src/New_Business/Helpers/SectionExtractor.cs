@@ -35,10 +35,10 @@ namespace WelroMex.New_Business.Helpers
             // A leading separator names the first section, otherwise it is called "Start".
             // Example: [A, Sep1, B] gives Start{A}, Sep1{B}, while [Sep1, A] gives Sep1{A}.
             var startSeperator = enumerable.First() as PageSeperator;
-            var section1 = startSeperator != null
+            var firstSection = startSeperator != null
                 ? new Section(startSeperator.DisplayName, startSeperator.FieldName) { Helptext = startSeperator.HelpText, Optional = startSeperator.Optional }
                 : new Section("Start");
-            var current = section1;
+            var current = firstSection;
             foreach (var field in enumerable.Skip(startSeperator == null ? 0 : 1))
             {
                 if (field is PageSeperator pageSeperator)

@@ -137,22 +137,22 @@ namespace WelroMex.New_Business.Services
                         {
                             // The first row seen for a task keeps its DTO, and later rows for the
                             // same task only add their events.
-                            if (!uploadTasks.TryGetValue(task.Id, out var foundtask))
+                            if (!uploadTasks.TryGetValue(task.Id, out var existingTask))
                             {
                                 uploadTasks.Add(task.Id, task);
                                 uploadTaskEvents.Add(task.Id, new List<UploadTaskEventDTO>());
                             }
 
-                            if (!uploadTaskEvents.TryGetValue(task.Id, out var eventss))
+                            if (!uploadTaskEvents.TryGetValue(task.Id, out var taskEvents))
                             {
                                 throw new Exception();
                             }
 
-                            eventss.Add(@event);
+                            taskEvents.Add(@event);
 
                             // Returns null on a task's first row, and the mapped results are
                             // discarded anyway.
-                            return foundtask;
+                            return existingTask;
                         },
                         param: new { userId = userId ?? null },
                         splitOn: "Id");

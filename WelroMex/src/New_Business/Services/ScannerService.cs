@@ -126,14 +126,14 @@ namespace WelroMex.New_Business.Services
         {
             // Find is lazy, so the filter runs during the foreach; a cached session with no
             // DriverSession would throw there.
-            IEnumerable<ScanSession> existingSession = _scanSessionRepository
+            IEnumerable<ScanSession> existingSessions = _scanSessionRepository
                 .Find(s => s.InstanceId == instance.Id && s.DriverSession.Connected);
             
-            if (existingSession is null) throw new ScannerInUseException();
+            if (existingSessions is null) throw new ScannerInUseException();
 
             // The first close that fails stops the loop and reports the scanner as still in use;
             // sessions already closed stay closed.
-            foreach (ScanSession session in existingSession)
+            foreach (ScanSession session in existingSessions)
             {
                 try
                 {
@@ -230,7 +230,7 @@ namespace WelroMex.New_Business.Services
 	        
 	        foreach (var page in session.Pages)
 	        {
-		        Aspose.Pdf.Page p = doc.Pages.Add();
+		        Aspose.Pdf.Page pdfPage = doc.Pages.Add();
 
 		        Image image = new Image{ File = page.Location.FullName };
 
@@ -238,10 +238,10 @@ namespace WelroMex.New_Business.Services
                 // the file lock before Aspose reads the same path.
                 using (var img = global::System.Drawing.Image.FromFile(page.Location.FullName))
                 {
-                    p.PageInfo.Width = img.Width/img.HorizontalResolution * 72;
-                    p.PageInfo.Height = img.Height/img.VerticalResolution * 72;
-                    var rect = new Rectangle(0, 0, p.PageInfo.Width, p.PageInfo.Height);
-                    p.AddImage(page.Location.FullName, rect);
+                    pdfPage.PageInfo.Width = img.Width/img.HorizontalResolution * 72;
+                    pdfPage.PageInfo.Height = img.Height/img.VerticalResolution * 72;
+                    var rect = new Rectangle(0, 0, pdfPage.PageInfo.Width, pdfPage.PageInfo.Height);
+                    pdfPage.AddImage(page.Location.FullName, rect);
                 }
 	        }
 

@@ -44,25 +44,25 @@ namespace WelroMex.Pages.RIA
             // out of items.
             var allIds = items.Concat(new[] { targetId }).Distinct();
 
-            var dic = await _read.Items
+            var fileIdsByItemId = await _read.Items
                 .Where(dto=> allIds.Any(id=>id == dto.Id))
                 .Select(dto => new { itemId = dto.Id, fileId = dto.File.Id })
                 .ToDictionaryAsync(arg => arg.itemId, arg => arg.fileId);
 
-            var files = (await _fileRepository.Get(dic.Values.ToArray(), new FileDetailInclusions { History = false }))
+            var files = (await _fileRepository.Get(fileIdsByItemId.Values.ToArray(), new FileDetailInclusions { History = false }))
                 .ToDictionary(@file => @file.Id, @file => @file);
 
-            var itemFiles = dic
+            var itemFiles = fileIdsByItemId
                 .ToDictionary(pair => pair.Key, pair => files[pair.Value]);
 
             // This check runs after the lookups above, so a missing id can already fail there on a
             // dictionary key before this message is reached.
-            if (!allIds.All(guid => dic.ContainsKey(guid)))
+            if (!allIds.All(guid => fileIdsByItemId.ContainsKey(guid)))
             {
                 throw new InvalidOperationException("One or more provided item id's does noe exist");
             }
             
-            var targetFile = _fileRepository.Get(dic[targetId]);
+            var targetFile = _fileRepository.Get(fileIdsByItemId[targetId]);
             // The target metadata is copied before the loop, which merges into the loaded files,
             // and is restored to the target afterwards.
             var metadata = targetFile.Metadata.CloneDeep();

@@ -58,11 +58,11 @@ namespace WelroMex.Pages.RIA
             // created it empty, and DeleteOnClose removes it when the using block ends.
             using (var tempOriginalStream = _filesystem.FileStream.Create(_filesystem.Path.GetTempFileName(), FileMode.Truncate, FileAccess.ReadWrite, FileShare.None, 4096, FileOptions.DeleteOnClose))
             {
-                using (var tempStream = sourceFile.Subject.Open())
+                using (var sourceSubjectStream = sourceFile.Subject.Open())
                 {
                     // The source is copied to a seekable local file first because both split calls
                     // read it from the start.
-                    await tempStream.CopyToAsync(tempOriginalStream);
+                    await sourceSubjectStream.CopyToAsync(tempOriginalStream);
                 }
 
                 tempOriginalStream.Position = 0;
@@ -103,11 +103,11 @@ namespace WelroMex.Pages.RIA
                         // exists only in the temp copy from here on.
                         await sourceFile.Subject.Create(sourceFile.Subject.Name, true);
 
-                        using (var targetStream = sourceFile.Subject.Open())
+                        using (var sourceSubjectStream = sourceFile.Subject.Open())
                         {
                             tempSourceStream.Position = 0;
 
-                            await tempSourceStream.CopyToAsync(targetStream);
+                            await tempSourceStream.CopyToAsync(sourceSubjectStream);
                         }
                     }
                 }

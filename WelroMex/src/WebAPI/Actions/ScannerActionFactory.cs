@@ -13,10 +13,10 @@ namespace WelroMex.WebAPI.Actions
         private readonly GetSessionStatusAction.Factory _getSessionStatusActionFactory;
         private readonly GetSessionPageThumbnailAction.Factory _getSessionPageThumbnailActionFactory;
         private readonly PostStopScanAction.Factory _postStopScanActionFactory;
-        private readonly DeleteRemoveScannedPageAction.Factory _deleteRemoveScannedPageAction;
-        private readonly PostFinishScanAction.Factory _postFinishScanAction;
-        private readonly DeleteDisposeScannerSessionAction.Factory _deleteDisposeScannerSession;
-        private readonly GetAvailableSettingsAction.Factory _getAvailableSettingsAction;
+        private readonly DeleteRemoveScannedPageAction.Factory _deleteRemoveScannedPageActionFactory;
+        private readonly PostFinishScanAction.Factory _postFinishScanActionFactory;
+        private readonly DeleteDisposeScannerSessionAction.Factory _deleteDisposeScannerSessionFactory;
+        private readonly GetAvailableSettingsAction.Factory _getAvailableSettingsActionFactory;
 
         /// <summary>
         /// All nine delegates are resolved by the container, so adding an action means adding both
@@ -27,20 +27,20 @@ namespace WelroMex.WebAPI.Actions
             GetSessionStatusAction.Factory getSessionStatusActionFactory,
             GetSessionPageThumbnailAction.Factory getSessionPageThumbnailActionFactory,
             PostStopScanAction.Factory postStopScanActionFactory,
-            DeleteRemoveScannedPageAction.Factory deleteRemoveScannedPageAction,
-            PostFinishScanAction.Factory postFinishScanAction,
-            DeleteDisposeScannerSessionAction.Factory deleteDisposeScannerSession,
-            GetAvailableSettingsAction.Factory getAvailableSettingsAction)
+            DeleteRemoveScannedPageAction.Factory deleteRemoveScannedPageActionFactory,
+            PostFinishScanAction.Factory postFinishScanActionFactory,
+            DeleteDisposeScannerSessionAction.Factory deleteDisposeScannerSessionFactory,
+            GetAvailableSettingsAction.Factory getAvailableSettingsActionFactory)
         {
             _getScannerConnectionActionFactory = getScannerConnectionActionFactory;
             _postStartScanActionFactory = postStartScanActionFactory;
             _getSessionStatusActionFactory = getSessionStatusActionFactory;
             _getSessionPageThumbnailActionFactory = getSessionPageThumbnailActionFactory;
             _postStopScanActionFactory = postStopScanActionFactory;
-            _deleteRemoveScannedPageAction = deleteRemoveScannedPageAction;
-            _postFinishScanAction = postFinishScanAction;
-            _deleteDisposeScannerSession = deleteDisposeScannerSession;
-            _getAvailableSettingsAction = getAvailableSettingsAction;
+            _deleteRemoveScannedPageActionFactory = deleteRemoveScannedPageActionFactory;
+            _postFinishScanActionFactory = postFinishScanActionFactory;
+            _deleteDisposeScannerSessionFactory = deleteDisposeScannerSessionFactory;
+            _getAvailableSettingsActionFactory = getAvailableSettingsActionFactory;
         }
 
         /// <summary>
@@ -67,18 +67,18 @@ namespace WelroMex.WebAPI.Actions
             _postStopScanActionFactory.Invoke(sessionId);
 
         public DeleteRemoveScannedPageAction DeleteRemoveScannedPage(string sessionId, string pageId) =>
-            _deleteRemoveScannedPageAction.Invoke(sessionId, pageId);
+            _deleteRemoveScannedPageActionFactory.Invoke(sessionId, pageId);
 
         public PostFinishScanAction PostFinishScan(string sessionId) =>
-            _postFinishScanAction.Invoke(sessionId);
+            _postFinishScanActionFactory.Invoke(sessionId);
 
         /// <summary>
         /// Closing a session also finishes scanning first; see DeleteDisposeScannerSessionAction.
         /// </summary>
         public DeleteDisposeScannerSessionAction DeleteScannerSession(string sessionId) =>
-            _deleteDisposeScannerSession.Invoke(sessionId);
+            _deleteDisposeScannerSessionFactory.Invoke(sessionId);
 
         public GetAvailableSettingsAction GetAvailableSettings(string scannerId) =>
-            _getAvailableSettingsAction.Invoke(scannerId);
+            _getAvailableSettingsActionFactory.Invoke(scannerId);
     }
 }

@@ -58,8 +58,7 @@ namespace WelroMex.WebAPI.Core
         {
             try
             {
-                var result = await RunActionsAndSave(ct);
-                return result;
+                return await RunActionsAndSave(ct);
             }
             catch (Exception exception)
             {

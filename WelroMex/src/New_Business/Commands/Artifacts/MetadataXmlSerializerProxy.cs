@@ -32,10 +32,10 @@ namespace WelroMex.New_Business.Commands.Artifacts
         {
             var doc = XElement.Load(reader.ReadSubtree());
 
-            var flow = doc.Element("Metadata")?.Elements().Select(ReadMetadataNode).ToList();
-            if (flow == null) throw new NotImplementedException();
+            var items = doc.Element("Metadata")?.Elements().Select(ReadMetadataNode).ToList();
+            if (items == null) throw new NotImplementedException();
 
-            Values = flow;
+            Values = items;
 
             reader.ReadEndElement();
         }

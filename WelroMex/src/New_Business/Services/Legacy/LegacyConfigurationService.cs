@@ -87,27 +87,27 @@ namespace WelroMex.New_Business.Services.Legacy
         {
             // A new object over the stored password: a test notification's settings reach the cache only
             // when they are saved.
-            var oldSettings = new PriraTor.WebApps.Administration.Infrastructure.Models.NotificationSettings { SmtpPassword = _settings.Cached.NotificationSettings.SmtpPassword };
-            oldSettings.SmtpHostName = settings.SmtpHostName;
-            oldSettings.CheckPendingInterval = settings.CheckPendingInterval;
-            oldSettings.CheckRejectedInterval = settings.CheckRejectedInterval;
-            oldSettings.EmailUrl = settings.EmailUrl;
-            oldSettings.SmtpFromAdddress = settings.SmtpFromAdddress;
+            var converted = new PriraTor.WebApps.Administration.Infrastructure.Models.NotificationSettings { SmtpPassword = _settings.Cached.NotificationSettings.SmtpPassword };
+            converted.SmtpHostName = settings.SmtpHostName;
+            converted.CheckPendingInterval = settings.CheckPendingInterval;
+            converted.CheckRejectedInterval = settings.CheckRejectedInterval;
+            converted.EmailUrl = settings.EmailUrl;
+            converted.SmtpFromAdddress = settings.SmtpFromAdddress;
             
             // A null password means keep the stored one, so forms can leave the field empty
             // without clearing it.
             if(settings.SmtpPassword != null)
-                oldSettings.SmtpPassword = _encryptionHelper.Encrypt(settings.SmtpPassword);
+                converted.SmtpPassword = _encryptionHelper.Encrypt(settings.SmtpPassword);
             
-            oldSettings.SmtpPort = settings.SmtpPort;
-            oldSettings.SmtpUsername = settings.SmtpUsername;
-            oldSettings.SmtpSecurity = settings.SmtpSecurity;
-            oldSettings.TemplateDirectory = settings.TemplateDirectory;
+            converted.SmtpPort = settings.SmtpPort;
+            converted.SmtpUsername = settings.SmtpUsername;
+            converted.SmtpSecurity = settings.SmtpSecurity;
+            converted.TemplateDirectory = settings.TemplateDirectory;
             // A null day list is stored as empty so readers never see null.
-            oldSettings.RemindDays = settings.ReminderDays ?? Array.Empty<string>();
-            oldSettings.RemindTime = settings.ReminderTime;
+            converted.RemindDays = settings.ReminderDays ?? Array.Empty<string>();
+            converted.RemindTime = settings.ReminderTime;
             
-            return oldSettings;
+            return converted;
         }
 
         

@@ -13,9 +13,7 @@ namespace WelroMex.New_Business.Services.Metadata
         public SessionInfo GetSessionInfoModel(Stream fs)
         {
             XmlSerializer deserializer = new XmlSerializer(typeof(SessionInfo));
-            var session = (SessionInfo)deserializer.Deserialize(fs);
-
-            return session;
+            return (SessionInfo)deserializer.Deserialize(fs);
         }
     }
 }

@@ -89,10 +89,10 @@ namespace WelroMex.New_Core.Types.Internal
         /// </summary>
         public override async Task<RawScannedPage> GetScannedPage(string id, IDriverSession session, ScannerInstance instance, CancellationToken ct)
         {
-            var delivered = state(session);
-            var number = delivered.Delivered + int.Parse(id, CultureInfo.InvariantCulture);
+            var sessionState = state(session);
+            var number = sessionState.Delivered + int.Parse(id, CultureInfo.InvariantCulture);
             var page = await readImage(session, instance, number, ct);
-            delivered.Delivered = Math.Max(delivered.Delivered, number);
+            sessionState.Delivered = Math.Max(sessionState.Delivered, number);
             return page;
         }
 
@@ -122,15 +122,15 @@ namespace WelroMex.New_Core.Types.Internal
             };
         }
 
-        public override async Task CloseSession(IDriverSession sessionDriverSession, ScannerInstance instance, CancellationToken ct)
+        public override async Task CloseSession(IDriverSession session, ScannerInstance instance, CancellationToken ct)
         {
-            var connected = sessionDriverSession.Connected;
-            if (_sessions.TryRemove(sessionDriverSession.Id, out var closed) && closed.Live != null)
+            var connected = session.Connected;
+            if (_sessions.TryRemove(session.Id, out var closed) && closed.Live != null)
             {
                 await closed.Live.Stop(ct);
             }
 
-            if (sessionDriverSession is ScanMateSession scanMate)
+            if (session is ScanMateSession scanMate)
             {
                 scanMate.Connected = false;
             }
@@ -139,7 +139,7 @@ namespace WelroMex.New_Core.Types.Internal
             // is not closed on the scanner again.
             if (connected)
             {
-                await send<object>(instance, HttpMethod.Delete, $"sessions/{sessionDriverSession.Id}", null, ct);
+                await send<object>(instance, HttpMethod.Delete, $"sessions/{session.Id}", null, ct);
             }
         }
 

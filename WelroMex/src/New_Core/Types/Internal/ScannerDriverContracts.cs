@@ -23,7 +23,7 @@ namespace WelroMex.New_Core.Types.Internal
         public abstract Task<ScannerStatus> GetStatus(IDriverSession session, ScannerInstance instance, CancellationToken ct);
         public abstract Task<RawScannedPage> GetScannedPage(string id, IDriverSession session, ScannerInstance instance, CancellationToken ct);
         public abstract ScannerInstanceSettingsTemplate GetAvailableOptions();
-        public abstract Task CloseSession(IDriverSession sessionDriverSession, ScannerInstance instance, CancellationToken ct);
+        public abstract Task CloseSession(IDriverSession session, ScannerInstance instance, CancellationToken ct);
     }
     
     public class ScannerStatus

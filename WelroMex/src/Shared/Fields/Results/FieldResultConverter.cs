@@ -25,9 +25,7 @@ namespace WelroMex.Shared.Fields.Results
 		/// </summary>
 		public async Task<IMetadataCollection> ParseFieldResults(IFieldResults results, IEnumerable<Field> fields, CancellationToken ct)
 		{
-			IMetadataCollection
-				metadata = new MetadataCollection(extractFields(fields, results).ToList());
-			return metadata;
+			return new MetadataCollection(extractFields(fields, results).ToList());
 		}
 
 		/// <summary>

@@ -22,8 +22,7 @@ namespace WelroMex.Util.Filter.Runtime
 
         public Task<IFilterData> Execute(IFilterContext context, IFilterData input)
         {
-            var data = input as IFilterCollectionData;
-            if (data is IFilterCollectionData)
+            if (input is IFilterCollectionData data)
             {
                 return Task.FromResult(data[_index]);
             }

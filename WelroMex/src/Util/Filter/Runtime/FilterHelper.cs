@@ -107,7 +107,7 @@ namespace WelroMex.Util.Filter.Runtime
             char startParentheses = '\0';
             char endParentheses = '\0';
             var mainPart = String.Empty;
-            StringBuilder outerNode = new StringBuilder();
+            StringBuilder memberNameBuilder = new StringBuilder();
             while (i < s.Length)
             {
                 var c = s[i];
@@ -127,7 +127,7 @@ namespace WelroMex.Util.Filter.Runtime
                             break;
                         default:
                             i++;
-                            outerNode.Append(c);
+                            memberNameBuilder.Append(c);
                             continue;
                     }
                     paramDepth++;
@@ -150,7 +150,7 @@ namespace WelroMex.Util.Filter.Runtime
                 }
                 i++;
             }
-            var memberName = outerNode.ToString();
+            var memberName = memberNameBuilder.ToString();
 
             // A bracket left open, such as "split(" with no close, ends with a nonzero depth and
             // is rejected.
@@ -180,7 +180,7 @@ namespace WelroMex.Util.Filter.Runtime
                 case '[':
                     // Looks up the member first. A quoted key is then read as a property name, an
                     // integer as a collection index, and anything else throws.
-                    var tar = new ContextLocatorFilterNode(memberName);
+                    var memberNode = new ContextLocatorFilterNode(memberName);
                     
                     IFilterNode secondPart;
                     if (mainPart.StartsWith("\"") && mainPart.EndsWith("\""))
@@ -200,7 +200,7 @@ namespace WelroMex.Util.Filter.Runtime
                         }
                     }
 
-                    return new WrappingFilterNode(new[] {tar, secondPart});
+                    return new WrappingFilterNode(new[] {memberNode, secondPart});
                 default:
                     throw new ArgumentOutOfRangeException(nameof(startParentheses));
             }

@@ -153,19 +153,19 @@ namespace WelroMex.WebAPI.Actions.Integrations
 				var queryParams = query.Select(kvp => kvp.Key + "=" + Uri.EscapeDataString(kvp.Value ?? ""));
 				uriBuilder.Query = string.Join("&", queryParams);
 				
-				var resp = new GetAuthorisationParamsResponseModel();
-				resp.Type = ClientAuthorisationType.OAuth;
-				resp.AuthorisationUrl = uriBuilder.ToString();
+				var oauthResponse = new GetAuthorisationParamsResponseModel();
+				oauthResponse.Type = ClientAuthorisationType.OAuth;
+				oauthResponse.AuthorisationUrl = uriBuilder.ToString();
 				// The redirect address is also returned on its own, so the client can recognise
 				// the callback.
-				resp.RedirectUrl = _authorisationParams.OAuth.RedirectUri;
+				oauthResponse.RedirectUrl = _authorisationParams.OAuth.RedirectUri;
 
-				return Ok(resp);
+				return Ok(oauthResponse);
 			}
 
-			var resp2 = new GetAuthorisationParamsResponseModel();
-			resp2.Type = ClientAuthorisationType.None;
-			return Ok(resp2);
+			var noAuthorisationResponse = new GetAuthorisationParamsResponseModel();
+			noAuthorisationResponse.Type = ClientAuthorisationType.None;
+			return Ok(noAuthorisationResponse);
 		}
 
 		/// <summary>

@@ -44,7 +44,7 @@ namespace WelroMex.WebAPI.Actions.Page
             catch (Exception)
             {
                 // Every exception here, not only a missing match, is reported as a missing field.
-                return NotFound(new ResourceNotFoundResponseModel("Field", "Field with provided ID does not exist", fieldId, null));
+                return NotFound(new ResourceNotFoundResponseModel(ResourceNames.Field, "Field with provided ID does not exist", fieldId, null));
             }
             return null;
         }

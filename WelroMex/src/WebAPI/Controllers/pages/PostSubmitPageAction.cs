@@ -95,8 +95,8 @@ namespace WelroMex.WebAPI.Controllers.pages
             var userId = (User.Identity as ClaimsIdentity)?.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Email)?.Value ??
                                      User.Identity.GetUserId();
 
-            var MemUsageFor_userDirectoryPath = Path.Combine(targetDirectory, userId);
-            var userDirectory = new DirectoryInfo(MemUsageFor_userDirectoryPath);
+            var userDirectoryPath = Path.Combine(targetDirectory, userId);
+            var userDirectory = new DirectoryInfo(userDirectoryPath);
             if (!userDirectory.Exists)
                 userDirectory.Create();
 
@@ -104,8 +104,8 @@ namespace WelroMex.WebAPI.Controllers.pages
 
             // Write the pdf
             var localFilename = _session.Id;
-            var MemUsageFor_destination = Path.Combine(userDirectory.FullName, localFilename);
-            var destination = Path.ChangeExtension(MemUsageFor_destination, "pdf");
+            var destinationWithoutExtension = Path.Combine(userDirectory.FullName, localFilename);
+            var destination = Path.ChangeExtension(destinationWithoutExtension, "pdf");
             _outputName = Path.GetFileName(destination);
 
             using (var stream = new FileStream(destination, FileMode.OpenOrCreate, FileAccess.ReadWrite))

@@ -10,14 +10,14 @@ namespace WelroMex.WebAPI.Controllers.pages
     [Authorize]
     public class WSAController : ApiController
     {
-        private readonly PostCancelPageAction.Factory _postCancelPageAction;
+        private readonly PostCancelPageAction.Factory _postCancelPageActionFactory;
         private readonly PostSubmitPageAction.Factory _postSubmitPageActionFactory;
 
         public WSAController(PostSubmitPageAction.Factory postSubmitPageActionFactory,
-            PostCancelPageAction.Factory postCancelPageAction)
+            PostCancelPageAction.Factory postCancelPageActionFactory)
         {
             _postSubmitPageActionFactory = postSubmitPageActionFactory;
-            _postCancelPageAction = postCancelPageAction;
+            _postCancelPageActionFactory = postCancelPageActionFactory;
         }
 
         [Route("{pageId}/submit")]
@@ -32,7 +32,7 @@ namespace WelroMex.WebAPI.Controllers.pages
         [HttpPost]
         public IHttpActionResult PostCancelPage(string pageId, PostCancelWSAPageRequestModel model)
         {
-            return _postCancelPageAction.Invoke(pageId, model).RespondingTo(ActionContext);
+            return _postCancelPageActionFactory.Invoke(pageId, model).RespondingTo(ActionContext);
         }
     }
 }

@@ -57,14 +57,14 @@ namespace WelroMex.New_Business.Commands.Form.Templates {
         private XmlDocument CreateTemplateXml(FormTemplate template) {
             var serializer = new XmlSerializer(typeof(FormTemplate));
             XmlDocument document = null;
-            using (var stringWriter = new MemoryStream()) {
-                serializer.Serialize(stringWriter, template);
+            using (var stream = new MemoryStream()) {
+                serializer.Serialize(stream, template);
 
-                stringWriter.Position = 0;
+                stream.Position = 0;
 
                 var settings = new XmlReaderSettings { IgnoreWhitespace = true };
 
-                using (var reader = XmlReader.Create(stringWriter, settings)) {
+                using (var reader = XmlReader.Create(stream, settings)) {
                     document = new XmlDocument();
                     document.Load(reader);
                 }

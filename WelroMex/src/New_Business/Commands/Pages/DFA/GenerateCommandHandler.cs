@@ -307,11 +307,11 @@ namespace WelroMex.New_Business.Commands.Pages.DFA
                 throw new System.IO.FileNotFoundException("Could not find saved metadata for file.");
             }
 
-            var ezeDocMetadata = new WelroMex.New_Business.Commands.Artifacts.MetadataXmlSerializerProxy();
+            var savedMetadata = new WelroMex.New_Business.Commands.Artifacts.MetadataXmlSerializerProxy();
             using (var existingStream = existingFile.OpenRead())
-                ezeDocMetadata.DeserializeFrom(existingStream, null);
+                savedMetadata.DeserializeFrom(existingStream, null);
 
-            return System.Threading.Tasks.Task.FromResult((PriraTor.WebApps.Core.Metadata.IMetadataCollection)ezeDocMetadata);
+            return System.Threading.Tasks.Task.FromResult((PriraTor.WebApps.Core.Metadata.IMetadataCollection)savedMetadata);
         }
 
         private System.IO.DirectoryInfo GetTempLocation()

@@ -153,10 +153,10 @@ namespace WelroMex.New_Business.Pages.DFA.Commands
 
                 // Every upload field must have a multiple-value metadata item. A missing or
                 // single-value item aborts the whole submission.
-                var mdi = (_metadata.Values.SingleOrDefault(item => item.Id == uploadField.FieldName) as MultipleMetadataItem)
+                var uploadMetadata = (_metadata.Values.SingleOrDefault(item => item.Id == uploadField.FieldName) as MultipleMetadataItem)
                           ?? throw new InvalidOperationException($"No upload metadata found for field {uploadField.FieldName}");
 
-                foreach (var uploadedFile in mdi.Values.Select((IMultipleMetadataItemValue v) => v.Value))
+                foreach (var uploadedFile in uploadMetadata.Values.Select((IMultipleMetadataItemValue v) => v.Value))
                 {
                     _logger.Verbose("Found uploaded value {value}", uploadedFile);
 

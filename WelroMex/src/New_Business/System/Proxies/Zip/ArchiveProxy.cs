@@ -14,14 +14,14 @@ namespace WelroMex.New_Business.System.Proxies.Zip
     internal class ArchiveProxy : IArchiveProxy
     {
         private readonly Stream _stream;
-        private readonly ZipArchiveMode _update;
+        private readonly ZipArchiveMode _mode;
         private ZipArchive _archive;
 
-        public ArchiveProxy(Stream stream, ZipArchiveMode update)
+        public ArchiveProxy(Stream stream, ZipArchiveMode mode)
         {
             this._stream = stream;
-            this._update = update;
-            this._archive = new ZipArchive(stream, update, true);
+            this._mode = mode;
+            this._archive = new ZipArchive(stream, mode, true);
         }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace WelroMex.New_Business.System.Proxies.Zip
             this._archive.Dispose();
 
             // Ensure that the file is kept open
-            this._archive = new ZipArchive(this._stream, this._update, true);
+            this._archive = new ZipArchive(this._stream, this._mode, true);
         }
 
         public IArchiveEntryProxy CreateEntry(string entryName)

@@ -38,8 +38,8 @@ namespace WelroMex.WebAPI.Commands.Account.Applications
                 throw new UnauthorizedAccessException();
             }
 
-            var keyId = _applicationKeyService.Create(_user);
-            return Task.FromResult(_mapper.Map<ApplicationKeyModel>(keyId));
+            var key = _applicationKeyService.Create(_user);
+            return Task.FromResult(_mapper.Map<ApplicationKeyModel>(key));
         }
     }
 }

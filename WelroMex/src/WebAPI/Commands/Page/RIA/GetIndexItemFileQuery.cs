@@ -85,23 +85,23 @@ namespace WelroMex.WebAPI.Commands.Page.RIA
             var temp = _temporaryFileFactory.Create();
             _logger.Debug("Copying found file to {temp}", temp);
 
-            string mimeType = null;
+            string fileName = null;
             using (var writer = temp.Open())
             {
                 if (file.Id == message.FileId)
                 {
                     await _fileService.ReadSubject(file.Id, writer, cancellationToken);
-                    mimeType = file.Subject.Name;
+                    fileName = file.Subject.Name;
                 }
                 else if (file.Attachments.SingleOrDefault(a => a.Info.Id == message.FileId.ToString()) is {} attachment)
                 {
                     await _fileService.ReadAttachment(file.Id, new Guid(attachment.Info.Id), writer, cancellationToken);
-                    mimeType = attachment.Info.Name;
+                    fileName = attachment.Info.Name;
                 }
                 else if (file.Artefacts.SingleOrDefault(a => a.Info.Id == message.FileId.ToString()) is {} artefact)
                 {
                     await _fileService.ReadArtefact(file.Id, Guid.Parse(artefact.Info.Id), writer, cancellationToken);
-                    mimeType = artefact.Info.Name;
+                    fileName = artefact.Info.Name;
                 }
                 else
                 {
@@ -111,7 +111,7 @@ namespace WelroMex.WebAPI.Commands.Page.RIA
                 return new GetIndexItemResponse
                 {
                     Data = temp,
-                    Mime = System.Web.MimeMapping.GetMimeMapping(mimeType)
+                    Mime = System.Web.MimeMapping.GetMimeMapping(fileName)
                 };
             }
         }

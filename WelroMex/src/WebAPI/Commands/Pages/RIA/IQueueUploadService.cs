@@ -9,6 +9,6 @@ namespace WelroMex.WebAPI.Commands.Pages.RIA
         /// <summary>
         /// Get looks an entry up by id, while Remove takes the entry object itself.
         /// </summary>
-        bool Remove(IQueueUploadEntry id);
+        bool Remove(IQueueUploadEntry entry);
     }
 }

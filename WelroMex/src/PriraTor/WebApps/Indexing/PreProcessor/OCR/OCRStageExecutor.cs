@@ -144,10 +144,10 @@ namespace PriraTor.WebApps.Indexing.PreProcessor.OCR
 
             document.ProcessOCR(ocr);
 
-            var b = new MemoryStream();
-            document.Save(b);
+            var ocrOutput = new MemoryStream();
+            document.Save(ocrOutput);
 
-            return b;
+            return ocrOutput;
         }
 
         public bool Rollback(PreProcessorStageContext context)
