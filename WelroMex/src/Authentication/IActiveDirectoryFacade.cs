@@ -9,7 +9,7 @@ namespace WelroMex.Authentication
         /// Active Directory calls sit behind this interface so callers can be tested on machines
         /// that are not joined to a domain.
         /// </summary>
-        PrincipalContext CreateContext(ContextType domain, string address, string username, string password, string context);
+        PrincipalContext CreateContext(ContextType contextType, string server, string username, string password, string container);
         /// <summary>
         /// PrincipalContext is IDisposable, so the caller that created it owns its disposal.
         /// </summary>

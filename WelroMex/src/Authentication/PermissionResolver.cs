@@ -23,7 +23,7 @@ namespace WelroMex.Authentication
             return permissions
                 .Select(resolve)
                 .SelectMany(u => u)
-                .Distinct(new ExecutorInstanceBase.UserEqualityComparer()) as IEnumerable<UserSummary>;
+                .Distinct(new ExecutorInstanceBase.UserEqualityComparer());
         }
 
         public IEnumerable<UserSummary> Resolve(IEnumerable<UserSummary> users, IEnumerable<IPermission> permissions)
@@ -63,9 +63,9 @@ namespace WelroMex.Authentication
             return false;
         }
 
-        private IEnumerable<UserSummary> resolve(IPermission permissions)
+        private IEnumerable<UserSummary> resolve(IPermission permission)
         {
-            switch (permissions.Agent)
+            switch (permission.Agent)
             {
                 case RoleAgent r:
                     return _authentication.GetUsers(new UserSearchFilter {Role = r.RoleId});

@@ -17,9 +17,9 @@ namespace WelroMex.Authorization
 	    /// Yields each user at most once, on the first permission that grants them. Claims
 	    /// permissions are skipped because a user summary carries no claims.
 	    /// </summary>
-	    protected IEnumerable<UserSummary> FilterAuthorized(IEnumerable<UserSummary> parentTest, IEnumerable<IPermission> permissions)
+	    protected IEnumerable<UserSummary> FilterAuthorized(IEnumerable<UserSummary> users, IEnumerable<IPermission> permissions)
 	    {
-		    foreach (var user in parentTest)
+		    foreach (var user in users)
 		    {
 			    foreach (var permission in permissions)
 			    {

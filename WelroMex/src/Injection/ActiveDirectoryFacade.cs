@@ -6,9 +6,9 @@ namespace WelroMex.Injection
     public class ActiveDirectoryFacade : IActiveDirectoryFacade
     {
         /// <inheritdoc />
-        public PrincipalContext CreateContext(ContextType domain, string address, string username, string password)
+        public PrincipalContext CreateContext(ContextType contextType, string address, string username, string password)
         {
-            return new PrincipalContext(domain, address, username, password);
+            return new PrincipalContext(contextType, address, username, password);
         }
 
         /// <inheritdoc />

@@ -11,12 +11,12 @@ namespace WelroMex.Injection
         /// Creates a context wrapper for searching a domain in the directory. The active directory context had abstract because it 
         /// may be a directory other than AD.
         /// </summary>
-        /// <param name="domain"></param>
+        /// <param name="contextType"></param>
         /// <param name="address"></param>
         /// <param name="username"></param>
         /// <param name="password"></param>
         /// <returns></returns>
-        PrincipalContext CreateContext(ContextType domain, string address, string username, string password);
+        PrincipalContext CreateContext(ContextType contextType, string address, string username, string password);
 
         /// <summary>
         /// Produces a user matching the identity

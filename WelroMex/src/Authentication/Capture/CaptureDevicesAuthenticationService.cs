@@ -20,9 +20,9 @@ namespace WelroMex.Authentication.Capture
 
                 public Task<IDevice> ForToken(Guid key)
                 {
-                        if (_keys.TryGetValue(key, out var result))
+                        if (_keys.TryGetValue(key, out var deviceId))
                         {
-                                return _deviceService.Get(result);
+                                return _deviceService.Get(deviceId);
                         }
 
                         return Task.FromResult<IDevice>(null);
@@ -30,7 +30,7 @@ namespace WelroMex.Authentication.Capture
 
                 public async Task<(Guid, IDevice)?> GetToken(string serial)
                 {
-                        var device = (await _deviceService.ForSerial(serial)) as IDevice;
+                        var device = await _deviceService.ForSerial(serial);
                         if (device != null)
                         {
                                 if (_keys.Values.Any(id => id == device.Id))

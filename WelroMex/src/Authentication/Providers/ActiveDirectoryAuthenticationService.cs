@@ -53,13 +53,13 @@ namespace WelroMex.Authentication.Providers
         /// <exception cref="InvalidOperationException">The provided identity is unable to be mapped to a current user</exception>
         public override ClaimsPrincipal MapAuthenticatedUser(IPrincipal user)
         {
-            var claims = user as ClaimsPrincipal;
-            if (claims is null)
+            var principal = user as ClaimsPrincipal;
+            if (principal is null)
             {
                 throw new InvalidOperationException("Unable to map provided principal");
             }
 
-            Logger.Debug("Attempting to get authenticated user {username}", claims.Identity.Name);
+            Logger.Debug("Attempting to get authenticated user {username}", principal.Identity.Name);
             Logger.Debug("Testing authentication type: " + user.Identity.AuthenticationType);
 
             // The context is built before the switch, so a failed connection throws even for
@@ -68,16 +68,16 @@ namespace WelroMex.Authentication.Providers
             
             // Case order matters: principals already issued by this service, and unauthenticated
             // ones, are returned before any directory lookup.
-            switch (claims)
+            switch (principal)
             {
-                case ClaimsPrincipal _ when claims.Identity.AuthenticationType == ServiceType:
-                    return claims;
+                case ClaimsPrincipal _ when principal.Identity.AuthenticationType == ServiceType:
+                    return principal;
 
-                case ClaimsPrincipal _ when !claims.Identity.IsAuthenticated:
-                    return claims;
+                case ClaimsPrincipal _ when !principal.Identity.IsAuthenticated:
+                    return principal;
 
-                case ClaimsPrincipal _ when user.Identity.AuthenticationType == "Forms" || user.Identity.AuthenticationType == "http://ewa.prirator.com.au/security/authenticationTypes/api":
-                    return ValidateFormsUser(context, claims);
+                case ClaimsPrincipal _ when user.Identity.AuthenticationType == "Forms" || user.Identity.AuthenticationType == Constants.ClaimTypes.AuthenticationTypes.ApiKey:
+                    return ValidateFormsUser(context, principal);
 
                 // Windows users not found in the directory fall through to the next case and are
                 // returned as they are.
@@ -140,7 +140,7 @@ namespace WelroMex.Authentication.Providers
                 .Select(g => new GroupSummary
                 {
                     Name = g.Name,
-                    ServiceType = "http://ewa.prirator.com.au/security/authenticationTypes/activeDirectory"
+                    ServiceType = ServiceType
                 });
         }
 
@@ -273,7 +273,7 @@ namespace WelroMex.Authentication.Providers
                 DisplayName = u.DisplayName,
                 Email = u.Email,
                 Id = u.UserName,
-                ServiceType = "http://ewa.prirator.com.au/security/authenticationTypes/activeDirectory",
+                ServiceType = ServiceType,
                 Roles = u.Roles.ToArray()
             });
 
@@ -367,7 +367,7 @@ namespace WelroMex.Authentication.Providers
                 new Claim(ClaimTypes.NameIdentifier, underlyingObject.Properties["sAMAccountName"].Value.ToString()),
             };
 
-            var identity = new ClaimsIdentity(claims, "http://ewa.prirator.com.au/security/authenticationTypes/activeDirectory", ClaimTypes.NameIdentifier, ClaimTypes.Role);
+            var identity = new ClaimsIdentity(claims, ServiceType, ClaimTypes.NameIdentifier, ClaimTypes.Role);
             
             var groupsProperty = (PropertyValueCollection)underlyingObject.Properties["memberOf"];
             foreach (string group in groupsProperty)
@@ -383,9 +383,9 @@ namespace WelroMex.Authentication.Providers
             if (OtherAdminUsernames.Any(u => u == identity.FindFirst(id => id.Type == identity.NameClaimType)?.Value))
             {
                 if (!identity.HasClaim(c =>
-                    c.Type == identity.RoleClaimType && c.Value == "http://ewa.prirator.com.au/security/roles/administrator"))
+                    c.Type == identity.RoleClaimType && c.Value == Constants.ClaimTypes.Roles.Administrator))
                 {
-                    identity.AddClaim(new Claim(ClaimTypes.Role, "http://ewa.prirator.com.au/security/roles/administrator"));
+                    identity.AddClaim(new Claim(ClaimTypes.Role, Constants.ClaimTypes.Roles.Administrator));
                 }
             }
 

@@ -8,9 +8,9 @@ namespace WelroMex.Authentication.Providers
         /// The argument order differs from the PrincipalContext constructor; the container name
         /// comes before the credentials.
         /// </summary>
-        public PrincipalContext CreateContext(ContextType domain, string address, string username, string password, string context)
+        public PrincipalContext CreateContext(ContextType contextType, string server, string username, string password, string container)
         {
-            return new PrincipalContext(domain, address, context, username, password);
+            return new PrincipalContext(contextType, server, container, username, password);
         }
 
         /// <summary>

@@ -43,49 +43,49 @@ namespace WelroMex.Authentication.Providers
 
                 public override ClaimsPrincipal MapAuthenticatedUser(IPrincipal user)
                 {
-                        var init = user as ClaimsPrincipal;
-                        if (init == null)
+                        var claimsPrincipal = user as ClaimsPrincipal;
+                        if (claimsPrincipal == null)
                                 throw new InvalidOperationException("Authentication requires a claim principal to continue");
 
-                        if (!init.Identity.IsAuthenticated)
-                                return init;
+                        if (!claimsPrincipal.Identity.IsAuthenticated)
+                                return claimsPrincipal;
 
-                        if (init.Identity.AuthenticationType == ServiceType)
-                                return init;
+                        if (claimsPrincipal.Identity.AuthenticationType == ServiceType)
+                                return claimsPrincipal;
 
-                        if (init.Identity.AuthenticationType != "Forms" && init.Identity.AuthenticationType != Constants.ClaimTypes.AuthenticationTypes.ApiKey)
+                        if (claimsPrincipal.Identity.AuthenticationType != "Forms" && claimsPrincipal.Identity.AuthenticationType != Constants.ClaimTypes.AuthenticationTypes.ApiKey)
                         {
                                 throw new SecurityException("Authentication of type " + user.Identity.AuthenticationType + " is not supported by current authentication provider (" + GetType().FullName + ")");
                         }
                         // Mono's FormsIdentity is no ClaimsIdentity: its name and type are taken over.
-                        var forms = user.Identity as ClaimsIdentity ?? new ClaimsIdentity(user.Identity);
-                        if (forms == null)
+                        var identity = user.Identity as ClaimsIdentity ?? new ClaimsIdentity(user.Identity);
+                        if (identity == null)
                         {
                                 throw new SecurityException("Current username is not a valid FormsIdentity");
                         }
 
                         ClaimsPrincipal principal;
-                        if (checkGlobalAdmin(forms, out principal))
+                        if (checkGlobalAdmin(identity, out principal))
                         {
                                 return new ClaimsPrincipal(principal);
                         }
 
-                        var username = forms.Name;
+                        var username = identity.Name;
 
-                        var fuser = getUser(username);
+                        var localUser = getUser(username);
 
-                        if (fuser == null)
+                        if (localUser == null)
                         {
                                 throw new SecurityException("User could not be found");
                         }
 
-                        return getAuthenticatedUser(fuser);
+                        return getAuthenticatedUser(localUser);
                 }
 
-                private bool checkGlobalAdmin(IIdentity forms, out ClaimsPrincipal principal)
+                private bool checkGlobalAdmin(IIdentity identity, out ClaimsPrincipal principal)
                 {
                         principal = null;
-                        if (!forms.IsAuthenticated)
+                        if (!identity.IsAuthenticated)
                         {
                                 return false;
                         }
@@ -93,7 +93,7 @@ namespace WelroMex.Authentication.Providers
                         if (SettingsManager.Cached.GeneralSettings.AdminPassword == null)
                                 return false;
 
-                        if (forms.Name != GlobalAdminUsername)
+                        if (identity.Name != GlobalAdminUsername)
                         {
                                 return false;
                         }

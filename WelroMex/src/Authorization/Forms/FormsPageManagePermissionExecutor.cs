@@ -62,21 +62,21 @@ namespace WelroMex.Authorization.Forms
                     return false;
                 }
 
-                var p = principal as ClaimsPrincipal;
-                if (p == null)
+                var claimsPrincipal = principal as ClaimsPrincipal;
+                if (claimsPrincipal == null)
                 {
                     return false;
                 }
 
                 // Stored permissions are not read here; create is always decided by the fixed
                 // administrator grant from pagePermissions.
-                var indexingPermissions = pagePermissions(resource, operation);
+                var permissions = pagePermissions(resource, operation);
 
-                // A pessimistic pass alone is not enough: hasAny must show that some permission
+                // A pessimistic pass alone is not enough: authorized must show that some permission
                 // matched this principal.
-                if (PermissionTester.Test(p, indexingPermissions, out var hasAny, TestOptimism.Pessimistic))
+                if (PermissionTester.Test(claimsPrincipal, permissions, out var authorized, TestOptimism.Pessimistic))
                 {
-                    return hasAny;
+                    return authorized;
                 }
 
                 return false;

@@ -59,21 +59,21 @@ namespace WelroMex.Authorization.Forms
                     return false;
                 }
 
-                var p = principal as ClaimsPrincipal;
-                if (p == null)
+                var claimsPrincipal = principal as ClaimsPrincipal;
+                if (claimsPrincipal == null)
                 {
                     return false;
                 }
 
                 // Uses the stored permissions for this resource whose operation equals the one
                 // asked.
-                var indexingPermissions = pagePermissions(resource, operation);
+                var permissions = pagePermissions(resource, operation);
 
                 // Access needs a pessimistic pass and at least one matching permission, so a page
                 // with none is denied.
-                if (PermissionTester.Test(p, indexingPermissions, out var hasAny, TestOptimism.Pessimistic))
+                if (PermissionTester.Test(claimsPrincipal, permissions, out var authorized, TestOptimism.Pessimistic))
                 {
-                    return hasAny;
+                    return authorized;
                 }
 
                 return false;

@@ -83,12 +83,12 @@ namespace WelroMex.Authorization.Indexing
 				var toTest = pagePermissions(resource, operation);
 
 
-				bool @return;
+				bool authorized;
 				// Unlike the quick-link executor, the test here is run in optimistic mode. When
 				// the tester reaches no decision, the result is still false.
-				if (PermissionTester.Test(claimsPrincipal, toTest, out @return, TestOptimism.Optimistic))
+				if (PermissionTester.Test(claimsPrincipal, toTest, out authorized, TestOptimism.Optimistic))
 				{
-					return @return;
+					return authorized;
 				}
 
 

@@ -66,11 +66,11 @@ namespace WelroMex.Authorization.Indexing
                 var claimsPrincipal = principal as ClaimsPrincipal;
                 if (claimsPrincipal == null) return false;
 
-                var pagePermissions = getAdminPermission(resource, operation);
+                var permissions = getAdminPermission(resource, operation);
 
                 // The only permission tested is the administrator grant. When the tester reaches
                 // no decision, access is refused.
-                if (PermissionTester.Test(claimsPrincipal, pagePermissions, out var authorized, TestOptimism.Optimistic))
+                if (PermissionTester.Test(claimsPrincipal, permissions, out var authorized, TestOptimism.Optimistic))
                     return authorized;
 
                 return false;
@@ -82,7 +82,7 @@ namespace WelroMex.Authorization.Indexing
                 // against the administrator grant.
                 var queueUsers = _permissionsService.Authorized(
                     getQueueTypeResource(resource),
-                    "http://webapps.prirator.com/authorization/operations/indexing/queueType#view"
+                    IndexingOperations.QueueType.View
                 ).ToList();
 
                 var permissions = getAdminPermission(resource, operation);

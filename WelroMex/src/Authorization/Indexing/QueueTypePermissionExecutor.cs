@@ -68,8 +68,8 @@ namespace WelroMex.Authorization.Indexing
                     return false;
                 }
 
-                var p = principal as ClaimsPrincipal;
-                if (p == null)
+                var claimsPrincipal = principal as ClaimsPrincipal;
+                if (claimsPrincipal == null)
                 {
                     return false;
                 }
@@ -77,15 +77,15 @@ namespace WelroMex.Authorization.Indexing
                 // Access to the queue type also needs view access to the indexing page that owns
                 // it, checked first. When no page owns the type, a null page resource is passed
                 // on.
-                if (!_permissionService.Authorize(p, getPageResource(resource), "http://webapps.prirator.com/authorization/operations/indexing/page#view"))
+                if (!_permissionService.Authorize(claimsPrincipal, getPageResource(resource), "http://webapps.prirator.com/authorization/operations/indexing/page#view"))
                 {
                     return false;
                 }
 
                 // Only a pessimistic pass that also matched at least one stored permission grants
                 // access, so a queue type with no permissions is denied.
-                bool anyEnRoute;
-                return PermissionTester.Test(p, getTypePermissions(resource, operation), out anyEnRoute, TestOptimism.Pessimistic) && anyEnRoute;
+                bool authorized;
+                return PermissionTester.Test(claimsPrincipal, getTypePermissions(resource, operation), out authorized, TestOptimism.Pessimistic) && authorized;
             }
 
             public override System.Collections.Generic.IEnumerable<UserSummary> Authorized(string resource, string operation)
@@ -93,9 +93,9 @@ namespace WelroMex.Authorization.Indexing
                 var pageResource = getPageResource(resource);
                 // Candidates are the users who can view the owning page; the stored queue-type
                 // permissions then narrow that list.
-                var operationList = _permissionService.Authorized(pageResource, "http://webapps.prirator.com/authorization/operations/indexing/page#view").ToList();
+                var pageUsers = _permissionService.Authorized(pageResource, "http://webapps.prirator.com/authorization/operations/indexing/page#view").ToList();
                 
-                return FilterAuthorized(operationList, getTypePermissions(resource, operation));
+                return FilterAuthorized(pageUsers, getTypePermissions(resource, operation));
             }
 
             private string getPageResource(string resource)
@@ -132,9 +132,9 @@ namespace WelroMex.Authorization.Indexing
                 var match  = Regex.Match(resource, @"http:\/\/webapps\.prirator\.com\/resource\/indexing\/queueType#(.+)$");
                 // On no match, Groups[1] is present but empty, so TryParse sees an empty value and
                 // fails rather than throwing.
-                var idGuid = Guid.TryParse(match.Groups.Count == 2 ? match.Groups[1].Value : null, out var id);
+                var parsed = Guid.TryParse(match.Groups.Count == 2 ? match.Groups[1].Value : null, out var id);
 
-                if (!idGuid)
+                if (!parsed)
                 {
                     return null;
                 }

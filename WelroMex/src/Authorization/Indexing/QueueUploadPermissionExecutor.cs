@@ -120,8 +120,8 @@ namespace WelroMex.Authorization.Indexing
             private string getQueueTypeResource(string resource)
             {
                 var queueId = GetQueueId(resource);
-                var queueType = getQueue(queueId)?.TypeId;
-                return queueType.HasValue ? IndexingResource.ForQueueType(queueType.Value) : null;
+                var queueTypeId = getQueue(queueId)?.TypeId;
+                return queueTypeId.HasValue ? IndexingResource.ForQueueType(queueTypeId.Value) : null;
             }
 
             private QueueDto getQueue(Guid? queueId)

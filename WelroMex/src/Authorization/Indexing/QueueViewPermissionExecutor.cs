@@ -178,29 +178,29 @@ namespace WelroMex.Authorization.Indexing
                 return permissions.Select(arg => mapPermission(arg, resource, operation));
             }
 
-            private IPermission mapPermission(PriraTor.WebApps.Administration.Infrastructure.Models.Shared.Permission arg, string resource, string operation)
+            private IPermission mapPermission(PriraTor.WebApps.Administration.Infrastructure.Models.Shared.Permission storedPermission, string resource, string operation)
             {
                 // A type other than "user" or "role" leaves the agent null. The null agent is
                 // still passed to Permission.Create.
                 IAgent agent = null;
-                switch (arg.Type)
+                switch (storedPermission.Type)
                 {
                     case "user":
-                        agent = new UserAgent(arg.Agent);
+                        agent = new UserAgent(storedPermission.Agent);
                         break;
                     case "role":
-                        agent = new RoleAgent(arg.Agent);
+                        agent = new RoleAgent(storedPermission.Agent);
                         break;
                 }
-                return Permission.Create(agent, resource, operation, arg.Allow);
+                return Permission.Create(agent, resource, operation, storedPermission.Allow);
             }
 
-            private IEnumerable<IPermission> getManagerPermission(string resource, string operation, IQueueType queue)
+            private IEnumerable<IPermission> getManagerPermission(string resource, string operation, IQueueType queueType)
             {
                 var page = _pageManagement.GetPages().OfType<IIndexingPage>()
                     .FirstOrDefault(
                         p => p.QueueTypes
-                        .Any(t => t.Id == queue?.Id));
+                        .Any(t => t.Id == queueType?.Id));
                 if (page is null)
                 {
                     return Enumerable.Empty<IPermission>();
@@ -233,8 +233,8 @@ namespace WelroMex.Authorization.Indexing
             private string getQueueTypeResource(string resource)
             {
                 var queueId = GetQueueId(resource);
-                var queueType = getQueue(queueId)?.TypeId;
-                return queueType.HasValue ? IndexingResource.ForQueueType(queueType.Value) :
+                var queueTypeId = getQueue(queueId)?.TypeId;
+                return queueTypeId.HasValue ? IndexingResource.ForQueueType(queueTypeId.Value) :
                     null;
             }
 

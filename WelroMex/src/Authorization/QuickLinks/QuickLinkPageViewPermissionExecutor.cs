@@ -86,12 +86,12 @@ namespace WelroMex.Authorization.QuickLinks
 				var toTest = pagePermissions(resource, operation);
 
 
-				bool @return;
+				bool authorized;
 				// The test is run in pessimistic mode. When the tester reaches no decision, access
 				// is refused.
-				if (PermissionTester.Test(claimsPrincipal, toTest, out @return, TestOptimism.Pessimistic))
+				if (PermissionTester.Test(claimsPrincipal, toTest, out authorized, TestOptimism.Pessimistic))
 				{
-					return @return;
+					return authorized;
 				}
 
 

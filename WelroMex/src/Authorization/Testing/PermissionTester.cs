@@ -37,12 +37,12 @@ namespace WelroMex.Authorization.Testing
 			foreach (PriraTor.WebApps.Authorization.IPermission permission in permissions)
 			{
 				logger.Verbose("Testing permission {@permission} against {user}", permission, principal.Identity.Name);
-				var result = test(principal, permission, out bool value);
+				var conclusive = test(principal, permission, out bool granted);
 
-				if (result)
+				if (conclusive)
 				{
-					logger.Verbose("Test conclusive. Result: {result}", value);
-					results.Add(value);
+					logger.Verbose("Test conclusive. Result: {result}", granted);
+					results.Add(granted);
 				}
 				else
 					logger.Verbose("Test inconclusive");
@@ -72,27 +72,27 @@ namespace WelroMex.Authorization.Testing
 		/// Returns whether the permission applies to the principal; the out value holds its Grant
 		/// only when it applies.
 		/// </summary>
-		private static bool test(ClaimsPrincipal claims, IPermission permission, out bool o)
+		private static bool test(ClaimsPrincipal principal, IPermission permission, out bool granted)
 		{
-			o = false;
+			granted = false;
 
 			switch (permission.Agent)
 			{
 				// authenticated
-				case AuthenticatedAgent _: bool result = claims.Identity.IsAuthenticated;
-					o = permission.Grant;
+				case AuthenticatedAgent _: bool result = principal.Identity.IsAuthenticated;
+					granted = permission.Grant;
 					return result;
 				// claims
-				case ClaimsAgent claimsAgent: bool hasClaim = claims.Claims.Any(c => c.Type == claimsAgent.Type && c.Value == claimsAgent.Value);
-					o = permission.Grant;
+				case ClaimsAgent claimsAgent: bool hasClaim = principal.Claims.Any(c => c.Type == claimsAgent.Type && c.Value == claimsAgent.Value);
+					granted = permission.Grant;
 					return hasClaim;
 				// global
 				case GlobalAgent _:
-					o = permission.Grant;
+					granted = permission.Grant;
 					return true;
 				// role
-				case RoleAgent agent: bool isInRole = claims.IsInRole(agent.RoleId);
-					o = permission.Grant;
+				case RoleAgent agent: bool isInRole = principal.IsInRole(agent.RoleId);
+					granted = permission.Grant;
 					return isInRole;
 				// user
 				case UserAgent agent:
@@ -103,12 +103,12 @@ namespace WelroMex.Authorization.Testing
 					}
 					// Email is compared case-insensitively, the user id exactly; a principal
 					// without email cannot match by email.
-					bool isSameUser = claims.GetUserId() == agent.UserId || claims.GetEmail()?.ToLowerInvariant() == agent.UserId.ToLowerInvariant();
-					o = permission.Grant;
+					bool isSameUser = principal.GetUserId() == agent.UserId || principal.GetEmail()?.ToLowerInvariant() == agent.UserId.ToLowerInvariant();
+					granted = permission.Grant;
 					return isSameUser;
 			}
 
-			o = false;
+			granted = false;
 			return false;
 		}
 	}

@@ -39,14 +39,14 @@ namespace WelroMex.Authorization.Impl.Legacy.Indexing
             var id = queueId(resource);
             // A resource that parses as a queue id but matches no queue yields no permissions at
             // all.
-            var queueType = _readModel.Queues.FirstOrDefault(q => q.Id == id);
+            var queue = _readModel.Queues.FirstOrDefault(q => q.Id == id);
 
-            if (queueType == null)
+            if (queue == null)
                 return Enumerable.Empty<Permission>();
 
             // If several pages list the queue's type, the first page in AppPages decides.
             var page = _settingsModel.Value.AppPages.OfType<RIAPage>()
-                .FirstOrDefault(p => p.Queues.Any(q => q.Id == queueType.TypeId));
+                .FirstOrDefault(p => p.Queues.Any(q => q.Id == queue.TypeId));
 
             if (page == null)
                 return Enumerable.Empty<Permission>();
