@@ -1190,14 +1190,14 @@ namespace WelroMex
 
             if (!string.IsNullOrEmpty(user))
             {
-                var routedToUserNode = new XElement("ExceptionedByUser") {Value = user};
-                eventNode.Add(routedToUserNode);
+                var exceptionedByUserNode = new XElement("ExceptionedByUser") {Value = user};
+                eventNode.Add(exceptionedByUserNode);
             }
 
             if (!string.IsNullOrEmpty(exceptionedFromPage))
             {
-                var routedFromPageNode = new XElement("ExceptionedFromPage") {Value = exceptionedFromPage};
-                eventNode.Add(routedFromPageNode);
+                var exceptionedFromPageNode = new XElement("ExceptionedFromPage") {Value = exceptionedFromPage};
+                eventNode.Add(exceptionedFromPageNode);
             }
 
             history.Add(eventNode);
@@ -1248,8 +1248,8 @@ namespace WelroMex
 
             if (!string.IsNullOrEmpty(customActionedFromPage))
             {
-                var routedFromPageNode = new XElement("CustomActionFromPage") {Value = customActionedFromPage};
-                eventNode.Add(routedFromPageNode);
+                var customActionFromPageNode = new XElement("CustomActionFromPage") {Value = customActionedFromPage};
+                eventNode.Add(customActionFromPageNode);
             }
 
             history.Add(eventNode);

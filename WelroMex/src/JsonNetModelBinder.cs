@@ -17,7 +17,6 @@ internal class JsonNetModelBinder : IModelBinder
     public object BindModel(ControllerContext controllerContext, ModelBindingContext bindingContext)
     {
         controllerContext.HttpContext.Request.InputStream.Position = 0;
-        var result = JsonConvert.DeserializeObject(new StreamReader(controllerContext.RequestContext.HttpContext.Request.InputStream, Encoding.UTF8).ReadToEnd(), type: bindingContext.ModelType);
-        return result;
+        return JsonConvert.DeserializeObject(new StreamReader(controllerContext.RequestContext.HttpContext.Request.InputStream, Encoding.UTF8).ReadToEnd(), type: bindingContext.ModelType);
     }
 }

@@ -26,7 +26,7 @@ namespace WelroMex
             AreaRegistration.RegisterAllAreas();
 
             System.Web.Helpers.AntiForgeryConfig.UniqueClaimTypeIdentifier =
-                "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier";
+                System.Security.Claims.ClaimTypes.NameIdentifier;
             System.Web.Helpers.AntiForgeryConfig.SuppressXFrameOptionsHeader = true;
 
             RouteTable.Routes.RouteExistingFiles = true;
@@ -80,7 +80,7 @@ namespace WelroMex
             Resolver.Container.Resolve<IBusControl>().Stop(TimeSpan.FromSeconds(10));
         }
 
-        protected void Session_End(object senbder, EventArgs e)
+        protected void Session_End(object sender, EventArgs e)
         {
             var sessionId = Session["ewa-session-id"] as string;
             Resolver.Container.Resolve<WelroMex.Session.ISessionService>().Invalidate(sessionId);

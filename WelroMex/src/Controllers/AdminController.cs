@@ -206,10 +206,10 @@ namespace WelroMex.Controllers
             // A null or "null" body leaves the stored groups unchanged.
             if(groups != null)
             {
-                var _groups = new System.Collections.Generic.List<PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Group>();
+                var pageGroups = new System.Collections.Generic.List<PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Group>();
                 foreach (var group in groups)
                 {
-                    _groups.Add(new PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Group
+                    pageGroups.Add(new PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Group
                     {
                         Pages = group.Pages.Select(p => new PriraTor.WebApps.Administration.Infrastructure.Models.Pages.Group.Page { Identifier = p.Identifier }).ToList(),
                         EnableMoveItems = group.EnableMoveItems,
@@ -218,7 +218,7 @@ namespace WelroMex.Controllers
                     });
                 }
 
-                _pageService.UpdateGroups(_groups);
+                _pageService.UpdateGroups(pageGroups);
             }
 
             return RedirectToAction("AppPages");

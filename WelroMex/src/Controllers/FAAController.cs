@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Security.Claims;
 using System.Threading.Tasks;
 using System.Web.Mvc;
 using System.Xml.XPath;
@@ -278,11 +279,9 @@ namespace WelroMex.Controllers
             var pendingPath = await Helpers.GetEwaFolderPath(GetCurrentPage(), Helpers.PathTypes.Pending, folder: folder);
             var thisFilePath = Path.Combine(pendingPath, fileId);
 
-            var path1 = thisFilePath;
-
             if (IsInsideFolder(pendingPath, thisFilePath) && System.IO.File.Exists(thisFilePath))
             {
-                return new FileStreamResult(new FileStream(path1, FileMode.Open),
+                return new FileStreamResult(new FileStream(thisFilePath, FileMode.Open),
                     System.Web.MimeMapping.GetMimeMapping(thisFilePath));
             }
             return HttpNotFound();
@@ -455,7 +454,7 @@ namespace WelroMex.Controllers
             {
                 AddRouteEntryToAuditLog(urlname, EncodingHelper.FromBase64(folder), fileId, routeTargetUser);
                 var filename = Path.ChangeExtension(destFilePath, "xml");
-                var emailAdress = ClaimsUser?.Claims.FirstOrDefault(c => c.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress")?.Value;
+                var emailAdress = ClaimsUser?.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Email)?.Value;
                 Helpers.AddRouteNodeToHistory(filename, emailAdress, "route", routeComments, routeTargetUser, GetCurrentPage().UrlName, targetPageBase?.UrlName);
                 _notifications.SendRoutedToEmail(selectedPage, routeTargetUser, routeTargetUser, new FileInfo(destFilePath));
             }
@@ -470,14 +469,14 @@ namespace WelroMex.Controllers
                 //now Record the submit in the audit log
                 AddEntryToAuditLog(urlname, EncodingHelper.FromBase64(folder), fileId, formCollection, approvalAction);
                 var filename = Path.ChangeExtension(destFilePath, "xml");
-                var emailAdress = ClaimsUser?.Claims.FirstOrDefault(c => c.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress")?.Value;
+                var emailAdress = ClaimsUser?.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Email)?.Value;
                 Helpers.AddSubmittedNodeToHistory(filename, emailAdress, urlName: selectedPage.UrlName);
             }
             else if (approvalAction == ApprovalAction.Reject)
             {
                 AddEntryToAuditLog(urlname, EncodingHelper.FromBase64(folder), fileId, formCollection, approvalAction);
                 var filename = Path.ChangeExtension(destFilePath, "xml");
-                var emailAdress = ClaimsUser?.Claims.FirstOrDefault(c => c.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress")?.Value;
+                var emailAdress = ClaimsUser?.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Email)?.Value;
                 Helpers.AddExceptionedNodeToHistory(filename, emailAdress, rejectComments, urlName: selectedPage.UrlName);
             }
             else if (approvalAction == ApprovalAction.MoveFile)

@@ -47,13 +47,13 @@ namespace WelroMex.Controllers
 				    // two fields give "Fields:[a:1],[b:2]".
 				    fieldNames = fieldNames + string.Format("[{0}:{1}],", name, value);
 				}
-			    string fileName = "Files:";
+			    string fileNames = "Files:";
 			    foreach (string file in uploadedFiles)
 			    {
-				    fileName = fileName + string.Format("{0},", file);
+				    fileNames = fileNames + string.Format("{0},", file);
 			    }
 			    string auditEntry = string.Format("{0} completed upload {1} with sessionId '{2}' - {3} - {4}",
-					User.Identity.GetUserId(), eafuaPage.PageName, sessionId, fieldNames.TrimEnd(','), fileName.TrimEnd(','));
+					User.Identity.GetUserId(), eafuaPage.PageName, sessionId, fieldNames.TrimEnd(','), fileNames.TrimEnd(','));
 			    this._logger.Information(auditEntry);
 			}
 	    }

@@ -12,7 +12,7 @@ namespace WelroMex.Controllers
 
         PageTask GetTask(string id);
 
-        void CleanOlderThan(TimeSpan fromDays);
+        void CleanOlderThan(TimeSpan maxAge);
 
         IQueryable<PageTask> GetTasks();
     }

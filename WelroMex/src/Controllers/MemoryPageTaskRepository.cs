@@ -48,12 +48,12 @@ namespace WelroMex.Controllers
 			}
 		}
 
-		public void CleanOlderThan(TimeSpan fromDays)
+		public void CleanOlderThan(TimeSpan maxAge)
 		{
 			// Only tasks strictly older than the span are removed. One exactly at the limit stays.
 			lock (_sync)
 			{
-				_tasks.RemoveAll(t => DateTime.UtcNow - t.LastUpdated > fromDays);
+				_tasks.RemoveAll(t => DateTime.UtcNow - t.LastUpdated > maxAge);
 			}
 		}
 

@@ -17,7 +17,7 @@ namespace WelroMex.Injection
         /// Counts events since the last Clean; Clean runs once this passes 100, so on the 101st
         /// event.
         /// </summary>
-        private int _lastCleaned;
+        private int _eventsSinceClean;
 
         public EwaEventSink()
         {
@@ -53,7 +53,7 @@ namespace WelroMex.Injection
                     Events.Add(contextId, newCtx);
                 }
 
-                _lastCleaned++;
+                _eventsSinceClean++;
                 if (ShouldClean()) Clean();
 
                 // Checked after every event, so a snapshot is written as soon as the event just stored
@@ -83,13 +83,13 @@ namespace WelroMex.Injection
             {
                 // Colons in the sortable UTC time become dots because Windows file names can't
                 // contain them; contexts without a request id are named "none".
-                var dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+                var snapshotPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
                     $"App_Data\\Logging\\Events\\{DateTime.UtcNow.ToString("s").Replace(":", ".")}-{last.Level}-ctx({(string.IsNullOrWhiteSpace(contextId) ? "none" : contextId)}).ewalog");
 
-                if (!Directory.Exists(Path.GetDirectoryName(dir)))
-                    Directory.CreateDirectory(Path.GetDirectoryName(dir));
+                if (!Directory.Exists(Path.GetDirectoryName(snapshotPath)))
+                    Directory.CreateDirectory(Path.GetDirectoryName(snapshotPath));
 
-                using (var file = new FileStream(dir, FileMode.OpenOrCreate))
+                using (var file = new FileStream(snapshotPath, FileMode.OpenOrCreate))
                 {
                     using (var sw = new StreamWriter(file))
                     {
@@ -115,7 +115,7 @@ namespace WelroMex.Injection
         /// </summary>
         private void Clean()
         {
-            _lastCleaned = 0;
+            _eventsSinceClean = 0;
             // Removing during enumeration is allowed here because the store is a
             // ConcurrentDictionary.
             foreach (var kvp in Events)
@@ -134,7 +134,7 @@ namespace WelroMex.Injection
 
         private bool ShouldClean()
         {
-            return _lastCleaned > 100;
+            return _eventsSinceClean > 100;
         }
 
         /// <summary>

@@ -10,10 +10,10 @@ namespace WelroMex.Injection
         /// <summary>
         /// Service constructor.
         /// </summary>
-        /// <param name="groupGroupName"> Name of the group </param>
-        public LocalAuthenticationGroup(string groupGroupName)
+        /// <param name="groupName"> Name of the group </param>
+        public LocalAuthenticationGroup(string groupName)
         {
-            GroupName = groupGroupName;
+            GroupName = groupName;
         }
 
         /// <summary>

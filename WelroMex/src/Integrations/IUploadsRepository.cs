@@ -10,12 +10,9 @@ namespace WelroMex.Integrations
         /// The callbacks are passed in, so they run whenever the watched upload task succeeds or
         /// fails; onFailure receives that task.
         /// </summary>
-        void AddWatchTask(string uploadTaskId, string selectedPageUrlName, string getUserId, System.Action onSuccess, System.Action<PageTask> onFailure, string documentName);
+        void AddWatchTask(string uploadId, string pageId, string userId, System.Action onSuccess, System.Action<PageTask> onFailure, string documentName);
         PageTask GetTask(string id);
-        /// <summary>
-        /// The argument is a TimeSpan despite its name.
-        /// </summary>
-        void CleanOlderThan(TimeSpan fromDays);
+        void CleanOlderThan(TimeSpan maxAge);
         IQueryable<PageTask> GetTasks(CancellationToken cancellationToken);
     }
 }

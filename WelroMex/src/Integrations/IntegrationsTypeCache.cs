@@ -9,18 +9,18 @@ namespace WelroMex.Integrations
 {
     class IntegrationsTypeCache
     {
-        private readonly System.Func<ClientFactory> _client;
+        private readonly System.Func<ClientFactory> _clientFactory;
 
-        public IntegrationsTypeCache(System.Func<ClientFactory> client)
+        public IntegrationsTypeCache(System.Func<ClientFactory> clientFactory)
         {
-            _client = client;
+            _clientFactory = clientFactory;
         }
         private IEnumerable<IIntegrationType> _cache = null;
         public async Task<IEnumerable<IIntegrationType>> GetTypes(CancellationToken ct, bool forceRefresh = false)
         {
             // The delegate is invoked on every call, so each request gets a client from a freshly
             // obtained factory.
-            var connectorsClient = _client()
+            var connectorsClient = _clientFactory()
                 .CreateIntegrationsClient();
 
             var result = await connectorsClient.GetIntegrationsAsync(null, ct);

@@ -35,11 +35,11 @@ namespace WelroMex.Integrations
             return _tasks.FirstOrDefault(t => t.UploadId == id);
         }
 
-        public void CleanOlderThan(TimeSpan fromDays)
+        public void CleanOlderThan(TimeSpan maxAge)
         {
             // Removes by age since LastUpdated regardless of status, so a still active task that
             // has not been touched for the span is dropped too.
-            _tasks.RemoveAll(t => DateTime.UtcNow - t.LastUpdated > fromDays);
+            _tasks.RemoveAll(t => DateTime.UtcNow - t.LastUpdated > maxAge);
         }
         
         public IQueryable<PageTask> GetTasks(CancellationToken cancellationToken)

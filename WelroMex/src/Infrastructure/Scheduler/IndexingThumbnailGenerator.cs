@@ -6,6 +6,7 @@ using PriraTor.WebApps.Administration.Pages.Indexing;
 using PriraTor.WebApps.FileManagement;
 using PriraTor.WebApps.FileManagement.ThumbnailGenerator;
 using PriraTor.WebApps.Indexing.ReadModel;
+using PriraTor.WebApps.SDK.FileManagement.Bundle;
 using Microsoft.EntityFrameworkCore;
 using Quartz;
 using Serilog;
@@ -85,7 +86,7 @@ namespace WelroMex.Infrastructure.Scheduler
                             // cancellation surfaces as an exception from this job.
                             cancellationToken.ThrowIfCancellationRequested();
 
-                            var files = await _readContext.Items
+                            var fileIds = await _readContext.Items
                                 .Where(i => i.Queue.Id == queue.Id)
                                 .Where(i => i.Status == ItemStatus.Active)
                                 .AsNoTracking()
@@ -94,12 +95,12 @@ namespace WelroMex.Infrastructure.Scheduler
                                 .Select(i => i.File.Id)
                                 .ToListAsync(cancellationToken);
 
-                            if (!files.Any())
+                            if (!fileIds.Any())
                             {
                                 break;
                             }
 
-                            foreach (var file in await _fileRepository.Get(files.ToArray(), Inclusions, cancellationToken))
+                            foreach (var file in await _fileRepository.Get(fileIds.ToArray(), Inclusions, cancellationToken))
                             {
                                 _logger.Debug("Checking file {fileId}", file.Id);
 
@@ -127,7 +128,7 @@ namespace WelroMex.Infrastructure.Scheduler
                 return;
             }
 
-            if (file.Artefacts.All(a => a.Info.Type != "http://ewa.prirator.com.au/bundle/artefacts/type/thumbnail"))
+            if (file.Artefacts.All(a => a.Info.Type != FileManagementTds.Constants.ArtefactTypes.Thumbnail))
             {
                 _logger.Debug("Thumbnail does not exist for {fileId}. Enqueued for generation", file.Id);
 

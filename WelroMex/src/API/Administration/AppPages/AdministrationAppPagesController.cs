@@ -54,9 +54,9 @@ namespace WelroMex.API.Administration.AppPages
         [SwaggerResponse(HttpStatusCode.OK, "Successfully listed App Page modules", typeof(AdminAppPageGroupsModel))]
         public async Task<IHttpActionResult> GetAppPageGroups(CancellationToken cancellationToken = new CancellationToken())
         {
-            var modules = await _mediator.Send(new GetAppPageGroupsRequest(),
+            var groups = await _mediator.Send(new GetAppPageGroupsRequest(),
                 cancellationToken);
-            return Ok(modules);
+            return Ok(groups);
         }
 
         [HttpPost]
@@ -64,9 +64,9 @@ namespace WelroMex.API.Administration.AppPages
         [SwaggerResponse(HttpStatusCode.OK, "Successfully listed App Page modules", typeof(AdminAppPageGroupsModel))]
         public async Task<IHttpActionResult> SetAppPageGroups(AdminAppPageGroupsModel config, CancellationToken cancellationToken = new CancellationToken())
         {
-            var modules = await _mediator.Send(new SetAppPageGroupsRequest(config),
+            var groups = await _mediator.Send(new SetAppPageGroupsRequest(config),
                 cancellationToken);
-            return Ok(modules);
+            return Ok(groups);
         }
 
         /// <summary>

@@ -432,8 +432,8 @@ namespace WelroMex.API.Pages.Indexing
         [SwaggerResponse(HttpStatusCode.OK, "Successfully listed processors for page", typeof(GetQueueProcessorsResponse))]
         public async Task<IHttpActionResult> QueueProcessors(Guid queueId, [FromUri] GetQueueProcessorsRequestParameters query)
         {
-            var status = await _mediator.Send(new GetQueueProcessorsRequest(queueId) { Query = query });
-            return Ok(status);
+            var processors = await _mediator.Send(new GetQueueProcessorsRequest(queueId) { Query = query });
+            return Ok(processors);
         }
 
 

@@ -39,8 +39,8 @@ namespace WelroMex.API.Pages.Monitoring
 		public async Task<IHttpActionResult> GetObservees(string pageId)
 		{
 			// The current principal goes with the request, unlike the node lookup above.
-			var node = await _mediator.Send(new WelroMex.API.Pages.Monitoring.Requests.GetObservees.Request(pageId, User));
-            return Ok(node);
+			var observees = await _mediator.Send(new WelroMex.API.Pages.Monitoring.Requests.GetObservees.Request(pageId, User));
+            return Ok(observees);
 		}
 
 		[HttpGet]

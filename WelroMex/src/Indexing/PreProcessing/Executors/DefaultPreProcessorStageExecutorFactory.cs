@@ -27,27 +27,27 @@ namespace WelroMex.Indexing.PreProcessing.Executors
         public async Task<IPreProcessorStageExecutor> For(Guid stageId, ILogger logger)
         {
             logger.Debug("Searching for executor for {stageId}", stageId);
-            var worker = await tryGetWorker(stageId);
+            var worker = await getWorker(stageId);
             logger.Debug("Found executor {worker}", worker);
 
-            var scopedLogger = new TypedParameter(typeof(ILogger), logger);
+            var loggerParameter = new TypedParameter(typeof(ILogger), logger);
             // An unknown worker, or a stage found on no page (worker null), falls through to the
             // exception.
             switch (worker)
             {
                 case "PriraTor.WebApps.FileConversion":
-                    return _scope.Resolve<FileConversionStageExecutor>(scopedLogger);
+                    return _scope.Resolve<FileConversionStageExecutor>(loggerParameter);
                 case "PriraTor.WebApps.PriraTorServer":
-                    return _scope.Resolve<PriraTorPreProcessingStageExecutor>(scopedLogger);
+                    return _scope.Resolve<PriraTorPreProcessingStageExecutor>(loggerParameter);
                 case "PriraTor.WebApps.OCR":
-                    return _scope.Resolve<PriraTor.WebApps.Indexing.PreProcessor.OCR.OcrStageExecutor>(scopedLogger);
+                    return _scope.Resolve<PriraTor.WebApps.Indexing.PreProcessor.OCR.OcrStageExecutor>(loggerParameter);
             }
 
             logger.Warning("Failed to initiate worker {worker}. Not available using the default executor", worker);
             throw new InvalidOperationException($"Worker is not available for stage {stageId} : {worker}");
         }
 
-        private Task<string?> tryGetWorker(Guid stageId)
+        private Task<string?> getWorker(Guid stageId)
         {
             // Searches the pre-processors of every indexing page and takes the first stage with a
             // matching id.

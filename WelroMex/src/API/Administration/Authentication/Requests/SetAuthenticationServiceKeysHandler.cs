@@ -31,8 +31,7 @@ namespace WelroMex.API.Administration.Authentication.Requests
                 _configurationService.SaveAuthenticationSettings(settings);
 
                 // The reply comes from the read handler, so the password is blanked there as well.
-                var response = await _mediator.Send(new GetAuthenticationSettingsRequest() {}, cancellationToken);
-                return response;
+                return await _mediator.Send(new GetAuthenticationSettingsRequest() {}, cancellationToken);
             }
         }
     }

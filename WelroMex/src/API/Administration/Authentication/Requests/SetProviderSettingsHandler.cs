@@ -45,8 +45,7 @@ namespace WelroMex.API.Administration.Authentication.Requests
 
                 // The reply is read back through the read handler so it matches what was saved and
                 // hides the password.
-                var response = await _mediator.Send(new GetAuthenticationSettingsRequest() {}, cancellationToken);
-                return response;
+                return await _mediator.Send(new GetAuthenticationSettingsRequest() {}, cancellationToken);
             }
         }
     }

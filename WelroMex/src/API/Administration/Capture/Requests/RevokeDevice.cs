@@ -34,11 +34,11 @@ namespace WelroMex.API.Administration.Capture.Requests
             public async Task<Unit> Handle(Request request, CancellationToken cancellationToken)
             {
                 // A null id or one that is not a GUID throws here, before any revoke is tried.
-                var host = new Guid(request.Id);
+                var deviceId = new Guid(request.Id);
 
                 // A false result means no device had that id; it is turned into an exception for
                 // the caller.
-                if (await _captureDeviceService.TryRevoke(host) == false)
+                if (await _captureDeviceService.TryRevoke(deviceId) == false)
                 {
                     throw new InvalidOperationException("Capture Device does not exist");
                 }

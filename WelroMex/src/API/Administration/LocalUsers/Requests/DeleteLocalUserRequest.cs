@@ -7,9 +7,9 @@ namespace WelroMex.API.Administration.LocalUsers.Requests
     /// </summary>
     public class DeleteLocalUserRequest : IRequest<string>
     {
-        public DeleteLocalUserRequest(string originalUserName)
+        public DeleteLocalUserRequest(string username)
         {
-            Username = originalUserName;
+            Username = username;
         }
 
         public string Username { get; }

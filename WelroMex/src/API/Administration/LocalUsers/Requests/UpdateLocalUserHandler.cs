@@ -88,14 +88,12 @@ namespace WelroMex.API.Administration.LocalUsers.Requests
         /// </summary>
         public static bool IsValidComplexPassword(string password, LocalUser localUser)
         {
-            // Despite their names, hasupp matches digits, hasLowerChar matches upper case and
-            // hasUpperChar matches lower case; counting still covers all four classes.
-            var hasupp = new Regex("[0-9]+");
-            var hasLowerChar = new Regex("[A-Z]+");
+            var hasDigit = new Regex("[0-9]+");
+            var hasUpperChar = new Regex("[A-Z]+");
             // Matches any run of six characters, which works as a minimum length of six.
             var hasMinimumChars = new Regex(".{6,6}");
-            var hasUpperChar = new Regex("[a-z]+");
-            var hassym = new Regex("[!@#$%^&*()_+=\\[{\\]};:<>|./?,-]");
+            var hasLowerChar = new Regex("[a-z]+");
+            var hasSymbol = new Regex("[!@#$%^&*()_+=\\[{\\]};:<>|./?,-]");
 
             // Rejects the password when it contains the user name or email, ignoring case; for
             // example "Bob123!" fails for user "bob".
@@ -112,16 +110,16 @@ namespace WelroMex.API.Administration.LocalUsers.Requests
 
             var complexityCount = 0;
 
-            if (hasLowerChar.IsMatch(password))
-                complexityCount++;
-
             if (hasUpperChar.IsMatch(password))
                 complexityCount++;
 
-            if (hasupp.IsMatch(password))
+            if (hasLowerChar.IsMatch(password))
                 complexityCount++;
 
-            if (hassym.IsMatch(password))
+            if (hasDigit.IsMatch(password))
+                complexityCount++;
+
+            if (hasSymbol.IsMatch(password))
                 complexityCount++;
 
             // Three of the four classes are needed; "abcDEF1" passes, while "abcdef12" has only

@@ -7,9 +7,9 @@ namespace WelroMex.API.Administration.Payments.Requests
     /// </summary>
     public class DisableInstanceRequest : IRequest<Unit>
     {
-        public DisableInstanceRequest(string providerId)
+        public DisableInstanceRequest(string instanceId)
         {
-            InstanceId = providerId;
+            InstanceId = instanceId;
         }
 
         public string InstanceId { get; }

@@ -7,9 +7,9 @@ namespace WelroMex.API.Administration.Payments.Requests
     /// </summary>
     public class EnableInstanceRequest : IRequest<Unit>
     {
-        public EnableInstanceRequest(string providerId)
+        public EnableInstanceRequest(string instanceId)
         {
-            InstanceId = providerId;
+            InstanceId = instanceId;
         }
 
         public string InstanceId { get; }

@@ -165,14 +165,14 @@ namespace WelroMex.API.Pages.Forms.Notifications
         /// <summary>
         /// Attaches the logo file to the HTML view as an inline PNG under content id "LogoImage".
         /// </summary>
-        private void addLogo(AlternateView mailMessage)
+        private void addLogo(AlternateView htmlView)
         {
             var logo = new LinkedResource(getLogo())
             {
                 ContentId = "LogoImage",
                 ContentType = { MediaType = "image/png" }
             };
-            mailMessage.LinkedResources.Add(logo);
+            htmlView.LinkedResources.Add(logo);
         }
 
         /// <summary>

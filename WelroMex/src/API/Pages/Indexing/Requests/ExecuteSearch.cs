@@ -21,6 +21,7 @@ using PriraTor.WebApps.Metadata;
 using PriraTor.WebApps.Metadata.Serialization;
 using PriraTor.WebApps.Metadata.Serialization.Mapping;
 using PriraTor.WebApps.Metadata.Values;
+using PriraTor.WebApps.SDK.FileManagement.Bundle;
 using WelroMex.API.Pages.Indexing.Models;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
@@ -59,19 +60,19 @@ namespace WelroMex.API.Pages.Indexing.Requests
             private readonly IMapper _mapper = createMapper();
             
             private readonly IPageManagementService _pageManagement;
-            private readonly IndexingReadContext _indexRepository;
+            private readonly IndexingReadContext _readModel;
             private readonly IPermissionsService _permissionService;
             private readonly IFileStorageRepository _fileManagement;
             private readonly UrlHelper _urlHelper;
 
             public Handler(IPageManagementService pageManagement,
-                IndexingReadContext indexRepository,
+                IndexingReadContext readModel,
                 IPermissionsService permissionService,
                 IFileStorageRepository fileManagement,
                 UrlHelper urlHelper)
             {
                 _pageManagement = pageManagement;
-                _indexRepository = indexRepository;
+                _readModel = readModel;
                 _permissionService = permissionService;
                 _fileManagement = fileManagement;
                 _urlHelper = urlHelper;
@@ -101,7 +102,7 @@ namespace WelroMex.API.Pages.Indexing.Requests
                 // item detail reads them, so the results must be loaded in full before filtering.
                 var typeIds = types.Select(t => t.Id).ToList();
                 var lastRun = DateTimeOffset.UtcNow.AddMinutes(-30);
-                var items = await _indexRepository.Items
+                var items = await _readModel.Items
                     .Include(q => q.Queue)
                     .Include(dto => dto.File)
                     .Include(dto => dto.PreProcessors)
@@ -132,19 +133,19 @@ namespace WelroMex.API.Pages.Indexing.Requests
 
                 // Filtering by constraint runs in memory after loading, because it needs file
                 // details from file storage rather than from the indexing database.
-                var valueTuples = await search(items, message.Model.Constraints, cancellationToken);
+                var matches = await search(items, message.Model.Constraints, cancellationToken);
 
-                return await buildModel(valueTuples);
+                return await buildModel(matches);
             }
 
-            private async Task<SearchResults> buildModel(IEnumerable<ResultPair> valueTuples)
+            private async Task<SearchResults> buildModel(IEnumerable<ResultPair> matches)
             {
                 // Results are grouped by queue id first, then those groups by the id of the page
                 // whose queue types hold that queue's type. This gives the page, then queue, then
                 // item nesting of the response.
-                var byPage = valueTuples
-                    .GroupBy(tuple => tuple.Item.Queue.Id)
-                    .GroupBy(tuples => pageForType(tuples.First().Item.Queue.TypeId));
+                var byPage = matches
+                    .GroupBy(pair => pair.Item.Queue.Id)
+                    .GroupBy(queueGroup => pageForType(queueGroup.First().Item.Queue.TypeId));
 
                 return new SearchResults
                 {
@@ -172,7 +173,7 @@ namespace WelroMex.API.Pages.Indexing.Requests
             {
                 // Find may return an entity the context is already tracking, with no new database
                 // query.
-                var queue = _indexRepository.Queues.Find(queueResults.Key);
+                var queue = _readModel.Queues.Find(queueResults.Key);
                 
                 return new QueueResult()
                 {
@@ -220,7 +221,7 @@ namespace WelroMex.API.Pages.Indexing.Requests
 
                 switch (constraint.Type)
                 {
-                    case "metadata":
+                    case SearchParameter.Types.Metadata:
                         return itemsWithFiles.Where(p =>
                             {
                                 // Only the metadata entry whose id matches the constraint id is
@@ -245,7 +246,7 @@ namespace WelroMex.API.Pages.Indexing.Requests
                             })
                             .ToList();
 
-                    case "file":
+                    case SearchParameter.Types.File:
                         switch (constraint.Id)
                         {
                             case "name":
@@ -261,7 +262,7 @@ namespace WelroMex.API.Pages.Indexing.Requests
                         // result below, as does an unknown constraint type.
                         break;
 
-                    case "history":
+                    case SearchParameter.Types.History:
                         switch (constraint.Id)
                         {
                             case "user":
@@ -349,7 +350,7 @@ namespace WelroMex.API.Pages.Indexing.Requests
             private static bool hasPreview(IBundle file)
             {
                 return file.Artefacts.Any(artefact =>
-                    artefact.Info.Type == "http://ewa.prirator.com.au/bundle/artefacts/type/thumbnail");
+                    artefact.Info.Type == FileManagementTds.Constants.ArtefactTypes.Thumbnail);
             }
 
             private static Thumbnail getMimeThumbnail(IFile file)
@@ -407,22 +408,22 @@ namespace WelroMex.API.Pages.Indexing.Requests
                 modelFile.Metadata = list.ToArray();
             }
 
-            private WelroMex.MVC.Models.RIA.IndexingHistoryEventInstance GetHistoryModel(IHistoryEvent arg)
+            private WelroMex.MVC.Models.RIA.IndexingHistoryEventInstance GetHistoryModel(IHistoryEvent historyEvent)
             {
                 return new WelroMex.MVC.Models.RIA.IndexingHistoryEventInstance
                 {
-                    Timestamp = arg.Timestamp.ToDateTimeOffset(),
+                    Timestamp = historyEvent.Timestamp.ToDateTimeOffset(),
                     User = new WelroMex.MVC.Models.RIA.IndexingUserModel
                     {
-                        Id = arg.User,
-                        Name = arg.User
+                        Id = historyEvent.User,
+                        Name = historyEvent.User
                     },
                     Event = new WelroMex.MVC.Models.RIA.IndexingHistoryEventModel
                     {
-                        Id = arg.Type,
-                        Name = arg.Type
+                        Id = historyEvent.Type,
+                        Name = historyEvent.Type
                     },
-                    Comments = (arg.Metadata["comments"] as SingleMetadataItem)?.Value
+                    Comments = (historyEvent.Metadata["comments"] as SingleMetadataItem)?.Value
                 };
             }
         }

@@ -49,8 +49,8 @@ namespace WelroMex.API.Pages.Indexing.Requests
             {
                 return new[]
                 {
-                    new SearchParameter {Id = "name", Name = "Filename", Type = "file"},
-                    new SearchParameter {Id = "id", Name = "Id", Type = "file"}
+                    new SearchParameter {Id = "name", Name = "Filename", Type = SearchParameter.Types.File},
+                    new SearchParameter {Id = "id", Name = "Id", Type = SearchParameter.Types.File}
                 };
             }
 
@@ -58,8 +58,8 @@ namespace WelroMex.API.Pages.Indexing.Requests
             {
                 return new[]
                 {
-                    new SearchParameter {Id = "event", Name = "Event Type", Type = "history"},
-                    new SearchParameter {Id = "user", Name = "User", Type = "history"}
+                    new SearchParameter {Id = "event", Name = "Event Type", Type = SearchParameter.Types.History},
+                    new SearchParameter {Id = "user", Name = "User", Type = SearchParameter.Types.History}
                 };
             }
 
@@ -72,11 +72,10 @@ namespace WelroMex.API.Pages.Indexing.Requests
                     throw new UnauthorizedAccessException();
                 }
                 
-                var id = pageId;
                 var page = _pageManagement
                     .GetPages()
                     .OfType<IIndexingPage>()
-                    .FirstOrDefault(p => p.Id == id);
+                    .FirstOrDefault(p => p.Id == pageId);
 
                 if (page == null)
                 {
@@ -95,7 +94,7 @@ namespace WelroMex.API.Pages.Indexing.Requests
                     {
                         Id = m.FieldName,
                         Name = m.DisplayName,
-                        Type = "metadata"
+                        Type = SearchParameter.Types.Metadata
                     });
 
                 var allOptions = new[]

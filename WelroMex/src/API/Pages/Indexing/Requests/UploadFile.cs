@@ -246,15 +246,15 @@ namespace WelroMex.API.Pages.Indexing.Requests
                     throw new InvalidOperationException("Cannot use capture for current user");
                 }
                     
-                var deviceId = cp.FindFirst("http://ewa.prirator.com.au/security/claims/captureDevice"); 
-                _logger.Debug("Principal is for capture device {deviceId}", deviceId.Value);
+                var deviceClaim = cp.FindFirst("http://ewa.prirator.com.au/security/claims/captureDevice"); 
+                _logger.Debug("Principal is for capture device {deviceId}", deviceClaim.Value);
                 var fileId = await _captureFacade.Capture(
-                    (DeviceId) deviceId.Value,
+                    (DeviceId) deviceClaim.Value,
                     message.Payload.Filename,
                     message.Stream,
                     message.User.Identity.Name,
                     mapMetadata(message.Payload.Metadata));
-                _logger.Debug("Created file {fileId} and captured as device {deviceId}", fileId, deviceId.Value);
+                _logger.Debug("Created file {fileId} and captured as device {deviceId}", fileId, deviceClaim.Value);
                 return fileId;
             }
 

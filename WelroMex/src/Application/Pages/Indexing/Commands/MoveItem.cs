@@ -152,8 +152,8 @@ namespace WelroMex.Application.Pages.Indexing.Commands {
             }
 
             private void guardTargetPageExists(string targetPageId) {
-                var exists = _pageManagement.GetPages().OfType<IIndexingPage>().All(p => p.Id != targetPageId);
-                if (exists) {
+                var missing = _pageManagement.GetPages().OfType<IIndexingPage>().All(p => p.Id != targetPageId);
+                if (missing) {
                     throw new InvalidOperationException($"Target page {targetPageId} does not exist");
                 }
             }

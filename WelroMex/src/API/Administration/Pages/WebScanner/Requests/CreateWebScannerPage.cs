@@ -48,10 +48,7 @@ namespace WelroMex.API.Administration.Pages.WebScanner.Requests
             /// </summary>
             async Task<WSAPage> createPage(Request request)
             {
-                var model = request.Page;
-                var page = Mapper.Map<WSAPage>(model);
-
-                return page;
+                return Mapper.Map<WSAPage>(request.Page);
             }
 
             /// <summary>

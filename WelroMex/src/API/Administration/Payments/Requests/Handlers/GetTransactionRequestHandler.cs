@@ -58,20 +58,20 @@ namespace WelroMex.API.Administration.Payments.Requests.Handlers
         /// Credit is true only for ChargeType.Credit; Status is Accepted only when the provider
         /// response reported success, every other outcome is Rejected.
         /// </summary>
-        private async Task<TransactionDetail> mapResult(Transaction arg) => new TransactionDetail
+        private async Task<TransactionDetail> mapResult(Transaction transaction) => new TransactionDetail
         {
-            Id = arg.Id,
-            Instance = await getInstance(arg.InstanceId),
-            Timestamp = arg.Timestamp,
-            Amount = arg.Charge.Amount,
-            Currency = arg.Charge.Currency,
-            Credit = arg.Charge.Type == ChargeType.Credit,
-            Reference = arg.Response.Reference,
-            PageId = arg.Source.PageId,
-            Status = arg.Response.Success ? TransactionStatus.Accepted : TransactionStatus.Rejected,
-            Metadata = mapMetadata(arg.Response.Data),
-            Message = arg.Response.Message,
-            ResponseCode = arg.Response.ResponseCode
+            Id = transaction.Id,
+            Instance = await getInstance(transaction.InstanceId),
+            Timestamp = transaction.Timestamp,
+            Amount = transaction.Charge.Amount,
+            Currency = transaction.Charge.Currency,
+            Credit = transaction.Charge.Type == ChargeType.Credit,
+            Reference = transaction.Response.Reference,
+            PageId = transaction.Source.PageId,
+            Status = transaction.Response.Success ? TransactionStatus.Accepted : TransactionStatus.Rejected,
+            Metadata = mapMetadata(transaction.Response.Data),
+            Message = transaction.Response.Message,
+            ResponseCode = transaction.Response.ResponseCode
         };
 
         private MetadataItemModel[] mapMetadata(PriraTor.WebApps.Metadata.IMetadataCollection responseData)

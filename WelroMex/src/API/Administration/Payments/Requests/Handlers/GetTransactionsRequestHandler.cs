@@ -72,19 +72,19 @@ namespace WelroMex.API.Administration.Payments.Requests.Handlers
                 .Select(mapResults);
         }
 
-        private TransactionSummary mapResults(Transaction arg)
+        private TransactionSummary mapResults(Transaction transaction)
         {
             return new TransactionSummary
             {
-                Id = arg.Id,
-                InstanceId = arg.InstanceId,
-                Timestamp = arg.Timestamp,
-                Amount = arg.Charge.Amount,
-                Currency = arg.Charge.Currency,
-                Credit = arg.Charge.Type == ChargeType.Credit,
-                Reference = arg.Response.Reference,
-                PageId = arg.Source.PageId,
-                Status = arg.Response.Success ? TransactionStatus.Accepted : TransactionStatus.Rejected,
+                Id = transaction.Id,
+                InstanceId = transaction.InstanceId,
+                Timestamp = transaction.Timestamp,
+                Amount = transaction.Charge.Amount,
+                Currency = transaction.Charge.Currency,
+                Credit = transaction.Charge.Type == ChargeType.Credit,
+                Reference = transaction.Response.Reference,
+                PageId = transaction.Source.PageId,
+                Status = transaction.Response.Success ? TransactionStatus.Accepted : TransactionStatus.Rejected,
             };
         }
     }

@@ -17,7 +17,7 @@ namespace WelroMex.API.Administration.Payments.Requests.Handlers
             // the configuration.
             foreach (var setting in configuration)
             {
-                var o = new SettingTemplate
+                var template = new SettingTemplate
                 {
                     Id = setting.Id,
                     Name = setting.Name,
@@ -28,26 +28,26 @@ namespace WelroMex.API.Administration.Payments.Requests.Handlers
                 switch (setting)
                 {
                     case SecretProviderSetting sps:
-                        o.Type = new SecretSetting();
+                        template.Type = new SecretSetting();
                         break;
                     case SelectProviderSetting spss:
-                        o.Type = new SelectSetting
+                        template.Type = new SelectSetting
                         {
                             Options = spss.Options,
                             Display = SelectDisplayType.Dropdown
                         };
                         break;
                     case TextProviderSetting ptps:
-                        o.Type = new TextSetting();
+                        template.Type = new TextSetting();
                         break;
                     default:
                         // Unrecognised setting types fall back to free text so every template
                         // entry still gets an input.
-                        o.Type = new TextSetting();
+                        template.Type = new TextSetting();
                         break;
                 }
 
-                yield return o;
+                yield return template;
             }
         }
     }

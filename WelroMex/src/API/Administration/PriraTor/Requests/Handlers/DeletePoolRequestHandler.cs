@@ -22,15 +22,15 @@ namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
         {
             // Pools are looked up in the cached settings by id; an unknown id gives 404 before
             // anything changes.
-            var exists = _settingsManager.Cached.PriraTorServerPool.Find(serverPool => serverPool.Id == request.Id);
-            if (exists == null)
+            var pool = _settingsManager.Cached.PriraTorServerPool.Find(serverPool => serverPool.Id == request.Id);
+            if (pool == null)
             {
                 throw new HttpResponseException(HttpStatusCode.NotFound);
             }
 
             // Removal changes only the in-memory settings; without the Save below the pool would
             // return after a reload.
-            if (!_settingsManager.Cached.PriraTorServerPool.Remove(exists))
+            if (!_settingsManager.Cached.PriraTorServerPool.Remove(pool))
             {
                 throw new InvalidOperationException("Unable to remove pool");
             }

@@ -44,7 +44,7 @@ namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
             // Members whose route lookup failed or timed out have a null entry and are left out of
             // "contactable".
             var contactable = enabledInstances.Where(i => instanceRoutes[i.Key] != null);
-            var granulated = instanceRoutes
+            var routesByName = instanceRoutes
                 .Where(i => i.Value != null)
                 .SelectMany((pair, i) => pair.Value.Where(v => v != null).Select(p => new { instanceId = pair.Key, route = p }))
                 .GroupBy(arg => arg.route.Name);
@@ -53,7 +53,7 @@ namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
             // unreachable members do not veto a route.
             if (request.Universal)
             {
-                granulated = granulated.Where(grouping => contactable.All(i => grouping.Any(r => r.instanceId == i.Key)) && grouping.All(arg => arg.route != null));
+                routesByName = routesByName.Where(grouping => contactable.All(i => grouping.Any(r => r.instanceId == i.Key)) && grouping.All(arg => arg.route != null));
             }
 
             return new GetPoolRoutesResponse
@@ -74,7 +74,7 @@ namespace WelroMex.API.Administration.PriraTorServer.Requests.Handlers
                     Description = pool.Description,
                     Members = enabledInstances.Select(i => i.Key).ToArray()
                 },
-                Route = granulated.OrderByDescending(g => g.Count()).Select(r => new PoolRoute
+                Route = routesByName.OrderByDescending(g => g.Count()).Select(r => new PoolRoute
                 {
                     Name = r.Key,
                     Universal = contactable.All(i => r.Any(gr => gr.instanceId == i.Key && gr.route != null)),

@@ -40,17 +40,17 @@ namespace WelroMex.API.Administration.SMTP.Requests.Handlers
 		public async Task<Unit> Handle(UpdateServerConfigurationRequest request, CancellationToken cancellationToken)
 		{
 			var settings = request.Payload;
-			var misSettings = _settingsManager.Cached.SMTPSettings;
+			var smtpSettings = _settingsManager.Cached.SMTPSettings;
 
 			// This maps onto the cached settings object itself, so the cache changes even if the
 			// save below fails.
-			Mapper.Map(settings, misSettings);
+			Mapper.Map(settings, smtpSettings);
 
 			await _settingsManager.Save();
 
 			// The server is toggled only after the save, so it starts or restarts with settings
 			// that are already persisted.
-			await toggleServer(misSettings, cancellationToken);
+			await toggleServer(smtpSettings, cancellationToken);
 
 			return Unit.Value;
 		}

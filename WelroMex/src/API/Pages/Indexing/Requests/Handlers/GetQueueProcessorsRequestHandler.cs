@@ -49,7 +49,7 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
                 : Math.Max(0, (int) request.Query.Offset);
 
             _logger.Debug("Dispatching query for processors, with limit on queue {queueId}", request.QueueId);
-            var result = await _mediator.Send(new global::PriraTor.WebApps.Indexing.Queries.ProcessorsQuery
+            return await _mediator.Send(new global::PriraTor.WebApps.Indexing.Queries.ProcessorsQuery
             {
                 QueueId = request.QueueId,
                 Limit = limit,
@@ -60,7 +60,6 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
 
                 IncludeItems = true
             }, cancellationToken);
-            return result;
         }
 
         private GetQueueProcessorsResponse buildResponse(IQueueProcessorsQuery.Result results)
@@ -70,7 +69,7 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
             var itemMap = results.Items?.ToDictionary(i => i.Id, i => i) ??
                           new System.Collections.Generic.Dictionary<Guid, PriraTor.WebApps.Indexing.Queries.IItem>();
                 
-            var queues = results.Processors.Select(p =>
+            var processors = results.Processors.Select(p =>
                 new ItemProcessor
                 {
                     Id = p.Id,
@@ -89,15 +88,13 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
                         }).ToArray()
                 }).ToArray();
 
-            var responseModel = new GetQueueProcessorsResponse
+            return new GetQueueProcessorsResponse
             {
-                Processors = queues,
+                Processors = processors,
                 Total = results.Total,
                 Offset = results.Offset,
                 Limit = results.Limit
             };
-
-            return responseModel;
         }
 
         private ItemSummary mapItem(PriraTor.WebApps.Indexing.Queries.IItem value)

@@ -26,7 +26,7 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
         private static readonly IMapper Mapper = createMapper();
         private readonly IPageManagementService _pageManagement;
         private readonly IMediator _mediator;
-        private readonly IAuthenticationService _authorizationService;
+        private readonly IAuthenticationService _authenticationService;
 
         private static IMapper createMapper()
         {
@@ -42,7 +42,7 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
         {
             _pageManagement = pageManagement;
             _mediator = mediator;
-            _authorizationService = authenticationService;
+            _authenticationService = authenticationService;
         }
 
         public async Task<HistoryEvent[]> GetDecoratedEvents(IFile file)
@@ -160,7 +160,7 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
         private UserSummary GetUserSummary(string userId)
         {
             // A null or empty user id yields a null summary without calling the service.
-            return !string.IsNullOrEmpty(userId) ? _authorizationService.GetUsers(new UserSearchFilter {Id = userId}).FirstOrDefault() : null;
+            return !string.IsNullOrEmpty(userId) ? _authenticationService.GetUsers(new UserSearchFilter {Id = userId}).FirstOrDefault() : null;
         }
     }
 }

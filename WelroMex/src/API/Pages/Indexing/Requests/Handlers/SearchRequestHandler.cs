@@ -39,7 +39,7 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
         private readonly Serilog.ILogger _logger = Log.ForContext<SearchRequestHandler>();
 
         private IPageManagementService _pageManagement;
-        private readonly IndexingReadContext _indexRepository;
+        private readonly IndexingReadContext _readModel;
         private readonly IPermissionsService _permissionService;
         private IFileStorageRepository _fileManagement;
         private readonly IFileStorageRepository _fileService;
@@ -62,11 +62,11 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
             return config.CreateMapper();
         }
 
-        public SearchRequestHandler(IPageManagementService pageManagement, IndexingReadContext indexRepository, 
+        public SearchRequestHandler(IPageManagementService pageManagement, IndexingReadContext readModel, 
             IPermissionsService permissionService, IFileStorageRepository fileManagement, IFileStorageRepository fileService, UrlHelper urlHelper, IPrincipal user)
         {
             _pageManagement = pageManagement;
-            _indexRepository = indexRepository;
+            _readModel = readModel;
             _permissionService = permissionService;
             _fileManagement = fileManagement;
             _urlHelper = urlHelper;
@@ -93,7 +93,7 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
 
             // All queues with their items and files are loaded before filtering, because the type
             // and permission checks run in memory against the list of allowed types.
-            var queues = _indexRepository.Queues
+            var queues = _readModel.Queues
                 .Include(dto => dto.Items).ThenInclude(dto => dto.File)
                 .ToList()
                 .Where(dto => types.Any(t => t.Id == dto.TypeId && !t.Deleted) && dto.Status != QueueStatus.Closed)
