@@ -8,7 +8,6 @@ using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using Aspose.Pdf;
-using Image = Aspose.Pdf.Image;
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages.WebScanner;
 using WelroMex.New_Business.Repositories.Scanner;
 using WelroMex.New_Core.Interfaces.Services;
@@ -231,8 +230,6 @@ namespace WelroMex.New_Business.Services
 	        foreach (var page in session.Pages)
 	        {
 		        Aspose.Pdf.Page pdfPage = doc.Pages.Add();
-
-		        Image image = new Image{ File = page.Location.FullName };
 
                 // The image file is only read for its size and resolution; disposing it releases
                 // the file lock before Aspose reads the same path.

@@ -77,18 +77,12 @@ namespace WelroMex.API.Pages.Indexing.Requests.Handlers
                 throw new HttpResponseException(HttpStatusCode.BadRequest);
             }
 
-            // The user needs view permission on that single queue.
-            if (!_authz.Authorize(_user, IndexingResource.ForQueue(queues.First()), "http://webapps.prirator.com/authorization/operations/indexing/queue#view"))
-            {
-                throw new HttpResponseException(HttpStatusCode.Forbidden);
-            }
-
-            // The user also needs view permission on the target item's queue.
+            // The user needs view permission on that single queue and on the target item's queue.
             var targetQueues = await _read.Items
                 .Where(i => i.Id == request.ItemId)
                 .Select(dto => dto.Queue.Id)
                 .ToListAsync();
-            if (targetQueues.Any(q => !_authz.Authorize(_user, IndexingResource.ForQueue(q), "http://webapps.prirator.com/authorization/operations/indexing/queue#view")))
+            if (queues.Concat(targetQueues).Distinct().Any(q => !_authz.Authorize(_user, IndexingResource.ForQueue(q), "http://webapps.prirator.com/authorization/operations/indexing/queue#view")))
             {
                 throw new HttpResponseException(HttpStatusCode.Forbidden);
             }
