@@ -229,6 +229,30 @@ namespace WelroMex.Tests.Administration
             System.IO.Directory.Delete(export, true);
             Assert.IsType<JArray>(Get("api/administration/quota/indexing?expired=true&take=5"));
             Assert.IsType<JArray>(Get("api/administration/quota/forms?skip=1"));
+
+            // Pools that end before "since" are left out before the page is cut.
+            var pools = new[] { Guid.NewGuid().ToString(), Guid.NewGuid().ToString() };
+            void run(string sql)
+            {
+                using (var database = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={System.IO.Path.Combine(_site.SiteDirectory, "App_Data", "_internal", "Forms", "throughput.db3")}"))
+                {
+                    database.Open();
+                    var command = database.CreateCommand();
+                    command.CommandText = sql;
+                    command.Parameters.AddWithValue("@a", pools[0]);
+                    command.Parameters.AddWithValue("@b", pools[1]);
+                    command.ExecuteNonQuery();
+                }
+            }
+            run("INSERT INTO Pools (Id, License, Expiry, Quota, Used) VALUES (@a, @a, '2098-01-15', 10, 0), (@b, @b, '2098-06-15', 10, 0)");
+            try
+            {
+                Assert.Equal(new DateTime(2098, 6, 15), (DateTime)Assert.Single(Get("api/administration/quota/forms?since=2098-03-01&take=1"))["expiry"]);
+            }
+            finally
+            {
+                run("DELETE FROM Pools WHERE Id IN (@a, @b)");
+            }
         }
 
         [Fact, HappyPath]

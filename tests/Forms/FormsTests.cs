@@ -140,6 +140,10 @@ namespace WelroMex.Tests.Forms
                 Assert.Contains(">13.75</Amount>", metadata);
                 using (var pdf = await alice.GetAsync($"DFA/DownloadForm/{id}?submissionId={submission}"))
                     Assert.StartsWith("%PDF", Encoding.ASCII.GetString(await pdf.Content.ReadAsByteArrayAsync()));
+
+                // Only those who may view the page see the submission or download its form.
+                Assert.Equal(HttpStatusCode.InternalServerError, (await _site.Client.GetAsync(submitted.location)).StatusCode);
+                Assert.Equal(HttpStatusCode.InternalServerError, (await _site.Client.GetAsync($"DFA/DownloadForm/{id}?submissionId={submission}")).StatusCode);
             }
         }
 
@@ -198,6 +202,16 @@ namespace WelroMex.Tests.Forms
 
             using (var alice = _site.SignedIn("alice"))
                 Assert.Contains("<input type=\"hidden\" name=\"Doc\" value=\"{&quot;display&quot;:null,&quot;value&quot;:null}\" />", (await open(alice, $"DFA/Generate/{id}")).html);
+
+            // A browse field keeps its integration and action, and is read back as a find field.
+            var browsed = unique("browse");
+            var browse = new { type = "integration-browse", id = "Doc", name = "Document", integrationId = "records", integration = new { actionId = "folders", defaultContainer = "root", settings = new object[0] } };
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+            {
+                Assert.Equal(HttpStatusCode.OK, post(admin, "api/administration/forms/page", page(browsed, "~/App_Data/forms-output/" + browsed, fields: new object[] { browse })));
+                var field = JObject.Parse(await admin.GetStringAsync($"api/administration/forms/page/{browsed}"))["fields"].Single();
+                Assert.Equal(("integration-find", "records", "folders"), ((string)field["type"], (string)field["integrationId"], (string)field["browse"]["actionId"]));
+            }
         }
 
         [Fact, HappyPath]
@@ -265,6 +279,15 @@ namespace WelroMex.Tests.Forms
                 Assert.Equal(new[] { "clerk@example.org" }, mail.Recipients);
                 Assert.Contains("Subject: Claim of Cy Young", mail.Messages.Single());
                 Assert.Contains("metadata.xml", mail.Messages.Single());
+            }
+
+            // A dispatch destination's items are read with the page.
+            var dispatched = JObject.FromObject(page(unique("dispatch"), null));
+            dispatched["output"]["destinations"] = JArray.FromObject(new[] { new { typeId = "PriraTor.OutputConfiguration.Dispatch", pageId = id, items = new[] { new { typeId = "PriraTor.OutputItem.Metadata" } } } });
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+            {
+                Assert.Equal(HttpStatusCode.OK, post(admin, "api/administration/forms/page", dispatched));
+                Assert.Equal("PriraTor.OutputConfiguration.Dispatch", (string)JObject.Parse(await admin.GetStringAsync($"api/administration/forms/page/{dispatched["id"]}"))["output"]["destinations"].Single()["typeId"]);
             }
         }
 

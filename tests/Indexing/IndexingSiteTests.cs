@@ -433,6 +433,28 @@ namespace WelroMex.Tests.Indexing
         }
 
         [Fact]
+        public async Task APageOnlyAliceMayViewRefusesBobItsUploadsAndFiles()
+        {
+            using (var admin = _site.SignedIn(SiteFixture.Administrator))
+            using (var alice = _site.SignedIn("alice"))
+            using (var bob = _site.SignedIn("bob"))
+            {
+                var id = $"p{Guid.NewGuid():N}";
+                var page = await read(await admin.PostAsync("api/administration/indexing/page", json(
+                    $"{{\"id\":\"{id}\",\"name\":\"Private\",\"queues\":[{{\"type\":\"shared\",\"name\":\"Inbox\",\"default\":true}}]," +
+                    "\"permissions\":{\"users\":[{\"grant\":true,\"principal\":{\"type\":\"user\",\"id\":\"alice\",\"name\":\"alice\"}}]}}")));
+                Assert.Equal(HttpStatusCode.Forbidden, (await bob.PostAsync("api/page/ria/upload", json(new { filename = "x.txt", pageId = id }))).StatusCode);
+
+                var item = await uploadTo(alice, $"{{\"pageId\":\"{id}\"}}", "private.txt", "private");
+                var queue = JObject.Parse(await alice.GetStringAsync("api/indexing/queues?limit=1000"))["queues"].Single(q => (string)q["type"]["id"] == (string)page["queues"][0]["id"]);
+                var listed = (await until(() => items(alice, queue), l => l.Count == 1 && (string)l[0]["file"]["name"] != null))[0];
+                var data = $"api/indexing/pages/{id}/queues/{queue["id"]}/items/{item["id"]}/files/{listed["file"]["id"]}/data";
+                Assert.Equal("private", await alice.GetStringAsync(data));
+                Assert.Equal(HttpStatusCode.NotFound, (await bob.GetAsync(data)).StatusCode);
+            }
+        }
+
+        [Fact]
         public async Task TheIndexingScreensNeedTheLicence()
         {
             using (var admin = _site.SignedIn(SiteFixture.Administrator))
@@ -441,6 +463,13 @@ namespace WelroMex.Tests.Indexing
                 // No licence is shipped, so the RIA module's screens refuse every user.
                 foreach (var screen in new[] { $"indexing/pages/{page["id"]}", $"indexing/pages/{page["id"]}/queues", "indexing/searchall" })
                     Assert.StartsWith("/License/Status?message=", (await admin.GetAsync(screen)).Headers.Location?.OriginalString);
+
+                // A pre-processor is retried, skipped, cancelled or removed by a post; a link followed finds nothing.
+                foreach (var operation in new[] { "retry", "skip", "cancel", "remove" })
+                {
+                    Assert.Equal(HttpStatusCode.NotFound, (await admin.GetAsync($"indexing/preprocessors/{Guid.NewGuid()}/{operation}")).StatusCode);
+                    Assert.StartsWith("/License/Status?message=", (await admin.PostAsync($"indexing/preprocessors/{Guid.NewGuid()}/{operation}", null)).Headers.Location?.OriginalString);
+                }
             }
         }
     }

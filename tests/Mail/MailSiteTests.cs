@@ -205,10 +205,13 @@ namespace WelroMex.Tests.Mail
                 s.NotificationSettings.SmtpFromAdddress = "site@example.org";
                 s.NotificationSettings.RemindDays = Enum.GetNames(typeof(DayOfWeek)).Append("Funday").ToArray();
                 s.NotificationSettings.RemindTime = LocalDateTime.FromDateTime(remindAt).TimeOfDay;
+                s.NotificationSettings.TemplateDirectory = "~/App_Data/Templates";
             }))
             using (var admin = site.SignedIn(SiteFixture.Administrator))
             using (new SmtpReceiver(port, _folder).Start())
             {
+                using (var settings = admin.GetAsync("administration/notifications").GetAwaiter().GetResult())
+                    Assert.Equal("~/App_Data/Templates", (string)JObject.Parse(settings.Content.ReadAsStringAsync().GetAwaiter().GetResult())["templateDirectory"]);
                 using (var page = admin.PostAsync("api/administration/indexing/page", IndexingSiteTests.json(new { id = "late", name = "Late", queues = new[] { new { type = "shared", name = "Inbox", @default = true } },
                     notifications = new { managerRemindersAddresses = "manager@example.org", userRemindersDays = 2 } })).GetAwaiter().GetResult())
                     Assert.Equal(HttpStatusCode.OK, page.StatusCode);
@@ -253,6 +256,19 @@ namespace WelroMex.Tests.Mail
             }
             // The test's settings are not kept.
             Assert.Equal(saved.ToString(), Send(HttpMethod.Get, "administration/notifications").Body.ToString());
+
+            // A test against another host gets no saved password: the site's own server, which asks for it, refuses the test.
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Put, "api/administration/smtp/configuration", new { enabled = true, port = _site.SmtpPort, requireAuthentication = true, username = "mailer", password = "secret" }).Status);
+            try
+            {
+                Send(HttpMethod.Post, "administration/notifications/smtp", new { smtpHostName = "localhost", smtpPort = _site.SmtpPort, smtpSecurity = "None", smtpUsername = "mailer", smtpPassword = "secret", smtpFromAdddress = "site@example.org" });
+                Assert.Equal(false, (bool)Send(HttpMethod.Post, "administration/notifications/test", new { smtpHostName = "127.0.0.1", smtpPort = _site.SmtpPort, smtpSecurity = "None", smtpUsername = "mailer", smtpFromAdddress = "site@example.org", testEmailAddress = $"admin-{_tag}@example.org", reminderTime = "09:00" }).Body);
+            }
+            finally
+            {
+                Send(HttpMethod.Put, "api/administration/smtp/configuration", new { enabled = true, port = _site.SmtpPort });
+                Send(HttpMethod.Post, "administration/notifications/smtp", saved);
+            }
         }
 
         [Fact, HappyPath]

@@ -168,7 +168,10 @@ namespace WelroMex.Tests.Uploads
             }
 
             using (var bob = _site.SignedIn("bob"))
+            {
                 Assert.Equal(HttpStatusCode.InternalServerError, Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees", client: bob).Status);
+                Assert.Equal(HttpStatusCode.InternalServerError, Send(HttpMethod.Get, $"api/monitoring/pages/{id}/observees/{(string)stored["observee"][0]["id"]}", client: bob).Status);
+            }
         }
 
         [Fact]

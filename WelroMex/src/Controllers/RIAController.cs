@@ -228,7 +228,7 @@ namespace WelroMex.Controllers
         }
 
 
-        [HttpGet]
+        [HttpPost]
         [Route("indexing/preprocessors/{processorId}/cancel", Name = "CancelProcessor")]
         public async Task<ActionResult> CancelProcessor(Guid processorId, CancellationToken cancellationToken)
         {
@@ -237,7 +237,7 @@ namespace WelroMex.Controllers
             return RedirectToAction("PreProcessing", new {pageId = response.pageId, queueId = response.queueId});
         }
 
-        [HttpGet]
+        [HttpPost]
         [Route("indexing/preprocessors/{processorId}/retry", Name = "RetryProcessor")]
         public async Task<ActionResult> RetryProcessor(Guid processorId, CancellationToken cancellationToken)
         {
@@ -249,7 +249,7 @@ namespace WelroMex.Controllers
             return RedirectToAction("PreProcessing", new {pageId = response.pageId, response.queueId});
         }
 
-        [HttpGet]
+        [HttpPost]
         [Route("indexing/preprocessors/{processorId}/skip")]
         public async Task<ActionResult> SkipPreProcessor(Guid processorId, CancellationToken cancellationToken)
         {
@@ -260,7 +260,7 @@ namespace WelroMex.Controllers
             return RedirectToAction("PreProcessing", new { pageId = response.pageId, response.queueId });
         }
 
-        [HttpGet]
+        [HttpPost]
         [Route("indexing/preprocessors/{processorId}/remove")]
         public async Task<ActionResult> RemovePreProcessor(Guid processorId, CancellationToken cancellationToken)
         {

@@ -123,7 +123,7 @@ namespace WelroMex.MVC.Controllers
         [HttpGet]
         public async Task<ActionResult> DownloadForm(string id, Guid submissionId, CancellationToken cancellationToken)
         {
-            var response = await _mediator.Send(new DownloadFormRequest(submissionId), cancellationToken);
+            var response = await _mediator.Send(new DownloadFormRequest(id, submissionId, User), cancellationToken);
 
             return File(response.Data, MimeMapping.GetMimeMapping(response.Filename), response.Filename);
         }

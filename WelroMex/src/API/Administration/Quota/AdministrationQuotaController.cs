@@ -36,8 +36,7 @@ namespace WelroMex.API.Administration.Quota
             [FromUri] DateTimeOffset? since = default(DateTimeOffset?),
             [FromUri] int skip = 0, [FromUri] int take = 0)
         {
-            // since is applied after paging, so a page may hold fewer than take pools even when
-            // more match.
+            // since is applied before paging, so skip and take count only the pools that match.
             var model = await _mediator.Send(new GetIndexingQuotaSummaryRequest
                 {
                     Expired = expired, Since = since, Skip = skip, Take = take

@@ -29,7 +29,7 @@ namespace WelroMex.API.Pages.Monitoring
 		[SwaggerResponse(HttpStatusCode.OK, "Successfully got all observee node children", typeof(ObserveeNode))]
 		public async Task<IHttpActionResult> GetObserveeNode(string pageId, string observeeId, [FromUri]string nodeId = null)
 		{
-			var node = await _mediator.Send(new WelroMex.API.Pages.Monitoring.Requests.GetObserveeNode.Request(pageId, observeeId, nodeId));
+			var node = await _mediator.Send(new WelroMex.API.Pages.Monitoring.Requests.GetObserveeNode.Request(pageId, observeeId, nodeId, User));
             return Ok(node);
 		}
 
@@ -38,7 +38,6 @@ namespace WelroMex.API.Pages.Monitoring
 		[SwaggerResponse(HttpStatusCode.OK, "Successfully got all observees for page", typeof(NodeSummary[]))]
 		public async Task<IHttpActionResult> GetObservees(string pageId)
 		{
-			// The current principal goes with the request, unlike the node lookup above.
 			var observees = await _mediator.Send(new WelroMex.API.Pages.Monitoring.Requests.GetObservees.Request(pageId, User));
             return Ok(observees);
 		}

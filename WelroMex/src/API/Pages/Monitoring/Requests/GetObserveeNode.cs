@@ -1,9 +1,12 @@
 using System;
 using System.Linq;
+using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using AutoMapper;
 using PriraTor.WebApps.Administration.Pages;
+using PriraTor.WebApps.Authorization;
+using PriraTor.WebApps.Authorization.Contracts.Pages.Indexing;
 using PriraTor.WebApps.Monitoring.Query;
 using WelroMex.API.Pages.Monitoring.Models;
 using WelroMex.Pages;
@@ -18,12 +21,14 @@ namespace WelroMex.API.Pages.Monitoring.Requests
             public string PageId { get; }
             public string ObserveeId { get; }
             public string NodeId { get; }
+            public IPrincipal User { get; }
 
-            public Request(string pageId, string observeeId, string nodeId)
+            public Request(string pageId, string observeeId, string nodeId, IPrincipal user)
             {
                 PageId = pageId;
                 ObserveeId = observeeId;
                 NodeId = nodeId;
+                User = user;
             }
         }
 
@@ -31,6 +36,7 @@ namespace WelroMex.API.Pages.Monitoring.Requests
         {
             private readonly IObserveeQueryResolver _observeeQueryResolver;
             private readonly IPageManagementService _pageManagement;
+            private readonly IPermissionsService _authz;
 
             private static IMapper getMapper()
             {
@@ -67,14 +73,24 @@ namespace WelroMex.API.Pages.Monitoring.Requests
 
             private static readonly IMapper Mapper = getMapper();
 
-            public Handler(IObserveeQueryResolver observeeQueryResolver, IPageManagementService pageManagement)
+            public Handler(IObserveeQueryResolver observeeQueryResolver, IPageManagementService pageManagement, IPermissionsService authz)
             {
                 _observeeQueryResolver = observeeQueryResolver;
                 _pageManagement = pageManagement;
+                _authz = authz;
             }
 
             public async Task<ObserveeNode> Handle(Request request, CancellationToken cancellationToken)
             {
+                if (!_authz.Authorize(
+                    request.User,
+                    MonitoringResource.ForPage(request.PageId),
+                    "http://webapps.prirator.com/authorization/operations/monitoring/page#view"
+                    ))
+                {
+                    throw new InvalidOperationException();
+                }
+
                 var observee = getObservee(request);
                 if (observee == null)
                 {

@@ -1,11 +1,14 @@
 using System;
 using System.IO;
 using System.IO.Abstractions;
+using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Web;
 using PriraTor.WebApps.Administration.Pages;
 using PriraTor.WebApps.Administration.Pages.Forms;
 using PriraTor.WebApps.Authorization;
+using PriraTor.WebApps.Authorization.Contracts.Pages.Forms;
 using PriraTor.WebApps.Bundle;
 using PriraTor.WebApps.Forms.Forms;
 using PriraTor.WebApps.Forms.Generators.PDF;
@@ -46,7 +49,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests
         {
             var submission = await _mediator.Send<ISubmission>(new SubmissionQuery(message.SubmissionId), cancellationToken);
 
-            guard(submission);
+            guard(message, submission);
 
             _logger.Debug("Found submission {submissionId} for token {token}", submission.Id, message.SubmissionId);
 
@@ -70,18 +73,33 @@ namespace WelroMex.MVC.Pages.Forms.Requests
             };
         }
 
-        private void guard(ISubmission submission)
+        private void guard(DownloadFormRequest message, ISubmission submission)
         {
+            var page = _pageLocator.GetPage(message.PageId);
+            if (submission == null || page == null || page.GetBasePage().Id != submission.Form.PageId)
+                throw new HttpException(404, "Submission not found");
+
+            if (page is ILinkedFormsPage linked && linked.Link.IsPublic)
+                return;
+
+            if (!_authz.Authorize(message.User, FormsResource.ForPage(submission.Form.PageId), Operations.Forms.Page.View))
+                throw new UnauthorizedAccessException();
         }
     }
 
     public class DownloadFormRequest : IRequest<DownloadFormResponse>
     {
+        public string PageId { get; }
+
         public Guid SubmissionId { get; }
 
-        public DownloadFormRequest(Guid submissionId)
+        public IPrincipal User { get; }
+
+        public DownloadFormRequest(string pageId, Guid submissionId, IPrincipal user)
         {
+            PageId = pageId;
             SubmissionId = submissionId;
+            User = user;
         }
     }
 }

@@ -203,11 +203,13 @@ namespace WelroMex.New_Business.Commands.Pages.DFA
             if (!System.Guid.TryParse(token, out var tokenGuid))
             {
                 var tokenBytes = System.Convert.FromBase64String(token);
+                // A saved form's reference is the session's first 6 bytes (SaveFormCommand); a shorter one matches others.
+                if (tokenBytes.Length != 6) throw new System.ArgumentException("Not a session reference", nameof(token));
                 tokenString = System.BitConverter.ToString(tokenBytes).Replace("-", string.Empty).ToLowerInvariant();
             }
             else
             {
-                tokenString = token.Split('-').First();
+                tokenString = tokenGuid.ToString("N");
             }
 
             var location = GetTempLocation();

@@ -76,6 +76,7 @@ namespace WelroMex.New_Business.Commands.Pages.DFA
             var response = await _mediator.Send(command, ct);
             return new SaveResult
             {
+                Success = true,
                 ReferenceToken = response.Reference,
                 Expiry = DateTime.MaxValue
             };
@@ -92,6 +93,7 @@ namespace WelroMex.New_Business.Commands.Pages.DFA
             var response = await _mediator.Send(command, ct);
             return new SubmitResult
             {
+                Success = true,
                 ReferenceToken = response.ReferenceToken
             };
         }

@@ -5,6 +5,8 @@ using System.Security.Principal;
 using System.Threading.Tasks;
 using Serilog;
 using MediatR;
+using PriraTor.WebApps.Authorization;
+using PriraTor.WebApps.Authorization.Contracts.Pages.Indexing;
 using WelroMex.New_Core.Interfaces;
 using WelroMex.New_Core.Interfaces.Factories.Proxies;
 using WelroMex.New_Core.Interfaces.Services;
@@ -30,18 +32,24 @@ namespace WelroMex.New_Business.Commands.Pages.RIA
         public string QueueId { get; }
     }
 
-    public class ListQuerySecurityValidator : SecurityValidator<ListResult>
+    public class ListQuerySecurityValidator : SecurityValidator<ListQuery>
     {
         private readonly ILogger _logger;
+        private readonly IPermissionsService _permissions;
 
-        public ListQuerySecurityValidator(ILogger logger, IPrincipal user) : base(logger, user)
+        public ListQuerySecurityValidator(ILogger logger, IPrincipal user, IPermissionsService permissions) : base(logger, user)
         {
             _logger = logger;
+            _permissions = permissions;
         }
 
-        protected override Task TestSecurity(ListResult request, IPrincipal user)
+        protected override Task TestSecurity(ListQuery request, IPrincipal user)
         {
-            _logger.Warning("Not Implemented. List query not yet implemented");
+            if (!_permissions.Authorize(user, IndexingResource.ForPage(request.PageId), "http://webapps.prirator.com/authorization/operations/indexing/page#view"))
+            {
+                throw new AppPageNotFoundException(request.PageId);
+            }
+
             return Unit.Task;
         }
     }

@@ -5,6 +5,8 @@ using System.Security.Principal;
 using System.Threading.Tasks;
 using Serilog;
 using MediatR;
+using PriraTor.WebApps.Authorization;
+using PriraTor.WebApps.Authorization.Contracts.Pages.Indexing;
 using WelroMex.New_Core.Interfaces;
 using WelroMex.New_Core.Interfaces.Factories.Proxies;
 using WelroMex.New_Core.Interfaces.Services;
@@ -30,18 +32,24 @@ namespace WelroMex.New_Business.Commands.Pages.RIA
         }
     }
 
-    public class OverviewQuerySecurityValidator : SecurityValidator<OverviewResult>
+    public class OverviewQuerySecurityValidator : SecurityValidator<OverviewQuery>
     {
         private readonly ILogger _logger;
+        private readonly IPermissionsService _permissions;
 
-        public OverviewQuerySecurityValidator(ILogger logger, IPrincipal user) : base(logger, user)
+        public OverviewQuerySecurityValidator(ILogger logger, IPrincipal user, IPermissionsService permissions) : base(logger, user)
         {
             _logger = logger;
+            _permissions = permissions;
         }
 
-        protected override Task TestSecurity(OverviewResult request, IPrincipal user)
+        protected override Task TestSecurity(OverviewQuery request, IPrincipal user)
         {
-            _logger.Warning("Not Implemented. Overview query not yet implemented");
+            if (!_permissions.Authorize(user, IndexingResource.ForPage(request.PageId), "http://webapps.prirator.com/authorization/operations/indexing/page#overview"))
+            {
+                throw new UnauthorizedAccessException();
+            }
+
             return Unit.Task;
         }
     }

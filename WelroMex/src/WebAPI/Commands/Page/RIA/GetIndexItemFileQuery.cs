@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Security.Claims;
+using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
@@ -9,6 +10,8 @@ using WelroMex._Helpers;
 using WelroMex._Helpers.Filesystem;
 
 using PriraTor.WebApps.Administration.Infrastructure.Models.Pages;
+using PriraTor.WebApps.Authorization;
+using PriraTor.WebApps.Authorization.Contracts.Pages.Indexing;
 
 using PriraTor.WebApps.FileManagement;
 
@@ -49,6 +52,8 @@ namespace WelroMex.WebAPI.Commands.Page.RIA
         private readonly IFileStorageRepository _fileRepository;
         private readonly IndexingReadContext _readModel;
         private readonly IFileStorageService _fileService;
+        private readonly IPermissionsService _authz;
+        private readonly IPrincipal _user;
 
         private readonly Serilog.ILogger _logger = Serilog.Log.Logger;
         private class GetIndexItemResponse : IGetIndexItemResponse
@@ -59,12 +64,14 @@ namespace WelroMex.WebAPI.Commands.Page.RIA
 
         public GetIndexItemFileQueryHandler(ITemporaryFileFactory temporaryFileFactory, 
             IFileStorageRepository fileRepository, IndexingReadContext readModel,
-            IFileStorageService fileService)
+            IFileStorageService fileService, IPermissionsService authz, IPrincipal user)
         {
             _temporaryFileFactory = temporaryFileFactory;
             _fileRepository = fileRepository;
             _readModel = readModel;
             _fileService = fileService;
+            _authz = authz;
+            _user = user;
         }
 
         public async Task<IGetIndexItemResponse> Handle(GetIndexItemFileQuery message, CancellationToken cancellationToken)
@@ -72,9 +79,10 @@ namespace WelroMex.WebAPI.Commands.Page.RIA
             _logger.Debug("Locating file {@message}", message);
             var item = await _readModel.Items
                 .Include(dto => dto.File)
+                .Include(dto => dto.Queue)
                 .FirstOrDefaultAsync(i => i.Id == message.ItemId, cancellationToken);
 
-            if (item?.File == null)
+            if (item?.File == null || !_authz.Authorize(_user, IndexingResource.ForQueue(item.Queue.Id), IndexingOperations.Queue.View))
             {
                 throw new HttpResponseException(HttpStatusCode.NotFound);
             }

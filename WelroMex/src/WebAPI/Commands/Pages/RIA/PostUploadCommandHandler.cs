@@ -1,9 +1,12 @@
+using System;
 using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
 using PriraTor.WebApps.Administration.Pages;
 using PriraTor.WebApps.Administration.Pages.Indexing;
+using PriraTor.WebApps.Authorization;
+using PriraTor.WebApps.Authorization.Contracts.Pages.Indexing;
 using PriraTor.WebApps.Indexing.Services;
 using WelroMex.New_Business.Services;
 using WelroMex.WebAPI.Models.Pages.RIA.Response;
@@ -16,25 +19,30 @@ namespace WelroMex.WebAPI.Commands.Pages.RIA {
     readonly IQueueService _queueService;
     readonly ILogger _logger;
     readonly IPrincipal _user;
+    readonly IPermissionsService _authz;
 
     public PostUploadCommandHandler(
       IQueueUploadService uploadQueueService,
       IPageManagementService pageManagement,
       IQueueService queueService,
       ILogger logger,
-      IPrincipal user
+      IPrincipal user,
+      IPermissionsService authz
     ) {
       _uploadQueueService = uploadQueueService;
       _pageManagement = pageManagement;
       _queueService = queueService;
       _logger = logger;
       _user = user;
+      _authz = authz;
     }
 
     public async Task<PostCreateUploadResponseModel> Handle(PostCreateUploadCommand message, CancellationToken cancellationToken) {
       _logger.Debug("Getting indexing page {PageId}", message.Request.PageId);
       var indexingPage = GetRia(message.Request.PageId);
       _logger.Verbose("Got indexing page {indexingPage}", indexingPage);
+      if (!_authz.Authorize(_user, IndexingResource.ForPage(indexingPage.Id), IndexingOperations.Page.View))
+        throw new UnauthorizedAccessException();
 
       string queueId;
       if (string.IsNullOrWhiteSpace(message.Request.QueueId)) {

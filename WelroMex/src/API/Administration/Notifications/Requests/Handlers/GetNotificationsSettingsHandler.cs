@@ -36,6 +36,7 @@ namespace WelroMex.API.Administration.Notifications.Requests.Handlers
                     EmailUrl = notificationSettings.EmailUrl,
                     CheckPendingInterval = notificationSettings.CheckPendingInterval,
                     CheckRejectedInterval = notificationSettings.CheckRejectedInterval,
+                    TemplateDirectory = notificationSettings.TemplateDirectory,
                     ReminderDays = notificationSettings.ReminderDays,
                     ReminderTime = LocalTimePattern.Create("t", System.Globalization.CultureInfo.CurrentCulture)
                         .Format(notificationSettings.ReminderTime)

@@ -47,10 +47,12 @@ namespace WelroMex.API.Administration.Notifications.Requests.Handlers
                 // form values without storing them.
                 var notificationSettings = _configurationService.GetNotificationSettings();
                 // An empty password means keep the saved one, so the test can run without the user
-                // retyping it.
+                // retyping it; a test against another host gets no saved password, only an empty one.
                 notificationSettings.SmtpPassword = !string.IsNullOrEmpty(model.SmtpPassword)
                     ? model.SmtpPassword
-                    : notificationSettings.SmtpPassword;
+                    : string.Equals(model.SmtpHostName, notificationSettings.SmtpHostName, StringComparison.OrdinalIgnoreCase)
+                        ? notificationSettings.SmtpPassword
+                        : string.Empty;
 
                 notificationSettings.CheckPendingInterval = model.CheckPendingInterval;
                 notificationSettings.CheckRejectedInterval = model.CheckRejectedInterval;

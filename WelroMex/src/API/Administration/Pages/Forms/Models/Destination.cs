@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace WelroMex.API.Administration.Pages.Forms.Models
 {
     /// <summary>
@@ -10,6 +12,7 @@ namespace WelroMex.API.Administration.Pages.Forms.Models
         
         public string ToAddress { get; set; }
 
+        [JsonProperty(ItemConverterType = typeof(OutputFileItemConverter))]
         public OutputFileItem[] Items { get; set; }
     }
 }

@@ -14,7 +14,7 @@ namespace WelroMex.API.Administration.Pages.Forms.Models
         public string OutputDirectory { get; set; }
 
         /// <summary>
-        /// Hides the base Items so each element can be read through OutputFileItemConverter.
+        /// Hides the base Items; each element is read through OutputFileItemConverter.
         /// </summary>
         [JsonProperty(ItemConverterType = typeof(OutputFileItemConverter))]
         public new OutputFileItem[] Items { get; set; }

@@ -59,21 +59,21 @@ namespace WelroMex.API.Administration.Quota.Requests.Handlers
             IEnumerable<IPoolSummary> pools = request.Expired
                 ? await _facade.ExpiredPools()
                 : await _facade.ActivePools();
-            // Order, then skip, then take at most 20. For example Take=50 gives 20 and Take=5
-            // gives 5.
-            pools = pools.OrderBy(summary => summary.Expiry).Skip(request.Skip)
-                .Take(request.Take > 0 && request.Take <= 20
-                    ? request.Take
-                    : 20);
-
-            // The filter runs after the page is cut. With Skip=0, Take=20 and 5 of those 20 pools
-            // not after Since, 15 come back.
+            // The filter runs before the page is cut, so Skip and Take count only pools after
+            // Since.
             if (request.Since.HasValue)
             {
                 // Since is first moved into the server's local time and then truncated to a date;
                 // the comparison is strict, so a pool expiring on that date is left out.
                 pools = pools.Where(p => p.Expiry > NodaTime.LocalDate.FromDateTime(request.Since.Value.LocalDateTime));
             }
+
+            // Order, then skip, then take at most 20. For example Take=50 gives 20 and Take=5
+            // gives 5.
+            pools = pools.OrderBy(summary => summary.Expiry).Skip(request.Skip)
+                .Take(request.Take > 0 && request.Take <= 20
+                    ? request.Take
+                    : 20);
 
             return pools;
         }

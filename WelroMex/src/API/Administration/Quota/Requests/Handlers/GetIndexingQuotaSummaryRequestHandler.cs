@@ -60,21 +60,21 @@ namespace WelroMex.API.Administration.Quota.Requests.Handlers
                 ? await _facade.ExpiredPools()
                 : await _facade.ActivePools();
 
-            // Order, then skip, then take at most 20. For example Take=50 gives 20 and Take=5
-            // gives 5.
-            pools = pools.OrderBy(summary => summary.Expiry).Skip(request.Skip)
-                .Take(request.Take > 0 && request.Take <= 20
-                    ? request.Take
-                    : 20);
-
-            // The filter runs after the page is cut, so a page may come back with fewer than Take
-            // pools.
+            // The filter runs before the page is cut, so Skip and Take count only pools after
+            // Since.
             if (request.Since.HasValue)
             {
                 // Since is converted to the server's local date and compared strictly, so a pool
                 // expiring on that date is left out.
                 pools = pools.Where(p => p.Expiry > NodaTime.LocalDate.FromDateTime(request.Since.Value.LocalDateTime));
             }
+
+            // Order, then skip, then take at most 20. For example Take=50 gives 20 and Take=5
+            // gives 5.
+            pools = pools.OrderBy(summary => summary.Expiry).Skip(request.Skip)
+                .Take(request.Take > 0 && request.Take <= 20
+                    ? request.Take
+                    : 20);
 
             return pools;
         }

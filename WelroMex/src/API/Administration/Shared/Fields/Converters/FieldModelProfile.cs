@@ -49,6 +49,8 @@ namespace WelroMex.API.Administration.Shared.Fields.Converters
             map<Fields.UserInfoField, Models.UserField, UserFieldConverter>();
             map<IntegrationLookupField, Models.IntegrationLookupField, IntegrationLookupFieldConverter>();
             map<IntegrationFindField, Models.IntegrationFindField, IntegrationFindFieldConverter>();
+            map<BrowseField, Models.IntegrationBrowseField, IntegrationBrowseFieldConverter>();
+            map<ConnectorSearchField, Models.IntegrationSearchField, IntegrationSearchFieldConverter>();
             map<Fields.HtmlField, Models.HtmlField, HtmlFieldConverter>();
             map<Fields.ImageField, Models.ImageField, ImageFieldConverter>();
             map<Fields.PageSeperator, Models.Separator, SeparatorConverter>();

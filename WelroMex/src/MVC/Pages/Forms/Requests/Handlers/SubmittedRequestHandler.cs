@@ -6,6 +6,7 @@ using System.Web.Mvc;
 using PriraTor.WebApps.Administration.Pages;
 using PriraTor.WebApps.Administration.Pages.Forms;
 using PriraTor.WebApps.Authorization;
+using PriraTor.WebApps.Authorization.Contracts.Pages.Forms;
 using PriraTor.WebApps.Forms.Forms;
 using PriraTor.WebApps.Forms.Submissions.Queries;
 using PriraTor.WebApps.Util.Filter;
@@ -21,6 +22,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
     public class SubmittedRequestHandler : IRequestHandler<SubmittedRequest, SubmittedResponse>
     {
         private readonly IPageLocator<IFormsPage> _pageLocator;
+        private readonly IPermissionsService _authz;
         private readonly IMediator _mediator;
         private readonly UrlHelper _urlHelper;
         private readonly IFileSystem _filesystem;
@@ -29,6 +31,7 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
         public SubmittedRequestHandler(IPageLocator<IFormsPage> pageLocator, IPermissionsService authz, IMediator mediator, UrlHelper urlHelper, IFileSystem filesystem, IFormStorageRepository formStorage)
         {
             _pageLocator = pageLocator;
+            _authz = authz;
             _mediator = mediator;
             _urlHelper = urlHelper;
             _filesystem = filesystem;
@@ -56,7 +59,10 @@ namespace WelroMex.MVC.Pages.Forms.Requests.Handlers
             if (!Guid.TryParse(request.SubmissionId, out submissionId)) return null;
 
             var submission = await getSubmission(page, submissionId, cancellationToken);
-            if (submission == null) return null;
+            if (submission == null || submission.Form.PageId != page.GetBasePage().Id) return null;
+            if (!(page is ILinkedFormsPage linked && linked.Link.IsPublic)
+                && !_authz.Authorize(request.User, FormsResource.ForPage(submission.Form.PageId), Operations.Forms.Page.View))
+                throw new UnauthorizedAccessException();
             var model = new SubmittedResponse
             {
                 Token = submission.Form.Token,

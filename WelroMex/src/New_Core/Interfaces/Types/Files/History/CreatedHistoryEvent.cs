@@ -1,6 +1,6 @@
 namespace WelroMex.New_Core.Interfaces.Types.Files.History
 {
-    internal class CreatedHistoryEvent
+    internal class CreatedHistoryEvent : IHistoryEvent
     {
         private CreatedHistoryEvent() { }
         public string Id => "created";

@@ -49,9 +49,9 @@ namespace WelroMex.New_Business.Types.Form.Bundle.Containers.Zip
 
         private void UpdateCache()
         {
-            // Rebuilt from the index on each load and flush. Every ZipAttachment is given the
-            // entry found for AttachmentRoot itself.
-            _cache = _index.Attachments.Select(a => new ZipAttachment(a, _zip.GetEntry(AttachmentRoot))).ToList<IAttachment>();
+            // Rebuilt from the index on each load and flush. Each ZipAttachment is given its own
+            // entry, named by the attachment's id under AttachmentRoot.
+            _cache = _index.Attachments.Select(a => new ZipAttachment(a, _zip.GetEntry(AttachmentRoot + a.Id))).ToList<IAttachment>();
         }
 
         private void ReadIndex()
