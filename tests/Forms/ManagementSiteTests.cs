@@ -171,18 +171,19 @@ namespace WelroMex.Tests.Forms
                 eventually(() => campaignOf(admin, pageId, mailing), c => c != null);
                 Assert.Equal(HttpStatusCode.OK, send(admin, HttpMethod.Post, "administration/notifications/smtp", new { smtpHostName = "127.0.0.1", smtpPort = mail.Port, smtpSecurity = "None", smtpFromAdddress = "forms@example.org", emailUrl = _site.BaseAddress.ToString().TrimEnd('/') }).status);
 
-                var (status, body) = send(admin, HttpMethod.Post, $"api/page/form/{pageId}/dispatch", new { addresses = new[] { "erin@example.org", "frank@example.org" }, campaignId = mailing });
+                var (status, body) = send(admin, HttpMethod.Post, $"api/page/form/{pageId}/dispatch", new { addresses = new[] { "erin@example.org", "frank@example.org" }, campaignId = mailing, metadata = new[] { new { id = "OrderNumber", value = "PO-77" } } });
                 Assert.True(status == HttpStatusCode.OK, body);
                 Assert.Equal(new[] { "erin@example.org", "frank@example.org" }, mail.Recipients.OrderBy(r => r));
                 Assert.Contains("Subject: Orders " + pageId, mail.Messages[0]);
                 var forms = eventually(() => get(admin, $"api/page/forms/{pageId}/management/forms?campaignId={mailing}"), f => (int)f["total"] == 2);
 
-                // The mail's link opens its dispatched form.
+                // The mail's link opens its dispatched form, filled with the metadata the dispatch gave.
                 var link = Regex.Match(mail.Messages[0].Replace("=\r\n", "").Replace("=3D", "="), "href=\"([^\"]+)\"").Groups[1].Value;
                 Assert.Contains(forms["forms"], f => link == $"{_site.BaseAddress}DFA/Generate/{pageId}?formId={f["id"]}");
                 var opened = send(admin, HttpMethod.Get, link);
                 Assert.Equal(HttpStatusCode.OK, opened.status);
                 Assert.Contains("name=\"OrderNumber\"", opened.body);
+                Assert.Contains("PO-77", opened.body);
 
                 // Only administrators dispatch.
                 using (var bob = _site.SignedIn("bob"))

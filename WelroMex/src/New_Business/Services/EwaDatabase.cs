@@ -100,6 +100,8 @@ namespace WelroMex.New_Business.Services
                         initCmd.CommandText = uploadTaskEventsInit;
                         initCmd.ExecuteNonQuery();
                     }
+
+                    tx.Commit();
                 }
             }
             finally
@@ -205,9 +207,7 @@ namespace WelroMex.New_Business.Services
                 {
                     const string query = @"INSERT INTO UploadTaskEvents
                         (Id, TaskId, EventType, Timestamp, Metadata) VALUES (@Id, @TaskId, @EventType, @Timestamp, @Metadata)";
-                    
-                    // No parameter object is passed to the query.
-                    await connection.ExecuteAsync(query);
+                    await connection.ExecuteAsync(query, dto);
                 }
             }
             finally

@@ -13,6 +13,11 @@ namespace WelroMex.New_Business.Services
         public string Id { get; set; }
 
         /// <summary>
+        /// Gets the id of the upload task the event belongs to.
+        /// </summary>
+        public string TaskId { get; set; }
+
+        /// <summary>
         /// Gets the type of the upload task event.
         /// </summary>
         public string EventType { get; set; }

@@ -20,11 +20,10 @@ namespace WelroMex.Util.Filter.Data
         {
             switch (user)
             {
-                // Only ClaimsIdentity is supported. Both claims must be present, because FindFirst
-                // returns null for a missing claim.
+                // Only ClaimsIdentity is supported. A missing claim gives an empty value.
                 case ClaimsIdentity ci:
-                    Add(new FilterPrimitive<string>(Username, ci.FindFirst(ClaimTypes.NameIdentifier).Value));
-                    Add(new FilterPrimitive<string>("email", ci.FindFirst(ClaimTypes.Email).Value));
+                    Add(new FilterPrimitive<string>(Username, ci.FindFirst(ClaimTypes.NameIdentifier)?.Value ?? string.Empty));
+                    Add(new FilterPrimitive<string>("email", ci.FindFirst(ClaimTypes.Email)?.Value ?? string.Empty));
                     break;
                 default:
                     throw new ArgumentException("Identity type not supported", nameof(user));

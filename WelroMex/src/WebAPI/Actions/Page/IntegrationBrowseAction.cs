@@ -23,7 +23,7 @@ namespace WelroMex.WebAPI.Actions.Page
             IIntegrationService integrationService,
             ISessionService sessionService,
             IPermissionsService authz
-        ) : base( fieldId, pageId, pageService, identityService, integrationService, sessionService, authz)
+        ) : base(pageId, fieldId, pageService, identityService, integrationService, sessionService, authz)
         {
         }
     }

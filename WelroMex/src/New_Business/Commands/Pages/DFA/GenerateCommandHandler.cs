@@ -141,7 +141,8 @@ namespace WelroMex.New_Business.Commands.Pages.DFA
                 Id = token,
                 Created = info.Created,
                 LastAccessed = info.LastAccessed,
-                Metadata = template.Metadata
+                Metadata = template.Metadata,
+                Files = @new.GetFiles().Where(f => !_excludedFiles.Contains(f.Name)).ToArray()
             };
 
             return model;

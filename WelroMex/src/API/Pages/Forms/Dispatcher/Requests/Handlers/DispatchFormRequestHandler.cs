@@ -1,10 +1,13 @@
 using WelroMex.API.Pages.Forms.Dispatcher.Models;
 
+using AutoMapper;
 using PriraTor.WebApps.API.Contracts.Shared.Metadata;
 using PriraTor.WebApps.Forms.Commands;
 using PriraTor.WebApps.Forms.Forms;
 using PriraTor.WebApps.Forms.Notifier;
 using PriraTor.WebApps.Forms.Queries;
+using PriraTor.WebApps.Metadata;
+using PriraTor.WebApps.Metadata.Serialization.Mapping;
 using WelroMex.Util.Polly;
 
 using MediatR;
@@ -26,6 +29,10 @@ namespace WelroMex.API.Pages.Forms.Dispatcher.Requests.Handlers
         private readonly IFormsNotifier _notifier;
         private readonly ILogger _logger = Log.ForContext<DispatchFormRequestHandler>();
 
+        private static readonly IMapper MetadataMapper = new MapperConfiguration(expression =>
+            expression.AddProfile(new MetadataProfile())
+        ).CreateMapper();
+
         public DispatchFormRequestHandler(IMediator mediator, IFormsNotifier notifier, IFormStorageRepository formStorage)
         {
             _mediator = mediator;
@@ -40,7 +47,7 @@ namespace WelroMex.API.Pages.Forms.Dispatcher.Requests.Handlers
         public async Task<DispatchFormResponse> Handle(DispatchFormRequest request, CancellationToken cancellationToken)
         {
             _logger.Debug("Creating forms requested for addresses");
-            var formIds = await createForm(request.Payload.Addresses, request.FormId, request.Payload.CampaignId, request.Payload.LinkId);
+            var formIds = await createForm(request.Payload.Addresses, request.FormId, request.Payload.Metadata, request.Payload.CampaignId, request.Payload.LinkId);
             _logger.Debug("Dispatching notifications for created forms");
             // Sent one at a time; the first failure stops the rest, and earlier e-mails stay sent.
             foreach (var (formId, address) in formIds.Zip(request.Payload.Addresses, (formId, address) => (formId, address)))
@@ -78,7 +85,7 @@ namespace WelroMex.API.Pages.Forms.Dispatcher.Requests.Handlers
         /// Creates one form per address; duplicate addresses get separate forms, and an empty list
         /// creates nothing but still commits.
         /// </summary>
-        private async Task<IEnumerable<Guid>> createForm(string[] addressees, string pageId, Guid? campaignId = null, Guid? linkId = null)
+        private async Task<IEnumerable<Guid>> createForm(string[] addressees, string pageId, MetadataItemModel[] metadata, Guid? campaignId = null, Guid? linkId = null)
         {
             var createdFormIds = new List<Guid>();
             foreach (var email in addressees)
@@ -97,9 +104,7 @@ namespace WelroMex.API.Pages.Forms.Dispatcher.Requests.Handlers
 
                 var form = await _formStorage.CreateForm((Guid)formId);
                 _logger.Debug("Applied metadata to form {formId}", formId);
-                // Sets an empty metadata collection; the Metadata sent in the request is not
-                // applied here.
-                form.Metadata = new PriraTor.WebApps.Metadata.Values.MetadataCollection(null);
+                form.Metadata = MetadataMapper.Map<IMetadataCollection>(metadata) ?? new PriraTor.WebApps.Metadata.Values.MetadataCollection(null);
                 await _formStorage.UpdateForm(form);
 
                 createdFormIds.Add((Guid)formId);
